@@ -1,0 +1,64 @@
+using System.ComponentModel;
+using VelriLio.Maui.Baseline.ViewModels;
+using VelriLio.Maui.DataGridKit;
+
+namespace VelriLio.Maui.Baseline.Views;
+
+/// <summary>
+/// The Host List tab of the baseline editor — the baseline hosts grid, its
+/// update/remove toolbar, and the add/update drawer. Hosting the drawer in the
+/// hosts tab (rather than the editor window) beside the host list lets the list stay
+/// visible while it is open.
+/// </summary>
+public partial class BaselineHostListTab : ContentView
+{
+    private readonly EditorGridDrawer _drawer;
+    private BaselineEditorViewModel? _viewModel;
+
+    public BaselineHostListTab()
+    {
+        InitializeComponent();
+
+        _drawer = new EditorGridDrawer(
+            hostListGrid,
+            hostListToolbar,
+            hostListDrawerColumn,
+            hostListDrawerPanel,
+            item => { if (item is HostSummaryRow host) _viewModel?.OpenHostSummaryDrawerCommand.Execute(host); },
+            () => { if (_viewModel is not null) _viewModel.HostDrawer = null; });
+
+        // Attaching on Loaded and detaching on Unloaded keeps the drawer's hooks tied to the
+        // visual tree, so a tab that is unloaded and later reloaded re-attaches once instead of
+        // stacking handlers.
+        Loaded += (_, _) => _drawer.Attach();
+        Unloaded += (_, _) => _drawer.Detach();
+    }
+
+    protected override void OnBindingContextChanged()
+    {
+        base.OnBindingContextChanged();
+
+        // Unhook the previous view model first; otherwise a replaced BindingContext would keep
+        // driving this drawer and keep this tab alive through its event.
+        if (_viewModel is not null)
+            _viewModel.PropertyChanged -= OnViewModelPropertyChanged;
+
+        _viewModel = BindingContext as BaselineEditorViewModel;
+        if (_viewModel is null)
+            return;
+
+        _viewModel.PropertyChanged += OnViewModelPropertyChanged;
+
+        // Reflect a drawer opened before this tab's handler existed.
+        if (_viewModel.HostDrawer is not null)
+            _drawer.SetOpen(true);
+    }
+
+    private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        // The drawer is open exactly while HostDrawer is non-null; the close callback above clears
+        // it to keep both sides in step.
+        if (e.PropertyName == nameof(BaselineEditorViewModel.HostDrawer))
+            _drawer.SetOpen(_viewModel?.HostDrawer != null);
+    }
+}

@@ -1,0 +1,26 @@
+using NESSviewer.Core.Services;
+
+namespace NorleRia
+{
+    public partial class App : Application
+    {
+        private readonly INavigationService _navigationService;
+
+        public App(INavigationService navigationService)
+        {
+            InitializeComponent();
+            // The license file is looked up in the application's base directory, so it must be
+            // deployed beside the program binaries.
+            Telerik.Licensing.StartupSettings.SetFilePath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Telerik.Licensing.license"));
+            _navigationService = navigationService;
+        }
+
+        protected override Window CreateWindow(IActivationState? activationState)
+        {
+            Window window = new Window(new AppShell());
+            // The task is discarded so that window creation returns at once.
+            _ = window.CreateModalPageOrShowErrorAsync();
+            return window;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using NorleRia.Localization;
+
+namespace NorleRia.ViewModels;
+
+/// <summary>Base view model carrying the MVVM Toolkit observable support.</summary>
+public abstract partial class BaseViewModel : ObservableObject
+{
+}

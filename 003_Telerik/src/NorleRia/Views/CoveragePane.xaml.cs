@@ -1,0 +1,234 @@
+using CommunityToolkit.Maui.Converters;
+using NESSviewer.Core.Models;
+using NorleRia.ViewModels;
+#if WINDOWS
+using Microsoft.UI.Xaml;
+using MauiWindows = Microsoft.UI.Xaml;
+using UIListView = Microsoft.UI.Xaml.Controls.ListView;
+using UIButton = Microsoft.UI.Xaml.Controls.Button;
+using UITextBox = Microsoft.UI.Xaml.Controls.TextBox;
+using UINavigationView = Microsoft.UI.Xaml.Controls.NavigationView;
+using UINavigationViewItem = Microsoft.UI.Xaml.Controls.NavigationViewItem;
+using UIPasswordBox = Microsoft.UI.Xaml.Controls.PasswordBox;
+using UITextBlock = Microsoft.UI.Xaml.Controls.TextBlock;
+using UIScrollViewer = Microsoft.UI.Xaml.Controls.ScrollViewer;
+using UIAppBarButton = Microsoft.UI.Xaml.Controls.AppBarButton;
+using UINumberBox = Microsoft.UI.Xaml.Controls.NumberBox;
+#endif
+
+namespace NorleRia.Views;
+
+public partial class CoveragePane : ContentView
+{
+    private View BuildCoverageDefinitionSection()
+    {
+        var savedChecksPicker = new Picker();
+        savedChecksPicker.SetBinding(Picker.ItemsSourceProperty, nameof(CoveragePaneViewModel.SavedCheckNames));
+        savedChecksPicker.SetBinding(Picker.SelectedItemProperty, nameof(CoveragePaneViewModel.SelectedSavedCheck), BindingMode.TwoWay);
+
+        var deleteButton = new Button { Text = "Delete" };
+        deleteButton.SetBinding(Button.CommandProperty, nameof(CoveragePaneViewModel.DeleteCheckCommand));
+
+        var checkNameEntry = new Entry();
+        checkNameEntry.SetBinding(Entry.TextProperty, nameof(CoveragePaneViewModel.CheckName), BindingMode.TwoWay);
+
+        var saveButton = new Button { Text = "Save" };
+        saveButton.SetBinding(Button.CommandProperty, nameof(CoveragePaneViewModel.SaveCheckCommand));
+
+        var editStateLabel = new Label();
+        editStateLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.EditState));
+
+        var exportButton = new Button { Text = "Export" };
+        exportButton.SetBinding(Button.CommandProperty, nameof(CoveragePaneViewModel.ExportChecksCommand));
+
+        var importButton = new Button { Text = "Import" };
+        importButton.SetBinding(Button.CommandProperty, nameof(CoveragePaneViewModel.ImportChecksCommand));
+
+        var libraryMessageLabel = new Label();
+        libraryMessageLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.LibraryMessage));
+        libraryMessageLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(CoveragePaneViewModel.LibraryMessage), converter: new IsStringNotNullOrEmptyConverter()));
+
+        var collapsedSummaryLabel = new Label();
+        collapsedSummaryLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.DefinitionSummary));
+        var collapsedTap = new TapGestureRecognizer();
+        collapsedTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(CoveragePaneViewModel.ToggleDefinitionCommand));
+        var collapsedHeader = new HorizontalStackLayout { Children = { collapsedSummaryLabel } };
+        collapsedHeader.GestureRecognizers.Add(collapsedTap);
+        collapsedHeader.SetBinding(VisualElement.IsVisibleProperty, nameof(CoveragePaneViewModel.IsDefinitionCollapsed));
+
+        var expandedSummaryLabel = new Label();
+        expandedSummaryLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.DefinitionSummary));
+        var collapseButton = new Button { Text = "Collapse" };
+        collapseButton.SetBinding(Button.CommandProperty, nameof(CoveragePaneViewModel.ToggleDefinitionCommand));
+
+        var matchTypePicker = new Picker();
+        matchTypePicker.SetBinding(Picker.ItemsSourceProperty, nameof(CoveragePaneViewModel.MatchTypeOptions));
+        matchTypePicker.SetBinding(Picker.SelectedItemProperty, nameof(CoveragePaneViewModel.MatchType), BindingMode.TwoWay);
+
+        var termsLabel = new Label();
+        termsLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.TermsLabel));
+
+        var pluginIdsEntry = new Entry();
+        pluginIdsEntry.SetBinding(Entry.TextProperty, nameof(CoveragePaneViewModel.PluginIds), BindingMode.TwoWay);
+        pluginIdsEntry.SetBinding(Entry.PlaceholderProperty, nameof(CoveragePaneViewModel.TermsPlaceholder));
+
+        var pluginPickerButton = new Button { Text = "..." };
+        pluginPickerButton.SetBinding(Button.CommandProperty, nameof(CoveragePaneViewModel.OpenPluginPickerCommand));
+
+        var hostPassesPicker = new Picker();
+        hostPassesPicker.SetBinding(Picker.ItemsSourceProperty, nameof(CoveragePaneViewModel.HostPassesOptions));
+        hostPassesPicker.SetBinding(Picker.SelectedItemProperty, nameof(CoveragePaneViewModel.HostPasses), BindingMode.TwoWay);
+        hostPassesPicker.SetBinding(VisualElement.IsEnabledProperty, nameof(CoveragePaneViewModel.IsHostPassesEnabled));
+
+        var expectationPicker = new Picker();
+        expectationPicker.SetBinding(Picker.ItemsSourceProperty, nameof(CoveragePaneViewModel.ExpectationOptions));
+        expectationPicker.SetBinding(Picker.SelectedItemProperty, nameof(CoveragePaneViewModel.Expectation), BindingMode.TwoWay);
+
+        var scopePicker = new Picker();
+        scopePicker.SetBinding(Picker.ItemsSourceProperty, nameof(CoveragePaneViewModel.ScopeOptions));
+        scopePicker.SetBinding(Picker.SelectedItemProperty, nameof(CoveragePaneViewModel.Scope), BindingMode.TwoWay);
+
+        var anchorPluginIdsEntry = new Entry();
+        anchorPluginIdsEntry.SetBinding(Entry.TextProperty, nameof(CoveragePaneViewModel.AnchorPluginIds), BindingMode.TwoWay);
+        anchorPluginIdsEntry.SetBinding(VisualElement.IsVisibleProperty, nameof(CoveragePaneViewModel.IsCustomScope));
+
+        var osIncludesEntry = new Entry();
+        osIncludesEntry.SetBinding(Entry.TextProperty, nameof(CoveragePaneViewModel.OsIncludes), BindingMode.TwoWay);
+
+        var osExcludesEntry = new Entry();
+        osExcludesEntry.SetBinding(Entry.TextProperty, nameof(CoveragePaneViewModel.OsExcludes), BindingMode.TwoWay);
+
+        var credentialedOnlyCheckBox = new CheckBox();
+        credentialedOnlyCheckBox.SetBinding(CheckBox.IsCheckedProperty, nameof(CoveragePaneViewModel.CredentialedOnly), BindingMode.TwoWay);
+
+        var inScopeCountLabel = new Label();
+        inScopeCountLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.InScopeCount));
+
+        var presentCountLabel = new Label();
+        presentCountLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.PresentCount));
+        var presentCard = new Border { Content = presentCountLabel };
+        var presentTap = new TapGestureRecognizer { CommandParameter = "Present" };
+        presentTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(CoveragePaneViewModel.ToggleStatusFilterCommand));
+        presentCard.GestureRecognizers.Add(presentTap);
+        var presentActiveTrigger = new DataTrigger(typeof(Border))
+        {
+            Binding = new Binding(nameof(CoveragePaneViewModel.PresentCardActive)),
+            Value = true
+        };
+        presentActiveTrigger.Setters.Add(new Setter { Property = Border.StrokeThicknessProperty, Value = 2.0 });
+        presentCard.Triggers.Add(presentActiveTrigger);
+
+        var expandedBody = new VerticalStackLayout
+        {
+            Children =
+            {
+                new HorizontalStackLayout { Children = { expandedSummaryLabel, collapseButton } },
+                matchTypePicker,
+                termsLabel,
+                new HorizontalStackLayout { Children = { pluginIdsEntry, pluginPickerButton } },
+                hostPassesPicker,
+                expectationPicker,
+                scopePicker,
+                anchorPluginIdsEntry,
+                osIncludesEntry,
+                osExcludesEntry,
+                credentialedOnlyCheckBox
+            }
+        };
+        expandedBody.SetBinding(VisualElement.IsVisibleProperty, nameof(CoveragePaneViewModel.IsDefinitionExpanded));
+
+        return new VerticalStackLayout
+        {
+            Children =
+            {
+                new HorizontalStackLayout { Children = { savedChecksPicker, deleteButton, checkNameEntry, saveButton, editStateLabel, exportButton, importButton } },
+                libraryMessageLabel,
+                collapsedHeader,
+                expandedBody,
+                new HorizontalStackLayout { Children = { inScopeCountLabel, presentCard } }
+            }
+        };
+    }
+
+    private void RefreshSavedChecksCodeBehind2()
+    {
+        this.SavedChecksComboControl.ItemsSource = ((System.Collections.ObjectModel.ObservableCollection<string>?)((CoveragePaneViewModel?)this.BindingContext)?.SavedCheckNames);
+        this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
+    }
+
+    private void ApplySelectedSavedCheckCodeBehind2()
+    {
+        this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
+    }
+
+    private async void OnDeleteSavedCheckClickedCodeBehind2(object? sender, EventArgs e)
+    {
+        try
+        {
+            if (((CoveragePaneViewModel?)this.BindingContext)?.DeleteCheckCommand != null)
+            {
+                await ((CoveragePaneViewModel?)this.BindingContext)!.DeleteCheckCommand.ExecuteAsync(null);
+                this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
+                this.SavedChecksComboControl.ItemsSource = null;
+                this.SavedChecksComboControl.ItemsSource = ((CoveragePaneViewModel?)this.BindingContext)!.SavedCheckNames;
+            }
+        }
+        catch (Exception ex)
+        {
+            if ((object?)this.Window != null)
+                await this.Window.Page.DisplayAlertAsync("Delete Failed", ex.Message, "OK");
+        }
+    }
+
+    private async void OnSaveCheckClickedCodeBehind2(object? sender, EventArgs e)
+    {
+        try
+        {
+            if (((CoveragePaneViewModel?)this.BindingContext)?.SaveCheckCommand != null)
+            {
+                await ((CoveragePaneViewModel)this.BindingContext)!.SaveCheckCommand.ExecuteAsync(null);
+                this.SavedChecksComboControl.ItemsSource = null;
+                this.SavedChecksComboControl.ItemsSource = ((CoveragePaneViewModel?)this.BindingContext)?.SavedCheckNames;
+                this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
+            }
+        }
+        catch (Exception ex)
+        {
+            if ((object?)this.Window != null)
+                await this.Window.Page.DisplayAlertAsync("Save Failed", ex.Message, "OK");
+        }
+    }
+
+    private async void OnExportChecksClickedCodeBehind3(object? sender, EventArgs e)
+    {
+        try
+        {
+            if (((CoveragePaneViewModel?)this.BindingContext)?.ExportChecksCommand != null)
+                await ((CoveragePaneViewModel?)this.BindingContext)!.ExportChecksCommand.ExecuteAsync(null);
+        }
+        catch (Exception ex)
+        {
+            if ((object?)this.Window != null)
+                await this.Window.Page.DisplayAlertAsync("Export Failed", ex.Message, "OK");
+        }
+    }
+
+    private async void OnImportChecksClickedCodeBehind3(object? sender, EventArgs e)
+    {
+        try
+        {
+            this.ImportResultLabel.IsVisible = false;
+            if (((CoveragePaneViewModel?)this.BindingContext)?.ImportChecksCommand != null)
+            {
+                await ((CoveragePaneViewModel?)this.BindingContext)!.ImportChecksCommand.ExecuteAsync(null);
+                this.ImportResultLabel.Text = ((CoveragePaneViewModel?)this.BindingContext)!.LibraryMessage;
+                this.ImportResultLabel.IsVisible = true;
+            }
+        }
+        catch (Exception ex)
+        {
+            if ((object?)this.Window != null)
+                await this.Window.Page.DisplayAlertAsync("Import Failed", ex.Message, "OK");
+        }
+    }
+}

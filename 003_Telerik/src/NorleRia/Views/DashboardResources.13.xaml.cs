@@ -1,0 +1,5 @@
+using Microsoft.Maui.Controls;
+
+namespace NorleRia.Views;
+
+public partial class DashboardResources : ResourceDictionary { }

@@ -1,0 +1,16 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace Telerik.Theming.Platform.Styles
+{
+    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute(@"TelerikTheming\Styles\Platform\Buttons.xaml")]
+    [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute (global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
+    public partial class Buttons : global::Microsoft.Maui.Controls.ResourceDictionary
+    {
+        private sealed partial class ih {
+            
+            public ih() {
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace Telerik.Theming.Platform.Styles;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class Chat : ResourceDictionary
+{
+    /// <summary>
+    /// Loads the compiled XAML styles; merge this dictionary to apply them.
+    /// </summary>
+    public Chat()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,21 @@
+namespace Telerik.Theming.Platform.Styles
+{
+    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute(@"TelerikTheming\Styles\Platform\Chat.xaml")]
+    [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
+    public partial class Chat : global::Microsoft.Maui.Controls.ResourceDictionary
+    {
+    	
+    	/// <summary>
+    	/// Merges the styles declared in Chat.xaml into this dictionary; InitializeComponent must
+    	/// run before any style lookup sees them.
+    	/// </summary>
+    	public Chat() {
+    		this.InitializeComponent();
+    	}
+    	
+    	private sealed class kb
+    	{
+    		public kb() {}
+    	}
+    }
+}

@@ -1,0 +1,4 @@
+namespace Telerik.Theming.Platform.Styles {
+    public partial class Chat : Microsoft.Maui.Controls.ResourceDictionary {
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace Telerik.Theming.Platform.Styles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Chat : ResourceDictionary
+    {
+    }
+}

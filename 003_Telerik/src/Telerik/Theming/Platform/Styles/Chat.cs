@@ -1,0 +1,7 @@
+namespace Telerik.Theming.Platform.Styles;
+
+[global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\Chat.xaml")]
+[global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
+public partial class Chat : global::Microsoft.Maui.Controls.ResourceDictionary
+{
+}

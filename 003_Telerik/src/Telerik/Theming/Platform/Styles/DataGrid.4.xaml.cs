@@ -1,0 +1,18 @@
+namespace Telerik.Theming.Platform.Styles
+{ 
+    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\DataGrid.xaml")]
+    [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
+    public partial class DataGrid : global::Microsoft.Maui.Controls.ResourceDictionary
+    {
+        private sealed partial class ResourceHelper
+        {
+            /// <summary>
+            /// The constructor has an empty body, so creating a ResourceHelper sets up no state and
+            /// loads no resources.
+            /// </summary>
+            public ResourceHelper()
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace Telerik.Theming.Platform.Styles
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class Scheduler : ResourceDictionary
+	{
+		private sealed partial class StyleMarker
+		{
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace Telerik.Theming.Platform.Styles {
+    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\Toolbar.xaml")]
+    [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
+    public partial class Toolbar : global::Microsoft.Maui.Controls.ResourceDictionary {
+        
+        public Toolbar() {
+            this.InitializeComponent();
+        }
+        
+        void InitializeComponent() {
+            global::Microsoft.Maui.Controls.Xaml.Extensions.LoadFromXaml(this, typeof(Toolbar));
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Microsoft.Maui.Controls.Xaml;
+
+namespace Telerik.Theming.Platform.Styles
+{
+    [XamlFilePath("TelerikTheming\\Styles\\Platform\\Toolbar.xaml")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Toolbar : Microsoft.Maui.Controls.ResourceDictionary
+    {
+        private sealed partial class ResourceHolder
+        {
+        }
+    }
+}

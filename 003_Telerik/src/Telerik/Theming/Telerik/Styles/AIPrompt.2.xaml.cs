@@ -1,0 +1,12 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace Telerik.Theming.Telerik.Styles;
+
+/// <summary>
+/// Defines styles for the AIPrompt view.
+/// </summary>
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public class AIPrompt : ResourceDictionary
+{
+}

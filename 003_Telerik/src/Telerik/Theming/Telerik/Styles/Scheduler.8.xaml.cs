@@ -1,0 +1,6 @@
+namespace Telerik.Theming.Telerik.Styles;
+
+[global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Telerik\\Scheduler.xaml")]
+[global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
+public partial class Scheduler : global::Microsoft.Maui.Controls.ResourceDictionary {
+}

@@ -1,0 +1,5 @@
+namespace VelriLio.Maui.EmassKit.Views;
+
+public partial class PoamUpdateView : ContentView
+{
+}

@@ -1,0 +1,8 @@
+namespace VelriLio.Maui.EmassKit.Views;
+
+public partial class PoamUpdateView : ContentView
+{
+    private sealed partial class di
+    {
+    }
+}
