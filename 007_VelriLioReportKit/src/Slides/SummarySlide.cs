@@ -206,10 +206,10 @@ internal static class SummarySlide
     }
 
     private static B.Paragraph Para(string text, double size, string font, bool bold, string? color = null,
-        B.TextAlignmentTypeValues align = B.TextAlignmentTypeValues.Left)
+        B.TextAlignmentTypeValues? align = null)
     {
         return new B.Paragraph(
-            new B.ParagraphProperties { Alignment = align },
+            new B.ParagraphProperties { Alignment = align ?? B.TextAlignmentTypeValues.Left },
             new B.Run(PptxTableWriter.RunProps<B.RunProperties>(size, font, bold, color), new B.Text(text)),
             PptxTableWriter.RunProps<B.EndParagraphRunProperties>(size, font, bold, color));
     }

@@ -2,7 +2,6 @@ using Microsoft.Maui.Controls.Xaml; // Required for XAML parsing attributes
 
 namespace NorleRia.Resources.Styles;
 
-[XamlFilePath("Resources\\Styles\\HighContrastDark.xaml")]
 public partial class HighContrastDark : Microsoft.Maui.Controls.ResourceDictionary
 {
 	public HighContrastDark()
