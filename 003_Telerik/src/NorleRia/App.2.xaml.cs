@@ -17,7 +17,7 @@ namespace NorleRia
 
         protected override Window CreateWindow(IActivationState? activationState)
         {
-            Window window = new Window(new AppShell());
+            Window window = new Window(new Views.RootNavPage());
             // The task is discarded so that window creation returns at once.
             _ = window.CreateModalPageOrShowErrorAsync();
             return window;

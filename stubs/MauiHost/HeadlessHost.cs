@@ -1,0 +1,186 @@
+// Stand-in for the MAUI platform: starts the program with no screen, answers its dialogs from
+// standard input (or from queued answers in the tests) and gives its elements headless handlers.
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Handlers;
+
+namespace MauiHost;
+
+public sealed class HeadlessHost : IPlatformApplication
+{
+    readonly object _gate = new();
+    TaskCompletionSource<string?>? _pending;
+    string? _pendingDefault;
+
+    public UiThread Ui { get; } = new();
+    public MauiApp App { get; private set; } = null!;
+    public IServiceProvider Services => App.Services;
+    public IApplication Application { get; private set; } = null!;
+    public Window Window { get; private set; } = null!;
+    public MauiContext Context { get; private set; } = null!;
+    public string DataFolder { get; }
+    public TextWriter Out { get; }
+
+    /// <summary>Answers for the next dialogs, in order, before standard input is asked.</summary>
+    public Queue<string> Answers { get; } = new();
+
+    /// <summary>Once set, a dialog with no queued answer takes its default.</summary>
+    public bool InputEnded { get; set; }
+
+    HeadlessHost(string dataFolder, TextWriter output)
+    {
+        DataFolder = dataFolder;
+        Out = output;
+    }
+
+    /// <summary>
+    /// Starts the program: dispatcher, Essentials stand-ins, <c>MauiProgram.CreateMauiApp()</c>,
+    /// the window, and headless handlers.
+    /// </summary>
+    public static HeadlessHost Start(string? dataFolder = null, TextWriter? output = null)
+    {
+        dataFolder ??= Environment.GetEnvironmentVariable("NORLERIA_DATA")
+            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NorleRia");
+        Directory.CreateDirectory(dataFolder);
+        var host = new HeadlessHost(dataFolder, output ?? Console.Out);
+        DispatcherProvider.SetCurrent(host.Ui);
+        Essentials.Install(host);
+        host.Ui.Invoke(host.Create).GetAwaiter().GetResult();
+        return host;
+    }
+
+    void Create()
+    {
+        App = NorleRia.MauiProgram.CreateMauiApp();
+        IPlatformApplication.Current = this;
+        Context = new MauiContext(new HostServices(App.Services, AlertSubscription.Create(this)));
+        Application = App.Services.GetRequiredService<IApplication>();
+        Attach((Element)Application);
+        Window = (Window)Application.CreateWindow(new ActivationState(Context));
+        Attach(Window);
+    }
+
+    /// <summary>Gives the element and everything under it a headless handler.</summary>
+    public void Attach(Element element)
+    {
+        if (element.Handler is null)
+        {
+            IElementHandler handler = element is IView ? new HeadlessViewHandler() : new HeadlessElementHandler();
+            handler.SetMauiContext(Context);
+            element.Handler = handler;
+        }
+        if (element is Window window && window.Page is { } page)
+            Attach(page);
+        foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
+            Attach(child);
+        if (element is FlyoutPage flyout)
+        {
+            Attach(flyout.Flyout);
+            Attach(flyout.Detail);
+        }
+    }
+
+    /// <summary>The page the root page shows now.</summary>
+    public Page? ShownPage => Window.Page is FlyoutPage root ? root.Detail : Window.Page;
+
+    /// <summary>Waits until the UI thread has had nothing to do for a short while.</summary>
+    public void WaitIdle(int quietMs = 300, int timeoutMs = 60_000)
+    {
+        var start = Environment.TickCount64;
+        while (!Ui.IsIdle(quietMs) && Environment.TickCount64 - start < timeoutMs)
+            Thread.Sleep(20);
+        Ui.Invoke(() => Attach(Window)).GetAwaiter().GetResult();
+    }
+
+    /// <summary>Prints a question and gets its answer: queued, typed, or the default.</summary>
+    public Task<string?> AskAsync(string question, string? fallback)
+    {
+        Out.WriteLine(question);
+        lock (_gate)
+        {
+            if (Answers.TryDequeue(out var answer))
+                return Task.FromResult(answer.Length == 0 ? fallback : answer);
+            if (InputEnded)
+                return Task.FromResult(fallback);
+            _pending = new TaskCompletionSource<string?>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _pendingDefault = fallback;
+            return _pending.Task;
+        }
+    }
+
+    /// <summary>Answers the waiting question with <paramref name="line"/>; false when none waits.</summary>
+    public bool TryAnswer(string? line)
+    {
+        lock (_gate)
+        {
+            if (_pending is not { } pending)
+                return false;
+            _pending = null;
+            pending.SetResult(string.IsNullOrEmpty(line) ? _pendingDefault : line);
+            return true;
+        }
+    }
+
+    sealed class HeadlessViewHandler() : ViewHandler<IView, object>(new PropertyMapper<IView, HeadlessViewHandler>())
+    {
+        protected override object CreatePlatformView() => new();
+    }
+
+    sealed class HeadlessElementHandler() : ElementHandler<IElement, object>(new PropertyMapper<IElement, HeadlessElementHandler>())
+    {
+        protected override object CreatePlatformElement() => new();
+    }
+
+    /// <summary>The program's services, plus the alert subscription MAUI looks up for a window.</summary>
+    sealed class HostServices(IServiceProvider inner, object alerts) : IServiceProvider, IKeyedServiceProvider
+    {
+        public object? GetService(Type serviceType) =>
+            serviceType.IsInstanceOfType(alerts) && serviceType.IsInterface ? alerts : inner.GetService(serviceType);
+
+        public object? GetKeyedService(Type serviceType, object? serviceKey) =>
+            (inner as IKeyedServiceProvider)?.GetKeyedService(serviceType, serviceKey);
+
+        public object GetRequiredKeyedService(Type serviceType, object? serviceKey) =>
+            GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"No service {serviceType} for key {serviceKey}.");
+    }
+
+    /// <summary>
+    /// MAUI's alert subscription interface is internal, so a DispatchProxy serves it: each
+    /// alert, action sheet and prompt is printed and answered through <see cref="AskAsync"/>.
+    /// </summary>
+    public class AlertSubscription : DispatchProxy
+    {
+        HeadlessHost _host = null!;
+
+        internal static object Create(HeadlessHost host)
+        {
+            var type = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription", true)!;
+            var proxy = (AlertSubscription)DispatchProxy.Create(type, typeof(AlertSubscription));
+            proxy._host = host;
+            return proxy;
+        }
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            switch (args?[1])
+            {
+                case AlertArguments a:
+                    _ = Answer(a.Result, $"[alert] {a.Title}: {a.Message} [{string.Join("/", new[] { a.Accept, a.Cancel }.Where(b => b is not null))}]",
+                        a.Cancel ?? a.Accept, answer => a.Accept is not null && string.Equals(answer, a.Accept, StringComparison.OrdinalIgnoreCase));
+                    break;
+                case ActionSheetArguments s:
+                    var buttons = s.Buttons.Where(b => b is not null).Append(s.Destruction).Append(s.Cancel).Where(b => b is not null);
+                    _ = Answer(s.Result, $"[choose] {s.Title} [{string.Join("/", buttons)}]", s.Cancel, answer => answer);
+                    break;
+                case PromptArguments p:
+                    _ = Answer(p.Result, $"[prompt] {p.Title}: {p.Message} (default: {p.InitialValue})", p.InitialValue, answer => answer);
+                    break;
+            }
+            return null;
+        }
+
+        async Task Answer<T>(TaskCompletionSource<T> result, string question, string? fallback, Func<string?, T> read) =>
+            result.TrySetResult(read(await _host.AskAsync(question, fallback)));
+    }
+}

@@ -1,0 +1,186 @@
+// Stand-in for looking at and touching the screen: prints the element tree and finds, taps and
+// sets elements by x:Name, AutomationId or text.
+using System.Collections;
+using System.Text;
+using CommunityToolkit.Mvvm.Messaging;
+using NorleRia.Messages;
+
+namespace MauiHost;
+
+public static class Screen
+{
+    /// <summary>Runs one command line; the answer is what the command prints.</summary>
+    public static string Execute(HeadlessHost host, string line)
+    {
+        var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        var arg = parts.Length > 1 ? parts[1] : "";
+        switch (parts.FirstOrDefault()?.ToLowerInvariant())
+        {
+            case "show":
+                return Show(host);
+            case "go":
+                var go = arg.Split(' ', 2);
+                WeakReferenceMessenger.Default.Send(new NavigateToPageMessage(go[0], go.Length > 1 ? go[1] : null));
+                return $"page: {NorleRia.Views.RootNavPage.ShownPageKey}";
+            case "tap":
+                return Tap(Find(host, arg));
+            case "set":
+                var (name, value) = Split(arg);
+                return Set(Find(host, name), value);
+            case "select":
+                var (list, index) = Split(arg);
+                return Select(Find(host, list), int.Parse(index));
+            default:
+                return "commands: show | go KEY [SECTION] | tap NAME | set NAME VALUE | select NAME INDEX | quit";
+        }
+    }
+
+    static (string, string) Split(string arg)
+    {
+        // The name is the first word, or a quoted run of words.
+        if (arg.StartsWith('"') && arg.IndexOf('"', 1) is > 0 and var end)
+            return (arg[1..end], arg[(end + 1)..].Trim());
+        var parts = arg.Split(' ', 2);
+        return (parts[0], parts.Length > 1 ? parts[1] : "");
+    }
+
+    /// <summary>The root page's buttons, then the shown page.</summary>
+    static IEnumerable<Element> Roots(HeadlessHost host) =>
+        host.Window.Page is FlyoutPage root ? [root.Flyout, root.Detail] : [host.Window.Page!];
+
+    public static IEnumerable<Element> Walk(Element element)
+    {
+        yield return element;
+        var children = ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>().ToList();
+        if (element is ContentPage { Content: { } content } && !children.Contains(content))
+            children.Insert(0, content);
+        foreach (var child in children)
+            foreach (var e in Walk(child))
+                yield return e;
+    }
+
+    public static string? Text(Element e) => e switch
+    {
+        Button b => b.Text,
+        Label l => l.Text ?? string.Concat(l.FormattedText?.Spans.Select(s => s.Text) ?? []),
+        Entry en => en.Text,
+        Editor ed => ed.Text,
+        SearchBar s => s.Text,
+        Switch s => s.IsToggled.ToString(),
+        CheckBox c => c.IsChecked.ToString(),
+        Picker p => p.SelectedItem?.ToString(),
+        Page p => p.Title,
+        _ => e.GetType().GetProperty("Text")?.GetValue(e) as string,
+    };
+
+    static string? Name(Element e) => string.IsNullOrEmpty(e.StyleId) ? null : e.StyleId;
+
+    public static Element Find(HeadlessHost host, string name)
+    {
+        var all = Roots(host).SelectMany(Walk).ToList();
+        return all.FirstOrDefault(e => Name(e) == name)
+            ?? all.FirstOrDefault(e => e.AutomationId == name)
+            ?? all.FirstOrDefault(e => string.Equals(Text(e), name, StringComparison.OrdinalIgnoreCase) && e is not Page)
+            ?? throw new ArgumentException($"nothing named '{name}' on the screen");
+    }
+
+    public static string Show(HeadlessHost host)
+    {
+        var text = new StringBuilder();
+        text.AppendLine($"page: {NorleRia.Views.RootNavPage.ShownPageKey}");
+        foreach (var root in Roots(host))
+            Print(root, 0, text);
+        return text.ToString().TrimEnd();
+    }
+
+    static void Print(Element e, int depth, StringBuilder text)
+    {
+        if (e is VisualElement { IsVisible: false })
+            return;
+        var line = new StringBuilder(new string(' ', depth * 2)).Append(e.GetType().Name);
+        if (Name(e) is { } name) line.Append(" #").Append(name);
+        if (!string.IsNullOrEmpty(e.AutomationId) && e.AutomationId != Name(e)) line.Append(" @").Append(e.AutomationId);
+        if (Text(e) is { Length: > 0 } value) line.Append(" \"").Append(value.ReplaceLineEndings(" ")).Append('"');
+        if (e is VisualElement { IsEnabled: false }) line.Append(" (disabled)");
+        text.AppendLine(line.ToString());
+        if (e is ItemsView or ListView or Picker && Items(e) is { } items)
+        {
+            var i = 0;
+            foreach (var item in items)
+                text.Append(' ', depth * 2 + 2).AppendLine($"[{i++}] {item}");
+            return;
+        }
+        var children = ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().ToList();
+        if (e is ContentPage { Content: { } content } && !children.Contains(content))
+            children.Insert(0, content);
+        foreach (var child in children)
+            Print(child, depth + 1, text);
+    }
+
+    static IList? Items(Element e) => e switch
+    {
+        ItemsView v => v.ItemsSource?.Cast<object>().ToList(),
+        ListView l => l.ItemsSource?.Cast<object>().ToList(),
+        Picker p => p.ItemsSource ?? (IList)p.Items,
+        _ => null,
+    };
+
+    static string Tap(Element e)
+    {
+        switch (e)
+        {
+            case Button b:
+                ((IButtonController)b).SendClicked();
+                break;
+            case MenuItem m:
+                ((IMenuItemController)m).Activate();
+                break;
+            case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap:
+                tap.Command?.Execute(tap.CommandParameter);
+                break;
+            case CheckBox c:
+                c.IsChecked = !c.IsChecked;
+                break;
+            default:
+                var command = e.GetType().GetProperty("Command")?.GetValue(e) as System.Windows.Input.ICommand;
+                if (command is null)
+                    return $"cannot tap {e.GetType().Name}";
+                command.Execute(e.GetType().GetProperty("CommandParameter")?.GetValue(e));
+                break;
+        }
+        return $"tapped {e.GetType().Name}";
+    }
+
+    static string Set(Element e, string value)
+    {
+        switch (e)
+        {
+            case InputView input: input.Text = value; break;
+            case Switch s: s.IsToggled = bool.Parse(value); break;
+            case CheckBox c: c.IsChecked = bool.Parse(value); break;
+            case Picker p:
+                var items = Items(p)!.Cast<object>().Select(i => p.ItemDisplayBinding is null ? i.ToString() : i?.ToString()).ToList();
+                p.SelectedIndex = int.TryParse(value, out var index) ? index : items.FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));
+                break;
+            default:
+                var property = e.GetType().GetProperty("Text") ?? e.GetType().GetProperty("Value");
+                if (property is null)
+                    return $"cannot set {e.GetType().Name}";
+                property.SetValue(e, Convert.ChangeType(value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+                break;
+        }
+        return $"set {e.GetType().Name} to {value}";
+    }
+
+    static string Select(Element e, int index)
+    {
+        var item = Items(e)?[index] ?? throw new ArgumentException($"{e.GetType().Name} has no row {index}");
+        switch (e)
+        {
+            case SelectableItemsView v: v.SelectedItem = item; break;
+            case ListView l: l.SelectedItem = item; break;
+            case Picker p: p.SelectedIndex = index; break;
+        }
+        return $"selected {item}";
+    }
+}
