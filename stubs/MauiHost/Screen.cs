@@ -4,6 +4,8 @@ using System.Collections;
 using System.Text;
 using CommunityToolkit.Mvvm.Messaging;
 using NorleRia.Messages;
+using Telerik.Maui.Controls;
+using Telerik.Maui.Controls.DataGrid;
 
 namespace MauiHost;
 
@@ -70,6 +72,8 @@ public static class Screen
         CheckBox c => c.IsChecked.ToString(),
         Picker p => p.SelectedItem?.ToString(),
         Page p => p.Title,
+        TabViewItem t => t.HeaderText,
+        RadComboBox c => c.SelectedItem?.ToString() ?? c.Text,
         _ => e.GetType().GetProperty("Text")?.GetValue(e) as string,
     };
 
@@ -103,7 +107,18 @@ public static class Screen
         if (Text(e) is { Length: > 0 } value) line.Append(" \"").Append(value.ReplaceLineEndings(" ")).Append('"');
         if (e is VisualElement { IsEnabled: false }) line.Append(" (disabled)");
         text.AppendLine(line.ToString());
-        if (e is ItemsView or ListView or Picker && Items(e) is { } items)
+        if (e is RadDataGrid grid)
+        {
+            var columns = grid.Columns.Where(c => c.IsVisible).ToList();
+            text.Append(' ', depth * 2 + 2).AppendLine(string.Join(" | ", columns));
+            var row = 0;
+            foreach (var item in grid.GetDataView().Items)
+                text.Append(' ', depth * 2 + 2).AppendLine($"[{row++}] " + (columns.Count == 0 || item is Telerik.Maui.Data.IDataGroup
+                    ? item.ToString()
+                    : string.Join(" | ", columns.Select(c => RadDataGrid.ValueOf(item, (c as DataGridTypedColumn)?.PropertyName)))));
+            return;
+        }
+        if (e is ItemsView or ListView or Picker or RadComboBox && Items(e) is { } items)
         {
             var i = 0;
             foreach (var item in items)
@@ -122,6 +137,9 @@ public static class Screen
         ItemsView v => v.ItemsSource?.Cast<object>().ToList(),
         ListView l => l.ItemsSource?.Cast<object>().ToList(),
         Picker p => p.ItemsSource ?? (IList)p.Items,
+        RadComboBox c => c.ItemsSource?.Cast<object>().ToList(),
+        RadDataGrid g => g.GetDataView().Items.ToList(),
+        RadTabView t => t.Items,
         _ => null,
     };
 
@@ -131,6 +149,9 @@ public static class Screen
         {
             case Button b:
                 ((IButtonController)b).SendClicked();
+                break;
+            case TabViewItem t:
+                ((RadTabView)t.Parent.Parent).SelectedItem = t;
                 break;
             case MenuItem m:
                 ((IMenuItemController)m).Activate();
@@ -180,6 +201,9 @@ public static class Screen
             case SelectableItemsView v: v.SelectedItem = item; break;
             case ListView l: l.SelectedItem = item; break;
             case Picker p: p.SelectedIndex = index; break;
+            case RadComboBox c: c.SelectedItem = item; break;
+            case RadDataGrid g: g.SelectedItem = item; break;
+            case RadTabView t: t.SelectedItem = (TabViewItem)item; break;
         }
         return $"selected {item}";
     }

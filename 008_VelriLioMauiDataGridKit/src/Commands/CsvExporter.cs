@@ -3,8 +3,6 @@ using Microsoft.Maui.ApplicationModel;
 using System.Data;
 using System.Text;
 using Telerik.Maui.Controls;
-using Telerik.Windows.Documents.Spreadsheet.FormatProviders;
-using Telerik.Windows.Documents.Spreadsheet.Model;
 using VelriLio.Maui.DataGridKit.Selection;
 
 namespace VelriLio.Maui.DataGridKit.Commands

@@ -12,6 +12,7 @@ using Microsoft.Maui.ApplicationModel;
 using VelriLio.Maui.DataGridKit.Selection;
 using Telerik.Documents.Common.Model;
 using Telerik.Documents.Media;
+using Color = Telerik.Documents.Media.Color;
 using Telerik.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
 using Telerik.Documents.Spreadsheet.Model;
 using Telerik.Maui.Controls;
