@@ -10,6 +10,7 @@ using NonVisualShapeDrawingProperties = DocumentFormat.OpenXml.Presentation.NonV
 using NonVisualShapeProperties = DocumentFormat.OpenXml.Presentation.NonVisualShapeProperties;
 using Shape = DocumentFormat.OpenXml.Presentation.Shape;
 using ShapeProperties = DocumentFormat.OpenXml.Presentation.ShapeProperties;
+using Text = DocumentFormat.OpenXml.Drawing.Text;
 using TextBody = DocumentFormat.OpenXml.Presentation.TextBody;
 
 namespace VelriLio.ReportKit.Slides;

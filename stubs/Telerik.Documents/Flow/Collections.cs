@@ -51,7 +51,7 @@ public sealed class InlineCollection : IEnumerable<InlineBase>
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
-public sealed class TableRowCollection
+public sealed class TableRowCollection : IEnumerable<TableRow>
 {
     private readonly List<TableRow> _rows = [];
 
@@ -67,9 +67,13 @@ public sealed class TableRowCollection
         _rows.Add(row);
         return row;
     }
+
+    public IEnumerator<TableRow> GetEnumerator() => _rows.GetEnumerator();
+
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
-public sealed class TableCellCollection
+public sealed class TableCellCollection : IEnumerable<TableCell>
 {
     private readonly List<TableCell> _cells = [];
 
@@ -85,4 +89,8 @@ public sealed class TableCellCollection
         _cells.Add(cell);
         return cell;
     }
+
+    public IEnumerator<TableCell> GetEnumerator() => _cells.GetEnumerator();
+
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }

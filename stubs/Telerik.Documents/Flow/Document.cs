@@ -10,7 +10,7 @@ namespace Telerik.Documents.Flow.Model;
 
 public sealed class RadFlowDocument
 {
-    internal List<Section> Sections { get; } = [];
+    public List<Section> Sections { get; } = [];
 }
 
 public abstract class BlockBase
@@ -127,7 +127,7 @@ public sealed class Run : InlineBase
         FieldCode = fieldCode;
     }
 
-    internal string Text { get; }
+    public string Text { get; }
 
     /// <summary>For the shown result of a field such as PAGE or NUMPAGES, the field's code.</summary>
     internal string? FieldCode { get; }
