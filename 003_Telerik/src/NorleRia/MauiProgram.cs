@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
 using NorleRia.Services;
+using VelriLio.Maui.RemediationPlan;
 
 namespace NorleRia;
 
@@ -20,6 +21,9 @@ public static class MauiProgram
         // Both register with the messenger, which holds them weakly, so they live as singletons.
         services.AddSingleton<ViewActivity>();
         services.AddSingleton<MemoryTrimmer>();
+
+        // The Remediation Plan editor: routes remediationplan/editor to its page.
+        builder.UseStigRemediationPlanKit();
 
         return builder.Build();
     }

@@ -513,9 +513,9 @@ public sealed partial class RemediationPlanEditorViewModel : ObservableObject
 	{
 		// The dates of the previously open row are normalized to yyyy-MM-dd before switching.
 		NormalizeDates(Drawer?.Row);
-		// closeCleanup normalizes the dates of the row being closed, before the drawer is cleared.
+		// onClosed normalizes the dates of the row being closed, before the drawer is cleared.
 		Drawer = new ItemDrawerViewModel(row, this,
-			closeCleanup: () => { NormalizeDates(row); Drawer = null; },
+			onClosed: () => { NormalizeDates(row); Drawer = null; },
 			_options.VulnerabilityDetailLookup,
 			_options.PoamDetailLookup);
 	}
@@ -627,7 +627,7 @@ public sealed partial class RemediationPlanEditorViewModel : ObservableObject
 		AddItemCommand.NotifyCanExecuteChanged();
 
 		// A rebuild means the loaded document set just changed (after a load, close, or add), so notify hosts.
-		PlansChanged?.Invoke(this, new PlansChangedEventArgs(FullRefresh: true));
+		PlansChanged?.Invoke(this, new PlansChangedEventArgs(structural: true));
 	}
 
 	/// <summary>Fills the editor-only enrichment fields from the vulnerability lookup, when enrichment is enabled and
@@ -811,7 +811,7 @@ public sealed partial class RemediationPlanEditorViewModel : ObservableObject
 				else { SaveError = ""; SaveStatus = status; }
 				// Option sources are rebuilt in place; the rows themselves are not rebuilt here.
 				RebuildComboOptions();
-				PlansChanged?.Invoke(this, new PlansChangedEventArgs(FullRefresh: false));
+				PlansChanged?.Invoke(this, new PlansChangedEventArgs(structural: false));
 			});
 		}
 		finally { _saveGate.Release(); }

@@ -96,7 +96,7 @@ public partial class RemediationPlanEditorView : ContentView
             {
                 Title = "No vulnerability ID is in more than one file",
                 Message = "The \"in multiple files\" card shows only the IDs that appear in two or more open plans. None do, so there is nothing to show.",
-                Actions = new[] { new GridEmptyState.EmptyStateAction("Clear filter", vm.ToggleDuplicatesFilterCommand, isPrimary: true) },
+                Actions = new[] { new GridEmptyState.EmptyStateAction("Clear filter", vm.ToggleDuplicatesFilterCommand, IsPrimary: true) },
             };
         }
         duplicatesEmpty.IsVisible = empty;
@@ -124,7 +124,7 @@ public partial class RemediationPlanEditorView : ContentView
                 Message = "The open plan has no items. Add one for each vulnerability ID you are tracking; the plan saves as you work.",
                 Steps = PlanSteps,
                 CurrentStep = 2,
-                Actions = new[] { new GridEmptyState.EmptyStateAction("Add Item", vm.AddItemCommand, isPrimary: true) },
+                Actions = new[] { new GridEmptyState.EmptyStateAction("Add Item", vm.AddItemCommand, IsPrimary: true) },
             }
             : new GridEmptyState
             {
@@ -134,8 +134,8 @@ public partial class RemediationPlanEditorView : ContentView
                 CurrentStep = 1,
                 Actions = new[]
                 {
-                    new GridEmptyState.EmptyStateAction("New Plan", vm.NewPlanCommand, isPrimary: true, "Start a new remediation plan"),
-                    new GridEmptyState.EmptyStateAction("Open Plans", vm.OpenFilesCommand, isPrimary: false, "Open one or more plans (.json, or legacy .xml)"),
+                    new GridEmptyState.EmptyStateAction("New Plan", vm.NewPlanCommand, IsPrimary: true, "Start a new remediation plan"),
+                    new GridEmptyState.EmptyStateAction("Open Plans", vm.OpenFilesCommand, IsPrimary: false, "Open one or more plans (.json, or legacy .xml)"),
                 },
             });
     }

@@ -22,7 +22,7 @@ public partial class RemediationPlanPage : ContentPage
         if (_autoLoadAttempted) return;
         _autoLoadAttempted = true;
 
-        // When REMEDIATIONPLAN_AUTOLOAD is set to a plan directory, load it on first
+        // When REMEDIATIONPLAN_AUTOLOAD is set to plan files (';'-separated), load them on first
         // appearance. Normal runs leave the variable unset.
         var autoLoad = Environment.GetEnvironmentVariable("REMEDIATIONPLAN_AUTOLOAD");
         if (!string.IsNullOrWhiteSpace(autoLoad))
