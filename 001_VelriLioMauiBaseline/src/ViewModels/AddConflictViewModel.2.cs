@@ -55,6 +55,7 @@ public sealed partial class SoftwareItemViewModel : ObservableObject
     // Surfaced read-only; date removed is stamped by SetRemoved.
     public DateTime? DateAdded => Entry.DateAdded;
     public DateTime? DateRemoved => Entry.DateRemoved;
+    public bool IsRemoved => Entry.DateRemoved.HasValue;
 
     [ObservableProperty] private string? _software;
     [ObservableProperty] private string? _displayName;
@@ -147,6 +148,7 @@ public sealed partial class PortItemViewModel : ObservableObject
     // Surfaced read-only; date removed is stamped by SetRemoved.
     public DateTime? DateAdded => Entry.DateAdded;
     public DateTime? DateRemoved => Entry.DateRemoved;
+    public bool IsRemoved => Entry.DateRemoved.HasValue;
 
     [ObservableProperty] private string? _application;
     [ObservableProperty] private string? _protocol;

@@ -11,8 +11,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
-using VelriLio.Maui.Baseline.Converters;
-using VelriLio.Maui.Baseline.Messages;
 using VelriLio.Maui.Baseline.Models;
 using VelriLio.Maui.Baseline.Services;
 
@@ -654,10 +652,5 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
     partial void OnTestplanDrawerItemChanged(TestplanStigRow? value)
     {
         OnPropertyChanged(nameof(TestplanDrawerHosts));
-    }
-
-    partial void OnExceptionPickerSearchChanged(string? value)
-    {
-        ApplyExceptionPickerFilter();
     }
 }

@@ -45,9 +45,9 @@ public partial class BaselineEditorViewModel
         // rebuilds through AfterStructuralChange.
         AcasSyncPopup = new AcasSyncViewModel(
             Document, adds, updates,
-            onSynced: (added, updated) =>
+            onApplied: (added, updated) =>
                 AfterStructuralChange($"Added from Nessus scans: {added} host(s) added, {updated} field(s) updated."),
-            onClose: () => AcasSyncPopup = null);
+            onClosed: () => AcasSyncPopup = null);
     }
 
     // ---- scan-status surfacing --
@@ -134,10 +134,10 @@ public partial class BaselineEditorViewModel
         if (Document == null) return;
         HostDrawer = new HostDrawerViewModel(Document, host, _dialogs,
             // Drawer edit: refresh this host's rows.
-            onChanged: () => { RefreshHostRows(host); MarkChanged(); },
+            onEdited: () => { RefreshHostRows(host); MarkChanged(); },
             // Structural edit: rebuild the grid, like other whole-document changes.
-            onStructuralChanged: () => { RebuildRows(); MarkChanged(); },
-            onClose: () => HostDrawer = null);
+            onStructureChanged: () => { RebuildRows(); MarkChanged(); },
+            onClosed: () => HostDrawer = null);
     }
 
     private void RefreshHostRows(BaselineHost host)

@@ -22,9 +22,9 @@ public partial class BaselineEditorViewModel
         // No CKL/STIG data lists in these modes, so the dialog is workbook-only.
         ExcelImportPopup = new ExcelImportViewModel(
             Document, _excel, path,
-            workbookOnly: !ShowCklFeatures && !ShowStigLibraryFeatures,
-            onImported: status => AfterStructuralChange(status),
-            onClose: () => ExcelImportPopup = null);
+            forceBattery: !ShowCklFeatures && !ShowStigLibraryFeatures,
+            onApplied: status => AfterStructuralChange(status),
+            onClosed: () => ExcelImportPopup = null);
     }
 
     [ObservableProperty] // stored value exposed as a partial `ComparePopup`, like the other popups
@@ -37,7 +37,7 @@ public partial class BaselineEditorViewModel
         if (Document == null) return;
         var path = await _dialogs.PickTabularFileAsync();
         if (path == null) return;
-        ComparePopup = new BaselineCompareViewModel(Document, _excel, _dialogs, path, onClose: () => ComparePopup = null);
+        ComparePopup = new BaselineCompareViewModel(Document, _excel, _dialogs, path, onClosed: () => ComparePopup = null);
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ public partial class BaselineEditorViewModel
         if (Document.SchemaVersion < 4)
             Document.SchemaVersion = 4;
         // Scan history does not appear in the grid, so rows are not rebuilt here.
-        MarkChanged(rebuildRows: false);
+        MarkChanged(raiseDocumentChanged: false);
         ScanHistoryChanged?.Invoke(this, EventArgs.Empty);
         return true;
     }

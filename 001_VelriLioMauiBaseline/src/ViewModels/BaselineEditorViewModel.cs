@@ -61,17 +61,7 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
     [ObservableProperty] public partial int AcasCount { get; set; }
     [ObservableProperty] public partial int ExceptionCount { get; set; }
 
-    [ObservableProperty] public partial string SelectedRecentFile { get; set; } = "";
-    partial void OnSelectedRecentFileChanged(string value)
-    {
-        // The open runs fire-and-forget so the setter returns at once; load failures are reported
-        // by OpenFileAsync itself through an alert.
-        _ = OpenFileAsync(value);
-        // Resetting to empty lets picking the same recent file again register as a change; the
-        // reentrant call with "" opens nothing only if OpenFileAsync tolerates an empty path,
-        // since this handler does not check.
-        SelectedRecentFile = "";
-    }
+    [ObservableProperty] public partial string? SelectedRecentFile { get; set; }
 
     [ObservableProperty] public partial string SaveStatus { get; set; } = "";
     [ObservableProperty] public partial Color SaveStatusColor { get; set; } = Color.FromArgb("#FF7B9E89");
@@ -111,7 +101,7 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
         {
             return;
         }
-        SetDocument(document, path, legacyFormat: false);
+        SetDocument(document, path, isLegacy: false);
         StatusMessage = $"Created {FileName}.";
     }
 
@@ -242,30 +232,9 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
 
     [ObservableProperty]
     public partial string? ExceptionEditorTypeDisplay { get; set; }
-    /// <summary>
-    /// Edits write straight through to the entry being edited, so there is no separate commit step;
-    /// a null value is stored as an empty string.
-    /// </summary>
-    partial void OnExceptionEditorTypeDisplayChanged(string? value)
-    {
-        if (ExceptionEditorItem is not null)
-        {
-            ExceptionEditorItem.Type = value ?? "";
-        }
-    }
 
     [ObservableProperty]
     public partial string? ExceptionEditorComment { get; set; }
-    /// <summary>
-    /// Same write-through as the type field; null becomes an empty string on the entry.
-    /// </summary>
-    partial void OnExceptionEditorCommentChanged(string? value)
-    {
-        if (ExceptionEditorItem is not null)
-        {
-            ExceptionEditorItem.Comment = value ?? "";
-        }
-    }
 
     [ObservableProperty]
     public partial string? ExceptionEditorSeverity { get; set; }
