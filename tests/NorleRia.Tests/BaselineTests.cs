@@ -8,6 +8,7 @@ using VelriLio.Maui.Baseline.Services;
 using VelriLio.Maui.Baseline.Services.Compare;
 using VelriLio.Maui.Baseline.Services.Import;
 using VelriLio.Maui.Baseline.ViewModels;
+using VelriLio.Maui.Baseline.Views;
 
 namespace NorleRia.Tests;
 
@@ -430,6 +431,9 @@ public class BaselineTests(AppHost app)
     {
         Assert.Same(Vm, BaselineServices.GetService<BaselineEditorViewModel>());
         Assert.IsType<BaselineFileService>(BaselineServices.GetService<IBaselineFileService>());
+        // The route's page, bound to the same editor.
+        var page = app.Run(() => app.Host.Services.GetRequiredService<BaselinePage>());
+        Assert.Same(Vm, page.BindingContext);
     }
 
     // ---- rules ----
