@@ -22,7 +22,8 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
          nameof(OpenScanAddCandidatesCommand), nameof(OpenAddHostCommand), nameof(SyncFromAcasCommand),
          nameof(OpenExcelImportCommand), nameof(AddSoftwareRowCommand), nameof(AddSoftwareFromScanCommand),
          nameof(RemoveSoftwareFromScanCommand), nameof(AddPortRowCommand), nameof(AddPortsFromScanCommand),
-         nameof(RemovePortsFromScanCommand))]
+         nameof(RemovePortsFromScanCommand), nameof(OpenCompareCommand), nameof(ImportOscalCommand),
+         nameof(OpenAddExceptionCommand))]
     public partial bool HasDocument { get; set; }
 
     [ObservableProperty] public partial string StatusMessage { get; set; } = "";
