@@ -10,11 +10,9 @@ public sealed class AcasScanIndex
 {
     private readonly HostKeyIndex<AcasScannedHost> _index = new();
 
-    public IReadOnlyList<AcasScannedHost> Scans { get; private init; } = [];
-
     public static AcasScanIndex Build(IReadOnlyList<AcasScannedHost> scans)
     {
-        var result = new AcasScanIndex { Scans = scans };
+        var result = new AcasScanIndex();
         foreach (var scan in scans)
         {
             // A scan may report several MACs in one field; each is indexed.
