@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
 using NorleRia.Services;
+using VelriLio.Maui.Baseline;
 using VelriLio.Maui.RemediationPlan;
 
 namespace NorleRia;
@@ -22,6 +23,7 @@ public static class MauiProgram
         services.AddSingleton<ViewActivity>();
         services.AddSingleton<MemoryTrimmer>();
 
+        builder.UseBaseline();
         // The Remediation Plan editor: routes remediationplan/editor to its page.
         builder.UseStigRemediationPlanKit();
 
