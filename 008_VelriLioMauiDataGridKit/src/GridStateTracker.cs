@@ -141,6 +141,9 @@ internal sealed class GridStateTracker : IDisposable
 
     public async Task ApplyProfileAsync(string profile, CancellationToken ct = default)
     {
+        // While restore is suspended the grid keeps the layout it was built with.
+        if (profile == "__auto__" && GridPersistence.SuspendRestore)
+            return;
         var state = await _store.LoadAsync(KeyFor(profile), profile, ct).ConfigureAwait(false);
         if (state is null)
             return;

@@ -84,6 +84,20 @@ namespace Telerik.Maui.Controls.DataGrid
         public override object? KeyOf(object item) => RadDataGrid.ValueOf(item, PropertyName);
     }
 
+    /// <summary>Sorts by the key its lookup gives, in the order its comparer gives.</summary>
+    public class DelegateSortDescriptor : SortDescriptorBase
+    {
+        public Telerik.Maui.Controls.Data.IKeyLookup? KeyLookup { get; set; }
+        public IComparer? Comparer { get; set; }
+
+        public override object? KeyOf(object item) => new ComparedKey(KeyLookup?.GetKey(item), Comparer ?? System.Collections.Comparer.Default);
+
+        sealed record ComparedKey(object? Value, IComparer Comparer) : IComparable
+        {
+            public int CompareTo(object? other) => Comparer.Compare(Value, (other as ComparedKey)?.Value);
+        }
+    }
+
     public abstract class GroupDescriptorBase : BindableObject
     {
         public abstract object? KeyOf(object item);
@@ -104,10 +118,14 @@ namespace Telerik.Maui.Controls.DataGrid
         public static readonly BindableProperty WidthProperty =
             BindableProperty.Create(nameof(Width), typeof(double), typeof(DataGridColumn), -1d);
 
+        public static readonly BindableProperty IsFrozenProperty =
+            BindableProperty.Create(nameof(IsFrozen), typeof(bool), typeof(DataGridColumn), false);
+
         public string? HeaderText { get; set; }
+        public string? AutomationId { get; set; }
         public object? Header { get; set; }
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
-        public bool IsFrozen { get; set; }
+        public bool IsFrozen { get => (bool)GetValue(IsFrozenProperty); set => SetValue(IsFrozenProperty, value); }
         public double Width { get => (double)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
         public Style? HeaderCellStyle { get; set; }
         public Thickness Padding { get; set; }
@@ -167,6 +185,11 @@ namespace Telerik.Maui.Controls.Data
     public interface IFilter
     {
         bool PassesFilter(object item);
+    }
+
+    public interface IKeyLookup
+    {
+        object? GetKey(object instance);
     }
 }
 

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
 using NorleRia.Services;
+using VelriLio.Maui.DataGridKit;
 
 namespace NorleRia;
 
@@ -14,6 +15,8 @@ public static class MauiProgram
     {
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<App>();
+        // Grid kit: saved layouts, header pins and the grid toolbar's Excel and CSV exports.
+        builder.UseMelvitorDataGridKit(kit => kit.UseDefaultExcelExporter().UseDefaultCsvExporter());
 
         var services = builder.Services;
         services.AddSingleton<INavigationService, NavigationService>();

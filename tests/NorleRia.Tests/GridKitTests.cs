@@ -1,0 +1,152 @@
+using System.Text;
+using ClosedXML.Excel;
+using MauiHost;
+using Telerik.Maui.Controls;
+using Telerik.Maui.Controls.DataGrid;
+using VelriLio.Maui.DataGridKit;
+using VelriLio.Maui.DataGridKit.Commands;
+using VelriLio.Maui.DataGridKit.Selection;
+using VelriLio.Maui.DataGridKit.Stores;
+using VelriLio.Maui.DataGridKit.Toolbar;
+
+namespace NorleRia.Tests;
+
+[Collection("app")]
+public class GridKitTests(AppHost app)
+{
+    public sealed record Finding(string Host, int Port, string Note);
+
+    static readonly Finding[] Rows =
+    [
+        new("alpha", 443, "tls, weak"),
+        new("beta", 22, "ssh"),
+        new("alpha", 80, "plain \"http\""),
+    ];
+
+    static RadDataGrid NewGrid(string? key = null)
+    {
+        var grid = new RadDataGrid { ItemsSource = Rows.ToList(), AutoGenerateColumns = false };
+        grid.Columns.Add(new DataGridTextColumn { PropertyName = "Host", HeaderText = "Host" });
+        grid.Columns.Add(new DataGridNumericalColumn { PropertyName = "Port", HeaderText = "Port" });
+        grid.Columns.Add(new DataGridTextColumn { PropertyName = "Note", HeaderText = "Note" });
+        if (key is not null)
+            GridPersistence.SetKey(grid, key);
+        return grid;
+    }
+
+    /// <summary>Shows a toolbar over the grid on a page of its own, the way the kit's callers lay them out.</summary>
+    DataGridToolbar Show(RadDataGrid grid)
+    {
+        return app.Run(() =>
+        {
+            var toolbar = new DataGridToolbar { AssociatedDataGrid = grid, ExcelFileName = "findings.xlsx", CsvFileName = "findings.csv" };
+            var layout = new Grid { RowDefinitions = { new(GridLength.Auto), new(GridLength.Star) } };
+            layout.Add(toolbar, 0, 0);
+            layout.Add(grid, 0, 1);
+            ((FlyoutPage)app.Host.Window.Page!).Detail = new ContentPage { Content = layout };
+            return toolbar;
+        });
+    }
+
+    string Answer(string fileName)
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory("gridkit-").FullName, fileName);
+        app.Host.Answers.Enqueue(path);
+        return path;
+    }
+
+    static void WaitFor(Func<bool> done, string what)
+    {
+        var until = DateTime.UtcNow.AddSeconds(20);
+        while (!done())
+        {
+            Assert.True(DateTime.UtcNow < until, $"timed out waiting for {what}");
+            Thread.Sleep(100);
+        }
+    }
+
+    [Fact]
+    public void Start_registers_both_exporters_and_the_json_layout_store()
+    {
+        _ = app.Host;
+        Assert.Equal(nameof(TelerikSpreadProcessingExporter.RunAsync), GridCommands.ExportHandler?.Method.Name);
+        Assert.Equal(typeof(TelerikSpreadProcessingExporter), GridCommands.ExportHandler?.Method.DeclaringType);
+        Assert.Equal(typeof(CsvExporter), GridCommands.CsvExportHandler?.Method.DeclaringType);
+        Assert.IsType<JsonFileGridStateStore>(GridPersistence.Store);
+    }
+
+    [Fact]
+    public void Toolbar_exports_the_grouped_grid_to_xlsx_with_group_rows_and_the_about_sheet()
+    {
+        var grid = NewGrid();
+        grid.GroupDescriptors.Add(new PropertyGroupDescriptor { PropertyName = "Host" });
+        GridExportInfo.SetLines(grid, [new("Scope", "All scans")]);
+        Show(grid);
+        var path = Answer("findings.xlsx");
+
+        app.Run(() => Screen.Execute(app.Host, "tap ExportExcel"));
+        WaitFor(() => File.Exists(path), "the xlsx");
+
+        using var book = new XLWorkbook(path);
+        var sheet = book.Worksheet(1);
+        Assert.Equal(["Host", "Port", "Note"], Enumerable.Range(1, 3).Select(c => sheet.Cell(1, c).GetString()));
+        Assert.Equal("alpha (2)", sheet.Cell(2, 1).GetString());
+        Assert.Equal(443, sheet.Cell(3, 2).GetDouble());
+        Assert.Equal("plain \"http\"", sheet.Cell(4, 3).GetString());
+        Assert.Equal("beta (1)", sheet.Cell(5, 1).GetString());
+        Assert.Equal("ssh", sheet.Cell(6, 3).GetString());
+        Assert.Equal(1, sheet.Row(3).OutlineLevel);
+        Assert.Equal(0, sheet.Row(5).OutlineLevel);
+        Assert.Equal("All scans", book.Worksheet("About").Cell(2, 2).GetString());
+    }
+
+    [Fact]
+    public void Csv_export_writes_the_visible_columns_of_the_filtered_sorted_rows_with_a_bom()
+    {
+        var grid = NewGrid();
+        grid.Columns[2].IsVisible = true;
+        grid.Columns[1].IsVisible = false;
+        grid.SortDescriptors.Add(new PropertySortDescriptor { PropertyName = "Port" });
+        grid.FilterDescriptors.Add(new DelegateFilterDescriptor { Filter = new PortAbove(30) });
+        var path = Answer("findings.csv");
+
+        app.Run(() => GridCommands.ExportToCsvAsync(grid, "findings")).GetAwaiter().GetResult();
+
+        var bytes = File.ReadAllBytes(path);
+        Assert.Equal(Encoding.UTF8.GetPreamble(), bytes[..3]);
+        Assert.Equal(["Host,Note", "alpha,\"plain \"\"http\"\"\"", "alpha,\"tls, weak\""],
+            Encoding.UTF8.GetString(bytes[3..]).TrimEnd().Split(Environment.NewLine));
+    }
+
+    sealed class PortAbove(int port) : Telerik.Maui.Controls.Data.IFilter
+    {
+        public bool PassesFilter(object item) => ((Finding)item).Port > port;
+    }
+
+    [Fact]
+    public void A_saved_layout_comes_back_on_a_new_grid_with_the_same_key()
+    {
+        var key = "GridKitTests." + Guid.NewGuid().ToString("N");
+        var first = app.Run(() => NewGrid(key));
+        Show(first);
+        // The tracker restores first, then follows the user's changes.
+        Thread.Sleep(2000);
+        app.Run(() =>
+        {
+            first.Columns[0].Width = 250;
+            first.Columns[2].IsVisible = false;
+            first.SortDescriptors.Add(new PropertySortDescriptor { PropertyName = "Port", SortOrder = SortOrder.Descending });
+            return first;
+        });
+        WaitFor(() => GridPersistence.Store.LoadAsync(key, "__auto__").Result is { } s
+            && s.Sorts.Count == 1 && s.Columns[0].Width == 250 && !s.Columns[2].IsVisible, "the layout to be saved");
+
+        var second = app.Run(() => NewGrid(key));
+        Show(second);
+        WaitFor(() => second.SortDescriptors.Count == 1, "the layout to be restored");
+
+        Assert.Equal(250, second.Columns[0].Width);
+        Assert.False(second.Columns[2].IsVisible);
+        Assert.Equal([443, 80, 22], app.Run(() => second.GetDataView().Items.Cast<Finding>().Select(f => f.Port).ToList()));
+    }
+}
