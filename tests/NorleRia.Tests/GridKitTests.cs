@@ -149,4 +149,125 @@ public class GridKitTests(AppHost app)
         Assert.False(second.Columns[2].IsVisible);
         Assert.Equal([443, 80, 22], app.Run(() => second.GetDataView().Items.Cast<Finding>().Select(f => f.Port).ToList()));
     }
+
+    [Fact]
+    public void Excel_export_splits_text_longer_than_a_cell_over_stacked_rows()
+    {
+        var grid = app.Run(() => new RadDataGrid { ItemsSource = new[] { new Finding("gamma", 8080, new string('x', 70_000)) } });
+        app.Run(() => { grid.Columns.Add(new DataGridTextColumn { PropertyName = "Host", HeaderText = "Host" }); grid.Columns.Add(new DataGridTextColumn { PropertyName = "Note", HeaderText = "Note" }); return grid; });
+        var path = Answer("long.xlsx");
+
+        app.Run(() => GridCommands.ExportToExcelAsync(grid, "long")).GetAwaiter().GetResult();
+
+        using var book = new XLWorkbook(path);
+        var sheet = book.Worksheet(1);
+        Assert.Equal("gamma", sheet.Cell(2, 1).GetString());
+        Assert.Equal([32_767, 32_767, 70_000 - 2 * 32_742], Enumerable.Range(2, 3).Select(r => sheet.Cell(r, 2).GetString().Length));
+        Assert.EndsWith("[…continued in next row]", sheet.Cell(2, 2).GetString());
+        Assert.True(sheet.Cell(3, 1).IsEmpty());
+    }
+
+    [Fact]
+    public void Column_chooser_from_the_toolbar_hides_a_column_and_show_all_brings_it_back()
+    {
+        var grid = app.Run(() => NewGrid());
+        Show(grid);
+        app.Run(() => Screen.Execute(app.Host, "tap ColumnChooser"));
+
+        var port = app.Run(() => Screen.Walk(app.Host.ShownPage!).OfType<RadCheckBox>().Single(c => c.Parent is Layout l && l.Children.OfType<Label>().Any(t => t.Text == "Port")));
+        app.Run(() => port.IsChecked = false);
+        Assert.False(grid.Columns[1].IsVisible);
+
+        app.Run(() => Screen.Execute(app.Host, "tap Show All"));
+        Assert.True(grid.Columns[1].IsVisible);
+        app.Run(() => Screen.Execute(app.Host, "tap Close"));
+        Assert.Empty(app.Run(() => Screen.Walk(app.Host.ShownPage!).OfType<VelriLio.Maui.DataGridKit.Controls.DialogOverlay>().ToList()));
+    }
+
+    [Fact]
+    public void Layout_manager_saves_a_named_layout_and_loads_it_back()
+    {
+        var grid = app.Run(() => NewGrid("GridKitTests.Named." + Guid.NewGuid().ToString("N")));
+        Show(grid);
+        app.Run(() => Screen.Execute(app.Host, "tap ManageLayouts"));
+        app.Run(() => { grid.Columns[1].IsVisible = false; return Screen.Execute(app.Host, "set LayoutName Compact"); });
+        app.Run(() => Screen.Execute(app.Host, "tap SaveLayout"));
+        WaitFor(() => app.Run(() => Screen.Walk(app.Host.ShownPage!).Any(e => e.AutomationId == "Load Compact")), "the saved layout to be listed");
+
+        app.Run(() => grid.Columns[1].IsVisible = true);
+        app.Run(() => Screen.Execute(app.Host, "tap Load Compact"));
+        WaitFor(() => !grid.Columns[1].IsVisible, "the layout to be loaded");
+    }
+
+    [Fact]
+    public void Details_toggle_raises_its_event_and_is_kept_for_the_grid_key()
+    {
+        var key = "GridKitTests.Details." + Guid.NewGuid().ToString("N");
+        var toolbar = Show(app.Run(() => NewGrid(key)));
+        var seen = new List<bool>();
+        app.Run(() => { toolbar.ShowDetailsOnClickOption = true; toolbar.DetailsOnRowClickChanged += (_, on) => seen.Add(on); return toolbar; });
+        Assert.True(toolbar.DetailsOnRowClick);
+
+        app.Run(() => Screen.Execute(app.Host, "tap DetailsOnClick"));
+
+        Assert.Equal([false], seen);
+        var again = Show(app.Run(() => NewGrid(key)));
+        Assert.False(again.DetailsOnRowClick);
+    }
+
+    [Fact]
+    public void Row_selection_keeps_the_bound_list_in_step_and_the_commands_act_on_shown_rows()
+    {
+        var chosen = new System.Collections.ObjectModel.ObservableCollection<object>();
+        var grid = app.Run(() =>
+        {
+            var g = NewGrid();
+            GridRowSelection.SetIsEnabled(g, true);
+            GridRowSelection.SetSelectedItems(g, chosen);
+            g.FilterDescriptors.Add(new DelegateFilterDescriptor { Filter = new PortAbove(30) });
+            return g;
+        });
+        Assert.True(GridRowSelection.IsSelectionColumn(grid.Columns[0]));
+
+        app.Run(() => { GridCommands.SelectAll(grid); return grid; });
+        Assert.Equal([443, 80], chosen.Cast<Finding>().Select(f => f.Port).Order().Reverse());
+
+        app.Run(() => { chosen.RemoveAt(0); GridCommands.InvertSelection(grid); return grid; });
+        Assert.Single(GridCommands.GetSelectedRows<Finding>(grid));
+        Assert.Single(chosen);
+
+        app.Run(() => { chosen.Clear(); return grid; });
+        Assert.Empty(grid.SelectedItems);
+    }
+
+    [Theory]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public void Suspend_flags_stop_restoring_and_saving(bool suspendRestore, bool suspendAutoSave)
+    {
+        var key = "GridKitTests.Suspend." + Guid.NewGuid().ToString("N");
+        GridPersistence.Store.SaveAsync(key, "__auto__", new VelriLio.Maui.DataGridKit.Models.GridState
+        {
+            Columns = { new() { Key = "Host", Width = 321 } }
+        }).GetAwaiter().GetResult();
+        GridPersistence.SuspendRestore = suspendRestore;
+        GridPersistence.SuspendAutoSave = suspendAutoSave;
+        try
+        {
+            var grid = app.Run(() => NewGrid(key));
+            Show(grid);
+            Thread.Sleep(2000);
+            app.Run(() => grid.Columns[1].Width = 99);
+            Thread.Sleep(1500);
+
+            Assert.Equal(suspendRestore ? -1 : 321, grid.Columns[0].Width);
+            var saved = GridPersistence.Store.LoadAsync(key, "__auto__").GetAwaiter().GetResult()!;
+            Assert.Equal(suspendAutoSave ? 1 : 3, saved.Columns.Count);
+        }
+        finally
+        {
+            GridPersistence.SuspendRestore = false;
+            GridPersistence.SuspendAutoSave = false;
+        }
+    }
 }
