@@ -270,4 +270,47 @@ public class GridKitTests(AppHost app)
             GridPersistence.SuspendAutoSave = false;
         }
     }
+
+    [Fact]
+    public void Dialog_overlay_opens_at_its_remembered_size_and_its_close_button_runs_the_close_command()
+    {
+        var closed = 0;
+        var overlay = app.Run(() =>
+        {
+            Preferences.Default.Set("dgk.dialog.GridKitTests.Dialog.width", 500d);
+            var o = new VelriLio.Maui.DataGridKit.Controls.DialogOverlay
+            {
+                Title = "Bulk update", SizeKey = "GridKitTests.Dialog", DefaultWidth = 700, DefaultHeight = 400,
+                MinDialogWidth = 300, MinDialogHeight = 200, CloseCommand = new Command(() => closed++), DialogContent = new Label { Text = "body" }
+            };
+            ((FlyoutPage)app.Host.Window.Page!).Detail = new ContentPage { Content = new Grid { Children = { o } } };
+            o.IsOpen = true;
+            return o;
+        });
+
+        var box = app.Run(() => Screen.Walk(overlay).OfType<Border>().First());
+        Assert.Equal((500, 400), (box.WidthRequest, box.HeightRequest));
+        app.Run(() => Screen.Execute(app.Host, "tap DialogClose"));
+        Assert.Equal(1, closed);
+    }
+
+    [Fact]
+    public void Column_sizing_and_cell_tooltips_reach_columns_added_after_them()
+    {
+        var grid = app.Run(() =>
+        {
+            var g = new RadDataGrid { ItemsSource = Rows };
+            VelriLio.Maui.DataGridKit.Behaviors.GridColumnSizing.SetDefaultWidth(g, 200);
+            VelriLio.Maui.DataGridKit.ToolTips.GridCellToolTips.SetColumns(g, "host, Note");
+            g.Columns.Add(new DataGridTextColumn { PropertyName = "Note", HeaderText = "Note" });
+            g.Columns.Add(new DataGridNumericalColumn { PropertyName = "Port", HeaderText = "Port", Width = 80 });
+            return g;
+        });
+
+        Assert.Equal([200, 80], grid.Columns.Select(c => c.Width));
+        var cell = app.Run(() => (Label)grid.Columns[0].CellContentTemplate!.CreateContent());
+        app.Run(() => cell.BindingContext = Rows[0]);
+        Assert.Equal("tls, weak", ToolTipProperties.GetText(cell));
+        Assert.Null(grid.Columns[1].CellContentTemplate);
+    }
 }

@@ -7,7 +7,7 @@ namespace VelriLio.Maui.DataGridKit.Controls;
 /// An in-page dialog: a dimmed layer over its host with a titled, closable box holding
 /// <see cref="DialogContent"/>. It shows while <see cref="IsOpen"/>. The box opens at the size last
 /// used under <see cref="SizeKey"/> (else the default size), kept within the host by
-/// <see cref="DialogGeometry"/>, and can be maximized.
+/// <see cref="DialogGeometry"/>; it can be moved by its header, resized by its corner and maximized.
 /// </summary>
 [ContentProperty(nameof(DialogContent))]
 public class DialogOverlay : ContentView
@@ -28,6 +28,7 @@ public class DialogOverlay : ContentView
     private readonly Border _box;
     private readonly ContentView _body = new();
     private bool _maximized;
+    private Rect _dragStart;
 
     public DialogOverlay()
     {
@@ -45,9 +46,19 @@ public class DialogOverlay : ContentView
         header.Add(maximize, 1);
         header.Add(close, 2);
 
+        // Dragging the header moves the box; dragging the corner grip resizes it.
+        var move = new PanGestureRecognizer();
+        move.PanUpdated += (_, e) => Drag(e, resize: false);
+        header.GestureRecognizers.Add(move);
+        var grip = new BoxView { WidthRequest = 14, HeightRequest = 14, Color = Colors.Transparent, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.End };
+        var resize = new PanGestureRecognizer();
+        resize.PanUpdated += (_, e) => Drag(e, resize: true);
+        grip.GestureRecognizers.Add(resize);
+
         var layout = new Grid { RowDefinitions = { new(GridLength.Auto), new(GridLength.Star) } };
         layout.Add(header, 0, 0);
         layout.Add(_body, 0, 1);
+        layout.Add(grip, 0, 1);
         _box = new Border { StrokeShape = new RoundRectangle { CornerRadius = 8 }, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, Content = layout };
         _box.SetDynamicResource(Border.BackgroundColorProperty, "RadSurfaceColor");
         _box.SetDynamicResource(Border.StrokeProperty, "RadBorderColor");
@@ -115,6 +126,25 @@ public class DialogOverlay : ContentView
         (width, height) = DialogGeometry.ClampSize(width, height, MinDialogWidth, MinDialogHeight, hostWidth, hostHeight);
         var (x, y) = DialogGeometry.Center(width, height, hostWidth, hostHeight);
         SetBox(x, y, width, height);
+    }
+
+    private void Drag(PanUpdatedEventArgs e, bool resize)
+    {
+        if (e.StatusType == GestureStatus.Started)
+            _dragStart = new Rect(_box.Margin.Left, _box.Margin.Top, _box.WidthRequest, _box.HeightRequest);
+        if (e.StatusType != GestureStatus.Running || _maximized)
+            return;
+        if (resize)
+        {
+            var (w, h) = DialogGeometry.ClampSizeAt(_dragStart.X, _dragStart.Y, _dragStart.Width + e.TotalX, _dragStart.Height + e.TotalY,
+                MinDialogWidth, MinDialogHeight, Width, Height);
+            SetBox(_dragStart.X, _dragStart.Y, w, h);
+        }
+        else
+        {
+            var (x, y) = DialogGeometry.ClampPosition(_dragStart.X + e.TotalX, _dragStart.Y + e.TotalY, _dragStart.Width, 40, Width, Height);
+            SetBox(x, y, _dragStart.Width, _dragStart.Height);
+        }
     }
 
     private void SetBox(double x, double y, double width, double height)
