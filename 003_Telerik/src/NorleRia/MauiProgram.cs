@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
 using NorleRia.Services;
 using VelriLio.Maui.Baseline;
+using VelriLio.Maui.DataGridKit;
 using VelriLio.Maui.RemediationPlan;
 
 namespace NorleRia;
@@ -16,6 +17,8 @@ public static class MauiProgram
     {
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<App>();
+        // Grid kit: saved layouts, header pins and the grid toolbar's Excel and CSV exports.
+        builder.UseMelvitorDataGridKit(kit => kit.UseDefaultExcelExporter().UseDefaultCsvExporter());
 
         var services = builder.Services;
         services.AddSingleton<INavigationService, NavigationService>();
