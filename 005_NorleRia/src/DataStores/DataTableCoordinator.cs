@@ -51,7 +51,7 @@ namespace NorleRia.DataStores
             WeakReferenceMessenger.Default.Send(new TableUpdatedMessage(tableName));
 
         /// <summary>
-        /// Recompute DOD Severity on every _dtVulns row from the CURRENT
+        /// Recompute Calculated Severity on every _dtVulns row from the CURRENT
         /// settings. Pure function of settings + the row's three score fields.
         /// </summary>
         public void RecomputeDodSeverity()
@@ -66,14 +66,14 @@ namespace NorleRia.DataStores
             {
                 foreach (DataRow row in vulns.Rows)
                 {
-                    row["DOD Severity"] = PluginData.RecomputeDodSeverity(
+                    row["Calculated Severity"] = PluginData.RecomputeDodSeverity(
                         row["Nessus Severity"] as string,
                         row["CVSS3 Base Score"] as string,
                         row["STIG Severity"] as string,
                         options);
                 }
 
-                // The aging rule reads DOD Severity, so it follows.
+                // The aging rule reads Calculated Severity, so it follows.
                 FillPoamRequired(vulns, Settings.PoamAging);
             }
             finally
@@ -126,7 +126,7 @@ namespace NorleRia.DataStores
             {
                 foreach (DataRow row in vulns.Rows)
                 {
-                    var (cci, details) = CciData.Cells(CciData.SplitCwes(row["CWE"] as string));
+                    var (cci, _, details) = CciData.Cells(CciData.SplitCwes(row["CWE"] as string));
                     row["CCI"] = cci;
                     row["CCI Details"] = details;
                 }
@@ -173,7 +173,7 @@ namespace NorleRia.DataStores
             foreach (DataRow row in vulns.Rows)
             {
                 row["POA&M Required"] = PoamAgingRules.Evaluate(
-                    row["DOD Severity"] as string, AgeOf(row, options, today), options);
+                    row["Calculated Severity"] as string, AgeOf(row, options, today), options);
             }
         }
 

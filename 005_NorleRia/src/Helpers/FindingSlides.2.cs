@@ -16,7 +16,7 @@ public static class FindingSlides
 
     public static readonly IReadOnlySet<string> SeverityColumns = new HashSet<string>(StringComparer.Ordinal)
     {
-        "Nessus Severity", "DOD Severity", "STIG Severity", "POA&M Raw Severity",
+        "Nessus Severity", "Calculated Severity", "STIG Severity", "POA&M Raw Severity",
     };
 
     static readonly Dictionary<string, string> Headings = new(StringComparer.Ordinal)
@@ -77,7 +77,7 @@ public static class FindingSlides
         var scheme = column switch
         {
             "Nessus Severity" => NessusLabels,
-            "DOD Severity" => byLevel.Values.SelectMany(v => v).Any(x => x.Value.StartsWith(
+            "Calculated Severity" => byLevel.Values.SelectMany(v => v).Any(x => x.Value.StartsWith(
                 "CAT", StringComparison.OrdinalIgnoreCase)) ? DodCatLabels : DodWordLabels,
             _ => null,
         };

@@ -80,8 +80,8 @@ public sealed class FindingSlideDefinition
     /// <summary>The slide the app has always made.</summary>
     public static FindingSlideDefinition Default() => new()
     {
-        Columns = ["Hostname", "Host IP", "PluginIDNoURL", "Plugin Name", "DOD Severity"],
-        SortColumn = "DOD Severity",
+        Columns = ["Hostname", "Host IP", "PluginIDNoURL", "Plugin Name", "Calculated Severity"],
+        SortColumn = "Calculated Severity",
         SortDescending = true,
         Title = "Findings",
     };

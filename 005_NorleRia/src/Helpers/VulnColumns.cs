@@ -20,7 +20,7 @@ public static class VulnColumns
     /// lookups compare these strings as written.
     /// </summary>
     public const string PluginId = "PluginID";
-    public const string DodSeverity = "DOD Severity";
+    public const string DodSeverity = "Calculated Severity";
     public const string NessusSeverity = "Nessus Severity";
     public const string StigSeverity = "STIG Severity";
     public const string CvssBaseScore = "CVSS Base Score";

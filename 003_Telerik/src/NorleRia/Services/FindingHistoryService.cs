@@ -366,7 +366,7 @@ public sealed class FindingHistoryService
         // Only when aging runs from First Identified does a changed date alter which rows need a
         // POA&M.
         if (changed && _coordinator.Settings.PoamAging.FromFirstIdentified)
-            _coordinator.RecomputePoamRequired(announce: false);
+            _coordinator.RecomputePoamRequired(notify: false);
         return changed;
     }
 

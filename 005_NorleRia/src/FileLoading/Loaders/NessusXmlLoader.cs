@@ -356,7 +356,11 @@ public class NessusXmlLoader : INessusFileLoader
         // A failed or empty parse installs nothing, so existing rows for the path are left
         // untouched.
         if (outcome.File != null)
+        {
             Write(outcome.File, store);
+            store.SetContentHash(filePath, Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(filePath))));
+            await _dataCoordinator.RaiseTableUpdatedAsync(nameof(NessusDataStore._dtVulns));
+        }
     }
 
     /// <summary>
@@ -446,7 +450,7 @@ public class NessusXmlLoader : INessusFileLoader
     public Task UnloadAsync(IEnumerable<string> filePaths, NessusDataStore store)
     {
         RemoveFiles(filePaths, store);
-        return Task.CompletedTask;
+        return _dataCoordinator.RaiseTableUpdatedAsync(nameof(NessusDataStore._dtVulns));
     }
 
     /// <summary>

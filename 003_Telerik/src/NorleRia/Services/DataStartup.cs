@@ -1,0 +1,25 @@
+using NorleRia.Data;
+using NorleRia.DataStores;
+using NorleRia.Helpers;
+
+namespace NorleRia.Services;
+
+/// <summary>
+/// The data layer's start: saved layouts follow renamed columns, the settings reach the runtime
+/// options, the coordinator starts listening, and the reference data (CCI, EPSS, CWE, KEV) loads.
+/// Pending writes are flushed when the process exits.
+/// </summary>
+public sealed class DataStartup : IMauiInitializeService
+{
+    public void Initialize(IServiceProvider services)
+    {
+        var resources = services.GetRequiredService<IResourceLoader>();
+        ColumnRenameMigration.RunOnce(resources.AppDataDirectory, services.GetRequiredService<IPreferencesStore>());
+        services.GetRequiredService<ISettingsService>();
+        services.GetRequiredService<DataTableCoordinator>();
+        // Off the UI thread, so the loads' continuations don't wait on the thread that waits for them.
+        Task.Run(() => Task.WhenAll(CciData.LoadAsync(resources), EpssData.LoadAsync(resources),
+            CweData.LoadAsync(resources), CisaKevData.LoadAsync(resources))).GetAwaiter().GetResult();
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => ExitFlush.RunAsync().GetAwaiter().GetResult();
+    }
+}
