@@ -1,9 +1,11 @@
 using System.Data;
 using System.IO.Compression;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using NorleRia.DataStores;
 using NorleRia.FileLoading.Loaders;
 using NorleRia.Helpers;
+using NorleRia.Messages;
 using NorleRia.Services;
 
 namespace NorleRia.Tests;
@@ -187,6 +189,37 @@ public class LoadingTests(AppHost app)
         finally
         {
             app.Run(() => settings.UseDodSeverity = false);
+            Ui(app, () => Loader.UnloadAsync([path], Store));
+        }
+    }
+
+    [Fact]
+    public void Imported_reference_data_reaches_the_findings()
+    {
+        var resources = app.Host.Services.GetRequiredService<IResourceLoader>();
+        var epss = Write("epss.csv", "#model_version:v2025.03.14,score_date:2025-07-24T12:55:00Z\n" +
+            "cve,epss,percentile\nCVE-2021-44228,0.94358,0.99957\n");
+        var cwe = Write("cwec.xml", """
+            <Weakness_Catalog xmlns="http://cwe.mitre.org/cwe-7"><Weaknesses>
+              <Weakness ID="502" Name="Deserialization of Untrusted Data"><Description>Untrusted data is deserialized.</Description></Weakness>
+            </Weaknesses></Weakness_Catalog>
+            """);
+        var path = Write("ref.nessus", Scan.Replace("<cve>CVE-2021-44228</cve>", "<cve>CVE-2021-44228</cve><cwe>502</cwe>"));
+        Ui(app, () => Loader.LoadAsync(path, Store));
+        try
+        {
+            Ui(app, () => EpssData.ImportAsync(resources, epss));
+            Ui(app, () => CweData.ImportAsync(resources, cwe));
+            app.Run(() => WeakReferenceMessenger.Default.Send(new EpssChangedMessage()));
+
+            var log4j = Rows(Store._dtVulns, path).Single(r => r.Field<string>("PluginIDNoURL") == "155999");
+            Assert.Equal("94.36%", log4j["EPSS Score"]);
+            Assert.Equal("2025-07-24", log4j["EPSS Date"]);
+            Assert.True(File.Exists(EpssData.OverridePath(resources)));
+            Assert.Equal("CWE-502 Deserialization of Untrusted Data", CweData.Label("502"));
+        }
+        finally
+        {
             Ui(app, () => Loader.UnloadAsync([path], Store));
         }
     }
