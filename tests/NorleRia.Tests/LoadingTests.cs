@@ -62,7 +62,7 @@ public class LoadingTests(AppHost app)
                 <plugin_output>Plugin feed version : 202302010000</plugin_output>
               </ReportItem>
               <ReportItem port="80" svc_name="www" protocol="tcp" severity="0" pluginID="14272" pluginName="Netstat Portscanner (SSH)"/>
-              <ReportItem port="80" svc_name="www" protocol="tcp" severity="3" pluginID="11219" pluginName="Web Server Weak Ciphers">
+              <ReportItem port="80" svc_name="www" protocol="tcp" severity="3" pluginID="42873" pluginName="SSL Medium Strength Cipher Suites">
                 <cvss3_base_score>7.5</cvss3_base_score>
                 <cve>CVE-2016-2183</cve>
               </ReportItem>
@@ -184,7 +184,7 @@ public class LoadingTests(AppHost app)
             app.Run(() => settings.UseDodSeverity = true);
             Assert.Equal("High", SeverityOf("155999"));   // STIG CAT I decides
             Assert.Equal("Moderate", SeverityOf("57608"));
-            Assert.Equal("High", SeverityOf("11219"));
+            Assert.Equal("High", SeverityOf("42873"));
         }
         finally
         {
@@ -266,7 +266,7 @@ public class LoadingTests(AppHost app)
     [InlineData(new[] { "19506", "117887" }, ScanStatusRules.LocalChecks)]
     [InlineData(new[] { "19506" }, ScanStatusRules.RemoteOnly)]
     [InlineData(new[] { "19506", "117887", "21745" }, ScanStatusRules.AuthFailure)]
-    [InlineData(new[] { "11219" }, ScanStatusRules.NoScanInfo)]
+    [InlineData(new[] { "42873" }, ScanStatusRules.NoScanInfo)]
     public void Scan_status_from_the_reported_plugins(string[] plugins, string expected) =>
         Assert.Equal(expected, ScanStatusRules.StatusFor(plugins.ToHashSet()));
 

@@ -167,7 +167,7 @@ public static class FindingSlides
     /// <summary>A filter rule as part of a sentence: the operator in words, the value quoted.</summary>
     public static string Describe(FindingFilterRule rule)
     {
-        var word = FindingFilterRule.Operators.First(o => o.Operator == rule.Operator).Text;
+        var word = FindingFilterRule.Operators.First(o => o.Operator == rule.Operator).Label;
         var values = string.Join(" or ", rule.Value.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
         return rule.NeedsValue ? $"{Heading(rule.Column)} {word} {values}" : $"{Heading(rule.Column)} {word}";
     }
