@@ -182,6 +182,7 @@ public class LoadingTests(AppHost app)
             Assert.Equal("Medium", SeverityOf("57608"));
 
             app.Run(() => settings.UseDodSeverity = true);
+            Assert.True(app.Host.Services.GetRequiredService<DataTableCoordinator>().Settings.Severity.UseDodSeverity);
             Assert.Equal("High", SeverityOf("155999"));   // STIG CAT I decides
             Assert.Equal("Moderate", SeverityOf("57608"));
             Assert.Equal("High", SeverityOf("42873"));
@@ -237,6 +238,13 @@ public class LoadingTests(AppHost app)
         Assert.False(string.IsNullOrEmpty(outcome.Error));
         Assert.Empty(Rows(Store._dtFilesNessus, path));
         Assert.Empty(Rows(Store._dtVulns, path));
+    }
+
+    [Fact]
+    public void The_start_runs_the_column_rename_migration()
+    {
+        var prefs = app.Host.Services.GetRequiredService<IPreferencesStore>();
+        Assert.True(prefs.Get(ColumnRenameMigration.DoneFlag, false));
     }
 
     [Theory]
