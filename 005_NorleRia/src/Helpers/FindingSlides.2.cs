@@ -16,7 +16,7 @@ public static class FindingSlides
 
     public static readonly IReadOnlySet<string> SeverityColumns = new HashSet<string>(StringComparer.Ordinal)
     {
-        "Nessus Severity", "DOD Severity", "STIG Severity", "POA&M Raw Severity",
+        "Nessus Severity", "Calculated Severity", "STIG Severity", "POA&M Raw Severity",
     };
 
     static readonly Dictionary<string, string> Headings = new(StringComparer.Ordinal)
@@ -77,7 +77,7 @@ public static class FindingSlides
         var scheme = column switch
         {
             "Nessus Severity" => NessusLabels,
-            "DOD Severity" => byLevel.Values.SelectMany(v => v).Any(x => x.Value.StartsWith(
+            "Calculated Severity" => byLevel.Values.SelectMany(v => v).Any(x => x.Value.StartsWith(
                 "CAT", StringComparison.OrdinalIgnoreCase)) ? DodCatLabels : DodWordLabels,
             _ => null,
         };
@@ -167,7 +167,7 @@ public static class FindingSlides
     /// <summary>A filter rule as part of a sentence: the operator in words, the value quoted.</summary>
     public static string Describe(FindingFilterRule rule)
     {
-        var word = FindingFilterRule.Operators.First(o => o.Operator == rule.Operator).Text;
+        var word = FindingFilterRule.Operators.First(o => o.Operator == rule.Operator).Label;
         var values = string.Join(" or ", rule.Value.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
         return rule.NeedsValue ? $"{Heading(rule.Column)} {word} {values}" : $"{Heading(rule.Column)} {word}";
     }
