@@ -17,8 +17,27 @@ public class RadButton : Button
     }
 }
 
-public class RadTemplatedButton : Button
+/// <summary>The base of the templated buttons: a Button with a border brush and thickness.</summary>
+public class RadButtonBase : Button
 {
+    public static readonly BindableProperty BorderBrushProperty =
+        BindableProperty.Create(nameof(BorderBrush), typeof(Brush), typeof(RadButtonBase));
+
+    public static readonly BindableProperty BorderThicknessProperty =
+        BindableProperty.Create(nameof(BorderThickness), typeof(Thickness), typeof(RadButtonBase), default(Thickness));
+
+    public Brush BorderBrush { get => (Brush)GetValue(BorderBrushProperty); set => SetValue(BorderBrushProperty, value); }
+    public new Thickness BorderThickness { get => (Thickness)GetValue(BorderThicknessProperty); set => SetValue(BorderThicknessProperty, value); }
+}
+
+/// <summary>A button whose content is any object; a string content is shown as its text.</summary>
+public class RadTemplatedButton : RadButtonBase
+{
+    public static readonly BindableProperty ContentProperty =
+        BindableProperty.Create(nameof(Content), typeof(object), typeof(RadTemplatedButton),
+            propertyChanged: (b, _, n) => { if (n is string text) ((Button)b).Text = text; });
+
+    public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
 }
 
 /// <summary>A content view with a border; the border is only kept, not drawn.</summary>
@@ -50,24 +69,45 @@ public class RadBorder : RadBorderContentView
 {
 }
 
-public class RadEntry : Entry
+/// <summary>The base of the text inputs: an Entry with a border, a clear button style and validation styles.</summary>
+public class RadInputView : Entry
 {
     public static readonly BindableProperty ClearButtonStyleProperty =
-        BindableProperty.Create(nameof(ClearButtonStyle), typeof(Style), typeof(RadEntry));
+        BindableProperty.Create(nameof(ClearButtonStyle), typeof(Style), typeof(RadInputView));
+
+    public static readonly BindableProperty BorderColorProperty =
+        BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(RadInputView));
 
     public static readonly BindableProperty BorderBrushProperty =
-        BindableProperty.Create(nameof(BorderBrush), typeof(Brush), typeof(RadEntry));
+        BindableProperty.Create(nameof(BorderBrush), typeof(Brush), typeof(RadInputView));
 
     public static readonly BindableProperty BorderThicknessProperty =
-        BindableProperty.Create(nameof(BorderThickness), typeof(Thickness), typeof(RadEntry), default(Thickness));
+        BindableProperty.Create(nameof(BorderThickness), typeof(Thickness), typeof(RadInputView), default(Thickness));
 
     public static readonly BindableProperty CornerRadiusProperty =
-        BindableProperty.Create(nameof(CornerRadius), typeof(Thickness), typeof(RadEntry), default(Thickness));
+        BindableProperty.Create(nameof(CornerRadius), typeof(CornerRadius), typeof(RadInputView), default(CornerRadius));
+
+    public static readonly BindableProperty ValidationErrorColorProperty =
+        BindableProperty.Create(nameof(ValidationErrorColor), typeof(Color), typeof(RadInputView));
+
+    public static readonly BindableProperty ValidationErrorImageStyleProperty =
+        BindableProperty.Create(nameof(ValidationErrorImageStyle), typeof(Style), typeof(RadInputView));
+
+    public static readonly BindableProperty ValidationErrorLabelStyleProperty =
+        BindableProperty.Create(nameof(ValidationErrorLabelStyle), typeof(Style), typeof(RadInputView));
 
     public Style ClearButtonStyle { get => (Style)GetValue(ClearButtonStyleProperty); set => SetValue(ClearButtonStyleProperty, value); }
+    public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
     public Brush BorderBrush { get => (Brush)GetValue(BorderBrushProperty); set => SetValue(BorderBrushProperty, value); }
     public Thickness BorderThickness { get => (Thickness)GetValue(BorderThicknessProperty); set => SetValue(BorderThicknessProperty, value); }
-    public Thickness CornerRadius { get => (Thickness)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
+    public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
+    public Color ValidationErrorColor { get => (Color)GetValue(ValidationErrorColorProperty); set => SetValue(ValidationErrorColorProperty, value); }
+    public Style ValidationErrorImageStyle { get => (Style)GetValue(ValidationErrorImageStyleProperty); set => SetValue(ValidationErrorImageStyleProperty, value); }
+    public Style ValidationErrorLabelStyle { get => (Style)GetValue(ValidationErrorLabelStyleProperty); set => SetValue(ValidationErrorLabelStyleProperty, value); }
+}
+
+public class RadEntry : RadInputView
+{
 }
 
 public class IsCheckedChangedEventArgs(bool? newValue) : EventArgs
@@ -154,7 +194,11 @@ public class RadBusyIndicator : ContentView
     public static readonly BindableProperty IsBusyProperty =
         BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(RadBusyIndicator), false);
 
+    public static readonly BindableProperty AnimationContentColorProperty =
+        BindableProperty.Create(nameof(AnimationContentColor), typeof(Color), typeof(RadBusyIndicator));
+
     public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
+    public Color AnimationContentColor { get => (Color)GetValue(AnimationContentColorProperty); set => SetValue(AnimationContentColorProperty, value); }
 }
 
 /// <summary>One tab: a header and its content.</summary>

@@ -4,6 +4,12 @@ namespace Telerik.Maui
     public static class TelerikFont
     {
         public const string Name = "telerikfont";
+        // Glyphs of the icon font; the stand-in draws none, so any private-use code points do.
+        public const string IconCancel = "\ue001";
+        public const string IconCancel2 = "\ue002";
+        public const string IconError = "\ue003";
+        public const string IconMicrophone = "\ue004";
+        public const string IconStopRecording = "\ue005";
     }
 
     public class StateChangedEventArgs(Telerik.Maui.Controls.RightDrawer.RightDrawerState newState) : EventArgs

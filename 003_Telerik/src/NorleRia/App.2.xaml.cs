@@ -1,4 +1,5 @@
 using NESSviewer.Core.Services;
+using NorleRia.Services;
 
 namespace NorleRia
 {
@@ -6,13 +7,19 @@ namespace NorleRia
     {
         private readonly INavigationService _navigationService;
 
-        public App(INavigationService navigationService)
+        public App(INavigationService navigationService, IThemeService themeService)
         {
             InitializeComponent();
             // The license file is looked up in the application's base directory, so it must be
             // deployed beside the program binaries.
             Telerik.Licensing.StartupSettings.SetFilePath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Telerik.Licensing.license"));
             _navigationService = navigationService;
+            // The saved theme or custom swatch comes back at start; without one, the default theme.
+            var (theme, swatchId) = ThemeService.LoadSavedThemeChoice();
+            if (swatchId != null && CustomSwatchManager.FindById(swatchId) != null)
+                themeService.SetCustomSwatch(swatchId);
+            else
+                themeService.SetTheme(theme ?? ThemeService.CurrentTheme);
         }
 
         protected override Window CreateWindow(IActivationState? activationState)

@@ -20,6 +20,7 @@ public static class MauiProgram
         // Both register with the messenger, which holds them weakly, so they live as singletons.
         services.AddSingleton<ViewActivity>();
         services.AddSingleton<MemoryTrimmer>();
+        services.AddSingleton<IThemeService, ThemeService>();
 
         return builder.Build();
     }

@@ -1,6 +1,5 @@
 namespace NorleRia
 {
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePath("TelerikTheming\\TelerikThemeResources.xaml")]
     public partial class TelerikThemeResources : ResourceDictionary
     {
         /// <summary>

@@ -7,7 +7,6 @@ namespace Telerik.Theming.Platform.Styles {
     /// Storage class for XAML resources.
     /// </summary>
     [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\AutoComplete.xaml")]
     public partial class AutoComplete : global::Microsoft.Maui.Controls.ResourceDictionary {
         
         /// <summary>

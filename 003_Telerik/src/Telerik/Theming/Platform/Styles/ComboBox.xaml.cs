@@ -3,7 +3,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Controls.Shapes;
 using System.Runtime.CompilerServices;
-using Telerik.Licensing.Runtime;
 using Telerik.Maui.Controls;
 namespace Telerik.Theming.Platform.Styles;
 

@@ -8,7 +8,6 @@ using Microsoft.Maui.Graphics;
 namespace Telerik.Theming.Platform.Styles
 {
     [Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-    [Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\Pickers.xaml")]
     public partial class Pickers : Microsoft.Maui.Controls.ResourceDictionary
     {
         /// <summary>

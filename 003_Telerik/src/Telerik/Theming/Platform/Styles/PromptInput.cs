@@ -1,7 +1,6 @@
 namespace Telerik.Theming.Platform.Styles
 {
     [global::Microsoft.Maui.Controls.Xaml.XamlCompilation(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePath("TelerikTheming\\Styles\\Platform\\PromptInput.xaml")]
     public partial class PromptInput : global::Microsoft.Maui.Controls.ResourceDictionary
     {
         /// <summary>

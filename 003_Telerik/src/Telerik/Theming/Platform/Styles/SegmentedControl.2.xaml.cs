@@ -1,6 +1,5 @@
 namespace Telerik.Theming.Platform.Styles
 {
-[global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\SegmentedControl.xaml")]
 [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
 public partial class SegmentedControl : global::Microsoft.Maui.Controls.ResourceDictionary
 {

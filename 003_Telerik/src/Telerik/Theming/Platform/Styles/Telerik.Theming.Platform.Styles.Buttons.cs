@@ -1,7 +1,6 @@
 using Microsoft.Maui.Controls.Xaml;
 
 namespace Telerik.Theming.Platform.Styles {
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\Buttons.xaml")]
     [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
     public partial class Buttons : global::Microsoft.Maui.Controls.ResourceDictionary {
     }

@@ -2,7 +2,6 @@ namespace Telerik.Theming.Telerik.Styles;
 /// <summary>
 /// Defines resources (styles and templates) for data grid.
 /// </summary>
-[global::Microsoft.Maui.Controls.Xaml.XamlFilePath("TelerikTheming\\Styles\\Telerik\\DataGrid.xaml")]
 [global::Microsoft.Maui.Controls.Xaml.XamlCompilation(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
 public partial class DataGrid : global::Microsoft.Maui.Controls.ResourceDictionary
 {

@@ -3,7 +3,6 @@ using Microsoft.Maui.Controls;
 namespace Telerik.Theming.Telerik.Styles
 {
     [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Telerik\\DataPager.xaml")]
     public partial class DataPager : global::Microsoft.Maui.Controls.ResourceDictionary {
         
         /// <summary>

@@ -2,7 +2,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace Telerik.Theming.Telerik.Styles;
 
-[global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Telerik\\Sliders.xaml")]
 [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
 public partial class Sliders : global::Microsoft.Maui.Controls.ResourceDictionary
 {
