@@ -1,6 +1,7 @@
 using NorleRia.Converters;
 using NorleRia.Resources.Templates;
 using NorleRia.Services;
+using Telerik.Maui.Controls;
 
 namespace NorleRia.Tests;
 
@@ -26,8 +27,35 @@ public class ThemingTests(AppHost app)
                      "DataGridSearchEntryStyle", "RadPrimaryColor", "RadBorderBrush", "RadOnSurfaceColor",
                      "Severity_CAT_I_Color", "Gray400", "Gray500", "Primary", "Secondary", "StrokeDefault" })
             Assert.True(resources.TryGetValue(key, out _), key);
-        Assert.IsType<Style>(resources["NessusDataGridStyle"]);
+
+
+        // Markup as the pages write it (ReportsHardwareTab, DashboardAssetsTab) takes the app's keys.
+        var (grid, label) = app.Run(() =>
+        {
+            var view = new ContentView().LoadFromXaml(PageMarkup);
+            view.Parent = Application.Current!.Windows[0].Page;
+            return ((RadDataGrid)view.FindByName("grid"), (Label)view.FindByName("label"));
+        });
+        Assert.Same(resources["NessusDataGridStyle"], grid.Style);
+        Assert.Same(resources["NessusRowBackgroundStyle"], grid.RowBackgroundStyle);
+        Assert.NotNull(grid.GroupHeaderTemplate.CreateContent());
+        Assert.Equal(ColorOf("Severity_CAT_I_Color"), label.TextColor);
     }
+
+    const string PageMarkup = """
+        <ContentView xmlns="http://schemas.microsoft.com/dotnet/2021/maui"
+                     xmlns:x="http://schemas.microsoft.com/winfx/2009/xaml"
+                     xmlns:telerik="http://schemas.telerik.com/2022/xaml/maui">
+            <VerticalStackLayout>
+                <Label x:Name="label" TextColor="{DynamicResource Severity_CAT_I_Color}" />
+                <telerik:RadDataGrid x:Name="grid" Style="{StaticResource NessusDataGridStyle}">
+                    <telerik:RadDataGrid.Resources>
+                        <Style TargetType="telerik:RadEntry" BasedOn="{StaticResource DataGridSearchEntryStyle}" />
+                    </telerik:RadDataGrid.Resources>
+                </telerik:RadDataGrid>
+            </VerticalStackLayout>
+        </ContentView>
+        """;
 
     [Fact]
     public void SetTheme_dark_rewrites_the_colour_keys_saves_the_choice_and_a_start_restores_it()
