@@ -113,6 +113,31 @@ public class ThemingTests(AppHost app)
         }
     }
 
+    [Fact]
+    public void SetThemeAsync_applies_the_theme_behind_a_busy_popup_it_closes_again()
+    {
+        try
+        {
+            var popupHost = app.Run(() =>
+            {
+                _ = Themes.SetThemeAsync(TelerikTheme.TelerikOceanBlueDark);
+                var page = Application.Current!.Windows[0].Page;
+                return (page as ContentPage)?.Content ?? (BindableObject)page!;
+            });
+            app.Host.WaitIdle(300);
+            var popup = RadPopup.GetPopup(popupHost);
+
+            Assert.NotNull(popup);
+            Assert.False(popup!.IsOpen);
+            Assert.Equal(TelerikTheme.TelerikOceanBlueDark, Themes.CurrentTheme);
+            Assert.Equal(ThemeService.GetBuiltInSwatch(TelerikTheme.TelerikOceanBlueDark)["RadAppSurfaceColor"], ColorOf("RadAppSurfaceColor"));
+        }
+        finally
+        {
+            app.Run(() => { Themes.SetTheme(TelerikTheme.TelerikMain); return 0; });
+        }
+    }
+
     [Theory]
     [InlineData("TelerikOceanBlue", TelerikTheme.TelerikOceanBlue, null)]
     [InlineData("PlatformDark", TelerikTheme.TelerikMainDark, null)]
@@ -156,6 +181,8 @@ public class ThemingTests(AppHost app)
         var turquoise = app.Run(() => ThemeService.GetBuiltInSwatch(TelerikTheme.TelerikTurquoise).Keys.OrderBy(k => k).ToList());
 
         Assert.Equal(turquoise, keys);
+        // Filtered colours are stored as colours, so ThemeService copies plain values.
+        Assert.IsType<Color>(app.Run(() => ThemeService.GetBuiltInSwatch(theme)["RadPrimaryColorDarken4"]));
     }
 
     [Theory]
