@@ -28,6 +28,7 @@ public static class MauiProgram
         // Both register with the messenger, which holds them weakly, so they live as singletons.
         services.AddSingleton<ViewActivity>();
         services.AddSingleton<MemoryTrimmer>();
+        services.AddSingleton<IThemeService, ThemeService>();
 
         // The data layer: scan tables, their coordinator and loader, settings and platform services.
         services.AddSingleton<IPreferencesStore, PreferencesStore>();
