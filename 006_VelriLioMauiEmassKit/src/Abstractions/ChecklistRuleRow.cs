@@ -83,4 +83,10 @@ public sealed record ChecklistRuleRow
 
     /// <summary>The POA&amp;M status.</summary>
     public string? PoamStatus { get; init; }
+
+    /// <summary>Whether the vendor has a patch for the finding; null when the row does not say.</summary>
+    public bool? HasVendorPatch { get; init; }
+
+    /// <summary>Whether the product is no longer supported by its vendor; null when the row does not say.</summary>
+    public bool? UnsupportedByVendor { get; init; }
 }

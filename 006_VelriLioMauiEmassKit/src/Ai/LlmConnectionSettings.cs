@@ -11,3 +11,12 @@ public sealed class LlmConnectionSettings
     public string ApiKey { get; set; } = string.Empty;
     public string ModelId { get; set; } = string.Empty;
 }
+
+/// <summary>The chat services the AI tab can connect to; the picker's index is the value.</summary>
+public enum LlmProvider
+{
+    OpenAI,
+    AzureOpenAI,
+    Ollama,
+    Claude,
+}

@@ -90,4 +90,19 @@ public static partial class PoamControlFormat
         // whitespace is trimmed.
         return value.Trim();
     }
+
+    /// <summary>The trimmed, non-blank entries of a Controls or Assessment Procedures value.</summary>
+    public static IReadOnlyList<string> Entries(string? value) =>
+        (value ?? string.Empty).Split(EntrySeparators, StringSplitOptions.RemoveEmptyEntries)
+            .Select(t => t.Trim()).Where(t => t.Length > 0).ToList();
+
+    /// <summary>A control with no AP part: "SI-2" or "SI-02", not "SI-02a" or "SI-02.1".</summary>
+    public static bool IsBareControl(string value) => BareControl().IsMatch(value.Trim());
+
+    [GeneratedRegex(@"^[A-Za-z]{2}-\d+(?:\s*\([0-9A-Za-z]+\))?$", RegexOptions.CultureInvariant)]
+    private static partial Regex BareControl();
+
+    /// <summary>Whether the value lists any of <paramref name="identifiers"/>, ignoring case.</summary>
+    public static bool ListsAny(string? value, IReadOnlyList<string> identifiers) =>
+        Entries(value).Any(e => identifiers.Contains(e, StringComparer.OrdinalIgnoreCase));
 }

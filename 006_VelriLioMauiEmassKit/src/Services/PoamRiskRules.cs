@@ -106,6 +106,33 @@ public static class PoamRiskRules
         value is not null
         && RawSeverities.Contains(value.Trim(), StringComparer.OrdinalIgnoreCase);
 
+    /// <summary>The position of a level in <see cref="Levels"/> (0 = Very Low), or -1 when it is not one.</summary>
+    public static int Rank(string? value) => Level(value) is { } level ? Levels.ToList().IndexOf(level) : -1;
+
+    /// <summary>Text that counts as no mitigation or predisposing condition.</summary>
+    public static IReadOnlyList<string> DefaultNoneValues { get; } = ["None", "N/A", "NA", "Not Applicable"];
+    public static IReadOnlyList<string> NoneValues { get; set; } = DefaultNoneValues;
+
+    /// <summary>Words that mark a threat description as adversarial.</summary>
+    public static IReadOnlyList<string> DefaultAdversarialKeywords { get; } = ["adversary", "attacker", "malicious", "exploit", "threat actor"];
+    public static IReadOnlyList<string> AdversarialKeywords { get; set; } = DefaultAdversarialKeywords;
+
+    /// <summary>Phrases that contain a keyword but are not adversarial.</summary>
+    public static IReadOnlyList<string> DefaultNonAdversarialPhrases { get; } = ["no known exploit", "not exploitable"];
+    public static IReadOnlyList<string> NonAdversarialPhrases { get; set; } = DefaultNonAdversarialPhrases;
+
+    /// <summary>The Relevance of Threat an adversarial threat needs at least.</summary>
+    public static string AdversarialMinimum { get; set; } = "High";
+
+    /// <summary>An impact description shorter than this is thin.</summary>
+    public static int MinImpactDescriptionLength { get; set; } = 40;
+
+    /// <summary>Phrases that make an impact description thin at any length.</summary>
+    public static IReadOnlyList<string> InsufficientImpactPhrases { get; set; } = [];
+
+    /// <summary>The Impact a thin impact description needs at least.</summary>
+    public static string ThinImpactMinimum { get; set; } = "High";
+
     /// <summary>Case-insensitive match against <see cref="Levels"/>, or null when none.</summary>
     public static string? Level(string? value)
     {

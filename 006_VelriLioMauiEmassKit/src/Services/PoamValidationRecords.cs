@@ -5,29 +5,37 @@ namespace VelriLio.Maui.EmassKit.Services;
 /// <summary>How sure the app is that a fix is right.</summary>
 public enum PoamFixConfidence
 {
-    /// <summary>
-    /// The explicit values 0 and 1 keep each member's number fixed even if the members are
-    /// reordered.
-    /// </summary>
-    Deterministic = 0,
-    Suggested = 1,
+    /// <summary>Worked out from the loaded data.</summary>
+    Derived,
+    /// <summary>A likely value the user should check.</summary>
+    Suggested,
 }
 
 /// <summary>What kind of inconsistency a row describes.</summary>
 public enum CorrectionKind
 {
-    DataMismatch,
-    Configuration,
+    NotOpenInTestResults,
+    AbsentFromTestResults,
+    RawSeverity,
+    DevicesAffected,
+    DeviceScanQuality,
+    MilestoneMissing,
+    MilestoneExpired,
+    MilestoneExpiring,
+    MissingRequiredField,
 }
 
-/// <summary>Presentation grouping for the detail/settings views.</summary>
+/// <summary>Presentation grouping for the detail/settings views, least severe first.</summary>
 public enum CorrectionSeverity
 {
-    /// <summary>An actionable problem.</summary>
-    Error,
+    /// <summary>Worth knowing.</summary>
+    Info,
 
     /// <summary>A less important problem.</summary>
     Warning,
+
+    /// <summary>An actionable problem.</summary>
+    Error,
 }
 
 /// <summary>One concrete change the app can make for a fixable row - the field/value pair itself,

@@ -9,10 +9,10 @@ namespace VelriLio.Maui.EmassKit.Services;
 public readonly record struct SecurityCheckMatch(SecurityCheckMatchKind Kind, ChecklistRuleRow Row)
 {
     /// <summary>
-    /// True only for RuleId, VulnId or GroupId; every other kind, including a CCI match, reports
+    /// True for VulnId, StigId or the exact RuleId; a rule matched on an older revision reports
     /// false.
     /// </summary>
-    public bool IsExactId => Kind is SecurityCheckMatchKind.RuleId
+    public bool IsExactId => Kind is SecurityCheckMatchKind.RuleIdExact
         or SecurityCheckMatchKind.VulnId
-        or SecurityCheckMatchKind.GroupId;
+        or SecurityCheckMatchKind.StigId;
 }

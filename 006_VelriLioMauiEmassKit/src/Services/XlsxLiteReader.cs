@@ -74,10 +74,11 @@ public static class XlsxLiteReader
             foreach (XElement rel in XDocument.Load(stream).Root!.Elements(pkg + "Relationship"))
             {
                 // Targets are normally relative to xl/, so "worksheets/sheet1.xml" becomes
-                // "xl/worksheets/sheet1.xml"; a leading slash and "../" segments are stripped
-                // before the prefix is added.
+                // "xl/worksheets/sheet1.xml" ("../" segments are stripped before the prefix is
+                // added); a target with a leading slash is already from the package root.
+                string target = (string)rel.Attribute("Target")!;
                 relTargets[(string)rel.Attribute("Id")!] =
-                    "xl/" + ((string)rel.Attribute("Target")!).TrimStart('/').Replace("../", "");
+                    target.StartsWith('/') ? target.TrimStart('/') : "xl/" + target.Replace("../", "");
             }
         }
 

@@ -51,3 +51,11 @@ public sealed partial class PoamBulkField : ObservableObject
 
     [ObservableProperty] private bool _apply;
 }
+
+/// <summary>The editor a bulk field row shows.</summary>
+public enum PoamBulkFieldKind
+{
+    Text,
+    Multiline,
+    Combo,
+}

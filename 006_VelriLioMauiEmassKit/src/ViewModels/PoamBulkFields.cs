@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.ObjectModel;
 
-using VelriLio.Maui.DataGridKit.ViewModels;
 using VelriLio.Maui.EmassKit.Models;
 
 namespace VelriLio.Maui.EmassKit.ViewModels;

@@ -178,7 +178,7 @@ public partial class PoamUpdateViewModel : ObservableObject
             _checklist.IsAvailable ? await _checklist.GetRowsAsync() : Array.Empty<ChecklistRuleRow>();
 
         // Fixable problems and missing required fields are one list, not two.
-        List<PoamCorrection> found = PoamCorrections.Evaluate(Items, rows, DateTime.Today, devicesAffectedOk: true, scannedHosts: ScannedHosts())
+        List<PoamCorrection> found = PoamCorrections.Evaluate(Items, rows, DateTime.Today, useMilestoneMissing: true, scannedHosts: ScannedHosts())
             .Concat(PoamCorrections.MissingFields(Items, Defaults))
             .ToList();
         // Add candidates are refreshed from the same checklist rows as the corrections, so both

@@ -7,30 +7,6 @@ namespace VelriLio.Maui.EmassKit.ViewModels;
 
 public partial class PoamUpdateViewModel : ObservableObject
 {
-    [ObservableProperty]
-    private bool isDefaultsExpanded = true;
-
-    [ObservableProperty]
-    private bool isChangeReviewOpen;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(SelectedChangesSummary))]
-    private int selectedChangeCount;
-
-    [ObservableProperty]
-    private string changeReviewSummary;
-
-    [ObservableProperty]
-    private FieldMessages selectedFieldMessages;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasSelectedProblems))]
-    [NotifyPropertyChangedFor(nameof(SelectedProblemsSummary))]
-    private int selectedProblemCount;
-
-    [ObservableProperty]
-    private string selectedMilestoneMessages;
-
     partial void OnSelectedRecentFileChanged(string? value)
     {
         // Model writes and store refreshes from the Compare tab bump the view model's

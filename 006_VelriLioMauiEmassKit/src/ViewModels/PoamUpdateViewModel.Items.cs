@@ -18,7 +18,7 @@ public partial class PoamUpdateViewModel : ObservableObject
     public static string[] DateIdentifiedSources { get; } = ["Blank", "First Identified", "Scan Date"];
 
     /// <summary>The fields a pick can choose between: how to read the imported value and how to set the update's value.</summary>
-    private static readonly Dictionary<string, (Func<PoamItem, string> Get, Action<PoamUpdateItem, string> Set)> ItemPickFields =
+    private static readonly Dictionary<string, (Func<PoamItem, string> Read, Action<PoamUpdateItem, string> Write)> ItemPickFields =
         new(StringComparer.OrdinalIgnoreCase)
         {
             ["Controls / APs"] = (i => PoamControlFormat.KeepOnly(i.ControlsAps), (u, v) => u.ControlsAps = v),

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using VelriLio.Maui.EmassKit.Ai;
 
-using static VelriLio.Maui.EmassKit.Services.PoamUpdateFormat;
 
 namespace VelriLio.Maui.EmassKit.ViewModels;
 
@@ -31,6 +30,8 @@ public partial class PoamUpdateViewModel : ObservableObject
 
     /// <summary>Bumped per save so a rebuild never overwrites a newer edit.</summary>
     private int _saveGeneration;
+    /// <summary>How long an autosave waits for more edits.</summary>
+    private static readonly TimeSpan _saveDebounce = TimeSpan.FromMilliseconds(400);
 
     // ---- Corrections drawer -------------------------------------------
 
