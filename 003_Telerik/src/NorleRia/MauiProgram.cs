@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
 using NorleRia.Services;
+using VelriLio.Maui.EmassKit;
 
 namespace NorleRia;
 
@@ -20,6 +21,8 @@ public static class MauiProgram
         // Both register with the messenger, which holds them weakly, so they live as singletons.
         services.AddSingleton<ViewActivity>();
         services.AddSingleton<MemoryTrimmer>();
+
+        builder.UseStigEmassKit();
 
         return builder.Build();
     }

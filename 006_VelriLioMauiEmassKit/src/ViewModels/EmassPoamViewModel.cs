@@ -590,6 +590,20 @@ public partial class EmassPoamViewModel : ObservableObject
                 Contains(i.PoamItemId, search));
         }
 
+        // A dashboard card narrows the rows to the items that card counts.
+        result = CardFilter switch
+        {
+            CardSecurityCheck => result.Intersect(PoamValidation.ItemsSecurityCheckIncorrect(_poam.Items)),
+            CardEmptyFields => result.Where(PoamValidation.HasEmptyRequiredField),
+            CardDevicesAffected => result.Intersect(PoamValidation.ItemsWrongDevicesAffected(_poam.Items)),
+            CardWrongControl => result.Intersect(PoamValidation.ItemsWrongControl(_poam.Items)),
+            CardWrongSeverity => result.Intersect(PoamValidation.ItemsWrongSeverity(_poam.Items)),
+            CardOngoingNotInScan => result.Intersect(PoamValidation.ItemsOngoingNotInScan(_poam.Items)),
+            CardMilestoneExpiring => result.Intersect(PoamMilestoneStatus.Expiring(_poam.Items, DateTime.Today)),
+            CardMilestoneExpired => result.Intersect(PoamMilestoneStatus.Expired(_poam.Items, DateTime.Today)),
+            _ => result,
+        };
+
         // The result is materialized before Items is cleared; the lazy query reads the service's
         // items, not this collection, but this keeps the refill to a single pass.
         var filtered = result.ToList();
@@ -886,6 +900,8 @@ public partial class EmassPoamViewModel : ObservableObject
     partial void OnSelectedFilterChanged(string value) => _ = ApplyFilterAsync();
 
     partial void OnSearchTextChanged(string value) => _ = ApplyFilterAsync();
+
+    partial void OnCardFilterChanged(string? value) => _ = ApplyFilterAsync();
 
     partial void OnDetailExpandedChanged(bool value) => _settings.PoamDetailExpanded = value;
 
