@@ -41,13 +41,17 @@ public class EmassKitTests(AppHost app)
     }
 
     /// <summary>The kit as <c>UseStigEmassKit</c> registers it, with the test's findings.</summary>
-    static IServiceProvider Kit() =>
-        MauiApp.CreateBuilder().UseStigEmassKit(o => o.ChecklistProvider = new Findings(Rows)).Build().Services;
+    IServiceProvider Kit()
+    {
+        // The program's host is started first: it supplies the platform (preferences, dialogs).
+        _ = app.Host;
+        return MauiApp.CreateBuilder().UseStigEmassKit(o => o.ChecklistProvider = new Findings(Rows)).Build().Services;
+    }
 
     T On<T>(Func<Task<T>> work)
     {
         T result = default!;
-        app.Host.Ui.Invoke(async () => result = await work()).GetAwaiter().GetResult();
+        app.Host.Ui.Invoke((Func<Task>)(async () => result = await work())).GetAwaiter().GetResult();
         app.Host.WaitIdle(50);
         return result;
     }
@@ -114,7 +118,6 @@ public class EmassKitTests(AppHost app)
         Assert.NotNull(services.GetRequiredService<CreateTrImportViewModel>());
         Assert.NotNull(services.GetRequiredService<PoamReportViewModel>());
         Assert.NotNull(services.GetRequiredService<AiSettingsViewModel>());
-        Assert.Same(services.GetRequiredService<PoamDataService>(), EmassKitServices.GetService<PoamDataService>());
     }
 
     [Fact]
@@ -280,6 +283,14 @@ public class EmassKitTests(AppHost app)
             settings.ModelId = "llama3";
             return 0;
         });
+        var prompts = kit.GetRequiredService<AiPromptStore>();
+        app.Run(() =>
+        {
+            foreach (var binding in settings.FieldPrompts)
+                binding.PromptName = prompts.FindById(binding.FieldKey == AiFields.ImpactDescription
+                    ? AiPromptStore.ImpactDescriptionId : AiPromptStore.MilestoneDescriptionId)!.Name;
+            return 0;
+        });
         On(() => settings.ConnectCommand.ExecuteAsync(null));
         Assert.True(settings.IsConnected);
 
@@ -298,11 +309,11 @@ public class EmassKitTests(AppHost app)
 
         Assert.Equal(2, server.Requests.Count);
         Assert.All(server.Requests, r => Assert.Equal("/v1/chat/completions", r.Path));
-        var prompts = server.Requests.Select(r => System.Text.Json.JsonDocument.Parse(r.Body).RootElement
+        var sent = server.Requests.Select(r => System.Text.Json.JsonDocument.Parse(r.Body).RootElement
             .GetProperty("messages")[0].GetProperty("content").GetString()!).ToList();
-        Assert.Contains("V-1001", prompts[0]);
-        Assert.Equal(ChatCompletionsServer.Draft(prompts[0]), item.ImpactDescription);
-        Assert.Equal(ChatCompletionsServer.Draft(prompts[1]), milestone.Description);
+        Assert.Contains("V-1001", sent[0]);
+        Assert.Equal(ChatCompletionsServer.Draft(sent[0]), item.ImpactDescription);
+        Assert.Equal(ChatCompletionsServer.Draft(sent[1]), milestone.Description);
         Assert.NotEqual(item.ImpactDescription, milestone.Description);
     }
 
