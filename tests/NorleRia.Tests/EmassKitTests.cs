@@ -227,12 +227,24 @@ public class EmassKitTests(AppHost app)
         Assert.Equal(["Non-Compliant", "Non-Compliant"], data.Items.Select(i => i.ComplianceStatus));
         Assert.Equal("Compliant", data.Items[0].PreviousComplianceStatus);
 
+        // The compliance dashboard compares the current status with the previous one.
+        Assert.Equal(DashboardState.Warning, tr.StatusDashboard);
+        Assert.Contains("SC-08a", tr.StatusDashboardDetail);
+
         var compose = kit.GetRequiredService<CreateTrImportViewModel>();
         On(() => compose.AddNonCompliantCommand.ExecuteAsync(null));
         Assert.Equal(2, compose.Candidates.Count);
         On(() => compose.PickerAddAllCommand.ExecuteAsync(null));
         Assert.Equal(2, compose.Entries.Count);
         Assert.All(compose.Entries, e => Assert.Equal("Non-Compliant", e.ComplianceStatus));
+
+        var csv = Path.Combine(dir, "results.csv");
+        File.WriteAllText(csv, "AP Acronym,Compliance Status,Date Tested,Tested By,Test Results\r\nAC-02a,Compliant,1/2/2026,Bob,\"Guest disabled, checked\"\r\nZZ-99a,Compliant,1/2/2026,Bob,Not in the export\r\n");
+        app.Host.Answers.Enqueue(csv);
+        On(() => compose.AddCsvCommand.ExecuteAsync(null));
+        Assert.Equal("AC-02a", Assert.Single(compose.Candidates).ApAcronym);
+        On(() => compose.PickerAddAllCommand.ExecuteAsync(null));
+        Assert.Contains("Guest disabled, checked", compose.Entries.Single(e => e.ApAcronym == "AC-02a").TestResults);
 
         var saved = Path.Combine(dir, "TestResultImport.xlsx");
         app.Host.Answers.Enqueue(saved);
@@ -241,6 +253,33 @@ public class EmassKitTests(AppHost app)
         var sheet = book.Worksheet("Test Result Import");
         Assert.Contains(sheet.CellsUsed(), c => c.GetString() == "SC-08a");
         Assert.Contains(sheet.CellsUsed(), c => c.GetString().Contains("SV-1001r2_rule"));
+    }
+
+    [Fact]
+    public void Ap_offline_file_is_created_edited_and_applied()
+    {
+        var dir = TempDir();
+        var kit = Kit();
+        var tr = kit.GetRequiredService<TrExportViewModel>();
+        On(() => tr.LoadTrFileCommand.ExecuteAsync(WriteTrExport(dir)));
+
+        var file = Path.Combine(dir, "APOffline.json");
+        app.Host.Answers.Enqueue(file);
+        On(() => tr.NewApOfflineFileCommand.ExecuteAsync(null));
+        On(() => tr.OpenOfflineEditorCommand.ExecuteAsync(null));
+        Assert.Empty(tr.OfflineRows);
+
+        app.Run(() => { tr.OpenAddApsCommand.Execute(null); tr.AddApSelection.Add(tr.AddApCandidates.Single(i => i.ApAcronym == "SC-08a")); return 0; });
+        On(() => tr.ConfirmAddApsCommand.ExecuteAsync(null));
+        var row = Assert.Single(tr.OfflineRows);
+        app.Run(() => { row.Frequency = "Annually"; return 0; });
+        On(() => tr.CloseOfflineEditorCommand.ExecuteAsync(null));
+
+        var entry = Assert.Single(On(() => kit.GetRequiredService<ApOfflineFileService>().LoadAsync(file)));
+        Assert.Equal(("SC-08a", "Annually", "Compliant"), (entry.Ap, entry.Frequency, entry.Status));
+        var item = kit.GetRequiredService<TestResultDataService>().Items.Single(i => i.ApAcronym == "SC-08a");
+        Assert.Equal("Annually", item.Frequency);
+        Assert.Equal(DateTime.Today.AddDays(-300).AddYears(1).ToString("M/d/yyyy", CultureInfo.InvariantCulture), item.DueForTest);
     }
 
     [Fact]
