@@ -45,7 +45,9 @@ public class EmassKitTests(AppHost app)
     {
         // The program's host is started first: it supplies the platform (preferences, dialogs).
         _ = app.Host;
-        return MauiApp.CreateBuilder().UseStigEmassKit(o => o.ChecklistProvider = new Findings(Rows)).Build().Services;
+        // The container is built from the kit's registrations without running their initializers,
+        // so the program's EmassKitServices slot stays the program's.
+        return MauiApp.CreateBuilder().UseStigEmassKit(o => o.ChecklistProvider = new Findings(Rows)).Services.BuildServiceProvider();
     }
 
     T On<T>(Func<Task<T>> work)
@@ -118,6 +120,7 @@ public class EmassKitTests(AppHost app)
         Assert.NotNull(services.GetRequiredService<CreateTrImportViewModel>());
         Assert.NotNull(services.GetRequiredService<PoamReportViewModel>());
         Assert.NotNull(services.GetRequiredService<AiSettingsViewModel>());
+        Assert.Same(services.GetRequiredService<PoamDataService>(), EmassKitServices.GetService<PoamDataService>());
     }
 
     [Fact]
@@ -145,6 +148,10 @@ public class EmassKitTests(AppHost app)
         Assert.Equal(["1002"], vm.Items.Select(i => i.PoamItemId));
         app.Run(() => { vm.ClearCardFilterCommand.Execute(null); return 0; });
         Assert.Equal(3, vm.Items.Count);
+        Assert.Contains(poam.LoadedFilePath, vm.RecentFiles);
+
+        vm.PopulateDrawer(vm.Items[0]);
+        Assert.Contains(vm.ItemTab.Fields, f => f.Value == "1001");
 
         var saved = Path.Combine(dir, "POAM_Export.xlsx");
         app.Host.Answers.Enqueue(saved);
@@ -211,6 +218,31 @@ public class EmassKitTests(AppHost app)
         On(() => vm.ExportCommand.ExecuteAsync(null));
         var exported = On(() => PoamExcelImporter.LoadAsync(import));
         Assert.Equal(["V-1004", "V-1001", "V-1002"], exported.Items.Select(i => i.SecurityChecks));
+    }
+
+    [Fact]
+    public void Update_editor_finds_corrections_and_bulk_edits_the_selection()
+    {
+        var dir = TempDir();
+        var kit = Kit();
+        Assert.True(On(() => kit.GetRequiredService<EmassPoamViewModel>().LoadFromPathAsync(WritePoamExport(dir))));
+        var vm = kit.GetRequiredService<PoamUpdateViewModel>();
+        app.Host.Answers.Enqueue(Path.Combine(dir, "POAM_Update.json"));
+        On(() => vm.NewCommand.ExecuteAsync(null));
+        On(() => vm.OpenUpdatePickerCommand.ExecuteAsync(null));
+        app.Run(() => { foreach (var item in vm.PoamCandidates.ToList()) vm.PoamSelection.Add(item); return 0; });
+        On(() => vm.ConfirmPoamPickerCommand.ExecuteAsync(null));
+        Assert.Equal(["1001", "1002"], vm.Items.Select(i => i.PoamItemId));
+
+        On(() => vm.RefreshCorrectionsAsync());
+        // V-1002 is Ongoing on the POA&M but no longer open in the findings.
+        Assert.Contains(vm.Corrections, c => c.Item.PoamItemId == "1002" && c.Kind == CorrectionKind.NotOpenInTestResults);
+        Assert.DoesNotContain(vm.Corrections, c => c.Item.PoamItemId == "1001" && c.Kind == CorrectionKind.NotOpenInTestResults);
+
+        app.Run(() => { foreach (var item in vm.Items) vm.SelectedRows.Add(item); vm.OpenBulkUpdateCommand.Execute(null); return 0; });
+        app.Run(() => { vm.BulkGroups.SelectMany(g => g.Fields).Single(f => f.Key == nameof(PoamUpdateItem.OfficeOrg)).TextValue = "Cyber Ops"; return 0; });
+        On(() => vm.ApplyBulkUpdateCommand.ExecuteAsync(null));
+        Assert.All(vm.Items, i => Assert.Equal("Cyber Ops", i.OfficeOrg));
     }
 
     [Fact]
