@@ -221,7 +221,7 @@ public class EmassKitTests(AppHost app)
     }
 
     [Fact]
-    public void Update_editor_finds_corrections_and_bulk_edits_the_selection()
+    public void Update_editor_checks_the_project_fills_defaults_finds_corrections_and_bulk_edits()
     {
         var dir = TempDir();
         var kit = Kit();
@@ -233,6 +233,20 @@ public class EmassKitTests(AppHost app)
         app.Run(() => { foreach (var item in vm.PoamCandidates.ToList()) vm.PoamSelection.Add(item); return 0; });
         On(() => vm.ConfirmPoamPickerCommand.ExecuteAsync(null));
         Assert.Equal(["1001", "1002"], vm.Items.Select(i => i.PoamItemId));
+
+        On(() => vm.RefreshProjectCheckAsync());
+        Assert.Contains("System: Test System", vm.ProjectSummary);
+
+        app.Run(() => { vm.Defaults!.ResourcesRequired = "Two admin hours"; return 0; });
+        On(() => vm.OpenFillBlanksCommand.ExecuteAsync(null));
+        Assert.True(vm.FillChoices.Single(c => c.Key == nameof(PoamUpdateItem.ResourcesRequired)).FillBlanks);
+        On(() => vm.ApplyFillBlanksCommand.ExecuteAsync(null));
+        Assert.All(vm.Items, i => Assert.Equal("Two admin hours", i.ResourcesRequired));
+
+        var first = vm.Items[0];
+        var milestones = first.Milestones.Count;
+        app.Run(() => { vm.SelectedItem = first; vm.AddMilestoneCommand.Execute(null); return 0; });
+        Assert.Equal(milestones + 1, first.Milestones.Count);
 
         On(() => vm.RefreshCorrectionsAsync());
         // V-1002 is Ongoing on the POA&M but no longer open in the findings.
