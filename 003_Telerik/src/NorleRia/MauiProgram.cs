@@ -6,6 +6,7 @@ using NorleRia.Helpers;
 using NorleRia.Services;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.DataGridKit;
+using VelriLio.Maui.EmassKit;
 using VelriLio.Maui.RemediationPlan;
 
 namespace NorleRia;
@@ -47,6 +48,8 @@ public static class MauiProgram
         builder.UseBaseline();
         // The Remediation Plan editor: routes remediationplan/editor to its page.
         builder.UseStigRemediationPlanKit();
+
+        builder.UseStigEmassKit();
 
         return builder.Build();
     }
