@@ -45,9 +45,17 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
 
-        builder.UseBaseline();
-        // The Remediation Plan editor: routes remediationplan/editor to its page.
-        builder.UseStigRemediationPlanKit();
+        // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
+        services.AddSingleton<NessusScanProvider>();
+        builder.UseBaseline(o =>
+        {
+            o.AcasProviderFactory = sp => sp.GetRequiredService<NessusScanProvider>();
+            o.InventoryScanProviderFactory = sp => sp.GetRequiredService<NessusScanProvider>();
+        });
+        // The Remediation Plan editor: routes remediationplan/editor to its page; its items are
+        // filled in from the loaded scans.
+        builder.UseStigRemediationPlanKit(o =>
+            o.VulnerabilityProviderFactory = sp => new NessusVulnerabilityProvider(sp.GetRequiredService<NessusDataStore>()));
 
         builder.UseStigEmassKit();
 

@@ -1,0 +1,75 @@
+using System.Data;
+using CommunityToolkit.Mvvm.Messaging;
+using NorleRia.DataStores;
+using NorleRia.Helpers;
+using NorleRia.Messages;
+using VelriLio.Maui.Baseline.Services;
+
+namespace NorleRia.Services;
+
+/// <summary>
+/// The loaded scans as the baseline kit sees them: the scanned hosts for ACAS sync, and the
+/// software (application CPEs) and open ports for the software and ports lists.
+/// </summary>
+public sealed class NessusScanProvider : IAcasDataProvider, IInventoryScanProvider
+{
+    private readonly NessusDataStore _store;
+
+    public NessusScanProvider(NessusDataStore store)
+    {
+        _store = store;
+        // The messenger holds this registration weakly; the kit keeps the provider as a singleton.
+        WeakReferenceMessenger.Default.Register<TableUpdatedMessage>(this, (_, m) =>
+        {
+            if (m.TableName == nameof(NessusDataStore._dtVulns)) Changed?.Invoke(this, EventArgs.Empty);
+        });
+    }
+
+    public event EventHandler? Changed;
+
+    /// <summary>One host per scan-status row (one per asset), its FQDN from the host properties.</summary>
+    public Task<IReadOnlyList<AcasScannedHost>> GetScannedHostsAsync(CancellationToken cancellationToken = default)
+    {
+        var fqdns = Live(_store._dtHostInfo)
+            .Where(r => r.Field<string>("Field") == "host-fqdn")
+            .GroupBy(r => (r.Field<string>("Filename/Path") ?? "", r.Field<string>("Host IP") ?? ""))
+            .ToDictionary(g => g.Key, g => g.First().Field<string>("Value") ?? "");
+
+        IReadOnlyList<AcasScannedHost> hosts = Live(_store._dtScanStatus).Select(r =>
+        {
+            string ip = r.Field<string>("HostIP") ?? "", name = r.Field<string>("Host") ?? "";
+            string status = r.Field<string>("Scan Status") ?? "";
+            return new AcasScannedHost
+            {
+                // An unresolved name (blank or the IP) is left empty, so the kit names the host by its IP.
+                Hostname = HostIdentityRules.IsUnresolvedName(name, ip) ? "" : name,
+                Ip = ip,
+                Mac = r.Field<string>("MAC Address") ?? "",
+                Fqdn = fqdns.GetValueOrDefault((r.Field<string>("Filename/Path") ?? "", ip), ""),
+                Os = r.Field<string>("OS") ?? "",
+                Credentialed = bool.TryParse(r.Field<string>("Credentialed Scan"), out var credentialed) ? credentialed : null,
+                GoodStatus = status.StartsWith("Good", StringComparison.OrdinalIgnoreCase) ? true
+                    : status.StartsWith("Bad", StringComparison.OrdinalIgnoreCase) ? false : null,
+            };
+        }).ToList();
+        return Task.FromResult(hosts);
+    }
+
+    /// <summary>Each application named by a host CPE (the enriched one when the scan gave it), once.</summary>
+    public IReadOnlyList<ScannedSoftwareItem> GetScannedSoftware() =>
+        Live(_store._dtHostCpe)
+            .Select(r => CpeSoftware.Parse(r.Field<string>("Enriched CPE") is { Length: > 0 } enriched ? enriched : r.Field<string>("CPE")))
+            .Where(p => p is not null)
+            .Select(p => new ScannedSoftwareItem(p!.Value.Product, p.Value.Version))
+            .DistinctBy(s => s.Name, StringComparer.OrdinalIgnoreCase)
+            .ToList();
+
+    /// <summary>Each open port / protocol / service the port plugins report, once.</summary>
+    public IReadOnlyList<ScannedPortItem> GetScannedPorts() =>
+        PortAggregator.ByPort(_store._dtVulns, false, new GroupingOptions(", ")).AsEnumerable()
+            .Select(r => new ScannedPortItem(r.Field<int>("Port").ToString(), r.Field<string>("Protocol") ?? "", r.Field<string>("Service") ?? ""))
+            .ToList();
+
+    private static IEnumerable<DataRow> Live(DataTable table) =>
+        table.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted);
+}
