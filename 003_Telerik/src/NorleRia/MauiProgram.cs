@@ -1,8 +1,10 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
 using NorleRia.DataStores;
 using NorleRia.FileLoading.Loaders;
 using NorleRia.Helpers;
+using NorleRia.Messages;
 using NorleRia.Services;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.DataGridKit;
@@ -36,7 +38,7 @@ public static class MauiProgram
         services.AddSingleton<IResourceLoader, ResourceLoader>();
         services.AddSingleton<IUiDispatcher, UiDispatcher>();
         services.AddSingleton<IFileService, FileService>();
-        services.AddSingleton(ISettingsKitSync.Null);
+        services.AddSingleton<ISettingsKitSync, SettingsKitSyncService>();
         services.AddSingleton<UserSettings>();
         services.AddSingleton<ISettingsService, SettingsService>();
         services.AddSingleton<NessusDataStore>();
@@ -44,13 +46,23 @@ public static class MauiProgram
         services.AddSingleton<DataTableCoordinator>();
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
+        services.AddSingleton<NessusChecklistProvider>();
 
         builder.UseBaseline();
         // The Remediation Plan editor: routes remediationplan/editor to its page.
         builder.UseStigRemediationPlanKit();
 
-        builder.UseStigEmassKit();
+        // eMASS kit: its findings are the loaded scans' findings, with the program's Rev 5 APs.
+        builder.UseStigEmassKit(kit =>
+        {
+            kit.UseRev5Ap = true;
+            kit.ChecklistProviderFactory = provider => provider.GetRequiredService<NessusChecklistProvider>();
+            kit.ScannedHostsLookup = () => Services?.GetService<NessusChecklistProvider>()?.ScannedHosts() ?? [];
+            kit.OpenBusinessRules = () => WeakReferenceMessenger.Default.Send(new NavigateToPageMessage("Options", "Business Rules"));
+        });
 
         return builder.Build();
     }
+
+    static IServiceProvider? Services => IPlatformApplication.Current?.Services;
 }

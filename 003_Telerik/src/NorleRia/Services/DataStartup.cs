@@ -1,12 +1,13 @@
 using NorleRia.Data;
 using NorleRia.DataStores;
 using NorleRia.Helpers;
+using VelriLio.Maui.EmassKit;
 
 namespace NorleRia.Services;
 
 /// <summary>
 /// The data layer's start: saved layouts follow renamed columns, the settings reach the runtime
-/// options, the coordinator starts listening, and the reference data (CCI, EPSS, CWE, KEV) loads.
+/// options and the eMASS kit, the coordinator starts listening, and the reference data (CCI, EPSS, CWE, KEV) loads.
 /// Pending writes are flushed when the process exits.
 /// </summary>
 public sealed class DataStartup : IMauiInitializeService
@@ -15,7 +16,9 @@ public sealed class DataStartup : IMauiInitializeService
     {
         var resources = services.GetRequiredService<IResourceLoader>();
         ColumnRenameMigration.RunOnce(resources.AppDataDirectory, services.GetRequiredService<IPreferencesStore>());
-        services.GetRequiredService<ISettingsService>();
+        var settings = services.GetRequiredService<ISettingsService>();
+        // The eMASS kit's links open the eMASS instance the program's setting names.
+        services.GetRequiredService<EmassKitOptions>().EmassBaseUrl = settings.EmassBaseUrl;
         services.GetRequiredService<DataTableCoordinator>();
         // Off the UI thread, so the loads' continuations don't wait on the thread that waits for them.
         Task.Run(() => Task.WhenAll(CciData.LoadAsync(resources), EpssData.LoadAsync(resources),
