@@ -12,9 +12,9 @@ using VelriLio.Maui.EmassKit.ViewModels;
 namespace NorleRia.Tests;
 
 /// <summary>
-/// The eMASS kit's jobs through its registered view models and services. The program registers the
-/// kit with no findings (NullChecklistDataProvider); the jobs that need findings get them from a
-/// provider the test hands to the kit's own registration.
+/// The eMASS kit's jobs through its registered view models and services. The program hands the kit
+/// its loaded scan findings (ProgramKitsTests); the jobs here get checklist findings from a provider
+/// the test hands to the kit's own registration.
 /// </summary>
 [Collection("app")]
 public class EmassKitTests(AppHost app)
@@ -113,7 +113,7 @@ public class EmassKitTests(AppHost app)
     public void Program_start_registers_the_kit()
     {
         var services = app.Host.Services;
-        Assert.IsType<NullChecklistDataProvider>(services.GetRequiredService<IChecklistDataProvider>());
+        Assert.IsType<NorleRia.Services.NessusChecklistProvider>(services.GetRequiredService<IChecklistDataProvider>());
         Assert.NotNull(services.GetRequiredService<EmassPoamViewModel>());
         Assert.NotNull(services.GetRequiredService<PoamUpdateViewModel>());
         Assert.NotNull(services.GetRequiredService<TrExportViewModel>());
