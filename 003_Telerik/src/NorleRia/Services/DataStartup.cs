@@ -1,6 +1,8 @@
 using NorleRia.Data;
 using NorleRia.DataStores;
+using CommunityToolkit.Mvvm.Messaging;
 using NorleRia.Helpers;
+using NorleRia.Messages;
 using VelriLio.Maui.EmassKit;
 
 namespace NorleRia.Services;
@@ -23,6 +25,9 @@ public sealed class DataStartup : IMauiInitializeService
         // Off the UI thread, so the loads' continuations don't wait on the thread that waits for them.
         Task.Run(() => Task.WhenAll(CciData.LoadAsync(resources), EpssData.LoadAsync(resources),
             CweData.LoadAsync(resources), CisaKevData.LoadAsync(resources))).GetAwaiter().GetResult();
+        // The POA&M AP rules follow the CCI catalogue, now and whenever the default CCIs change.
+        PoamRuleValues.ApplyApRules();
+        WeakReferenceMessenger.Default.Register<DataStartup, DefaultCcisChangedMessage>(this, (_, _) => PoamRuleValues.ApplyApRules());
         AppDomain.CurrentDomain.ProcessExit += (_, _) => ExitFlush.RunAsync().GetAwaiter().GetResult();
     }
 }
