@@ -91,6 +91,56 @@ public class AnalyticsTests(AppHost app)
         }, Scan);
     }
 
+    [Theory]
+    [InlineData("Critical", 0, 4)]
+    [InlineData("High", 1, 3)]
+    [InlineData("Medium", 2, 2)]
+    [InlineData("Low", 3, 1)]
+    [InlineData("Information", 4, 0)]
+    [InlineData("Very High", 5, 4)]     // DoD labels are no Nessus severity: ranked after Information
+    [InlineData("CAT I", 5, 3)]
+    [InlineData("moderate", 5, 2)]
+    [InlineData("CAT III", 5, 1)]
+    [InlineData("", 5, 0)]
+    [InlineData("Severe", 5, -1)]       // unrecognised: counted in no DoD bar
+    public void Severity_ranking(string label, int nessusRank, int dodTier)
+    {
+        Assert.Equal((nessusRank, dodTier), (DashboardAnalytics.SeverityRank(label), DashboardAnalytics.DodTier(label)));
+        if (nessusRank < 5) Assert.Equal(label, DashboardAnalytics.NessusOrder[nessusRank]);
+    }
+
+    [Theory]
+    [InlineData(-3, 0)]
+    [InlineData(7, 0)]
+    [InlineData(8, 1)]
+    [InlineData(14, 1)]
+    [InlineData(15, 2)]
+    [InlineData(21, 2)]
+    [InlineData(22, 3)]
+    [InlineData(30, 3)]
+    [InlineData(31, 4)]
+    [InlineData(60, 4)]
+    [InlineData(61, 5)]
+    [InlineData(90, 5)]
+    [InlineData(91, 6)]
+    [InlineData(180, 6)]
+    [InlineData(181, 7)]
+    public void Aging_bucket_edges(int days, int bucket) => Assert.Equal(bucket, DashboardAnalytics.BucketIndex(days));
+
+    [Theory]
+    [InlineData(true, "Very High", 15, "Yes")]
+    [InlineData(true, "Critical", 14, "No")]
+    [InlineData(true, " CAT I ", 30, "Yes")]
+    [InlineData(true, "high", 29, "No")]
+    [InlineData(true, "Medium", 89.9, "No")]          // doubles are truncated
+    [InlineData(true, "CAT III", "180", "Yes")]
+    [InlineData(true, "Low", "180 days", "")]        // not a whole number: no verdict
+    [InlineData(true, "Information", 500, "")]
+    [InlineData(true, "Low", null, "")]
+    [InlineData(false, "Critical", 500, "")]
+    public void Poam_aging_thresholds(bool enabled, string severity, object? days, string verdict) =>
+        Assert.Equal(verdict, PoamAgingRules.Evaluate(severity, days, new PoamAgingOptions(enabled, 15, 30, 90, 180, false)));
+
     [Fact]
     public void Slides_build_summarize_and_persist()
     {
