@@ -1,4 +1,5 @@
 using System.Text.Json;
+using MauiHost;
 using Microsoft.Extensions.DependencyInjection;
 using VelriLio.Maui.RemediationPlan;
 using VelriLio.Maui.RemediationPlan.Abstractions;
@@ -299,6 +300,31 @@ public class RemediationPlanTests(AppHost app)
         Assert.Equal([good], vm.Files.Select(f => f.FilePath));
         Assert.Contains(bad, vm.RecentFiles);
         await Assert.ThrowsAsync<RemediationPlanFileException>(() => new RemediationPlanFileService().LoadAsync(bad));
+    }
+
+    [Fact]
+    public void Page_from_its_route_opens_a_plan_into_its_grid()
+    {
+        var vm = Editor();
+        var path = WritePlan("page.json", new RemediationItem { VulnId = "V-77", Title = "Routed", Status = "Open" });
+        var root = (FlyoutPage)app.Host.Window.Page!;
+        var shown = root.Detail;
+        var page = app.Run(() => root.Detail =
+            (Page)Routing.GetOrCreateContent(MauiAppBuilderExtensions.RemediationPlanRoute, app.Host.Services));
+        try
+        {
+            app.Host.Answers.Enqueue(path);
+            app.Run(() => Screen.Execute(app.Host, "tap Open Plans"));
+            WaitFor(() => vm.Rows.Count == 1);
+
+            var screen = app.Run(() => Screen.Execute(app.Host, "show"));
+            Assert.Contains("[0] V-77 |  |  |  | Routed |", screen);
+        }
+        finally
+        {
+            // The page lets go of the shared view model, so the other tests drive it alone.
+            app.Run(() => { root.Detail = shown; foreach (var e in Screen.Walk(page)) e.BindingContext = null; return page; });
+        }
     }
 
     sealed class ScanData : IVulnerabilityDataProvider
