@@ -319,6 +319,12 @@ public class RemediationPlanTests(AppHost app)
 
             var screen = app.Run(() => Screen.Execute(app.Host, "show"));
             Assert.Contains("[0] V-77 |  |  |  | Routed |", screen);
+
+            // Opening the row's drawer and closing it leaves the row's picked values as they were.
+            app.Run(() => Screen.Execute(app.Host, "select grid 0"));
+            Assert.NotNull(vm.Drawer);
+            app.Run(() => { vm.CloseDrawerCommand.Execute(null); return 0; });
+            Assert.Equal("Open", vm.Rows[0].Status);
         }
         finally
         {

@@ -183,9 +183,10 @@ public partial class RemediationPlanEditorView : ContentView
 
     /// <summary>
     /// ShowDrawer and HideDrawer return early when already in the target state, so repeated Drawer
-    /// notifications are harmless.
+    /// notifications are harmless. The drawer keeps its last item while closed: a context of null would reset its pickers, which
+    /// write the reset back into that item.
     /// </summary>
-    private void SyncDrawer(RemediationPlanEditorViewModel vm) { if (vm.Drawer is not null) ShowDrawer(); else HideDrawer(); }
+    private void SyncDrawer(RemediationPlanEditorViewModel vm) { if (vm.Drawer is not null) { drawerPanel.BindingContext = vm.Drawer; ShowDrawer(); } else HideDrawer(); }
     private void SyncBulkUpdate(RemediationPlanEditorViewModel vm) { bulkUpdateOverlay.BindingContext = vm.BulkUpdate; bulkUpdateOverlay.IsVisible = vm.BulkUpdate is not null; }
     private void SyncAddItems(RemediationPlanEditorViewModel vm) { addItemsOverlay.BindingContext = vm.AddItems; addItemsOverlay.IsVisible = vm.AddItems is not null; }
 
