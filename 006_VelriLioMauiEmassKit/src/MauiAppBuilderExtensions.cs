@@ -69,11 +69,12 @@ public static class MauiAppBuilderExtensions
         services.AddSingleton<TestResultDataService>();
         services.AddSingleton<ApOfflineFileService>();
 
+        // The POA&M workspace's view model is one, shared by its view and the host's POA&M tab.
+        services.AddSingleton<EmassPoamViewModel>();
         // Each resolve builds a fresh view model, while the services above are one instance per
         // container.
         services.AddTransient<TrExportViewModel>();
         services.AddTransient<CreateTrImportViewModel>();
-        services.AddTransient<EmassPoamViewModel>();
         services.AddTransient<PoamReportViewModel>();
         services.AddTransient<PoamUpdateViewModel>();
         services.AddTransient<AiSettingsViewModel>();

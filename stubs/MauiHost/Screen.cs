@@ -32,8 +32,11 @@ public static class Screen
             case "select":
                 var (list, index) = Split(arg);
                 return Select(Find(host, list), int.Parse(index));
+            case "drop":
+                var (target, paths) = Split(arg);
+                return Drop(Find(host, target), paths.Split(' ', StringSplitOptions.RemoveEmptyEntries));
             default:
-                return "commands: show | go KEY [SECTION] | tap NAME | set NAME VALUE | select NAME INDEX | quit";
+                return "commands: show | go KEY [SECTION] | tap NAME | set NAME VALUE | select NAME INDEX | drop NAME PATH... | quit";
         }
     }
 
@@ -85,6 +88,7 @@ public static class Screen
         return all.FirstOrDefault(e => Name(e) == name)
             ?? all.FirstOrDefault(e => e.AutomationId == name)
             ?? all.FirstOrDefault(e => string.Equals(Text(e), name, StringComparison.OrdinalIgnoreCase) && e is not Page)
+            ?? all.FirstOrDefault(e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase))
             ?? throw new ArgumentException($"nothing named '{name}' on the screen");
     }
 
@@ -114,7 +118,7 @@ public static class Screen
             var row = 0;
             foreach (var item in grid.GetDataView().Items)
                 text.Append(' ', depth * 2 + 2).AppendLine($"[{row++}] " + (columns.Count == 0 || item is Telerik.Maui.Data.IDataGroup
-                    ? item.ToString()
+                    ? item is System.Data.DataRowView r ? string.Join(" | ", r.Row.ItemArray) : item.ToString()
                     : string.Join(" | ", columns.Select(c => RadDataGrid.ValueOf(item, (c as DataGridTypedColumn)?.PropertyName)))));
             return;
         }
@@ -191,6 +195,25 @@ public static class Screen
                 break;
         }
         return $"set {e.GetType().Name} to {value}";
+    }
+
+    /// <summary>
+    /// Drops files on the element's drop area (its own drop gesture or the nearest one above it),
+    /// the way the OS hands them over: the drag's text, one file URI a line.
+    /// </summary>
+    static string Drop(Element e, string[] paths)
+    {
+        var area = e;
+        while (area is not null && (area as View)?.GestureRecognizers.OfType<DropGestureRecognizer>().Any() != true)
+            area = area.Parent;
+        var gesture = (area as View)?.GestureRecognizers.OfType<DropGestureRecognizer>().First()
+            ?? throw new ArgumentException($"{e.GetType().Name} is in no drop area");
+        var package = new DataPackage { Text = string.Join("\n", paths.Select(p => new Uri(Path.GetFullPath(p)).AbsoluteUri)) };
+        gesture.SendDragOver(new DragEventArgs(package));
+        // MAUI raises Drop from its platform code only.
+        typeof(DropGestureRecognizer).GetMethod("SendDrop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(gesture, [new DropEventArgs(package.View)]);
+        return $"dropped {paths.Length} file(s) on {area!.GetType().Name}";
     }
 
     static string Select(Element e, int index)

@@ -20,6 +20,11 @@ public class RadDataGrid : View
         BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(RadDataGrid), null, BindingMode.TwoWay,
             propertyChanged: (b, _, n) => ((RadDataGrid)b).Select(n));
 
+    /// <summary>The selected rows; a binding receives the grid's own list.</summary>
+    public static readonly BindableProperty SelectedItemsProperty =
+        BindableProperty.Create(nameof(SelectedItems), typeof(ObservableCollection<object>), typeof(RadDataGrid), null,
+            BindingMode.OneWayToSource, defaultValueCreator: _ => new ObservableCollection<object>());
+
     public static readonly BindableProperty SelectionModeProperty =
         BindableProperty.Create(nameof(SelectionMode), typeof(DataGridSelectionMode), typeof(RadDataGrid), DataGridSelectionMode.Single);
 
@@ -126,7 +131,7 @@ public class RadDataGrid : View
     public DataGridColumnWidth ColumnWidth { get => (DataGridColumnWidth)GetValue(ColumnWidthProperty); set => SetValue(ColumnWidthProperty, value); }
 
     public ObservableCollection<DataGridColumn> Columns { get; } = new();
-    public ObservableCollection<object> SelectedItems { get; } = new();
+    public ObservableCollection<object> SelectedItems => (ObservableCollection<object>)GetValue(SelectedItemsProperty);
     public ObservableCollection<FilterDescriptorBase> FilterDescriptors { get; } = new();
     public ObservableCollection<SortDescriptorBase> SortDescriptors { get; } = new();
     public ObservableCollection<GroupDescriptorBase> GroupDescriptors { get; } = new();

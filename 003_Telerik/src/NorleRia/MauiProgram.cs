@@ -2,10 +2,15 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
 using NorleRia.DataStores;
+using NorleRia.FileLoading;
 using NorleRia.FileLoading.Loaders;
 using NorleRia.Helpers;
 using NorleRia.Messages;
 using NorleRia.Services;
+using NorleRia.Tours;
+using NorleRia.ViewModels;
+using NorleRia.Views;
+using VelriLio.Maui.DragDrop;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.DataGridKit;
 using VelriLio.Maui.EmassKit;
@@ -47,6 +52,15 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+
+        // The Files page loads and unloads scans, restores the last session's and takes dropped files.
+        services.AddSingleton<NessusLoaderCoordinator>();
+        services.AddSingleton<SessionRestoreService>();
+        services.AddSingleton<HostnameFqdnShortener>();
+        services.AddSingleton<IDragDropHelper, DataPackageFileHelper>();
+        services.AddSingleton<FilesViewModel>();
+        services.AddTransient<FilesPage>();
+        services.AddSingleton<NessviewerTourHost>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();

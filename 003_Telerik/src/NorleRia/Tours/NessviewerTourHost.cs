@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
-using NESSviewer.Core.Importers;
 using NorleRia.DataStores;
 using NorleRia.FileLoading;
 using NorleRia.Messages;
@@ -19,7 +18,6 @@ using VelriLio.Maui.EmassKit.Views;
 using VelriLio.Tours;
 using System.Data;
 using System.Text.Json;
-using TourMessage = VelriLio.Tours.TourMessage;
 
 namespace NorleRia.Tours;
 
