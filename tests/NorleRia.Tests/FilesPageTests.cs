@@ -156,4 +156,40 @@ public class FilesPageTests(AppHost app)
             app.Run(() => root.Detail = shown);
         }
     }
+
+    [Fact]
+    public void Poam_tab_opens_an_export_into_the_workspace_filters_by_card_and_shows_an_item()
+    {
+        var export = EmassKitTests.WritePoamExport(Directory.CreateTempSubdirectory("files-poam-").FullName);
+        var tours = app.Host.Services.GetRequiredService<NorleRia.Tours.NessviewerTourHost>();
+        var root = (FlyoutPage)app.Host.Window.Page!;
+        var shown = root.Detail;
+        try
+        {
+            Screen("go Files");
+            Screen("tap POA&M");
+            app.Host.Answers.Enqueue(export);
+            Screen("tap Browse");
+            WaitFor(() => Screen("show").Contains("[2] 1003"));
+
+            Screen("tap Milestone Expired: 1");
+            var screen = Screen("show");
+            Assert.Contains("[0] 1001 | Ongoing | V-1001", screen);
+            Assert.DoesNotContain("1003 | Completed", screen);
+            Screen("tap Clear card filter");
+
+            // The tour host opens an item's drawer on a named tab, and closes it.
+            app.Run(() => { tours.ShowPoamItem("1002 | Milestones"); return 0; });
+            var tabs = (Telerik.Maui.Controls.RadTabView)app.Run(() => MauiHost.Screen.Find(app.Host, "drawerTabs"));
+            Assert.Equal("Milestones", tabs.SelectedItem?.HeaderText);
+            Assert.Contains("1002  (Ongoing)", Screen("show"));
+            app.Run(() => { tours.ClosePoamItem(); return 0; });
+            Assert.DoesNotContain("1002  (Ongoing)", Screen("show"));
+        }
+        finally
+        {
+            app.Run(() => { app.Host.Services.GetRequiredService<VelriLio.Maui.EmassKit.ViewModels.EmassPoamViewModel>().UnloadCommand.Execute(null); return 0; });
+            app.Run(() => root.Detail = shown);
+        }
+    }
 }
