@@ -30,7 +30,7 @@ public sealed partial class FilesViewModel : ObservableObject
     private readonly NessusLoaderCoordinator _loader;
     private readonly SessionRestoreService _session;
     private readonly HostnameFqdnShortener _fqdn;
-    private readonly Task<SessionRestoreResult> _restore;
+    private SessionRestoreResult? _restored;
     private bool _restoreReported;
 
     public FilesViewModel(DataTableCoordinator data, ISettingsService settings, IFileService files,
@@ -74,7 +74,7 @@ public sealed partial class FilesViewModel : ObservableObject
 
         RefreshRecent();
         RefreshSlots();
-        _restore = RestoreSessionAsync();
+        _ = RestoreSessionAsync();
     }
 
     public BaselineEditorViewModel BaselineEditor { get; }
@@ -223,14 +223,14 @@ public sealed partial class FilesViewModel : ObservableObject
     /// <summary>Once the start-up restore is done, tells the user once which scans it could not load.</summary>
     public async Task ReportRestoreFailuresOnceAsync()
     {
-        if (!_restore.IsCompleted || _restoreReported) return;
+        if (_restored is not { } restored || _restoreReported) return;
         _restoreReported = true;
-        var failed = (await _restore).Failed;
+        var failed = restored.Failed;
         if (failed.Count > 0)
             await AlertAsync("Session not fully restored", "These scans could not be loaded:\n" + string.Join("\n", failed));
     }
 
-    private async Task<SessionRestoreResult> RestoreSessionAsync()
+    private async Task RestoreSessionAsync()
     {
         var result = new SessionRestoreResult([], []);
         IsBusy = true;
@@ -239,7 +239,8 @@ public sealed partial class FilesViewModel : ObservableObject
         RestoreSessionSummary = result.Summary;
         await _fqdn.ApplyAsync();
         RefreshFiles();
-        return result;
+        _restored = result;
+        await ReportRestoreFailuresOnceAsync();
     }
 
     private async Task LoadPathsAsync(IReadOnlyList<string> paths)
