@@ -22,7 +22,7 @@ public static class Screen
                 return Show(host);
             case "go":
                 var go = arg.Split(' ', 2);
-                WeakReferenceMessenger.Default.Send(new NavigateToPageMessage(go[0], go.Length > 1 ? go[1] : null));
+                WeakReferenceMessenger.Default.Send(new NavigateToPageMessage(go[0], go.Length > 1 ? go[1].Trim('"') : null));
                 return $"page: {NorleRia.Views.RootNavPage.ShownPageKey}";
             case "tap":
                 return Tap(Find(host, arg));

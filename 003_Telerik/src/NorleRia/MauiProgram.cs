@@ -47,6 +47,8 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+        services.AddTransient<Views.OptionsPage>();
+        services.AddTransient<ViewModels.OptionsViewModel>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();

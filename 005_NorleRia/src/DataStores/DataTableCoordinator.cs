@@ -126,7 +126,7 @@ namespace NorleRia.DataStores
             {
                 foreach (DataRow row in vulns.Rows)
                 {
-                    var (cci, _, details) = CciData.Cells(CciData.SplitCwes(row["CWE"] as string));
+                    var (cci, _, details) = CciData.CellsOrDefault(CciData.SplitCwes(row["CWE"] as string), row["Patch Publication Date"] as string);
                     row["CCI"] = cci;
                     row["CCI Details"] = details;
                 }

@@ -97,6 +97,13 @@ public interface ISettingsService
     /// </summary>
     void SetRiskSeed(string rawSeverity, string severity, string relevance, string impact);
 
+    // --- POA&M risk rule switches and rule values (Options, POA&M Rules) ---
+    bool GetPoamRiskRule(string key);
+    void SetPoamRiskRule(string key, bool value);
+    /// <summary>A POA&amp;M rule value as stored; empty means its default.</summary>
+    string GetPoamRuleValue(string key);
+    void SetPoamRuleValue(string key, string value);
+
     // --- Display ---
     string GroupSeparatorCharacter { get; set; }
     /// <summary>

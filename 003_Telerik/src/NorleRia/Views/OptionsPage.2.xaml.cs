@@ -8,15 +8,6 @@ namespace NorleRia.Views;
 
 public partial class OptionsPage : ContentPage, INavigationSectionTarget, IRefreshOnShow
 {
-    /// <summary>
-    /// Maps an old section name to its current tab header, matched case-insensitively, so requests
-    /// using the former name still find the tab.
-    /// </summary>
-    private static readonly Dictionary<string, string> Aliases = new(StringComparer.OrdinalIgnoreCase)
-    {
-        ["Business Rules"] = "POA&M Rules"
-    };
-
     private static TabViewItem? SearchHeader(string name, IEnumerable<TabViewItem> tabs)
     {
         // An exact header match wins; only when none exists does the first header containing the

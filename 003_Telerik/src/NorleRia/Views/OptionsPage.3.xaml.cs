@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -21,10 +22,10 @@ public partial class OptionsPage : ContentPage, INavigationSectionTarget, IRefre
 
         // Each switch both binds two-way and calls the setter on Toggled, so the view model
         // property is assigned even when the binding alone would not push the value back.
-        Switch AddSwitch(Func<OptionsViewModel, bool> getter, Action<OptionsViewModel, bool> setter)
+        Switch AddSwitch(Expression<Func<OptionsViewModel, bool>> getter, Action<OptionsViewModel, bool> setter)
         {
             var toggle = new Switch();
-            toggle.SetBinding(Switch.IsToggledProperty, getter, BindingMode.TwoWay);
+            toggle.SetBinding(Switch.IsToggledProperty, PathOf(getter), BindingMode.TwoWay);
             toggle.Toggled += (_, e) =>
             {
                 // Toggled can fire before the BindingContext is an OptionsViewModel; in that case
@@ -38,30 +39,30 @@ public partial class OptionsPage : ContentPage, INavigationSectionTarget, IRefre
             return toggle;
         }
 
-        Label AddStatus(Func<OptionsViewModel, string> getter)
+        Label AddStatus(Expression<Func<OptionsViewModel, string>> getter)
         {
             var label = new Label();
-            label.SetBinding(Label.TextProperty, getter);
+            label.SetBinding(Label.TextProperty, PathOf(getter));
             layout.Children.Add(label);
             return label;
         }
 
         // Entries bind to text, so the grace days value arrives as a string and any parsing or
         // range check is left to the view model.
-        Entry AddEntry(Func<OptionsViewModel, string> getter)
+        Entry AddEntry(Expression<Func<OptionsViewModel, string>> getter)
         {
             var entry = new Entry();
-            entry.SetBinding(Entry.TextProperty, getter, BindingMode.TwoWay);
+            entry.SetBinding(Entry.TextProperty, PathOf(getter), BindingMode.TwoWay);
             layout.Children.Add(entry);
             return entry;
         }
 
         // Buttons bind to IAsyncRelayCommand, so a running update disables its own button until
         // the command finishes.
-        Button AddButton(string text, Func<OptionsViewModel, IAsyncRelayCommand> getter)
+        Button AddButton(string text, Expression<Func<OptionsViewModel, IAsyncRelayCommand>> getter)
         {
             var button = new Button { Text = text };
-            button.SetBinding(Button.CommandProperty, getter);
+            button.SetBinding(Button.CommandProperty, PathOf(getter));
             layout.Children.Add(button);
             return button;
         }
@@ -101,4 +102,7 @@ public partial class OptionsPage : ContentPage, INavigationSectionTarget, IRefre
 
         return layout;
     }
+
+    /// <summary>The view model property a getter reads, as a binding path.</summary>
+    private static string PathOf<T>(Expression<Func<OptionsViewModel, T>> getter) => ((MemberExpression)getter.Body).Member.Name;
 }

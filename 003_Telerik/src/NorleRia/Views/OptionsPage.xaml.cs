@@ -25,11 +25,16 @@ public partial class OptionsPage : INavigationSectionTarget, IRefreshOnShow
         [$"{OptionSearchCatalog.Pdf} settings"] = OptionSearchCatalog.Pdf,
         [$"{OptionSearchCatalog.Ai} settings"] = AiTabHeader,
         [$"{OptionSearchCatalog.Diagnostics} settings"] = OptionSearchCatalog.Diagnostics,
+        // An old section name (the eMASS kit still sends it) for its current tab.
+        ["Business Rules"] = "POA&M Rules",
     };
 
     public OptionsPage(OptionsViewModel viewModel)
     {
         InitializeComponent();
+        generalHost.Content = CreateOptionsLayout();
+        BindableLayout.SetItemTemplate(riskSeedRows, CreateRiskSeedRowTemplate());
+        optionsTabs.SelectionChanged += OnTabSelectionChanged;
 
         // Tour support: switch to a top-level tab by its header text.
         NorleRia.Tours.TourServices.RegisterAction("options.showTab", header => ShowSection(header ?? ""));
@@ -62,9 +67,9 @@ public partial class OptionsPage : INavigationSectionTarget, IRefreshOnShow
         // An exact header match wins first. The alias table is consulted only when no header
         // matches. The match returns null when the canonical header is not among the authored
         // tabs.
-        var target = Match(tabs, section)
+        var target = SearchHeader(section, tabs)
                      ?? (Aliases.TryGetValue(section, out var canonical)
-                         ? Match(tabs, canonical)
+                         ? SearchHeader(canonical, tabs)
                          : null);
         if (target is not null)
             optionsTabs.SelectedItem = target;
