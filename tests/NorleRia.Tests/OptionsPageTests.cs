@@ -72,6 +72,13 @@ public class OptionsPageTests(AppHost app)
             Assert.True(UnsupportedFlagged());
             Assert.Empty(PoamCorrectionRules.ExtendedSupportIds);
 
+            // A risk seed picked on the page is the seed the kit applies.
+            var high = app.Run(() => Screen.Walk(app.Host.ShownPage!).OfType<Picker>().First(p => p.BindingContext is ViewModels.RiskSeedOption { RawSeverity: "High" }));
+            app.Run(() => high.SelectedItem = "Moderate");
+            Assert.Equal("Moderate", PoamRiskRules.GetSeed("High").Severity);
+            app.Run(() => high.SelectedItem = "High");
+            Assert.Equal("High", PoamRiskRules.GetSeed("High").Severity);
+
             // A number field refuses text: nothing is stored and the field shows the value in force.
             Do($"set \"{Thin}\" abc");
             Do($"tap Save {Thin}");
@@ -86,6 +93,10 @@ public class OptionsPageTests(AppHost app)
                 <cci_items><cci_item id="CCI-002605"><definition>Install security-relevant software updates.</definition>
                 <references><reference title="NIST SP 800-53 Revision 5" index="SI-2 c" /></references></cci_item></cci_items></cci_list>
                 """);
+            Do("go Options General");
+            app.Host.Answers.Enqueue(LoadingTests.Write("not-cci.xml", "<list />"));
+            Do("tap Update CCI List");
+            WaitFor(() => Do("show").Contains("not-cci.xml was not imported: No CCIs found"));
             app.Host.Answers.Enqueue(mapping);
             Do("tap Update CWE-CCI");
             app.Host.Answers.Enqueue(list);
@@ -94,7 +105,6 @@ public class OptionsPageTests(AppHost app)
             Assert.Equal("CCI-002605", Row("155999")["CCI"]);
             Assert.StartsWith("CCI-002605 · SI-2 c", (string)Row("155999")["CCI Details"]);
             Assert.Equal("CCI-000366 (default)", Row("57608")["CCI"]);
-            Do("go Options General");
             Assert.Contains("Label \"DISA CCI List 2024-01 · 2024-01-02 · 1 entries\"", Do("show"));
 
             Do("tap Reset Reference Data");
@@ -119,5 +129,22 @@ public class OptionsPageTests(AppHost app)
             LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
             Do($"go {shown}");
         }
+    }
+
+    [Theory]
+    [InlineData(" 60 ", "60", "60")]
+    [InlineData("40", "", "40")]
+    [InlineData("-1", "", "40")]
+    [InlineData("10001", "", "40")]
+    [InlineData("6.5", "", "40")]
+    public void A_number_rule_value_stores_only_a_whole_number_in_range_other_than_its_default(string typed, string stored, string shown)
+    {
+        var values = new Dictionary<string, string>();
+        var option = new ViewModels.PoamRuleValueOption(PoamRuleValues.All.Single(v => v.Key == "MinImpactDescriptionLength"),
+            k => values.GetValueOrDefault(k, ""), (k, v) => values[k] = v);
+        option.Text = typed;
+        option.Commit();
+        Assert.Equal(stored, values.GetValueOrDefault("MinImpactDescriptionLength", ""));
+        Assert.Equal(shown, option.Text);
     }
 }
