@@ -52,6 +52,8 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+        services.AddTransient<Views.OptionsPage>();
+        services.AddTransient<ViewModels.OptionsViewModel>();
 
         // The Files page loads and unloads scans, restores the last session's and takes dropped files.
         services.AddSingleton<NessusLoaderCoordinator>();
