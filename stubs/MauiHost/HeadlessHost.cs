@@ -56,6 +56,7 @@ public sealed class HeadlessHost : IPlatformApplication
         IPlatformApplication.Current = this;
         Context = new MauiContext(new HostServices(App.Services, AlertSubscription.Create(this)));
         Application = App.Services.GetRequiredService<IApplication>();
+        ((Element)Application).Handler = new HeadlessApplicationHandler(this);
         Attach((Element)Application);
         Window = (Window)Application.CreateWindow(new ActivationState(Context));
         Attach(Window);
@@ -120,6 +121,31 @@ public sealed class HeadlessHost : IPlatformApplication
             pending.SetResult(string.IsNullOrEmpty(line) ? _pendingDefault : line);
             return true;
         }
+    }
+
+    /// <summary>The application's handler: a window it opens is created and given handlers; one it closes is torn down.</summary>
+    sealed class HeadlessApplicationHandler : ElementHandler<IApplication, object>
+    {
+        static readonly CommandMapper<IApplication, HeadlessApplicationHandler> Commands = new()
+        {
+            [nameof(IApplication.OpenWindow)] = (h, app, arg) =>
+            {
+                var window = (Window)app.CreateWindow(new ActivationState(h._host.Context, (arg as OpenWindowRequest)?.State));
+                h._host.Attach(window);
+                h._host.Out.WriteLine($"[window] opened {window.Title}");
+            },
+            [nameof(IApplication.CloseWindow)] = (h, app, arg) => (arg as IWindow)?.Destroying(),
+        };
+
+        readonly HeadlessHost _host;
+
+        public HeadlessApplicationHandler(HeadlessHost host) : base(new PropertyMapper<IApplication, HeadlessApplicationHandler>(), Commands)
+        {
+            _host = host;
+            SetMauiContext(host.Context);
+        }
+
+        protected override object CreatePlatformElement() => new();
     }
 
     sealed class HeadlessViewHandler() : ViewHandler<IView, object>(new PropertyMapper<IView, HeadlessViewHandler>())

@@ -29,11 +29,16 @@ public static class Screen
             case "set":
                 var (name, value) = Split(arg);
                 return Set(Find(host, name), value);
+            case "close":
+                var window = Windows(host).FirstOrDefault(w => string.Equals(w.Title, arg, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new ArgumentException($"no window '{arg}'");
+                Application.Current!.CloseWindow(window);
+                return $"closed window {window.Title}";
             case "select":
                 var (list, index) = Split(arg);
                 return Select(Find(host, list), int.Parse(index));
             default:
-                return "commands: show | go KEY [SECTION] | tap NAME | set NAME VALUE | select NAME INDEX | quit";
+                return "commands: show | go KEY [SECTION] | tap NAME | set NAME VALUE | select NAME INDEX | close WINDOW | quit";
         }
     }
 
@@ -46,9 +51,13 @@ public static class Screen
         return (parts[0], parts.Length > 1 ? parts[1] : "");
     }
 
-    /// <summary>The root page's buttons, then the shown page.</summary>
+    /// <summary>The root page's buttons, then the shown page, then the pages of the other windows.</summary>
     static IEnumerable<Element> Roots(HeadlessHost host) =>
-        host.Window.Page is FlyoutPage root ? [root.Flyout, root.Detail] : [host.Window.Page!];
+        (host.Window.Page is FlyoutPage root ? [root.Flyout, root.Detail] : new Element[] { host.Window.Page! })
+            .Concat(Windows(host).Select(w => w.Page).OfType<Element>());
+
+    /// <summary>The windows the program opened besides the main one.</summary>
+    static IEnumerable<Window> Windows(HeadlessHost host) => Application.Current?.Windows.Where(w => w != host.Window) ?? [];
 
     public static IEnumerable<Element> Walk(Element element)
     {

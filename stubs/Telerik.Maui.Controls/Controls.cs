@@ -2,6 +2,7 @@
 // project sets; nothing is drawn.
 using System.Collections;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 
 namespace Telerik.Maui.Controls;
 
@@ -237,7 +238,7 @@ public class RadTabView : ContentView
 
     public static readonly BindableProperty ItemsSourceProperty =
         BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RadTabView),
-            propertyChanged: (b, _, _) => ((RadTabView)b).Generate());
+            propertyChanged: (b, o, n) => ((RadTabView)b).OnItemsSourceChanged(o as INotifyCollectionChanged, n as INotifyCollectionChanged));
 
     public static readonly BindableProperty ItemTemplateProperty =
         BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(RadTabView),
@@ -285,12 +286,39 @@ public class RadTabView : ContentView
             return;
         Items.Clear();
         foreach (var source in ItemsSource)
+            Items.Add(Make(source));
+    }
+
+    TabViewItem Make(object source)
+    {
+        var made = ItemTemplate.CreateContent();
+        var item = made as TabViewItem ?? new TabViewItem { Content = made as View };
+        item.BindingContext = source;
+        return item;
+    }
+
+    // Items added to or removed from the source add or remove their tabs; other changes remake them all.
+    void OnItemsSourceChanged(INotifyCollectionChanged? old, INotifyCollectionChanged? source)
+    {
+        if (old is not null) old.CollectionChanged -= OnSourceCollectionChanged;
+        if (source is not null) source.CollectionChanged += OnSourceCollectionChanged;
+        Generate();
+    }
+
+    void OnSourceCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    {
+        if (ItemTemplate is null)
+            return;
+        if (e.Action is NotifyCollectionChangedAction.Add or NotifyCollectionChangedAction.Remove)
         {
-            var made = ItemTemplate.CreateContent();
-            var item = made as TabViewItem ?? new TabViewItem { Content = made as View };
-            item.BindingContext = source;
-            Items.Add(item);
+            foreach (var gone in e.OldItems ?? Array.Empty<object>())
+                if (Items.FirstOrDefault(i => ReferenceEquals(i.BindingContext, gone)) is { } item)
+                    Items.Remove(item);
+            foreach (var added in e.NewItems ?? Array.Empty<object>())
+                Items.Add(Make(added));
         }
+        else
+            Generate();
     }
 }
 

@@ -48,6 +48,11 @@ public static class MauiProgram
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
 
+        // Analyze: tabbed findings views and presence checks.
+        services.AddSingleton<HostnameFqdnShortener>();
+        services.AddSingleton<ViewModels.AnalyzeViewModel>();
+        services.AddSingleton<Views.AnalyzePage>();
+
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();
         builder.UseBaseline(o =>

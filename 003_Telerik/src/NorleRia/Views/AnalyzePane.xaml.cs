@@ -1,9 +1,40 @@
+using System.Data;
+using NorleRia.ViewModels;
 using Telerik.Maui.Controls;
+using VelriLio.Maui.DataGridKit;
 
 namespace NorleRia.Views;
 
 public partial class AnalyzePane : ContentView
 {
+    public AnalyzePane()
+    {
+        InitializeComponent();
+        calculatedSeverityColumn.CellContentTemplate = CreateSeverityBadgeTemplate();
+        nessusSeverityColumn.CellContentTemplate = new DataTemplate(() => new vr { root = this }.LoadDataTemplate());
+        stigSeverityColumn.CellContentTemplate = new DataTemplate(() => new vs().LoadDataTemplate());
+        drawer.CloseRequested += (_, _) => (BindingContext as AnalyzePaneViewModel)?.CloseDrawerCommand.Execute(null);
+    }
+
+    // The grid's layout is saved under the view's own key, so each tab keeps its own.
+    protected override void OnBindingContextChanged()
+    {
+        base.OnBindingContextChanged();
+        if (BindingContext is AnalyzePaneViewModel vm)
+            GridPersistence.SetKey(findingsGrid, vm.PersistenceKey);
+    }
+
+    private void OnFindingsSelectionChanged(object? sender, Telerik.Maui.Controls.DataGrid.DataGridSelectionChangedEventArgs e)
+    {
+        if (BindingContext is AnalyzePaneViewModel vm && findingsGrid.SelectedItem is DataRowView row)
+            vm.OpenRow(row);
+    }
+
+    private sealed partial class vr
+    {
+        internal AnalyzePane? root;
+    }
+
     private DataTemplate CreateSeverityBadgeTemplate()
     {
         return new DataTemplate(() =>

@@ -1,6 +1,7 @@
 using CommunityToolkit.Maui.Converters;
-using NESSviewer.Core.Models;
 using NorleRia.ViewModels;
+using Telerik.Maui.Controls;
+using Telerik.Maui.Controls.DataGrid;
 #if WINDOWS
 using Microsoft.UI.Xaml;
 using MauiWindows = Microsoft.UI.Xaml;
@@ -20,9 +21,41 @@ namespace NorleRia.Views;
 
 public partial class CoveragePane : ContentView
 {
+    private readonly Picker SavedChecksComboControl = new();
+    private readonly Label ImportResultLabel = new() { IsVisible = false };
+
+    // The check's definition above its rows; a row opens the drawer beside them, and the plugin
+    // picker shows over the rows while it is open.
+    public CoveragePane()
+    {
+        var rowsGrid = new RadDataGrid { AutomationId = "PresenceRows", AutoGenerateColumns = false, SelectionMode = DataGridSelectionMode.Single };
+        rowsGrid.SetBinding(RadDataGrid.ItemsSourceProperty, nameof(CoveragePaneViewModel.Rows));
+        rowsGrid.SetBinding(RadDataGrid.SelectedItemProperty, nameof(CoveragePaneViewModel.DrawerRow));
+        foreach (var (property, header) in new[] { ("Hostname", "Hostname"), ("Ip", "IP"), ("Os", "OS"), ("Item", "Item"), ("HostStatus", "Result") })
+            rowsGrid.Columns.Add(new DataGridTextColumn { PropertyName = property, HeaderText = header });
+        rowsGrid.Columns.Add(new DataGridTemplateColumn { HeaderText = "Status", CellContentTemplate = CreateStatusCellTemplate() });
+
+        var closeDrawer = new Button { Text = "✕" };
+        closeDrawer.SetBinding(Button.CommandProperty, nameof(CoveragePaneViewModel.CloseDrawerCommand));
+        var drawer = new VerticalStackLayout { WidthRequest = 380, Children = { closeDrawer, BuildDrawerFields() } };
+        drawer.SetBinding(VisualElement.IsVisibleProperty, nameof(CoveragePaneViewModel.IsDrawerOpen));
+        var picker = BuildPluginPicker();
+        picker.SetBinding(VisualElement.IsVisibleProperty, nameof(CoveragePaneViewModel.IsPluginPickerOpen));
+
+        var body = new Grid { ColumnDefinitions = { new(GridLength.Star), new(GridLength.Auto) } };
+        body.Add(rowsGrid);
+        body.Add(drawer, 1);
+        body.Add(picker);
+        var layout = new Grid { Padding = new Thickness(12, 6), RowSpacing = 6, RowDefinitions = { new(GridLength.Auto), new(GridLength.Auto), new(GridLength.Star) } };
+        layout.Add(BuildCoverageDefinitionSection());
+        layout.Add(ImportResultLabel, 0, 1);
+        layout.Add(body, 0, 2);
+        Content = layout;
+    }
+
     private View BuildCoverageDefinitionSection()
     {
-        var savedChecksPicker = new Picker();
+        var savedChecksPicker = SavedChecksComboControl;
         savedChecksPicker.SetBinding(Picker.ItemsSourceProperty, nameof(CoveragePaneViewModel.SavedCheckNames));
         savedChecksPicker.SetBinding(Picker.SelectedItemProperty, nameof(CoveragePaneViewModel.SelectedSavedCheck), BindingMode.TwoWay);
 
@@ -68,7 +101,7 @@ public partial class CoveragePane : ContentView
         var termsLabel = new Label();
         termsLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.TermsLabel));
 
-        var pluginIdsEntry = new Entry();
+        var pluginIdsEntry = new Entry { AutomationId = "PresenceItems" };
         pluginIdsEntry.SetBinding(Entry.TextProperty, nameof(CoveragePaneViewModel.PluginIds), BindingMode.TwoWay);
         pluginIdsEntry.SetBinding(Entry.PlaceholderProperty, nameof(CoveragePaneViewModel.TermsPlaceholder));
 
@@ -106,7 +139,7 @@ public partial class CoveragePane : ContentView
 
         var presentCountLabel = new Label();
         presentCountLabel.SetBinding(Label.TextProperty, nameof(CoveragePaneViewModel.PresentCount));
-        var presentCard = new Border { Content = presentCountLabel };
+        var presentCard = new Border { Content = presentCountLabel, AutomationId = "PresencePresent" };
         var presentTap = new TapGestureRecognizer { CommandParameter = "Present" };
         presentTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(CoveragePaneViewModel.ToggleStatusFilterCommand));
         presentCard.GestureRecognizers.Add(presentTap);
