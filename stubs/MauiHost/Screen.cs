@@ -82,6 +82,7 @@ public static class Screen
         Picker p => p.SelectedItem?.ToString(),
         Page p => p.Title,
         TabViewItem t => t.HeaderText,
+        RadTabView t => string.Join(" | ", t.Items.Select(i => i.IsSelected ? $"[{i.HeaderText}]" : i.HeaderText)),
         RadComboBox c => c.SelectedItem?.ToString() ?? c.Text,
         _ => e.GetType().GetProperty("Text")?.GetValue(e) as string,
     };
