@@ -26,6 +26,7 @@ public sealed class RootNavPage : FlyoutPage
     {
         ["Options"] = typeof(OptionsPage),
         ["Files"] = typeof(FilesPage),
+        ["Analyze"] = typeof(AnalyzePage),
     };
 
     /// <summary>The key of the page shown now.</summary>
