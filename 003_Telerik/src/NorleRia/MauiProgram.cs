@@ -47,6 +47,8 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+        // The Reports page's PowerPoint tab takes a fresh slide builder each time it is made.
+        services.AddTransient<ViewModels.SlideBuilderViewModel>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();

@@ -279,7 +279,7 @@ public sealed partial class SlideBuilderViewModel : ObservableObject
     void AddFilter()
     {
         Filters.Add(NewFilterItem(new FindingFilterRule
-            { Column = "DOD Severity", Operator = FindingFilterOperator.EqualsText, Value = "High" }));
+            { Column = "Calculated Severity", Operator = FindingFilterOperator.Is, Value = "High" }));
         QueuePreview();
     }
 
@@ -333,7 +333,7 @@ public sealed partial class SlideBuilderViewModel : ObservableObject
         _loading = false;
         if (StarterIndex == 1)
         {
-            Apply(FindingSlideDefinition.FindingsSummary(_settings.UseDodSeverity ? "DOD Severity" : "Nessus Severity"));
+            Apply(FindingSlideDefinition.FindingsSummary(_settings.UseDodSeverity ? "Calculated Severity" : "Nessus Severity"));
             Status = "Started from Findings Summary: every finding except informational, one row per plugin, after a summary slide. Save it under a name to keep your changes.";
             return;
         }
@@ -435,7 +435,7 @@ public sealed partial class SlideBuilderViewModel : ObservableObject
             Name = DefinitionName.Trim(),
             Columns = SelectedColumns.Select(c => c.Name).ToList(),
             GroupBy = GroupColumns(),
-            Aggregates = SelectedColumns.Where(c => c.Aggregate != FindingAggregate.AsIs).ToDictionary(c => c.Name, c => c.Aggregate),
+            Aggregates = SelectedColumns.Where(c => c.Aggregate != FindingAggregate.Values).ToDictionary(c => c.Name, c => c.Aggregate),
             ListLimit = int.TryParse(ListLimit, NumberStyles.Integer, CultureInfo.InvariantCulture, out int limit) && limit >= 0 ? limit : model.ListLimit,
             Filters = Filters.Select(f => f.ToRule()).ToList(),
             MatchAll = MatchIndex == 0,

@@ -7,12 +7,6 @@ namespace NorleRia.Views;
 
 public partial class SlideBuilderView : ContentView
 {
-    public SlideBuilderView()
-    {
-        InitializeComponent();
-        BindingContextChanged += OnBindingContextChanged;
-    }
-
     private void OnBindingContextChanged(object? sender, EventArgs e)
     {
         if (BindingContext is not SlideBuilderViewModel vm) return;
@@ -24,6 +18,7 @@ public partial class SlideBuilderView : ContentView
         // OnFilterPanelDataChanged once, not once per context change.
         foreach (var f in vm.Filters) f.PropertyChanged -= OnFilterPanelDataChanged;
         foreach (var f in vm.Filters) f.PropertyChanged += OnFilterPanelDataChanged;
+        RefreshFilterPanel();
     }
 
     private SlideBuilderViewModel? Vm => BindingContext as SlideBuilderViewModel;
@@ -42,7 +37,7 @@ public partial class SlideBuilderView : ContentView
     }
 
     /// <summary>
-    /// Only column, operator and column-list changes redraw; Value and ConjunctionIndex do not, so
+    /// Only column, operator and column-list changes redraw; Value does not, so
     /// typing in the value box keeps its Entry and focus.
     /// </summary>
     private void OnFilterPanelDataChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -99,7 +94,7 @@ public partial class SlideBuilderView : ContentView
         var opPicker = new Picker
         {
             Title = "Operator",
-            ItemsSource = filter.Operators,
+            ItemsSource = SlideFilterItem.OperatorLabels,
             SelectedIndex = filter.OperatorIndex
         };
         opPicker.SelectedIndexChanged += (s, _) => filter.OperatorIndex = opPicker.SelectedIndex;
@@ -128,8 +123,9 @@ public partial class SlideBuilderView : ContentView
         Grid.SetRow(entry, 1);
 
         // Row 2: AND/OR toggle
-        var andOrPicker = new Picker { Title = "AND / OR", ItemsSource = SlideBuilderViewModel.FilterConjunctions, SelectedIndex = filter.ConjunctionIndex };
-        andOrPicker.SelectedIndexChanged += (s, _) => filter.ConjunctionIndex = andOrPicker.SelectedIndex;
+        // The rules combine all one way, so every card's toggle shows and sets the one MatchIndex.
+        var andOrPicker = new Picker { Title = "AND / OR", ItemsSource = SlideBuilderViewModel.MatchModes };
+        andOrPicker.SetBinding(Picker.SelectedIndexProperty, new Binding(nameof(SlideBuilderViewModel.MatchIndex), BindingMode.TwoWay, source: Vm));
         grid.Add(andOrPicker);
         Grid.SetRow(andOrPicker, 2);
 

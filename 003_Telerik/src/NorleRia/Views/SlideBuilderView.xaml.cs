@@ -24,6 +24,7 @@ public partial class SlideBuilderView : ContentView
     {
         InitializeComponent();
         Loaded += OnViewLoaded;
+        BindingContextChanged += OnBindingContextChanged;
     }
 
     /// <summary>
