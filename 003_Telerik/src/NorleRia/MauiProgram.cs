@@ -65,9 +65,10 @@ public static class MauiProgram
         services.AddSingleton<NessviewerTourHost>();
 
         // Analyze: tabbed findings views and presence checks.
-        services.AddSingleton<HostnameFqdnShortener>();
         services.AddSingleton<ViewModels.AnalyzeViewModel>();
         services.AddSingleton<Views.AnalyzePage>();
+        // The Reports page's PowerPoint tab takes a fresh slide builder each time it is made.
+        services.AddTransient<ViewModels.SlideBuilderViewModel>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();
