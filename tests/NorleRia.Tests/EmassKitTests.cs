@@ -65,7 +65,7 @@ public class EmassKitTests(AppHost app)
     static string TempDir() => Directory.CreateTempSubdirectory("emasskit-").FullName;
 
     /// <summary>An eMASS POA&amp;M export (Navy template): banner rows, header row 7, one row per item.</summary>
-    static string WritePoamExport(string dir)
+    internal static string WritePoamExport(string dir)
     {
         var path = Path.Combine(dir, "poam-export.xlsx");
         using var book = new XLWorkbook();
@@ -89,7 +89,7 @@ public class EmassKitTests(AppHost app)
     }
 
     /// <summary>An eMASS Control Test Result export with current and previous result groups.</summary>
-    static string WriteTrExport(string dir)
+    internal static string WriteTrExport(string dir)
     {
         var path = Path.Combine(dir, "tr-export.xlsx");
         using var book = new XLWorkbook();
