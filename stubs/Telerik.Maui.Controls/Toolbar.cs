@@ -19,14 +19,17 @@ public class ToolbarItem : ContentView
 
 public class ButtonToolbarItem : ToolbarItem
 {
+    /// <summary>Unless a command is set, pressing the item raises <see cref="Clicked"/>.</summary>
     public static readonly BindableProperty CommandProperty =
-        BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ButtonToolbarItem));
+        BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ButtonToolbarItem),
+            defaultValueCreator: b => new Command(() => ((ButtonToolbarItem)b).Clicked?.Invoke(b, EventArgs.Empty)));
 
     public static readonly BindableProperty CommandParameterProperty =
         BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ButtonToolbarItem));
 
     public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
     public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+    public event EventHandler? Clicked;
 }
 
 public class LabelToolbarItem : ToolbarItem { }

@@ -40,6 +40,8 @@ public class EmassViewsTests(AppHost app)
         finally
         {
             app.Run(() => { root.Detail = shown; foreach (var e in Screen.Walk(page)) e.BindingContext = null; return page; });
+            // An answer no dialog took is not left for the next test.
+            app.Host.Answers.Clear();
         }
     }
 
@@ -83,6 +85,99 @@ public class EmassViewsTests(AppHost app)
         {
             update.Close();
             poam.Clear();
+            LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
+        }
+    }
+
+    [Fact]
+    public void Tr_export_view_loads_an_export_into_its_grid_and_opens_a_row_in_its_drawer()
+    {
+        var dir = Directory.CreateTempSubdirectory("emassviews-").FullName;
+        var view = new TrExportView();
+        OnScreen(view, () =>
+        {
+            var vm = Assert.IsType<TrExportViewModel>(view.BindingContext);
+            app.Host.Answers.Enqueue(EmassKitTests.WriteTrExport(dir));
+            Do("tap Import TR Export…");
+            WaitFor(() => vm.Items.Count == 2);
+            var screen = Do("show");
+            Assert.Contains("[0] SC-8 | SC-08a | Local |", screen);
+            Assert.Contains("[1] AC-2 | AC-02a | Local |", screen);
+
+            Do("select trGrid 1");
+            Assert.Contains("AC-02a", vm.DrawerTitle);
+            Assert.Contains("Button #closeDrawer", Do("show"));
+            Do("tap closeDrawer");
+            Assert.DoesNotContain("Button #closeDrawer", Do("show"));
+            Do("tap Clear");
+            Assert.Empty(vm.Items);
+        });
+    }
+
+    [Fact]
+    public void Create_tr_import_view_composes_previous_results_removes_one_and_exports()
+    {
+        var dir = Directory.CreateTempSubdirectory("emassviews-").FullName;
+        var results = Services.GetRequiredService<TestResultDataService>();
+        LoadingTests.Ui(app, async () => Assert.True((await results.ImportFromExcelAsync(EmassKitTests.WriteTrExport(dir))).Success));
+        var view = new CreateTrImportView();
+        try
+        {
+            OnScreen(view, () =>
+            {
+                var vm = Assert.IsType<CreateTrImportViewModel>(view.BindingContext);
+                Do("tap Add Previous");
+                Assert.Equal(2, vm.Candidates.Count);
+                Do("tap Add All");
+                Assert.Contains("TLS checked.", Do("show"));
+
+                Do("select trImportGrid 1");
+                Do("tap Remove Selected");
+                Assert.Equal("SC-08a", Assert.Single(vm.Entries).ApAcronym);
+
+                var saved = Path.Combine(dir, "TestResultImport.xlsx");
+                app.Host.Answers.Enqueue(saved);
+                Do("tap Export to Excel…");
+                WaitFor(() => File.Exists(saved));
+                using var book = new ClosedXML.Excel.XLWorkbook(saved);
+                var cells = book.Worksheet("Test Result Import").CellsUsed().Select(c => c.GetString()).ToList();
+                Assert.Contains("SC-08a", cells);
+                Assert.DoesNotContain("AC-02a", cells);
+            });
+        }
+        finally
+        {
+            app.Run(() => { results.Unload(); return 0; });
+        }
+    }
+
+    [Fact]
+    public void Poam_report_view_reports_the_loaded_scan_findings_and_exports_them()
+    {
+        var store = Services.GetRequiredService<NessusDataStore>();
+        var loader = Services.GetRequiredService<NessusXmlLoader>();
+        var scan = LoadingTests.Write("report.nessus", LoadingTests.Scan);
+        LoadingTests.Ui(app, () => loader.LoadAsync(scan, store));
+        var view = new PoamReportView();
+        try
+        {
+            OnScreen(view, () =>
+            {
+                var vm = Assert.IsType<PoamReportViewModel>(view.BindingContext);
+                // The report is rebuilt each time the loaded findings change, so the test waits for the rows.
+                WaitFor(() => Do("show").Contains("] 155999 | No |  | Very High | alpha | Ongoing"));
+                Assert.Equal(3, vm.Items.Count);
+
+                var saved = Path.Combine(Path.GetDirectoryName(scan)!, "POAM.xlsx");
+                app.Host.Answers.Enqueue(saved);
+                Do("tap Export to Excel…");
+                WaitFor(() => File.Exists(saved));
+                using var book = new ClosedXML.Excel.XLWorkbook(saved);
+                Assert.Contains(book.Worksheet(1).CellsUsed(), c => c.GetString() == "155999");
+            });
+        }
+        finally
+        {
             LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
         }
     }

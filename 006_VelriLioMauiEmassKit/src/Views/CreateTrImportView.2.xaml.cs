@@ -6,7 +6,6 @@ using VelriLio.Maui.DataGridKit.Selection;
 using VelriLio.Maui.DataGridKit.ToolTips;
 using VelriLio.Maui.DataGridKit.Toolbar;
 using VelriLio.Maui.EmassKit.ViewModels;
-using VelriLio.Maui.UserContext;
 using Telerik.Maui.Controls;
 using Telerik.Maui.Controls.DataGrid;
 
@@ -15,21 +14,6 @@ namespace VelriLio.Maui.EmassKit.Views;
 public partial class CreateTrImportView : ContentView
 {
     private RadDataGrid trImportGrid;
-
-    public CreateTrImportView()
-    {
-        InitializeComponent();
-        // Cheap staleness check when the user comes back to the window.
-        Loaded += async (_, _) =>
-        {
-            if (Handler?.MauiContext?.Services is { } services)
-            {
-                await UserContextGuard.EnsureUnchangedAsync(
-                    services,
-                    BindingContext as IUserContextStampable);
-            }
-        };
-    }
 
     /// <summary>
     /// Assigns trImportGrid, so the remove and selection handlers can rely on it once construction
@@ -128,6 +112,7 @@ public partial class CreateTrImportView : ContentView
         // Entries grid.
         trImportGrid = new RadDataGrid
         {
+            StyleId = nameof(trImportGrid),
             AutoGenerateColumns = false,
             UserGroupMode = DataGridUserGroupMode.Enabled,
             UserFilterMode = DataGridUserFilterMode.Enabled,
@@ -272,33 +257,5 @@ public partial class CreateTrImportView : ContentView
         var button = new RadButton { Text = text };
         button.SetBinding(RadButton.CommandProperty, commandPath);
         return button;
-    }
-
-    private async void OnRemoveSelectedClicked(object? sender, EventArgs e)
-    {
-        if (BindingContext is TrExportViewModel vm && trImportGrid is not null)
-        {
-#pragma warning disable CS0618
-            // The selection is copied to an array before awaiting, so removing rows from Entries
-            // cannot alter the sequence being passed on.
-            var selected = trImportGrid.SelectedItems.Cast<object>().ToArray();
-#pragma warning restore CS0618
-            await vm.RemoveSelectedAsync(selected);
-        }
-    }
-
-    private void OnEntrySelectionChanged(object? sender,
-        Telerik.Maui.Controls.DataGrid.DataGridSelectionChangedEventArgs e)
-    {
-        // Nothing is tracked until the view model is bound and its SelectedEntries collection
-        // exists.
-        if (BindingContext is not TrExportViewModel vm || vm.SelectedEntries is null)
-        {
-            return;
-        }
-
-        // Only rows added by this change can replace SelectedEntry; when a change only removes
-        // rows, AddedItems yields nothing and the current SelectedEntry stays as it was.
-        vm.SelectedEntry = e.AddedItems?.Cast<object>().LastOrDefault() ?? vm.SelectedEntry;
     }
 }

@@ -10,7 +10,7 @@ public partial class CreateTrImportView : ContentView
     /// Builds one row per item; each call creates fresh controls. Every Grid.SetColumn index below
     /// (0 to 6) must match the order of ColumnDefinitions at the end, or cells overlap.
     /// </summary>
-    object LoadDataTemplate()
+    object CreatePriorityItem()
     {
         var moveUpButton = new Button
         {

@@ -7,6 +7,9 @@ namespace VelriLio.Maui.EmassKit.Views;
 #nullable enable
 public partial class CreateTrImportView
 {
+  /// <summary>The entries grid's last cell: the row's Remove button.</summary>
+  private static object CreateEntryCell() => new cn().LoadDataTemplate();
+
   private sealed partial class cn
   {
     internal object LoadDataTemplate()
