@@ -89,7 +89,7 @@ public class EmassKitTests(AppHost app)
     }
 
     /// <summary>An eMASS Control Test Result export with current and previous result groups.</summary>
-    static string WriteTrExport(string dir)
+    internal static string WriteTrExport(string dir)
     {
         var path = Path.Combine(dir, "tr-export.xlsx");
         using var book = new XLWorkbook();
