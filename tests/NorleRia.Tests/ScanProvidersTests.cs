@@ -19,7 +19,7 @@ namespace NorleRia.Tests;
 public class ScanProvidersTests(AppHost app)
 {
     /// <summary>The loading tests' scan, with an application CPE on 10.0.0.1.</summary>
-    static readonly string Scan = LoadingTests.Scan.Replace(
+    internal static readonly string Scan = LoadingTests.Scan.Replace(
         "<tag name=\"cpe-0\">cpe:/o:microsoft:windows_server_2019</tag>",
         "<tag name=\"cpe-0\">cpe:/o:microsoft:windows_server_2019</tag><tag name=\"cpe-1\">cpe:/a:7-zip:7-zip:23.01</tag>");
 

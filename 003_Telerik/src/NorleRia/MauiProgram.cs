@@ -6,6 +6,8 @@ using NorleRia.FileLoading.Loaders;
 using NorleRia.Helpers;
 using NorleRia.Messages;
 using NorleRia.Services;
+using NorleRia.ViewModels;
+using NorleRia.Views;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.DataGridKit;
 using VelriLio.Maui.EmassKit;
@@ -68,6 +70,11 @@ public static class MauiProgram
             kit.ScannedHostsLookup = () => Services?.GetService<NessusChecklistProvider>()?.ScannedHosts() ?? [];
             kit.OpenBusinessRules = () => WeakReferenceMessenger.Default.Send(new NavigateToPageMessage("Options", "Business Rules"));
         });
+
+        // The Ports List and the Software List (the root page's Software page).
+        services.AddTransient<PortsListViewModel>();
+        services.AddTransient<SoftwareListViewModel>();
+        services.AddTransient<SoftwarePage>();
 
         return builder.Build();
     }

@@ -8,7 +8,7 @@ namespace NorleRia.Models;
 /// A known TCP/UDP port (application, service, protocol, ports and comments) with the hosts it
 /// was seen on and when it was added or removed. Editable, JSON-serialized row.
 /// </summary>
-public partial class PortsListEntry : ObservableObject
+public partial class PortsListEntry : ObservableObject, IListEntry
 {
 	/// <summary>
 	/// JSON names are pinned so renaming these fields does not change the saved file format.

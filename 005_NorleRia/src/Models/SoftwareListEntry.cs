@@ -5,7 +5,7 @@ using System.Text.Json.Serialization;
 
 namespace NorleRia.Models;
 
-public partial class SoftwareListEntry : ObservableObject
+public partial class SoftwareListEntry : ObservableObject, IListEntry
 {
     [ObservableProperty]
     [property: JsonPropertyName("Software")]

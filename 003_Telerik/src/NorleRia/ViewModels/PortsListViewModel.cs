@@ -1,8 +1,77 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using NorleRia.Models;
+using NorleRia.Services;
+using VelriLio.Maui.Baseline.Models;
+using VelriLio.Maui.Baseline.Services;
+using VelriLio.Maui.Baseline.ViewModels;
+using KitPort = VelriLio.Maui.Baseline.Models.PortsListEntry;
+using PortsListEntry = NorleRia.Models.PortsListEntry;
 
 namespace NorleRia.ViewModels;
 
-public sealed record HostInfoField(string Name, string Value);
+/// <summary>
+/// The Ports List tab: the known ports and protocols, kept in a JSON file or in the open
+/// baseline, and checked against the ports the loaded scans report.
+/// </summary>
+public sealed partial class PortsListViewModel(ISettingsService settings, IFileService files, IBaselineDialogService dialogs,
+    IInventoryScanProvider scans, BaselineEditorViewModel baseline)
+    : ListEditorViewModel<PortsListEntry>(settings, files, dialogs, scans, baseline)
+{
+    protected override string ListKey => "Ports List";
+    protected override string DefaultFileName => "ports-list.json";
+    protected override (string One, string Many) Noun => ("port entry", "port entries");
+
+    protected override string NameOf(PortsListEntry entry) =>
+        string.IsNullOrWhiteSpace(entry.Ports) ? "" : $"{entry.Ports}/{entry.Protocol}".TrimEnd('/');
+
+    /// <summary>Protocol, ports and service, trimmed and lowercased, as the baseline matches them.</summary>
+    protected override string KeyOf(PortsListEntry entry) =>
+        $"{entry.Protocol?.Trim()}|{entry.Ports?.Trim()}|{entry.Service?.Trim()}".ToLowerInvariant();
+
+    protected override IEnumerable<PortsListEntry> Scanned(IInventoryScanProvider scans) =>
+        scans.GetScannedPorts().Select(p => new PortsListEntry
+        {
+            Application = "", Protocol = p.Protocol, Service = p.Service, Ports = p.Ports, Comments = "",
+        });
+
+    protected override PortsListEntry NewBlank() =>
+        new() { Application = "", Protocol = "", Service = "", Ports = "", Comments = "" };
+
+    protected override IEnumerable<PortsListEntry> ReadBaseline(BaselineDocument document) =>
+        document.PortsList.Select(e => new PortsListEntry
+        {
+            Application = e.Application, Protocol = e.Protocol, Service = e.Service, Ports = e.Ports, Comments = e.Comments,
+            IdentifiedByScan = e.IdentifiedByScan, DateAdded = e.DateAdded, DateRemoved = e.DateRemoved,
+        });
+
+    protected override void WriteBaseline(BaselineDocument document, IEnumerable<PortsListEntry> entries) =>
+        document.ReplacePortsList(entries.Select(e => new KitPort
+        {
+            Application = e.Application ?? "", Protocol = e.Protocol ?? "", Service = e.Service ?? "", Ports = e.Ports ?? "",
+            Comments = e.Comments ?? "", IdentifiedByScan = e.IdentifiedByScan, DateAdded = e.DateAdded, DateRemoved = e.DateRemoved,
+        }));
+
+    protected override IEnumerable<BulkFieldViewModel> BulkFields() =>
+    [
+        new("application", "Application", BulkFieldKind.Text),
+        new("protocol", "Protocol", BulkFieldKind.Combo, ["TCP", "UDP"]),
+        new("service", "Service", BulkFieldKind.Text),
+        new("ports", "Ports", BulkFieldKind.Text),
+        new("comments", "Comments", BulkFieldKind.Text),
+    ];
+
+    protected override void ApplyBulkField(PortsListEntry entry, BulkFieldViewModel field)
+    {
+        switch (field.Key)
+        {
+            case "application": entry.Application = field.TextValue; break;
+            case "protocol": entry.Protocol = field.TextValue; break;
+            case "service": entry.Service = field.TextValue; break;
+            case "ports": entry.Ports = field.TextValue; break;
+            case "comments": entry.Comments = field.TextValue; break;
+        }
+    }
+}
 
 public sealed partial class SlideColumnChoice : ObservableObject
 {

@@ -1,6 +1,5 @@
 using NorleRia.ViewModels;
 using NorleRia.Models;
-using A11yHelper = NorleRia.Services.AccessibilityHelper;
 
 namespace NorleRia.Views;
 

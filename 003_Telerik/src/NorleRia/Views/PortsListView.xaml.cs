@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
-using NorleRia.Collections;
 using NorleRia.Models;
 using NorleRia.ViewModels;
 using VelriLio.Maui.Baseline.Views;
@@ -430,6 +429,11 @@ public partial class PortsListView : ContentView
         Content = root;
     }
 
+    private PortsListViewModel? ViewModel => BindingContext as PortsListViewModel;
+
+    /// <summary>True when the list's file controls are usable (not while the list is busy).</summary>
+    private bool EnsureFileControlsActive() => ViewModel is { FileControlsEnabled: true };
+
     private void OnAddItemsClicked(object? sender, EventArgs e)
     {
         // The scan-review commands run only once file controls are active; otherwise the click is
@@ -454,12 +458,12 @@ public partial class PortsListView : ContentView
     {
         if (ViewModel is null) return;
         var selected = listGrid.SelectedItems;
-        ViewModel.RemoveSelectedCommand.NotifyCanExecuteChanged();
+        ViewModel.RemoveCheckedCommand.NotifyCanExecuteChanged();
         ViewModel.RestoreSelectedCommand.NotifyCanExecuteChanged();
         ViewModel.DeleteSelectedCommand.NotifyCanExecuteChanged();
-        ViewModel.BulkUpdateSelectedCommand.NotifyCanExecuteChanged();
+        ViewModel.OpenBulkUpdateCommand.NotifyCanExecuteChanged();
         if (selected is not { Count: > 0 }) return;
-        if (!ViewModelBase.ShouldAutoOpenFile(e.RemovedItems)) return;
+        if (!BaseViewModel.ShouldAutoOpenFile(e.RemovedItems)) return;
         if (ViewModel.BulkUpdateOpen) return;
         if (selected[0] is not PortsListEntry entry) return;
         // Guards against re-entry while an earlier open is still awaited; reset in finally so a
@@ -470,7 +474,7 @@ public partial class PortsListView : ContentView
         {
             // When the view model's selection differs from the grid's, it is synced and no open
             // happens on this pass.
-            if (!ViewModelBase.IsSameListSelection(ViewModel.SelectedEntries, selected))
+            if (!BaseViewModel.IsSameListSelection(ViewModel.SelectedEntries, selected))
             {
                 ViewModel.SetSelectedEntries(ViewModel.SelectedEntries, listGrid.SelectedItems);
                 return;

@@ -7,6 +7,7 @@ using Microsoft.Maui.Graphics;
 using NorleRia.Models;
 using NorleRia.Services;
 using NorleRia.ViewModels;
+using VelriLio.Maui.Baseline.Views;
 
 namespace NorleRia.Views;
 
@@ -82,11 +83,11 @@ public partial class SoftwareListView : ContentView
         // The path runs through BulkUpdate, so the label shows nothing while BulkUpdate is null.
         titleLabel.SetBinding(Label.TextProperty, new Binding("BulkUpdate.Title"));
 
-        var bulkUpdateHost = new ContentView();
+        var bulkUpdateHost = new ContentView { Content = new ListBulkUpdateView() };
         // The host takes the BulkUpdate object as its own BindingContext, so bindings set on its
-        // content resolve against BulkUpdate, not this view's model. TwoWay lets a change to the
-        // host's context write back to the BulkUpdate property.
-        bulkUpdateHost.SetBinding(BindingContextProperty, new Binding("BulkUpdate", BindingMode.TwoWay));
+        // content resolve against BulkUpdate, not this view's model. One way: written back, the
+        // host's context never took the BulkUpdate the view model set.
+        bulkUpdateHost.SetBinding(BindingContextProperty, new Binding("BulkUpdate", BindingMode.OneWay));
 
         var cancelButton = new Button { Text = "Cancel" };
         cancelButton.SetBinding(Button.CommandProperty, new Binding("BulkUpdate.CancelCommand"));

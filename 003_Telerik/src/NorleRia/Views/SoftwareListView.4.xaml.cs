@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls;
 using NorleRia.Models;
-using NESSviewer.Core.Models;
 using VelriLio.Maui.Baseline.Models;
 
 namespace NorleRia.Views;

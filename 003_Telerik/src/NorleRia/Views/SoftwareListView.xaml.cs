@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Controls;
+using NorleRia.Models;
 using NorleRia.ViewModels;
 
 namespace NorleRia.Views
@@ -8,9 +9,7 @@ namespace NorleRia.Views
     {
         public SoftwareListView()
         {
-            InitializeComponent();
-            // Content is replaced after InitializeComponent, so any layout declared in markup is
-            // discarded; only the tree built in code is shown.
+            // The layout is built in code; there is no markup to load.
             Content = CreateLayout();
         }
 
@@ -54,9 +53,17 @@ namespace NorleRia.Views
             addFlagLabel.SetBinding(Label.TextProperty, nameof(SoftwareListViewModel.AddFlagText));
             addFlagLabel.SetBinding(IsVisibleProperty, nameof(SoftwareListViewModel.AddFlagVisible));
 
+            // Tapping a flag reviews the scanned software it counts.
+            var addFlagTap = new TapGestureRecognizer { CommandParameter = false };
+            addFlagTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(SoftwareListViewModel.AddItemsCommand));
+            addFlagLabel.GestureRecognizers.Add(addFlagTap);
+
             var removeFlagLabel = new Label();
             removeFlagLabel.SetBinding(Label.TextProperty, nameof(SoftwareListViewModel.RemoveFlagText));
             removeFlagLabel.SetBinding(IsVisibleProperty, nameof(SoftwareListViewModel.RemoveFlagVisible));
+            var removeFlagTap = new TapGestureRecognizer();
+            removeFlagTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(SoftwareListViewModel.RemoveItemsCommand));
+            removeFlagLabel.GestureRecognizers.Add(removeFlagTap);
 
             var bulkUpdateButton = new Button { Text = "Bulk Update" };
             bulkUpdateButton.SetBinding(Button.CommandProperty, nameof(SoftwareListViewModel.OpenBulkUpdateCommand));
@@ -69,6 +76,12 @@ namespace NorleRia.Views
             var entriesView = new CollectionView { SelectionMode = SelectionMode.Multiple };
             entriesView.SetBinding(ItemsView.ItemsSourceProperty, nameof(SoftwareListViewModel.Entries));
             entriesView.SetBinding(SelectableItemsView.SelectedItemsProperty, nameof(SoftwareListViewModel.SelectedEntries));
+            // Picking an entry opens it in the drawer.
+            entriesView.SelectionChanged += async (_, e) =>
+            {
+                if (BindingContext is SoftwareListViewModel vm && e.CurrentSelection.Except(e.PreviousSelection).FirstOrDefault() is SoftwareListEntry entry)
+                    await vm.OpenItem(entry);
+            };
 
             // The overlay only dims the list underneath; it has no tap handler, so closing the
             // drawer goes through the Close button alone.
@@ -134,7 +147,8 @@ namespace NorleRia.Views
                         new Label { Text = "Software Vendor" },
                         softwareVendorPicker,
                         new Label { Text = "Approval Status" },
-                        approvalStatusPicker
+                        approvalStatusPicker,
+                        BuildSelectedEntryDetails()
                     }
                 }
             };
@@ -195,6 +209,7 @@ namespace NorleRia.Views
             root.Add(mainGrid);
             root.Add(drawerOverlay);
             root.Add(drawerPanel);
+            root.Add(BuildBulkUpdatePanel());
             return root;
         }
     }

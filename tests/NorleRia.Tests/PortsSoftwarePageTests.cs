@@ -1,0 +1,159 @@
+using System.Text.Json;
+using MauiHost;
+using Microsoft.Extensions.DependencyInjection;
+using NorleRia.DataStores;
+using NorleRia.FileLoading.Loaders;
+using NorleRia.Models;
+using NorleRia.ViewModels;
+using NorleRia.Views;
+using VelriLio.Maui.Baseline.Services;
+
+namespace NorleRia.Tests;
+
+/// <summary>
+/// The Ports page (the ports grid and the Ports List) and the Software page, driven through the
+/// host's screen over two scans loaded through the program's loader.
+/// </summary>
+[Collection("app")]
+public class PortsSoftwarePageTests(AppHost app)
+{
+    /// <summary>A second scan: one Linux host with ssh open and its listener.</summary>
+    const string Linux = """
+        <?xml version="1.0" ?>
+        <NessusClientData_v2>
+          <Report name="Linux">
+            <ReportHost name="10.0.0.3"><HostProperties>
+              <tag name="HOST_END">Fri Feb  3 09:00:00 2023</tag>
+              <tag name="host-ip">10.0.0.3</tag>
+              <tag name="hostname">gamma</tag>
+              <tag name="Credentialed_Scan">true</tag>
+              <tag name="cpe-0">cpe:/a:openbsd:openssh:8.9</tag>
+            </HostProperties>
+              <ReportItem port="22" svc_name="ssh" protocol="tcp" severity="0" pluginID="14272" pluginName="Netstat Portscanner (SSH)"/>
+              <ReportItem port="22" svc_name="ssh" protocol="tcp" severity="0" pluginID="25221" pluginName="Remote listeners enumeration (Linux / AIX)">
+                <plugin_output>Process id   : 812
+        Executable   : /usr/sbin/sshd</plugin_output>
+              </ReportItem>
+            </ReportHost>
+          </Report>
+        </NessusClientData_v2>
+        """;
+
+    NessusDataStore Store => app.Host.Services.GetRequiredService<NessusDataStore>();
+    NessusXmlLoader Loader => app.Host.Services.GetRequiredService<NessusXmlLoader>();
+    FlyoutPage Root => (FlyoutPage)app.Host.Window.Page!;
+
+    string Do(string line) => app.Run(() => Screen.Execute(app.Host, line));
+
+    /// <summary>The shown page's element of type <typeparamref name="T"/> that <paramref name="match"/> picks.</summary>
+    T On<T>(Func<T, bool> match) => Screen.Walk(Root.Detail).OfType<T>().First(match);
+
+    /// <summary>
+    /// Loads both scans, runs <paramref name="test"/> from the root page, then unloads them and
+    /// puts the root page back as it was.
+    /// </summary>
+    void WithScans(Action test)
+    {
+        string[] paths = [LoadingTests.Write("weekly.nessus", ScanProvidersTests.Scan), LoadingTests.Write("linux.nessus", Linux)];
+        foreach (var path in paths)
+            LoadingTests.Ui(app, () => Loader.LoadAsync(path, Store));
+        var shown = Root.Detail;
+        try { test(); }
+        finally
+        {
+            app.Run(() => Root.Detail = shown);
+            LoadingTests.Ui(app, () => Loader.UnloadAsync(paths, Store));
+        }
+    }
+
+    [Fact]
+    public void Software_page_adds_from_scan_and_by_hand_updates_marks_removed_and_reloads() => WithScans(() =>
+    {
+        Do("go Software");
+        var vm = (SoftwareListViewModel)((ContentPage)Root.Detail).Content.BindingContext;
+        var file = Path.Combine(Directory.CreateTempSubdirectory("norleria-list-").FullName, "software.json");
+        try
+        {
+            app.Host.Answers.Enqueue(file);
+            Do("tap New List");
+            Assert.Equal(file, vm.CurrentFile);
+            app.Run(() => vm.LoadOnStartup = true);
+
+            // The flag counts the scanned software the list lacks; tapping it reviews and adds them.
+            app.Host.Answers.Enqueue("Add");
+            Do("tap 2 new in scans");
+            Assert.Equal(["7-Zip", "Openbsd OpenSSH"], vm.Entries.Select(e => e.Software).Order());
+            Assert.All(vm.Entries, e => Assert.True(e.IdentifiedByScan));
+
+            // A row by hand opens in the drawer; its name is typed there, then it is marked removed.
+            Do("tap Add Row");
+            Assert.True(vm.DrawerOpen);
+            app.Run(() => On<Entry>(e => e.Placeholder == "Software").Text = "Notepad++");
+            Do("tap Mark removed");
+            Do("tap Close");
+            var added = vm.Entries.Single(e => e.Software == "Notepad++");
+            Assert.Equal((false, DateTime.Today), (added.IdentifiedByScan, added.DateRemoved));
+
+            // Bulk update on the checked entries sets the fields whose Apply is checked.
+            app.Run(() => { foreach (var e in vm.Entries.Where(e => e.IdentifiedByScan)) vm.SelectedEntries.Add(e); return 0; });
+            Do("tap Bulk Update");
+            app.Run(() => vm.BulkUpdate!.Fields.Single(f => f.Key == "purpose").TextValue = "Admin tools");
+            Do("tap Apply");
+            Assert.False(vm.BulkUpdateOpen);
+
+            // Every edit was saved; a new start opens the list again from the file.
+            var reloaded = app.Run(() => ActivatorUtilities.CreateInstance<SoftwareListViewModel>(app.Host.Services));
+            Assert.Equal(file, reloaded.CurrentFile);
+            Assert.Equal(
+                ["7-Zip|Admin tools|", "Notepad++||" + DateTime.Today.ToString("d"), "Openbsd OpenSSH|Admin tools|"],
+                reloaded.Entries.Select(e => $"{e.Software}|{e.Purpose}|{e.DateRemoved?.ToString("d")}").Order());
+            Assert.False(reloaded.AddFlagVisible);
+        }
+        finally
+        {
+            app.Run(() => vm.LoadOnStartup = false);
+        }
+    });
+
+    /// <summary>An entry with a blank name is asked about as "this entry", and deleted on Yes.</summary>
+    [Theory]
+    [InlineData("Notepad++", "Permanently delete Notepad++ from the list?")]
+    [InlineData("", "Permanently delete this entry from the list?")]
+    [InlineData(null, "Permanently delete this entry from the list?")]
+    public void Deleting_an_entry_names_it_or_falls_back_for_a_blank_name(string? name, string question)
+    {
+        var dialogs = new Dialogs();
+        var vm = app.Run(() => ActivatorUtilities.CreateInstance<SoftwareListViewModel>(app.Host.Services, dialogs));
+        var file = LoadingTests.Write("list.json", JsonSerializer.Serialize(new[] { new SoftwareListEntry { Software = name! } }));
+        app.Run(() =>
+        {
+            vm.LoadFile(file);
+            return vm.OpenItem(vm.Entries[0]);
+        });
+        LoadingTests.Ui(app, () => vm.DeleteSelectedCommand.ExecuteAsync(null));
+        Assert.Equal(question, dialogs.Asked);
+        Assert.Empty(vm.Entries);
+        Assert.Equal("[]", File.ReadAllText(file));
+    }
+
+    /// <summary>Answers every confirmation Yes and keeps the last question.</summary>
+    sealed class Dialogs : IBaselineDialogService
+    {
+        public string? Asked { get; private set; }
+
+        public Task<bool> ConfirmAsync(string title, string message, string accept = "Yes", string cancel = "No")
+        {
+            Asked = message;
+            return Task.FromResult(true);
+        }
+
+        public Task ShowAlertAsync(string title, string message) => Task.CompletedTask;
+        public Task<string?> PromptAsync(string title, string message, string initialValue = "") => Task.FromResult<string?>(null);
+        public Task<string?> PickBaselineFileAsync() => Task.FromResult<string?>(null);
+        public Task<string?> PickExcelFileAsync() => Task.FromResult<string?>(null);
+        public Task<string?> PickTabularFileAsync() => Task.FromResult<string?>(null);
+        public Task<string?> PickOscalFileAsync() => Task.FromResult<string?>(null);
+        public Task<string?> SaveFileAsync(string suggestedFileName, Stream content, CancellationToken cancellationToken = default) =>
+            Task.FromResult<string?>(null);
+    }
+}
