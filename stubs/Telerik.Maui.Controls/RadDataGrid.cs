@@ -14,7 +14,8 @@ namespace Telerik.Maui.Controls;
 public class RadDataGrid : View
 {
     public static readonly BindableProperty ItemsSourceProperty =
-        BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RadDataGrid));
+        BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RadDataGrid),
+            propertyChanged: (b, _, _) => ((RadDataGrid)b).GenerateColumns());
 
     public static readonly BindableProperty SelectedItemProperty =
         BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(RadDataGrid), null, BindingMode.TwoWay,
@@ -155,6 +156,24 @@ public class RadDataGrid : View
             : rows.GroupBy(GroupDescriptors[level].KeyOf)
                 .Select(g => (object)new DataGroup(g.Key, Group(g.ToList(), level + 1)))
                 .ToList();
+
+    readonly List<DataGridColumn> _generated = new();
+
+    /// <summary>With <see cref="AutoGenerateColumns"/>, a text column for each field of a DataView's table, after the grid's own.</summary>
+    void GenerateColumns()
+    {
+        foreach (var column in _generated)
+            Columns.Remove(column);
+        _generated.Clear();
+        if (!AutoGenerateColumns || ItemsSource is not DataView { Table: { } table })
+            return;
+        foreach (DataColumn field in table.Columns)
+        {
+            var column = new DataGridTextColumn { PropertyName = field.ColumnName, HeaderText = field.ColumnName };
+            _generated.Add(column);
+            Columns.Add(column);
+        }
+    }
 
     public DataGridFilterTapContext CreateFilterTapContext(DataGridColumn column) => new(column);
 

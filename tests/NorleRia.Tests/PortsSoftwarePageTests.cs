@@ -6,6 +6,7 @@ using NorleRia.FileLoading.Loaders;
 using NorleRia.Models;
 using NorleRia.ViewModels;
 using NorleRia.Views;
+using Telerik.Maui.Controls;
 using VelriLio.Maui.Baseline.Services;
 
 namespace NorleRia.Tests;
@@ -57,14 +58,99 @@ public class PortsSoftwarePageTests(AppHost app)
         string[] paths = [LoadingTests.Write("weekly.nessus", ScanProvidersTests.Scan), LoadingTests.Write("linux.nessus", Linux)];
         foreach (var path in paths)
             LoadingTests.Ui(app, () => Loader.LoadAsync(path, Store));
-        var shown = Root.Detail;
+        var (shown, key) = (Root.Detail, RootNavPage.ShownPageKey);
         try { test(); }
         finally
         {
-            app.Run(() => Root.Detail = shown);
+            app.Run(() =>
+            {
+                if (key is not null) ((RootNavPage)Root).Show(key);
+                return Root.Detail = shown;
+            });
             LoadingTests.Ui(app, () => Loader.UnloadAsync(paths, Store));
         }
     }
+
+    /// <summary>Waits (a few seconds at most) until <paramref name="done"/> holds.</summary>
+    void WaitFor(Func<bool> done)
+    {
+        for (var i = 0; i < 200 && !app.Run(done); i++) Thread.Sleep(25);
+    }
+
+    [Fact]
+    public void Ports_page_groups_the_ports_opens_a_row_and_keeps_a_ports_list() => WithScans(() =>
+    {
+        Do("go Ports");
+        var vm = (PortsViewModel)Root.Detail.BindingContext;
+        WaitFor(() => vm.PortsView is { Count: 3 });
+        string Grid()
+        {
+            var lines = Do("show").Split('\n').Select(l => l.Trim()).SkipWhile(l => l != "RadDataGrid #portsGrid").Skip(1);
+            return string.Join("\n", lines.TakeWhile(l => l.StartsWith('[') || l.Contains(" | ")));
+        }
+        Assert.Equal("""
+            Host IP | Hostname | OS | Port | Protocol | Service
+            [0] 10.0.0.1 | alpha | Microsoft Windows Server 2019 | 3389 | tcp | msrdp
+            [1] 10.0.0.2 | 10.0.0.2 |  | 80 | tcp | www
+            [2] 10.0.0.3 | gamma |  | 22 | tcp | ssh
+            """, Grid());
+
+        // A row opens the drawer with its fields; changing the grouping closes it.
+        Do("select portsGrid 2");
+        var drawer = On<Border>(b => b.StyleId == "drawerPanel");
+        Assert.True(drawer.IsVisible);
+        Assert.Equal("gamma — 22/tcp", vm.DrawerTitle);
+        Assert.Contains(vm.PortTab.Fields, f => f.Name == "Service" && f.Value == "ssh");
+
+        Do("set modePicker 1");
+        WaitFor(() => vm.PortsView?.Table?.Columns.Contains("Host Count") == true);
+        Assert.False(drawer.IsVisible);
+        Assert.Equal("""
+            Port | Protocol | Service | Host Count | Hostnames | Host IPs
+            [0] 22 | tcp | ssh | 1 | gamma | 10.0.0.3
+            [1] 80 | tcp | www | 1 | 10.0.0.2 | 10.0.0.2
+            [2] 3389 | tcp | msrdp | 1 | alpha | 10.0.0.1
+            """, Grid());
+        Do("set modePicker 2");
+        WaitFor(() => vm.PortsView?.Table?.Columns.Contains("Port Count") == true);
+        app.Run(() => On<Switch>(_ => true).IsToggled = true);
+        WaitFor(() => vm.PortsView?.Table?.Columns.Contains("Listeners") == true);
+        Assert.Equal("""
+            Hostname | Host IP | OS | Port Count | Ports | Protocols | Services | Listeners
+            [0] 10.0.0.2 | 10.0.0.2 |  | 1 | 80 | tcp | www |
+            [1] alpha | 10.0.0.1 | Microsoft Windows Server 2019 | 1 | 3389 | tcp | msrdp |
+            [2] gamma | 10.0.0.3 |  | 1 | 22 | tcp | ssh | Process id : 812 Executable : /usr/sbin/sshd
+            """, Grid());
+
+        // The Ports List tab: a new list takes the scans' ports, marks one removed and reopens as a new start would.
+        Do("tap Ports List");
+        var list = (PortsListViewModel)On<PortsListView>(_ => true).BindingContext;
+        var file = Path.Combine(Directory.CreateTempSubdirectory("norleria-list-").FullName, "ports.json");
+        try
+        {
+            app.Host.Answers.Enqueue(file);
+            Do("tap New");
+            app.Run(() => list.LoadOnStartup = true);
+            Assert.Equal("3 new in scans", list.AddFlagText);
+            app.Host.Answers.Enqueue("Add");
+            Do("tap Add from Scan");
+            Assert.Equal(["22/tcp ssh", "3389/tcp msrdp", "80/tcp www"], list.Entries.Select(e => $"{e.Ports}/{e.Protocol} {e.Service}").Order());
+            Assert.False(list.AddFlagVisible);
+
+            app.Run(() => On<RadDataGrid>(g => g.StyleId != "portsGrid").SelectedItem = list.Entries[0]);
+            Assert.Same(list.Entries[0], list.SelectedEntry);
+            Do("tap Mark Removed");
+
+            var reloaded = app.Run(() => ActivatorUtilities.CreateInstance<PortsListViewModel>(app.Host.Services));
+            Assert.Equal(file, reloaded.CurrentFile);
+            Assert.Equal(list.Entries.Select(e => $"{e.Ports}|{e.DateRemoved}"), reloaded.Entries.Select(e => $"{e.Ports}|{e.DateRemoved}"));
+            Assert.Equal(DateTime.Today, reloaded.Entries[0].DateRemoved);
+        }
+        finally
+        {
+            app.Run(() => (list.LoadOnStartup, vm.ModeIndex, vm.ShowListener) = (false, 0, false));
+        }
+    });
 
     [Fact]
     public void Software_page_adds_from_scan_and_by_hand_updates_marks_removed_and_reloads() => WithScans(() =>

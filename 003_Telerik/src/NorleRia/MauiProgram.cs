@@ -71,7 +71,9 @@ public static class MauiProgram
             kit.OpenBusinessRules = () => WeakReferenceMessenger.Default.Send(new NavigateToPageMessage("Options", "Business Rules"));
         });
 
-        // The Ports List and the Software List (the root page's Software page).
+        // The Ports page with its Ports List, and the Software List (the root page's Software page).
+        services.AddTransient<PortsViewModel>();
+        services.AddTransient<PortsPage>();
         services.AddTransient<PortsListViewModel>();
         services.AddTransient<SoftwareListViewModel>();
         services.AddTransient<SoftwarePage>();
