@@ -140,10 +140,16 @@ public class PortsSoftwarePageTests(AppHost app)
             app.Run(() => On<RadDataGrid>(g => g.StyleId != "portsGrid").SelectedItem = list.Entries[0]);
             Assert.Same(list.Entries[0], list.SelectedEntry);
             Do("tap Mark Removed");
+            // The toolbar's Update changes the checked entries.
+            app.Run(() => { list.SelectedEntries.Add(list.Entries[1]); return 0; });
+            Do("tap Update");
+            app.Run(() => list.BulkUpdate!.Fields.Single(f => f.Key == "comments").TextValue = "Reviewed");
+            Do("tap Apply");
+            Assert.Equal(["Reviewed", "Reviewed", ""], list.Entries.Select(e => e.Comments));
 
             var reloaded = app.Run(() => ActivatorUtilities.CreateInstance<PortsListViewModel>(app.Host.Services));
             Assert.Equal(file, reloaded.CurrentFile);
-            Assert.Equal(list.Entries.Select(e => $"{e.Ports}|{e.DateRemoved}"), reloaded.Entries.Select(e => $"{e.Ports}|{e.DateRemoved}"));
+            Assert.Equal(list.Entries.Select(e => $"{e.Ports}|{e.Comments}|{e.DateRemoved}"), reloaded.Entries.Select(e => $"{e.Ports}|{e.Comments}|{e.DateRemoved}"));
             Assert.Equal(DateTime.Today, reloaded.Entries[0].DateRemoved);
         }
         finally

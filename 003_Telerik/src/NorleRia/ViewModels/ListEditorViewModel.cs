@@ -5,6 +5,8 @@ using System.ComponentModel;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using NorleRia.Messages;
 using NorleRia.Models;
 using NorleRia.Services;
 using VelriLio.Maui.Baseline.Models;
@@ -42,7 +44,11 @@ public abstract partial class ListEditorViewModel<TEntry> : BaseViewModel where 
         Entries.CollectionChanged += OnEntriesChanged;
         SelectedEntries.CollectionChanged += (_, _) => { OpenBulkUpdateCommand.NotifyCanExecuteChanged(); RemoveCheckedCommand.NotifyCanExecuteChanged(); };
         PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IsBusy)) OnPropertyChanged(nameof(FileControlsEnabled)); };
-        _scans.Changed += (_, _) => MainThread.BeginInvokeOnMainThread(RecomputeFlags);
+        // The scans behind the flags change with the vulnerabilities table (the messenger holds this weakly).
+        WeakReferenceMessenger.Default.Register<TableUpdatedMessage>(this, (_, m) =>
+        {
+            if (m.TableName == "_dtVulns") MainThread.BeginInvokeOnMainThread(RecomputeFlags);
+        });
 
         _quiet = true;
         LoadOnStartup = settings.GetLoadOnStartup(ListKey);
