@@ -123,7 +123,7 @@ public class PortsSoftwarePageTests(AppHost app)
             """, Grid());
 
         // The Ports List tab: a new list takes the scans' ports, marks one removed and reopens as a new start would.
-        Do("tap Ports List");
+        Do("go Ports Ports List");
         var list = (PortsListViewModel)On<PortsListView>(_ => true).BindingContext;
         var file = Path.Combine(Directory.CreateTempSubdirectory("norleria-list-").FullName, "ports.json");
         try

@@ -12,7 +12,7 @@ using System.ComponentModel;
 
 namespace NorleRia.Views;
 
-public partial class PortsPage : ContentPage
+public partial class PortsPage : ContentPage, INavigationSectionTarget
 {
     private double _drawerWidth = 360;
 
@@ -22,6 +22,13 @@ public partial class PortsPage : ContentPage
         BindingContext = viewModel;
         portsListView.BindingContext = listViewModel;
         viewModel.PropertyChanged += OnViewModelPropertyChanged;
+    }
+
+    /// <summary>Opens the tab whose header is <paramref name="section"/>, such as "Ports List".</summary>
+    public void ShowSection(string section)
+    {
+        if (portsTabs.Items.FirstOrDefault(t => string.Equals(t.HeaderText, section, StringComparison.OrdinalIgnoreCase)) is { } tab)
+            portsTabs.SelectedItem = tab;
     }
 
     // Picker / Switch handlers
