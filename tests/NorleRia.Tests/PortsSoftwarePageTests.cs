@@ -8,6 +8,8 @@ using NorleRia.ViewModels;
 using NorleRia.Views;
 using Telerik.Maui.Controls;
 using VelriLio.Maui.Baseline.Services;
+using VelriLio.Maui.Baseline.ViewModels;
+using BaselineDocument = VelriLio.Maui.Baseline.Models.BaselineDocument;
 
 namespace NorleRia.Tests;
 
@@ -206,6 +208,33 @@ public class PortsSoftwarePageTests(AppHost app)
             app.Run(() => vm.LoadOnStartup = false);
         }
     });
+
+    [Fact]
+    public void Use_Baseline_edits_the_open_baselines_list_and_the_baseline_saves_it()
+    {
+        var baseline = app.Host.Services.GetRequiredService<BaselineEditorViewModel>();
+        var doc = new BaselineDocument { SoftwareList = [new() { Software = "7-Zip", Version = "23.01" }] };
+        var path = LoadingTests.Write("list.tpln", JsonSerializer.Serialize(doc, BaselineJson.Options));
+        LoadingTests.Ui(app, async () =>
+        {
+            await baseline.FlushPendingSaveAsync();
+            Assert.True(await baseline.LoadFromPathAsync(path));
+        });
+        try
+        {
+            var vm = app.Run(() => ActivatorUtilities.CreateInstance<SoftwareListViewModel>(app.Host.Services));
+            app.Run(() => vm.UseBaseline = true);
+            Assert.Equal(["7-Zip 23.01"], vm.Entries.Select(e => $"{e.Software} {e.Version}"));
+            app.Run(() => vm.Entries[0].Purpose = "Archiving");
+            LoadingTests.Ui(app, baseline.FlushPendingSaveAsync);
+            var saved = JsonSerializer.Deserialize<BaselineDocument>(File.ReadAllText(path), BaselineJson.Options)!;
+            Assert.Equal("Archiving", saved.SoftwareList.Single().Purpose);
+        }
+        finally
+        {
+            app.Run(() => { baseline.CloseCommand.Execute(null); return 0; });
+        }
+    }
 
     /// <summary>An entry with a blank name is asked about as "this entry", and deleted on Yes.</summary>
     [Theory]
