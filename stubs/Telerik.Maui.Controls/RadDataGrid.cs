@@ -14,7 +14,8 @@ namespace Telerik.Maui.Controls;
 public class RadDataGrid : View
 {
     public static readonly BindableProperty ItemsSourceProperty =
-        BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RadDataGrid));
+        BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RadDataGrid),
+            propertyChanged: (b, _, n) => ((RadDataGrid)b).GenerateColumns(n as DataView));
 
     public static readonly BindableProperty SelectedItemProperty =
         BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(RadDataGrid), null, BindingMode.TwoWay,
@@ -157,6 +158,24 @@ public class RadDataGrid : View
                 .ToList();
 
     public DataGridFilterTapContext CreateFilterTapContext(DataGridColumn column) => new(column);
+
+    readonly List<DataGridColumn> _generated = new();
+
+    /// <summary>With AutoGenerateColumns, a DataView source gets one text column per table column.</summary>
+    void GenerateColumns(DataView? view)
+    {
+        if (!AutoGenerateColumns)
+            return;
+        foreach (var column in _generated)
+            Columns.Remove(column);
+        _generated.Clear();
+        foreach (DataColumn c in view?.Table?.Columns ?? (IEnumerable)Array.Empty<DataColumn>())
+        {
+            var column = new DataGridTextColumn { PropertyName = c.ColumnName, HeaderText = c.ColumnName };
+            _generated.Add(column);
+            Columns.Add(column);
+        }
+    }
 
     /// <summary>Reads a cell: a DataRowView column or an item property.</summary>
     public static object? ValueOf(object? item, string? property)

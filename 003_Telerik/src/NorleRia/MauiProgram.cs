@@ -47,6 +47,9 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+        services.AddSingleton<FindingHistoryService>();
+        services.AddSingleton<ViewModels.DashboardViewModel>();
+        services.AddTransient<Views.DashboardPage>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();

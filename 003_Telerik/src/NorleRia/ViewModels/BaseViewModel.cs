@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using NorleRia.Localization;
 
 namespace NorleRia.ViewModels;
 

@@ -59,7 +59,6 @@ namespace NorleRia.ViewModels
         /// <summary>
         /// The initial label text describes the true default, so change both together.
         /// </summary>
-        [ObservableProperty] bool _countByUniquePlugin = true;
         [ObservableProperty] string _countModeLabel = "Counting by unique plugins";
         [ObservableProperty] string _softwareListValue = "—";
         [ObservableProperty] string _softwareListDetail = "";

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using VelriLio.Maui.Baseline.Models;
 using NorleRia.Helpers;
@@ -21,6 +22,7 @@ public partial class DashboardViewModel : BaseViewModel
         }
     }
 
+    [RelayCommand]
     public async Task OpenCardAsync(string key)
     {
         if (string.IsNullOrEmpty(key))
@@ -129,51 +131,5 @@ public partial class DashboardViewModel : BaseViewModel
         };
         // The view is set last, so rows appear only once the title and export details match them.
         DrillDownView = table.DefaultView;
-    }
-
-    private async Task RefreshRemediationAsync()
-    {
-        // The summary counts, times and bins a whole history. It never touches a view, so it runs off the UI thread.
-        // Generation-checked, so a later load can't be overwritten by an earlier, slower count.
-        int generation = ++_remediationGeneration;
-        var history = _history.Result;
-        // An empty map stands in when no history is loaded, so Compute always gets a dictionary.
-        Dictionary<string, string> severities = _history.History?.Plugins.ToDictionary((KeyValuePair<string, RecordedPlugin> kv) => kv.Key, (KeyValuePair<string, RecordedPlugin> kv) => kv.Value.Severity) ?? new Dictionary<string, string>();
-        var deadlines = _coordinator.Settings.PoamAging;
-        RemediationSummary result = await Task.Run(() => RemediationSummary.Compute(history, severities, deadlines));
-
-        // A newer refresh started while this one counted, so this older result is dropped.
-        if (generation != _remediationGeneration)
-        {
-            return;
-        }
-
-        HasRemediationHistory = result.HasHistory;
-        RemediationSeverityRows = result.BySeverity;
-        BacklogRows = result.Backlog;
-        MonthRows = result.Months;
-        if (!result.HasHistory)
-        {
-            // The chained assignment sets all four values to a dash.
-            OverdueValue = (MedianFixValue = (OnTimeValue = (RegressionValue = "—")));
-            string text = ((!_history.HasBaseline) ? "open a Baseline" : "no history yet");
-            OverdueSub = (MedianFixSub = text);
-            OnTimeSub = (RegressionSub = "");
-            RemediationTitle = ((!_history.HasBaseline) ? "No Baseline open" : "No finding history yet");
-            RemediationDetail = ((!_history.HasBaseline) ? "Remediation numbers come from the finding history kept in the system's Baseline. Open it on Files → Baseline; the scans loaded now are recorded straight away." : "Scans loaded while this Baseline is open are recorded in it. Load your scans (oldest first is fine, any order works) to build the history.");
-        }
-        else
-        {
-            OverdueValue = result.Overdue.ToString("N0");
-            OverdueSub = $"of {result.Open:N0} open";
-            MedianFixValue = result.MedianFixDays90?.ToString() ?? "—";
-            MedianFixSub = ((result.FixedLast90 <= 0) ? "none fixed in 90 days" : $"days · {result.FixedLast90:N0} fixed, 90 d");
-            OnTimeValue = ((!result.OnTimePercent.HasValue) ? "—" : (result.OnTimePercent.ToString() + "%"));
-            OnTimeSub = $"of {result.FixedTotal:N0} fixed";
-            RegressionValue = ((!result.RegressionPercent.HasValue) ? "—" : (result.RegressionPercent.ToString() + "%"));
-            RegressionSub = $"{result.Recurred:N0} recurred · {result.Intermittent:N0} intermittent";
-            RemediationTitle = $"Finding history from {_history.History?.Scans.Count ?? 0:N0} recorded scans ({_history.BaselineName})";
-            RemediationDetail = "Deadlines are the POA&M aging thresholds (Options → POA&M Rules), by the scan's own severity. Time to fix runs from when a finding was identified to the Good scan that showed it fixed. The first month recorded counts everything already open as new.";
-        }
     }
 }

@@ -102,7 +102,7 @@ public partial class DashboardViewModel : BaseViewModel
             // Column presence is checked against the vulnerability table, which may have a
             // different schema from the tile's table.
             string VulnCell(string column) => v.Table.Columns.Contains(column) ? v[column]?.ToString() ?? "" : "";
-            return HostIdentityRules.InstanceKey(VulnCell("Filename/Path"), VulnCell("HostIP")) == scanKey;
+            return HostIdentityRules.InstanceKey(VulnCell("Filename/Path"), VulnCell("Host IP")) == scanKey;
         }
         var vulns = _coordinator.Nessus._dtVulns;
 

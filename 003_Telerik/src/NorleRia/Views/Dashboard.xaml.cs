@@ -70,5 +70,6 @@ public partial class DashboardResources : ResourceDictionary
         });
         // Rows look this template up by this key.
         Add("DashboardTopFindingsRowTemplate", rowTemplate);
+        AddTemplates();
     }
 }

@@ -11,7 +11,7 @@ public partial class DashboardPage : ContentPage
         // The banner stays hidden unless HasViolations is true.
         banner.SetBinding(VisualElement.IsVisibleProperty, nameof(DashboardViewModel.HasViolations));
 
-        var countMode = new Switch();
+        var countMode = new Switch { AutomationId = "CountMode" };
         // TwoWay so that toggling writes CountByUniquePlugin back to the view model, not just
         // reads it.
         countMode.SetBinding(Switch.IsToggledProperty, nameof(DashboardViewModel.CountByUniquePlugin), BindingMode.TwoWay);
@@ -32,13 +32,13 @@ public partial class DashboardPage : ContentPage
                         nameof(DashboardViewModel.PrimaryFindings), null, nameof(DashboardViewModel.SubFindings)),
                     CreateCard("Hosts", "Hosts",
                         nameof(DashboardViewModel.TotalHosts)),
-                    CreateCard("Critical", "Critical",
+                    CreateCard("Severity1", "Critical",
                         nameof(DashboardViewModel.PrimaryCritical), nameof(DashboardViewModel.SevLabel1), nameof(DashboardViewModel.SubCritical)),
-                    CreateCard("High", "High",
+                    CreateCard("Severity2", "High",
                         nameof(DashboardViewModel.PrimaryHigh), nameof(DashboardViewModel.SevLabel2), nameof(DashboardViewModel.SubHigh)),
-                    CreateCard("Medium", "Medium",
+                    CreateCard("Severity3", "Medium",
                         nameof(DashboardViewModel.PrimaryMedium), nameof(DashboardViewModel.SevLabel3), nameof(DashboardViewModel.SubMedium)),
-                    CreateCard("Low", "Low",
+                    CreateCard("Severity4", "Low",
                         nameof(DashboardViewModel.PrimaryLow), nameof(DashboardViewModel.SevLabel4), nameof(DashboardViewModel.SubLow)),
                     CreateCard("Exploitable", "Exploitable",
                         nameof(DashboardViewModel.PrimaryExploitable), null, nameof(DashboardViewModel.SubExploitable)),
@@ -48,6 +48,10 @@ public partial class DashboardPage : ContentPage
                         nameof(DashboardViewModel.PrimaryLikelyExploited), null, nameof(DashboardViewModel.SubLikelyExploited)),
                     CreateCard("Eol", "EOL or Outdated",
                         nameof(DashboardViewModel.PrimaryEol)),
+                    CreateCard("SoftwareList", "Software List",
+                        nameof(DashboardViewModel.SoftwareListValue), null, nameof(DashboardViewModel.SoftwareListDetail)),
+                    CreateCard("PortsList", "Ports List",
+                        nameof(DashboardViewModel.PortsListValue), null, nameof(DashboardViewModel.PortsListDetail)),
                 },
             },
         } };
@@ -77,7 +81,7 @@ public partial class DashboardPage : ContentPage
         if (subPath != null)
             layout.Children.Add(CreateBoundLabel(subPath));
 
-        var card = new Border { Content = layout };
+        var card = new Border { Content = layout, AutomationId = "Card" + key };
         card.GestureRecognizers.Add(tap);
         return card;
     }

@@ -21,6 +21,7 @@ public partial class DashboardPage : ContentPage
         RegisterTourActions();
         viewModel.DashboardTabRequested += ShowTab;
         viewModel.DrillDownOpening += () => drillDownOverlay.DialogContent = new DashboardDrillDownView();
+        summaryCards.Content = BuildSummaryCards();
         OutlineCardsOnHover();
     }
 

@@ -14,11 +14,6 @@ using VelriLio.Maui.DataGridKit.Behaviors;
 /// </summary>
 public partial class DashboardResources : ResourceDictionary
 {
-    public DashboardResources()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Row template for a <see cref="ScanPluginDetail"/>: an in-scan badge beside the plugin name,
     /// the meta line, the collapsible output and the expand/collapse toggle.

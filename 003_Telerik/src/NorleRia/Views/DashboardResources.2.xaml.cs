@@ -7,33 +7,28 @@ namespace NorleRia.Views;
 public partial class DashboardResources : ResourceDictionary
 {
     /// <summary>
-    /// Loads every style and template up front so lookups by key or class succeed.
+    /// Loads every style and template up front so lookups by key or class succeed. Styles are added
+    /// by class, so only Borders that name "card", "kpi" or "panel" pick them up.
     /// </summary>
-    public DashboardResources()
+    private void AddTemplates()
     {
-        InitializeComponent();
-    }
+        Add("ChipSeverity", ChipTemplate("Severity"));
+        Add("ChipDodSeverity", ChipTemplate("Calculated Severity"));
+        Add("ChipStigSeverity", ChipTemplate("STIG Severity"));
+        Add("CountVeryHigh", CountTemplate("Very High"));
+        Add("CountCritical", CountTemplate("Critical"));
+        Add("CountHigh", CountTemplate("High"));
+        Add("CountMedium", CountTemplate("Medium"));
+        Add("CountLow", CountTemplate("Low"));
 
-    /// <summary>
-    /// Styles are added by class, so only Borders that name "card", "kpi" or "panel" pick them up.
-    /// </summary>
-    private void InitializeComponent()
-    {
-        Add("ChipSeverity", new DataTemplate(new vo { root = this }.LoadDataTemplate));
-        Add("ChipDodSeverity", new DataTemplate(new vp { root = this }.LoadDataTemplate));
-        Add("ChipStigSeverity", new DataTemplate(new vq { root = this }.LoadDataTemplate));
-        Add("CountVeryHigh", new DataTemplate(new vr { root = this }.LoadDataTemplate));
-        Add("CountCritical", new DataTemplate(new vs { root = this }.LoadDataTemplate));
-        Add("CountHigh", new DataTemplate(new vt { root = this }.LoadDataTemplate));
-        Add("CountMedium", new DataTemplate(new vu { root = this }.LoadDataTemplate));
-        Add("CountLow", new DataTemplate(new vv { root = this }.LoadDataTemplate));
-
+        // The styles set no StrokeShape and no dynamic colours: a shape in a setter is one element
+        // every styled Border takes as its child, and a dynamic resource in a class style re-applies
+        // the style for every resource key as a tab loads, which stalled the page for minutes.
         var cardStyle = new Style(typeof(Border)) { Class = "card" };
         cardStyle.Setters.Add(new Setter { Property = Border.PaddingProperty, Value = new Thickness(12) });
         cardStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(5) });
         cardStyle.Setters.Add(new Setter { Property = VisualElement.WidthRequestProperty, Value = 150d });
         cardStyle.Setters.Add(new Setter { Property = Border.StrokeThicknessProperty, Value = 0d });
-        cardStyle.Setters.Add(new Setter { Property = Border.StrokeShapeProperty, Value = new RoundRectangle { CornerRadius = new CornerRadius(8) } });
         Add(cardStyle);
 
         var kpiStyle = new Style(typeof(Border)) { Class = "kpi" };
@@ -41,28 +36,55 @@ public partial class DashboardResources : ResourceDictionary
         kpiStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(4) });
         kpiStyle.Setters.Add(new Setter { Property = VisualElement.WidthRequestProperty, Value = 132d });
         kpiStyle.Setters.Add(new Setter { Property = Border.StrokeThicknessProperty, Value = 1d });
-        kpiStyle.Setters.Add(new Setter { Property = Border.StrokeProperty, Value = new DynamicResource("RadBorderColor") });
-        kpiStyle.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = new DynamicResource("RadSurfaceColor") });
-        kpiStyle.Setters.Add(new Setter { Property = Border.StrokeShapeProperty, Value = new RoundRectangle { CornerRadius = new CornerRadius(8) } });
         Add(kpiStyle);
 
         var panelStyle = new Style(typeof(Border)) { Class = "panel" };
         panelStyle.Setters.Add(new Setter { Property = Border.PaddingProperty, Value = new Thickness(14) });
         panelStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(4) });
         panelStyle.Setters.Add(new Setter { Property = Border.StrokeThicknessProperty, Value = 1d });
-        panelStyle.Setters.Add(new Setter { Property = Border.StrokeProperty, Value = new DynamicResource("RadBorderColor") });
-        panelStyle.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = new DynamicResource("RadSurfaceColor") });
-        panelStyle.Setters.Add(new Setter { Property = Border.StrokeShapeProperty, Value = new RoundRectangle { CornerRadius = new CornerRadius(10) } });
         Add(panelStyle);
 
-        Add("SeverityLegendItem", new DataTemplate(new vw { root = this }.LoadDataTemplate));
-        Add("AgingRowTemplate", new DataTemplate(new vx { root = this }.LoadDataTemplate));
-        Add("EpssRowTemplate", new DataTemplate(new vy { root = this }.LoadDataTemplate));
-        Add("RemediationSeverityTemplate", new DataTemplate(new vz { root = this }.LoadDataTemplate));
-        Add("MonthFlowTemplate", new DataTemplate(new wa { root = this }.LoadDataTemplate));
-        Add("TopFindingTemplate", new DataTemplate(new wb { root = this }.LoadDataTemplate));
-        Add("TopHostTemplate", new DataTemplate(new wc { root = this }.LoadDataTemplate));
-        Add("ScanInfoFieldTemplate", new DataTemplate(new wd { root = this }.LoadDataTemplate));
-        Add("ScanPluginCardTemplate", new DataTemplate(new we { root = this }.LoadDataTemplate));
+        Add("SeverityLegendItem", new DataTemplate(LoadChartSegmentLegendItem));
+        Add("AgingRowTemplate", CreateAgingRowTemplate());
+        Add("EpssRowTemplate", CreateEpssRowTemplate());
+        Add("RemediationSeverityTemplate", CreateRemediationSeverityRowTemplate());
+        Add("MonthFlowTemplate", new DataTemplate(new MonthFlowTemplate().LoadDataTemplate));
+        Add("TopFindingTemplate", new DataTemplate(CreateTopFindingRow));
+        Add("TopHostTemplate", CreateTopHostTemplate());
+        Add("ScanInfoFieldTemplate", ScanInfoFieldTemplate());
+        Add("ScanPluginCardTemplate", CreateScanPluginDetailTemplate());
+        Add("ComplianceChipTemplate", ChipTemplate("Compliance", "ComplianceToColorConverter"));
     }
+
+    /// <summary>A grid cell showing one column's text, coloured by the converter under <paramref name="converterKey"/>.</summary>
+    private DataTemplate ChipTemplate(string column, string converterKey = "SeverityToColorConverter") => new(() =>
+    {
+        var label = new Label { FontSize = 12, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center };
+        label.SetBinding(Label.TextProperty, new Binding($"[{column}]"));
+        label.SetBinding(Label.TextColorProperty, new Binding($"[{column}]", converter: FindConverter(converterKey)));
+        return label;
+    });
+
+    /// <summary>A grid cell showing one severity column's count, right-aligned.</summary>
+    private static DataTemplate CountTemplate(string column) => new(() =>
+    {
+        var label = new Label { FontSize = 12, HorizontalTextAlignment = TextAlignment.End, VerticalOptions = LayoutOptions.Center };
+        label.SetBinding(Label.TextProperty, new Binding($"[{column}]"));
+        label.SetDynamicResource(Label.TextColorProperty, "RadOnSurfaceColor");
+        return label;
+    });
+
+    /// <summary>One "label: value" line of the scan parameters.</summary>
+    private static DataTemplate ScanInfoFieldTemplate() => new(() =>
+    {
+        var grid = new Grid { ColumnDefinitions = { new ColumnDefinition(new GridLength(160)), new ColumnDefinition(GridLength.Star) }, ColumnSpacing = 8 };
+        var label = new Label { FontSize = 12 };
+        label.SetBinding(Label.TextProperty, nameof(Helpers.ScanInfoField.Label));
+        label.SetDynamicResource(Label.TextColorProperty, "RadOnSurfaceLowColor");
+        var value = new Label { FontSize = 12, LineBreakMode = LineBreakMode.WordWrap };
+        value.SetBinding(Label.TextProperty, nameof(Helpers.ScanInfoField.Value));
+        grid.Add(label, 0);
+        grid.Add(value, 1);
+        return grid;
+    });
 }

@@ -6,19 +6,12 @@ using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Storage;
-using Telerik.Maui.Controls.DataV2;
 using Microsoft.Maui.Controls.Xaml;
 
 namespace NorleRia.Views
 {
-    [XamlFilePath("Views\\DashboardResources.xaml")]
     public partial class DashboardResources : ResourceDictionary
     {
-        public DashboardResources()
-        {
-            InitializeComponent();
-        }
-
         // Row template for the EPSS breakdown table: one severity per row, counts per score band.
         private DataTemplate CreateEpssRowTemplate()
         {

@@ -7,11 +7,6 @@ namespace NorleRia.Views;
 /// </summary>
 public partial class DashboardResources : ResourceDictionary
 {
-    public DashboardResources()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Row template for the per-severity remediation summary.
     /// </summary>

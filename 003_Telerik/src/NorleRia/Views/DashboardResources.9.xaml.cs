@@ -5,14 +5,6 @@ namespace NorleRia.Views;
 
 public partial class DashboardResources : ResourceDictionary
 {
-    public DashboardResources()
-    {
-        // DataTemplate calls the factory once per realized item, so every row gets its own Grid
-        // and labels; returning a shared instance would break, since a view can have only one
-        // parent.
-        Add("TopFindingTemplate", new DataTemplate(CreateTopFindingRow));
-    }
-
     private static object CreateTopFindingRow()
     {
         // Name alone takes the star column, so it absorbs spare width while rank, severity, plugin

@@ -24,6 +24,7 @@ public sealed class RootNavPage : FlyoutPage
     /// <summary>The page built for each key; a key without one shows an empty page.</summary>
     static readonly Dictionary<string, Type> PageTypes = new()
     {
+        ["Dashboard"] = typeof(DashboardPage),
     };
 
     /// <summary>The key of the page shown now.</summary>
