@@ -89,6 +89,8 @@ public class DashboardPageTests(AppHost app)
             Run("tap Scan Status");
             Run("select scanStatusGrid 0");
             Assert.NotEqual("", Vm.ScanStatusDrawerTitle);
+            // Every host here has a known status, and the plugin that gave it is found in its own scan.
+            Assert.Contains(Vm.ScanStatusPlugins, p => p.InScan && p.Output != "Plugin was not in scan");
             var page = root.Detail;
             var statusTab = app.Run(() => Screen.Walk(page).OfType<DashboardScanStatusTab>().Single());
             app.Run(() => { ((IButtonController)Screen.Walk(statusTab).OfType<Button>().First(b => b.Text == "Copy")).SendClicked(); return 0; });
