@@ -20,7 +20,7 @@ internal static class DashboardGrids
     private static readonly Dictionary<string, string> SeverityColumnTemplates = new(StringComparer.OrdinalIgnoreCase)
     {
         ["Severity"]          = "ChipSeverity",      // custom chip (critical/high/medium/low)
-        ["DOD Severity"]      = "ChipDodSeverity",   // custom-styled raw DB value
+        ["Calculated Severity"] = "ChipDodSeverity", // custom-styled raw DB value
         ["STIG Severity"]     = "ChipStigSeverity",  // custom-styled raw DB value
         ["Very High"]         = "CountVeryHigh",
         ["Critical"]          = "CountCritical",
