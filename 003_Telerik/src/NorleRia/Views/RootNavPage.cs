@@ -25,6 +25,9 @@ public sealed class RootNavPage : FlyoutPage
     static readonly Dictionary<string, Type> PageTypes = new()
     {
         ["Dashboard"] = typeof(DashboardPage),
+        ["Options"] = typeof(OptionsPage),
+        ["Files"] = typeof(FilesPage),
+        ["Analyze"] = typeof(AnalyzePage),
     };
 
     /// <summary>The key of the page shown now.</summary>
