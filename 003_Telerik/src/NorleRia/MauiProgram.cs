@@ -52,6 +52,9 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+        services.AddSingleton<FindingHistoryService>();
+        services.AddSingleton<ViewModels.DashboardViewModel>();
+        services.AddTransient<Views.DashboardPage>();
         services.AddTransient<Views.OptionsPage>();
         services.AddTransient<ViewModels.OptionsViewModel>();
 
