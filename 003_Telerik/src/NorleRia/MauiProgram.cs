@@ -6,6 +6,7 @@ using NorleRia.FileLoading.Loaders;
 using NorleRia.Helpers;
 using NorleRia.Messages;
 using NorleRia.Services;
+using NorleRia.ViewModels;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.DataGridKit;
 using VelriLio.Maui.EmassKit;
@@ -47,6 +48,10 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+
+        // Reports: the page's tables and the Report Builder.
+        services.AddTransient<ReportsViewModel>();
+        services.AddSingleton<ReportBuilderViewModel>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();

@@ -9,6 +9,8 @@ namespace NorleRia.Views;
 
 public partial class ReportBuilderView : ContentView
 {
+    private ContentView builderRoot;
+
     /// <summary>
     /// Sets builderRoot to this view before anything else, so MemberNotNull holds for the
     /// nullable-flow checker.
@@ -376,7 +378,7 @@ public partial class ReportBuilderView : ContentView
             ToolTipProperties.SetText(buttonMoveDown, "Move down");
 
             var checkSection = new CheckBox { VerticalOptions = LayoutOptions.Center };
-            checkSection.SetBinding(CheckBox.IsCheckedProperty, "IsIncluded", BindingMode.TwoWay);
+            checkSection.SetBinding(CheckBox.IsCheckedProperty, nameof(ReportSectionItem.IsSelected), BindingMode.TwoWay);
 
             var label21 = new Label { VerticalOptions = LayoutOptions.Center };
             Grid.SetColumn(label21, 1);
@@ -392,7 +394,7 @@ public partial class ReportBuilderView : ContentView
             };
             Grid.SetColumn(labelCount, 2);
             labelCount.SetDynamicResource(Label.TextColorProperty, "RadOnSurfaceLowColor");
-            labelCount.SetBinding(Label.TextProperty, "Count");
+            labelCount.SetBinding(Label.TextProperty, nameof(ReportSectionItem.CountText));
 
             grid7.Children.Add(buttonMoveUp);
             grid7.Children.Add(buttonMoveDown);
