@@ -2,11 +2,15 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
 using NorleRia.DataStores;
+using NorleRia.FileLoading;
 using NorleRia.FileLoading.Loaders;
 using NorleRia.Helpers;
 using NorleRia.Messages;
 using NorleRia.Services;
 using NorleRia.ViewModels;
+using NorleRia.Tours;
+using NorleRia.Views;
+using VelriLio.Maui.DragDrop;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.DataGridKit;
 using VelriLio.Maui.EmassKit;
@@ -48,6 +52,17 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+        services.AddTransient<Views.OptionsPage>();
+        services.AddTransient<ViewModels.OptionsViewModel>();
+
+        // The Files page loads and unloads scans, restores the last session's and takes dropped files.
+        services.AddSingleton<NessusLoaderCoordinator>();
+        services.AddSingleton<SessionRestoreService>();
+        services.AddSingleton<HostnameFqdnShortener>();
+        services.AddSingleton<IDragDropHelper, DataPackageFileHelper>();
+        services.AddSingleton<FilesViewModel>();
+        services.AddTransient<FilesPage>();
+        services.AddSingleton<NessviewerTourHost>();
 
         // Reports: the page's tables and the Report Builder.
         services.AddTransient<ReportsViewModel>();
