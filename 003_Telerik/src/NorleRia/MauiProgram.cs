@@ -67,6 +67,8 @@ public static class MauiProgram
         // Reports: the page's tables and the Report Builder.
         services.AddTransient<ReportsViewModel>();
         services.AddSingleton<ReportBuilderViewModel>();
+        services.AddSingleton<FindingHistoryService>();
+        services.AddTransient<FindingHistoryViewModel>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();

@@ -1,3 +1,5 @@
+using Microsoft.Extensions.DependencyInjection;
+
 namespace NorleRia;
 
 public static class WindowExtensions
@@ -12,6 +14,8 @@ public static class WindowExtensions
         {
             // Returns to the caller first, so the window is created before any of this runs.
             await Task.Yield();
+            // The finding history's first derivation, now that the page is live.
+            IPlatformApplication.Current?.Services.GetService<Services.FindingHistoryService>()?.Start();
         }
         catch (Exception ex)
         {
