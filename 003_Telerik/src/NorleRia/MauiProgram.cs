@@ -69,6 +69,11 @@ public static class MauiProgram
         services.AddSingleton<ReportBuilderViewModel>();
         services.AddSingleton<FindingHistoryService>();
         services.AddTransient<FindingHistoryViewModel>();
+        // Analyze: tabbed findings views and presence checks.
+        services.AddSingleton<ViewModels.AnalyzeViewModel>();
+        services.AddSingleton<Views.AnalyzePage>();
+        // The Reports page's PowerPoint tab takes a fresh slide builder each time it is made.
+        services.AddTransient<ViewModels.SlideBuilderViewModel>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();
@@ -90,6 +95,13 @@ public static class MauiProgram
             kit.ScannedHostsLookup = () => Services?.GetService<NessusChecklistProvider>()?.ScannedHosts() ?? [];
             kit.OpenBusinessRules = () => WeakReferenceMessenger.Default.Send(new NavigateToPageMessage("Options", "Business Rules"));
         });
+
+        // The Ports page with its Ports List, and the Software List (the root page's Software page).
+        services.AddTransient<PortsViewModel>();
+        services.AddTransient<PortsPage>();
+        services.AddTransient<PortsListViewModel>();
+        services.AddTransient<SoftwareListViewModel>();
+        services.AddTransient<SoftwarePage>();
 
         return builder.Build();
     }

@@ -26,6 +26,9 @@ public sealed class RootNavPage : FlyoutPage
     {
         ["Options"] = typeof(OptionsPage),
         ["Files"] = typeof(FilesPage),
+        ["Analyze"] = typeof(AnalyzePage),
+        ["Ports"] = typeof(PortsPage),
+        ["Software"] = typeof(SoftwarePage),
     };
 
     /// <summary>The key of the page shown now.</summary>
