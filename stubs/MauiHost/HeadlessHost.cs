@@ -70,6 +70,8 @@ public sealed class HeadlessHost : IPlatformApplication
             IElementHandler handler = element is IView ? new HeadlessViewHandler() : new HeadlessElementHandler();
             handler.SetMauiContext(Context);
             element.Handler = handler;
+            if (element is VisualElement { IsLoaded: true } loaded)
+                Reload(loaded);
         }
         if (element is Window window && window.Page is { } page)
             Attach(page);
@@ -80,6 +82,20 @@ public sealed class HeadlessHost : IPlatformApplication
             Attach(flyout.Flyout);
             Attach(flyout.Detail);
         }
+    }
+
+    static readonly FieldInfo LoadedEvent = typeof(VisualElement).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Instance)!;
+    static readonly FieldInfo UnloadedEvent = typeof(VisualElement).GetField("_unloaded", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+    /// <summary>
+    /// Off a platform, MAUI raises Loaded as soon as an element joins a window, before it has a
+    /// handler; a platform raises it once the element is on screen with its handler. So an element
+    /// that joined without one is unloaded and loaded again now that it has its handler.
+    /// </summary>
+    static void Reload(VisualElement element)
+    {
+        (UnloadedEvent.GetValue(element) as EventHandler)?.Invoke(element, EventArgs.Empty);
+        (LoadedEvent.GetValue(element) as EventHandler)?.Invoke(element, EventArgs.Empty);
     }
 
     /// <summary>The page the root page shows now.</summary>

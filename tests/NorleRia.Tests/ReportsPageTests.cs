@@ -1,45 +1,160 @@
+using System.Data;
 using ClosedXML.Excel;
+using MauiHost;
 using Microsoft.Extensions.DependencyInjection;
 using NorleRia.DataStores;
 using NorleRia.FileLoading.Loaders;
+using NorleRia.Reporting;
 using NorleRia.ViewModels;
+using NorleRia.Views;
+using VelriLio.Maui.Baseline;
+using VelriLio.Maui.Baseline.ViewModels;
+using VelriLio.ReportKit.Model;
 
 namespace NorleRia.Tests;
 
-/// <summary>The Reports page: the Report Builder, the DVL, hardware and host-info tables.</summary>
+/// <summary>The Reports page: the Report Builder, finding history, DVL, hardware and host information.</summary>
 [Collection("app")]
 public class ReportsPageTests(AppHost app)
 {
     NessusDataStore Store => app.Host.Services.GetRequiredService<NessusDataStore>();
     NessusXmlLoader Loader => app.Host.Services.GetRequiredService<NessusXmlLoader>();
+    readonly string _dir = Directory.CreateTempSubdirectory("reports-").FullName;
+
+    string Screen(string command) => app.Run(() => MauiHost.Screen.Execute(app.Host, command));
+
+    static void WaitFor(Func<bool> condition)
+    {
+        var start = Environment.TickCount64;
+        while (!condition() && Environment.TickCount64 - start < 10_000)
+            Thread.Sleep(50);
+        Assert.True(condition());
+    }
+
+    string[] LoadTwoScans()
+    {
+        var first = LoadingTests.Write("weekly.nessus", LoadingTests.Scan);
+        var second = LoadingTests.Write("monthly.nessus", LoadingTests.Scan.Replace("alpha", "gamma")
+            .Replace("10.0.0.1", "10.0.0.3").Replace("10.0.0.2", "10.0.0.4").Replace("Weekly", "Monthly"));
+        foreach (var path in new[] { first, second })
+            LoadingTests.Ui(app, () => Loader.LoadAsync(path, Store));
+        return [first, second];
+    }
 
     [Fact]
-    public void Report_builder_writes_the_chosen_sections_as_a_workbook_and_a_pdf()
+    public void Reports_page_builds_reports_and_lists_history_dvl_hardware_and_host_info()
     {
-        var path = LoadingTests.Write("weekly.nessus", LoadingTests.Scan);
-        LoadingTests.Ui(app, () => Loader.LoadAsync(path, Store));
-        var dir = Directory.CreateTempSubdirectory("reports-").FullName;
+        var scans = LoadTwoScans();
+        var root = (FlyoutPage)app.Host.Window.Page!;
+        var shown = RootNavPage.ShownPageKey!;
+        var baseline = BaselineServices.GetService<BaselineEditorViewModel>()!;
         try
         {
-            var vm = app.Host.Services.GetRequiredService<ReportBuilderViewModel>();
+            Screen("go Reports");
+            Assert.Contains("[Report Builder] | PowerPoint | POA&M Update | Finding History | Hardware | DVL | Host Info", Screen("show"));
+
+            // Report Builder: two sections and a title, written as a workbook.
+            var builder = app.Host.Services.GetRequiredService<ReportBuilderViewModel>();
+            Screen("tap None");
+            app.Run(() => builder.Sections.Count(s => s.IsSelected = s.Key is "findings" or "hardware"));
+            Screen("set \"Vulnerability Assessment Report\" Quarterly");
+            app.Host.Answers.Enqueue(Path.Combine(_dir, "quarterly.xlsx"));
+            Screen("tap Generate");
+            WaitFor(() => builder.Status.StartsWith("Saved"));
+            using (var workbook = new XLWorkbook(Path.Combine(_dir, "quarterly.xlsx")))
+            {
+                Assert.Equal(["Findings", "Hardware"], workbook.Worksheets.Select(w => w.Name));
+                var hosts = workbook.Worksheet("Hardware").CellsUsed().Select(c => c.GetString()).ToList();
+                Assert.Contains("alpha", hosts);
+                Assert.Contains("gamma", hosts);
+            }
+
+            // A blank title falls back to the writers' own title, and a PDF is a PDF.
+            app.Run(() => { builder.ReportTitle = " "; builder.SelectedFormat = "PDF"; return 0; });
+            app.Host.Answers.Enqueue(Path.Combine(_dir, "untitled.pdf"));
+            Screen("tap Generate");
+            WaitFor(() => builder.Status.EndsWith("untitled.pdf"));
+            Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(_dir, "untitled.pdf"))[..4]);
+
+            // A saved template comes back in a new start's builder.
+            app.Run(() => builder.TemplateName = "Quarterly set");
+            Screen("tap Save");
+            var next = app.Run(() => new ReportBuilderViewModel(app.Host.Services.GetRequiredService<DataTableCoordinator>()));
+            var template = Assert.Single(next.Templates, t => t.Name == "Quarterly set");
+            app.Run(() => next.SelectedTemplate = template);
+            Assert.Equal(["findings", "hardware"], next.Sections.Where(s => s.IsSelected).Select(s => s.Key));
+            app.Run(() => { builder.DeleteTemplateCommand.Execute(null); return 0; });
+
+            // Finding history: the open baseline records the loaded scans; removing one updates it.
+            app.Host.Answers.Enqueue(Path.Combine(_dir, "history.tpln"));
+            LoadingTests.Ui(app, () => baseline.NewCommand.ExecuteAsync(null));
+            Screen("tap Finding History");
+            WaitFor(() => Screen("show").Contains("Remove scan from history"));
+            var history = (FindingHistoryViewModel)app.Run(() => MauiHost.Screen.Find(app.Host, "scansGrid").BindingContext);
+            Screen("set Remediated All");
+            WaitFor(() => history.ScansView?.Count == 2 && history.FindingsView?.Count > 0);
+            // First identified on the scans' own date.
+            Assert.All(history.FindingsView!.Cast<DataRowView>(), r => Assert.Equal("2023-02-02", r["First Identified"]));
+            Screen("select scansGrid 0");
+            app.Host.Answers.Enqueue("Remove");
+            Screen("tap Remove scan from history");
+            WaitFor(() => history.ScansView?.Count == 1);
+
+            // DVL: one workbook per scan into the folder picked.
+            Screen("tap DVL");
+            Screen("set dvlPerScanSwitch true");
+            app.Host.Answers.Enqueue(_dir);
+            app.Host.Answers.Enqueue("OK");
+            Screen("tap ExportExcel");
+            WaitFor(() => Directory.GetFiles(_dir, "* DVL.xlsx").Length == 2);
+            using (var dvl = new XLWorkbook(Path.Combine(_dir, "weekly DVL.xlsx")))
+                Assert.Contains(dvl.Worksheet("DVL").CellsUsed(), c => c.GetString() == "Apache Log4j RCE");
+
+            // Hardware lists each host once; a host's info drawer copies its text.
+            Screen("tap Hardware");
+            var reports = (ReportsViewModel)root.Detail.BindingContext;
+            WaitFor(() => reports.HardwareView?.Count == 4);
+            Screen("tap Host Info");
+            var rows = reports.HostInfoView.Cast<DataRowView>().ToList();
+            Screen($"select hostInfoGrid {rows.FindIndex(r => (string)r["Hostname"] == "alpha")}");
+            Assert.Equal("alpha", reports.HostDrawerTitle);
+            // The drawer's own Copy (the grid toolbar has one too).
             app.Run(() =>
             {
-                vm.SelectNoneCommand.Execute(null);
-                vm.Sections.Single(s => s.Key == "findings").IsSelected = true;
-                vm.Sections.Single(s => s.Key == "hardware").IsSelected = true;
-                vm.ReportTitle = " ";
+                var copy = MauiHost.Screen.Walk(MauiHost.Screen.Find(app.Host, "hostInfoDrawer")).OfType<Button>().First(b => b.Text == "Copy");
+                ((IButtonController)copy).SendClicked();
                 return 0;
             });
-            app.Host.Answers.Enqueue(Path.Combine(dir, "r.xlsx"));
-            LoadingTests.Ui(app, () => vm.GenerateCommand.ExecuteAsync(null));
-            using (var workbook = new XLWorkbook(Path.Combine(dir, "r.xlsx")))
-                Assert.Equal(["Findings", "Hardware"], workbook.Worksheets.Select(w => w.Name));
+            WaitFor(() => Clipboard.Default.GetTextAsync().Result?.StartsWith("alpha") == true
+                && Clipboard.Default.GetTextAsync().Result!.Contains("operating-system: Microsoft Windows Server 2019"));
 
-            app.Run(() => vm.SelectedFormat = "PDF");
-            app.Host.Answers.Enqueue(Path.Combine(dir, "r.pdf"));
-            LoadingTests.Ui(app, () => vm.GenerateCommand.ExecuteAsync(null));
-            Assert.StartsWith("Saved", vm.Status);
-            Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(dir, "r.pdf"))[..4]);
+            Screen("tap POA&M Update");
+            Assert.Contains("PoamUpdateView", Screen("show"));
+        }
+        finally
+        {
+            app.Run(() => { if (baseline.HasDocument) baseline.CloseCommand.Execute(null); return 0; });
+            LoadingTests.Ui(app, () => Loader.UnloadAsync(scans, Store));
+            Screen($"go {shown}");
+        }
+    }
+
+    [Theory]
+    [InlineData("All", true, null, 8)]
+    [InlineData("All", false, null, 3)]
+    [InlineData("High", false, null, 2)]
+    [InlineData("Critical", false, null, 1)]
+    [InlineData("All", true, "10.0.0.2", 3)]
+    [InlineData("All", true, "ALPHA", 5)]
+    public void The_report_scope_keeps_the_severity_floor_informational_choice_and_host_filter(
+        string floor, bool informational, string? host, int findings)
+    {
+        var path = LoadingTests.Write("scope.nessus", LoadingTests.Scan);
+        LoadingTests.Ui(app, () => Loader.LoadAsync(path, Store));
+        try
+        {
+            var scope = new ReportScope { ScanFiles = [path], SeverityFloor = floor, IncludeInformational = informational, HostFilter = host };
+            Assert.Equal(findings, ReportSectionCatalog.Findings(Store, scope).Count());
         }
         finally
         {

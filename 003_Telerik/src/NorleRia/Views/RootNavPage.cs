@@ -29,6 +29,7 @@ public sealed class RootNavPage : FlyoutPage
         ["Analyze"] = typeof(AnalyzePage),
         ["Ports"] = typeof(PortsPage),
         ["Software"] = typeof(SoftwarePage),
+        ["Reports"] = typeof(ReportsPage),
     };
 
     /// <summary>The key of the page shown now.</summary>
