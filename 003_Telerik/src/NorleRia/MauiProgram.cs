@@ -7,8 +7,8 @@ using NorleRia.FileLoading.Loaders;
 using NorleRia.Helpers;
 using NorleRia.Messages;
 using NorleRia.Services;
-using NorleRia.Tours;
 using NorleRia.ViewModels;
+using NorleRia.Tours;
 using NorleRia.Views;
 using VelriLio.Maui.DragDrop;
 using VelriLio.Maui.Baseline;
@@ -67,6 +67,10 @@ public static class MauiProgram
         services.AddTransient<FilesPage>();
         services.AddSingleton<NessviewerTourHost>();
 
+        // Reports: the page's tables and the Report Builder.
+        services.AddTransient<ReportsViewModel>();
+        services.AddSingleton<ReportBuilderViewModel>();
+        services.AddTransient<FindingHistoryViewModel>();
         // Analyze: tabbed findings views and presence checks.
         services.AddSingleton<ViewModels.AnalyzeViewModel>();
         services.AddSingleton<Views.AnalyzePage>();
