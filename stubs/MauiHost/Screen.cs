@@ -136,7 +136,7 @@ public static class Screen
     {
         ItemsView v => v.ItemsSource?.Cast<object>().ToList(),
         ListView l => l.ItemsSource?.Cast<object>().ToList(),
-        Picker p => p.ItemsSource ?? (IList)p.Items,
+        Picker p => p.ItemsSource ?? p.Items.ToList(),
         RadComboBox c => c.ItemsSource?.Cast<object>().ToList(),
         RadDataGrid g => g.GetDataView().Items.ToList(),
         RadTabView t => t.Items,

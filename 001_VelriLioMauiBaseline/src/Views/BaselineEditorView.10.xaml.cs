@@ -8,6 +8,9 @@ public partial class BaselineEditorView : ContentView
     public BaselineEditorView()
     {
         InitializeComponent();
+        // The Excel import and compare popups list their column mappings with one row template.
+        BindableLayout.SetItemTemplate(excelImportMappings, CreateExcelFieldMappingTemplate());
+        BindableLayout.SetItemTemplate(compareMappings, CreateExcelFieldMappingTemplate());
     }
 
     /// <summary>
@@ -17,5 +20,20 @@ public partial class BaselineEditorView : ContentView
     public BaselineEditorView(BaselineEditorViewModel vm) : this()
     {
         BindingContext = vm;
+    }
+
+    /// <summary>A chip with a filter key toggles the test plan's scan filter to its hosts.</summary>
+    private void OnStatusChipTapped(object? sender, TappedEventArgs e)
+    {
+        if (BindingContext is BaselineEditorViewModel vm
+            && (sender as BindableObject)?.BindingContext is StatusChipViewModel { FilterKey: { } key } chip)
+            vm.ScanCardFilter = chip.IsActive ? null : key;
+    }
+
+    /// <summary>A STIG picked in the test plan's list opens its drawer.</summary>
+    private void OnTestplanStigSelected(object? sender, SelectionChangedEventArgs e)
+    {
+        if (BindingContext is BaselineEditorViewModel vm && e.CurrentSelection.FirstOrDefault() is TestplanStigRow row)
+            vm.OpenTestplanDrawerCommand.Execute(row);
     }
 }
