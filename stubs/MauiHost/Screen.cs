@@ -81,11 +81,20 @@ public static class Screen
 
     public static Element Find(HeadlessHost host, string name)
     {
-        var all = Roots(host).SelectMany(Walk).ToList();
+        // What is shown comes first, as a user can only touch that; hidden elements stay reachable by name.
+        var all = Roots(host).SelectMany(Walk).OrderBy(e => Shown(e) ? 0 : 1).ToList();
         return all.FirstOrDefault(e => Name(e) == name)
             ?? all.FirstOrDefault(e => e.AutomationId == name)
             ?? all.FirstOrDefault(e => string.Equals(Text(e), name, StringComparison.OrdinalIgnoreCase) && e is not Page)
             ?? throw new ArgumentException($"nothing named '{name}' on the screen");
+    }
+
+    static bool Shown(Element e)
+    {
+        for (var p = e; p is not null; p = p.Parent)
+            if (p is VisualElement { IsVisible: false })
+                return false;
+        return true;
     }
 
     public static string Show(HeadlessHost host)
