@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using VelriLio.Maui.Baseline.ViewModels;
 using VelriLio.Maui.DataGridKit;
+using VelriLio.Maui.DataGridKit.Controls;
 
 namespace VelriLio.Maui.Baseline.Views;
 
@@ -13,6 +14,7 @@ namespace VelriLio.Maui.Baseline.Views;
 public partial class BaselineHostListTab : ContentView
 {
     private readonly EditorGridDrawer _drawer;
+    private readonly BaselineTabEmptyState _emptyState;
     private BaselineEditorViewModel? _viewModel;
 
     public BaselineHostListTab()
@@ -32,6 +34,20 @@ public partial class BaselineHostListTab : ContentView
         // stacking handlers.
         Loaded += (_, _) => _drawer.Attach();
         Unloaded += (_, _) => _drawer.Detach();
+
+        // With no Baseline open the grid offers New and Browse; with one open and no hosts, the
+        // two ways to add them.
+        _emptyState = new BaselineTabEmptyState(hostListGrid, "This tab lists the Baseline's hosts.",
+            vm => new GridEmptyState
+            {
+                Title = "No hosts yet",
+                Message = "Add a host by hand, or add the hosts found in the loaded scans.",
+                Actions = new[]
+                {
+                    new GridEmptyState.EmptyStateAction("Add Host", vm.OpenAddHostCommand, true, "Add a host to the baseline manually"),
+                    new GridEmptyState.EmptyStateAction("Add/Update Hosts from Scans", vm.SyncFromAcasCommand, false, "Review hosts found in the loaded Nessus scans")
+                }
+            });
     }
 
     protected override void OnBindingContextChanged()
@@ -48,6 +64,7 @@ public partial class BaselineHostListTab : ContentView
             return;
 
         _viewModel.PropertyChanged += OnViewModelPropertyChanged;
+        _emptyState.Attach(_viewModel);
 
         // Reflect a drawer opened before this tab's handler existed.
         if (_viewModel.HostDrawer is not null)
