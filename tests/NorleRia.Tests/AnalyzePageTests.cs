@@ -63,10 +63,10 @@ public class AnalyzePageTests(AppHost app)
             var restarted = app.Run(() => ActivatorUtilities.CreateInstance<AnalyzeViewModel>(services));
             Assert.Equal(["Analyze", "Mine"], restarted.Panes.Select(p => p.DisplayName));
 
-            // A row opens the drawer once opening details on click is on (the first tab's grid and switch).
+            // A row opens the drawer once opening details on click is on (the shown tab's grid and switch).
             Screen("set drawerEnabledSwitch true");
             Screen("select findingsGrid 0");
-            var pane = (AnalyzePaneViewModel)vm.Panes[0];
+            var pane = (AnalyzePaneViewModel)vm.SelectedPane!;
             Assert.True(pane.IsDrawerOpen);
             Assert.Contains(pane.RiskTab.Fields, f => f.Name == "CVE" && f.Value == "CVE-2021-44228" && f.Url == "https://nvd.nist.gov/vuln/detail/CVE-2021-44228");
 

@@ -40,8 +40,10 @@ public sealed class FileSaver : IFileSaver
             if (Directory.Exists(path))
                 path = Path.Combine(path, fileName);
             Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-            await using (var file = File.Create(path))
+            // Written beside it first, so the file appears whole.
+            await using (var file = File.Create(path + ".part"))
                 await stream.CopyToAsync(file, cancellationToken);
+            File.Move(path + ".part", path, true);
             return new FileSaverResult(path, null);
         }
         catch (Exception ex)
