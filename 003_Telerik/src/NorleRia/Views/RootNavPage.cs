@@ -25,6 +25,7 @@ public sealed class RootNavPage : FlyoutPage
     static readonly Dictionary<string, Type> PageTypes = new()
     {
         ["Options"] = typeof(OptionsPage),
+        ["Files"] = typeof(FilesPage),
     };
 
     /// <summary>The key of the page shown now.</summary>
