@@ -59,6 +59,8 @@ public sealed class HeadlessHost : IPlatformApplication
         Attach((Element)Application);
         Window = (Window)Application.CreateWindow(new ActivationState(Context));
         Attach(Window);
+        // A page or view that joins the window later gets its handler then, as on a platform.
+        Window.DescendantAdded += (_, e) => Attach(e.Element);
     }
 
     /// <summary>Gives the element and everything under it a headless handler.</summary>
@@ -66,7 +68,7 @@ public sealed class HeadlessHost : IPlatformApplication
     {
         if (element.Handler is null)
         {
-            IElementHandler handler = element is IView ? new HeadlessViewHandler() : new HeadlessElementHandler();
+            IElementHandler handler = element is IView ? new HeadlessViewHandler() : new HeadlessElementHandler(this);
             handler.SetMauiContext(Context);
             element.Handler = handler;
         }
@@ -127,7 +129,11 @@ public sealed class HeadlessHost : IPlatformApplication
         protected override object CreatePlatformView() => new();
     }
 
-    sealed class HeadlessElementHandler() : ElementHandler<IElement, object>(new PropertyMapper<IElement, HeadlessElementHandler>())
+    /// <summary>Raised when the program asks to end (Application.Quit); the start command then ends.</summary>
+    public event Action? QuitRequested;
+
+    sealed class HeadlessElementHandler(HeadlessHost host) : ElementHandler<IElement, object>(new PropertyMapper<IElement, HeadlessElementHandler>(),
+        new CommandMapper<IElement, HeadlessElementHandler> { ["Terminate"] = (_, _, _) => host.QuitRequested?.Invoke() })
     {
         protected override object CreatePlatformElement() => new();
     }

@@ -3,6 +3,7 @@
 using MauiHost;
 
 var host = HeadlessHost.Start();
+host.QuitRequested += () => Environment.Exit(0);
 host.WaitIdle();
 Console.WriteLine($"NorleRia started. {Screen.Execute(host, "help")}");
 

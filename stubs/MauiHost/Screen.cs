@@ -85,11 +85,23 @@ public static class Screen
     public static Element Find(HeadlessHost host, string name)
     {
         var all = Roots(host).SelectMany(Walk).ToList();
-        return all.FirstOrDefault(e => Name(e) == name)
+        // What is shown is found before what is hidden, as a person sees it.
+        return Find(all.Where(Shown).ToList(), name) ?? Find(all, name)
+            ?? throw new ArgumentException($"nothing named '{name}' on the screen");
+    }
+
+    static Element? Find(List<Element> all, string name) =>
+        all.FirstOrDefault(e => Name(e) == name)
             ?? all.FirstOrDefault(e => e.AutomationId == name)
             ?? all.FirstOrDefault(e => string.Equals(Text(e), name, StringComparison.OrdinalIgnoreCase) && e is not Page)
-            ?? all.FirstOrDefault(e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase))
-            ?? throw new ArgumentException($"nothing named '{name}' on the screen");
+            ?? all.FirstOrDefault(e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase));
+
+    static bool Shown(Element e)
+    {
+        for (Element? x = e; x is not null; x = x.Parent)
+            if (x is VisualElement { IsVisible: false })
+                return false;
+        return true;
     }
 
     public static string Show(HeadlessHost host)

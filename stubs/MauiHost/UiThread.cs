@@ -9,6 +9,8 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     readonly Thread _thread;
     long _lastWork = Environment.TickCount64;
     int _running;
+    // Set by a repeating timer's tick: a tick that keeps a view up to date is not work anyone waits for.
+    bool _tick;
 
     public UiThread()
     {
@@ -22,9 +24,11 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
         foreach (var work in _queue.GetConsumingEnumerable())
         {
             Interlocked.Exchange(ref _running, 1);
+            var before = Interlocked.Read(ref _lastWork);
+            _tick = false;
             try { work(); }
             catch (Exception ex) { Console.Error.WriteLine($"[error] {ex}"); }
-            Interlocked.Exchange(ref _lastWork, Environment.TickCount64);
+            Interlocked.Exchange(ref _lastWork, _tick ? before : Environment.TickCount64);
             Interlocked.Exchange(ref _running, 0);
         }
     }
@@ -86,6 +90,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
             Stop();
             _timer = new System.Threading.Timer(_ => ui.Dispatch(() =>
             {
+                ui._tick = IsRepeating;
                 if (!IsRunning) return;
                 if (!IsRepeating) Stop();
                 Tick?.Invoke(this, EventArgs.Empty);

@@ -1,3 +1,8 @@
+using Microsoft.Extensions.DependencyInjection;
+using NorleRia.DataStores;
+using NorleRia.Tours;
+using NorleRia.Views;
+
 namespace NorleRia;
 
 public static class WindowExtensions
@@ -12,6 +17,15 @@ public static class WindowExtensions
         {
             // Returns to the caller first, so the window is created before any of this runs.
             await Task.Yield();
+            // The walkthroughs: their overlay over the root page, the user's scans back from a tour
+            // that never ended, and the self-test when one is asked for.
+            if (TourServices.Runner is { } runner && window.Page is RootNavPage root && IPlatformApplication.Current?.Services is { } services)
+            {
+                root.AddOverlay(new TourOverlay(runner, services.GetRequiredService<DataTableCoordinator>()));
+                await services.GetRequiredService<NessviewerTourHost>().RecoverAsync();
+                if (WalkthroughSelfTest.Request is { } request)
+                    _ = WalkthroughSelfTest.RunAsync(runner, request);
+            }
         }
         catch (Exception ex)
         {

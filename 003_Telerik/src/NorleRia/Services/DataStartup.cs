@@ -28,6 +28,10 @@ public sealed class DataStartup : IMauiInitializeService
         // The POA&M AP rules follow the CCI catalogue, now and whenever the default CCIs change.
         PoamRuleValues.ApplyApRules();
         WeakReferenceMessenger.Default.Register<DataStartup, DefaultCcisChangedMessage>(this, (_, _) => PoamRuleValues.ApplyApRules());
+        // The walkthroughs' runner, over the tour host's catalog; set before the root page builds
+        // the pages, which register their tour actions with it.
+        var tours = services.GetRequiredService<NorleRia.Tours.NessviewerTourHost>();
+        NorleRia.Tours.TourServices.Runner = new VelriLio.Tours.TourRunner(tours, Task.Run(tours.LoadCatalogAsync).GetAwaiter().GetResult());
         AppDomain.CurrentDomain.ProcessExit += (_, _) => ExitFlush.RunAsync().GetAwaiter().GetResult();
     }
 }

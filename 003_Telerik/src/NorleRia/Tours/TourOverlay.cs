@@ -398,7 +398,7 @@ public sealed class TourOverlay : Grid
         if (_popover.Margin != margin)
             _popover.Margin = margin;
 
-        _drawable.Ring = Converters.ThemeColor.Get("RadPrimaryColor", Colors.DodgerBlue);
+        _drawable.Ring = VelriLio.Maui.EmassKit.Services.EmassKitTheme.Get("RadPrimaryColor", Colors.DodgerBlue);
         _dim.Invalidate();
     }
 
@@ -419,6 +419,7 @@ public sealed class TourOverlay : Grid
     /// ancestor into account at once.
     Rect? BoundsOf(VisualElement target)
     {
+#if WINDOWS
         try
         {
             // On WinUI the native transform gives the position relative to the overlay's own
@@ -436,6 +437,7 @@ public sealed class TourOverlay : Grid
         {
             // Not attached, or not on this platform: fall back to the walk below.
         }
+#endif
 
         // Subtracting the overlay's own absolute point turns two root-relative points into one
         // overlay-relative position. This only holds when both share the same outermost ancestor.

@@ -58,7 +58,7 @@ public static class WalkthroughSelfTest
       {
         // Only the first id is started here; which tours follow comes from runner.NextTour. An
         // empty list throws, which the catch below logs.
-        await runner.StartAsync(ids[0], preferSaved: false);
+        await runner.StartAsync(ids[0], autoPlay: false);
         while (runner.Active is not null)
         {
           await StepThroughAsync(runner, Log);
@@ -70,7 +70,7 @@ public static class WalkthroughSelfTest
       }
       else foreach (var id in ids)
       {
-        await runner.StartAsync(id, preferSaved: false);
+        await runner.StartAsync(id, autoPlay: false);
         // A tour that fails to start is logged and skipped rather than ending the run.
         if (runner.Active is null) { Log($"!! {id} did not start"); continue; }
         await StepThroughAsync(runner, Log);

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using NorleRia.Messages;
 using NorleRia.Services;
+using NorleRia.Tours;
 
 namespace NorleRia.Views;
 
@@ -32,13 +33,18 @@ public sealed class RootNavPage : FlyoutPage
     public static string? ShownPageKey { get; private set; }
 
     readonly Dictionary<string, Page> _pages = new();
+    readonly Grid _pane;
 
     public RootNavPage()
     {
         var buttons = new VerticalStackLayout { Spacing = 4, Padding = 8 };
         foreach (var key in PageKeys)
             buttons.Add(new Button { Text = key, AutomationId = "Nav" + key, Command = new Command(() => Show(key)) });
-        Flyout = new ContentPage { Title = "NorleRia", Content = buttons };
+        // The walkthroughs' launcher, shown while the guided tours setting is on.
+        var tours = new Button { Text = "Walkthroughs", AutomationId = "NavTours", IsVisible = ShowTours, Command = new Command(() => { if (TourServices.Runner is { } runner) runner.LauncherOpen = true; }) };
+        buttons.Add(tours);
+        WeakReferenceMessenger.Default.Register<RootNavPage, GuidedToursOptionChangedMessage>(this, (_, _) => tours.IsVisible = ShowTours);
+        Flyout = new ContentPage { Title = "NorleRia", Content = _pane = new Grid { buttons } };
         FlyoutLayoutBehavior = FlyoutLayoutBehavior.Split;
 
         WeakReferenceMessenger.Default.Register<RootNavPage, NavigateToPageMessage>(this, (root, m) => root.Show(m.Page, m.Section));
@@ -65,6 +71,11 @@ public sealed class RootNavPage : FlyoutPage
         if (section is not null)
             (page as INavigationSectionTarget)?.ShowSection(section);
     }
+
+    /// <summary>Lays <paramref name="overlay"/> over the root page's own content (the walkthroughs' overlay).</summary>
+    public void AddOverlay(View overlay) => _pane.Add(overlay);
+
+    static bool ShowTours => Services?.GetService<ISettingsService>()?.ShowGuidedTours ?? false;
 
     static IServiceProvider? Services => IPlatformApplication.Current?.Services;
 
