@@ -1,6 +1,7 @@
 using MauiHost;
 using Microsoft.Extensions.DependencyInjection;
 using NorleRia.FileLoading;
+using NorleRia.Services;
 using NorleRia.Tours;
 using NorleRia.Views;
 using VelriLio.Tours;
@@ -32,6 +33,13 @@ public class WalkthroughTests(AppHost app)
         LoadingTests.Ui(app, () => coordinator.LoadFilesAsync([mine]));
         try
         {
+            // The launcher's entry follows the guided tours setting.
+            var settings = app.Host.Services.GetRequiredService<ISettingsService>();
+            app.Run(() => settings.ShowGuidedTours = false);
+            Assert.DoesNotContain("@NavTours", app.Run(() => Screen.Show(app.Host)));
+            app.Run(() => settings.ShowGuidedTours = true);
+            Assert.Contains("@NavTours \"Walkthroughs\"", app.Run(() => Screen.Show(app.Host)));
+
             Tap("NavTours");
             var screen = app.Run(() => Screen.Show(app.Host));
             Assert.Contains("\"Loading scans\"", screen);
