@@ -74,6 +74,9 @@ public class WalkthroughTests(AppHost app)
         finally
         {
             LoadingTests.Ui(app, () => coordinator.UnloadFilesAsync([mine]));
+            // The tour's tab change is not undone when it ends; the Files page's first tab comes back.
+            app.Run(() => Screen.Execute(app.Host, "go Files"));
+            Tap("Nessus");
             app.Run(() => { ((RootNavPage)app.Host.Window.Page!).Show(shown); return 0; });
         }
     }
@@ -126,6 +129,7 @@ public class WalkthroughTests(AppHost app)
         }
         finally
         {
+            Tap("General");
             app.Run(() => { ((RootNavPage)app.Host.Window.Page!).Show(shown); return 0; });
         }
     }
