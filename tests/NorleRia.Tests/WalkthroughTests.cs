@@ -115,6 +115,18 @@ public class WalkthroughTests(AppHost app)
     }
 
     [Fact]
+    public void The_sample_POAM_loads_into_the_kit_and_the_session_end_takes_it_out_again()
+    {
+        var host = app.Host.Services.GetRequiredService<NessviewerTourHost>();
+        var poam = VelriLio.Maui.EmassKit.EmassKitServices.GetService<VelriLio.Maui.EmassKit.Services.PoamDataService>()!;
+        LoadingTests.Ui(app, () => host.UseSamplePoamAsync(null));
+        Assert.Equal(["2001", "2002", "2003", "2004"], poam.Items.Select(i => i.PoamItemId));
+        Assert.Equal("Kestrel", poam.SystemName);
+        LoadingTests.Ui(app, host.EndSessionAsync);
+        Assert.Empty(poam.Items);
+    }
+
+    [Fact]
     public void Self_test_steps_through_the_tours_asked_for_and_writes_its_log()
     {
         var shown = app.Run(() => RootNavPage.ShownPageKey!);
