@@ -56,6 +56,7 @@ public sealed class HeadlessHost : IPlatformApplication
         IPlatformApplication.Current = this;
         Context = new MauiContext(new HostServices(App.Services, AlertSubscription.Create(this)));
         Application = App.Services.GetRequiredService<IApplication>();
+        ((Element)Application).Handler = new HeadlessApplicationHandler(this);
         Attach((Element)Application);
         Window = (Window)Application.CreateWindow(new ActivationState(Context));
         Attach(Window);
@@ -71,6 +72,8 @@ public sealed class HeadlessHost : IPlatformApplication
             IElementHandler handler = element is IView ? new HeadlessViewHandler() : new HeadlessElementHandler(this);
             handler.SetMauiContext(Context);
             element.Handler = handler;
+            if (element is VisualElement { IsLoaded: true } loaded)
+                Reload(loaded);
         }
         if (element is Window window && window.Page is { } page)
             Attach(page);
@@ -81,6 +84,20 @@ public sealed class HeadlessHost : IPlatformApplication
             Attach(flyout.Flyout);
             Attach(flyout.Detail);
         }
+    }
+
+    static readonly FieldInfo LoadedEvent = typeof(VisualElement).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Instance)!;
+    static readonly FieldInfo UnloadedEvent = typeof(VisualElement).GetField("_unloaded", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+    /// <summary>
+    /// Off a platform, MAUI raises Loaded as soon as an element joins a window, before it has a
+    /// handler; a platform raises it once the element is on screen with its handler. So an element
+    /// that joined without one is unloaded and loaded again now that it has its handler.
+    /// </summary>
+    static void Reload(VisualElement element)
+    {
+        (UnloadedEvent.GetValue(element) as EventHandler)?.Invoke(element, EventArgs.Empty);
+        (LoadedEvent.GetValue(element) as EventHandler)?.Invoke(element, EventArgs.Empty);
     }
 
     /// <summary>The page the root page shows now.</summary>
@@ -122,6 +139,31 @@ public sealed class HeadlessHost : IPlatformApplication
             pending.SetResult(string.IsNullOrEmpty(line) ? _pendingDefault : line);
             return true;
         }
+    }
+
+    /// <summary>The application's handler: a window it opens is created and given handlers; one it closes is torn down.</summary>
+    sealed class HeadlessApplicationHandler : ElementHandler<IApplication, object>
+    {
+        static readonly CommandMapper<IApplication, HeadlessApplicationHandler> Commands = new()
+        {
+            [nameof(IApplication.OpenWindow)] = (h, app, arg) =>
+            {
+                var window = (Window)app.CreateWindow(new ActivationState(h._host.Context, (arg as OpenWindowRequest)?.State));
+                h._host.Attach(window);
+                h._host.Out.WriteLine($"[window] opened {window.Title}");
+            },
+            [nameof(IApplication.CloseWindow)] = (h, app, arg) => (arg as IWindow)?.Destroying(),
+        };
+
+        readonly HeadlessHost _host;
+
+        public HeadlessApplicationHandler(HeadlessHost host) : base(new PropertyMapper<IApplication, HeadlessApplicationHandler>(), Commands)
+        {
+            _host = host;
+            SetMauiContext(host.Context);
+        }
+
+        protected override object CreatePlatformElement() => new();
     }
 
     sealed class HeadlessViewHandler() : ViewHandler<IView, object>(new PropertyMapper<IView, HeadlessViewHandler>())

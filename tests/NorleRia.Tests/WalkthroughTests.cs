@@ -58,12 +58,15 @@ public class WalkthroughTests(AppHost app)
             Tap("Next");
             Settle();
             Assert.Equal((2, "Dashboard"), (Runner.StepIndex, RootNavPage.ShownPageKey));
-            Assert.Contains("Loading scans · 3 of 3", app.Run(() => Screen.Show(app.Host)));
+            Assert.Contains("Loading scans · 3 of 4", app.Run(() => Screen.Show(app.Host)));
             Tap("Back");
             Settle();
             Assert.Equal((1, "Files"), (Runner.StepIndex, RootNavPage.ShownPageKey));
             Tap("Next");
             Settle();
+            Tap("Next");
+            Settle();
+            Assert.Equal((3, "Analyze"), (Runner.StepIndex, RootNavPage.ShownPageKey));
 
             Tap("Finish");
             Settle();
@@ -73,6 +76,8 @@ public class WalkthroughTests(AppHost app)
         }
         finally
         {
+            LoadingTests.Ui(app, () => Runner.StopAsync());
+            Settle();
             LoadingTests.Ui(app, () => coordinator.UnloadFilesAsync([mine]));
             // The tour's tab change is not undone when it ends; the Files page's first tab comes back.
             app.Run(() => Screen.Execute(app.Host, "go Files"));

@@ -7,8 +7,8 @@ using NorleRia.FileLoading.Loaders;
 using NorleRia.Helpers;
 using NorleRia.Messages;
 using NorleRia.Services;
-using NorleRia.Tours;
 using NorleRia.ViewModels;
+using NorleRia.Tours;
 using NorleRia.Views;
 using VelriLio.Maui.DragDrop;
 using VelriLio.Maui.Baseline;
@@ -52,6 +52,9 @@ public static class MauiProgram
         services.AddSingleton<NessusXmlLoader>();
         services.AddSingleton<IMauiInitializeService, DataStartup>();
         services.AddSingleton<NessusChecklistProvider>();
+        services.AddSingleton<FindingHistoryService>();
+        services.AddSingleton<ViewModels.DashboardViewModel>();
+        services.AddTransient<Views.DashboardPage>();
         services.AddTransient<Views.OptionsPage>();
         services.AddTransient<ViewModels.OptionsViewModel>();
 
@@ -63,6 +66,16 @@ public static class MauiProgram
         services.AddSingleton<FilesViewModel>();
         services.AddTransient<FilesPage>();
         services.AddSingleton<NessviewerTourHost>();
+
+        // Reports: the page's tables and the Report Builder.
+        services.AddTransient<ReportsViewModel>();
+        services.AddSingleton<ReportBuilderViewModel>();
+        services.AddTransient<FindingHistoryViewModel>();
+        // Analyze: tabbed findings views and presence checks.
+        services.AddSingleton<ViewModels.AnalyzeViewModel>();
+        services.AddSingleton<Views.AnalyzePage>();
+        // The Reports page's PowerPoint tab takes a fresh slide builder each time it is made.
+        services.AddTransient<ViewModels.SlideBuilderViewModel>();
 
         // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
         services.AddSingleton<NessusScanProvider>();
@@ -84,6 +97,13 @@ public static class MauiProgram
             kit.ScannedHostsLookup = () => Services?.GetService<NessusChecklistProvider>()?.ScannedHosts() ?? [];
             kit.OpenBusinessRules = () => WeakReferenceMessenger.Default.Send(new NavigateToPageMessage("Options", "Business Rules"));
         });
+
+        // The Ports page with its Ports List, and the Software List (the root page's Software page).
+        services.AddTransient<PortsViewModel>();
+        services.AddTransient<PortsPage>();
+        services.AddTransient<PortsListViewModel>();
+        services.AddTransient<SoftwareListViewModel>();
+        services.AddTransient<SoftwarePage>();
 
         return builder.Build();
     }

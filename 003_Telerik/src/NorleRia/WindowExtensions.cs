@@ -26,6 +26,8 @@ public static class WindowExtensions
                 if (WalkthroughSelfTest.Request is { } request)
                     _ = WalkthroughSelfTest.RunAsync(runner, request);
             }
+            // The finding history's first derivation, now that the page is live.
+            IPlatformApplication.Current?.Services.GetService<Services.FindingHistoryService>()?.Start();
         }
         catch (Exception ex)
         {
