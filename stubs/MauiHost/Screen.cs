@@ -94,19 +94,23 @@ public static class Screen
 
     public static Element Find(HeadlessHost host, string name)
     {
-        // What is shown comes first, as a user can only touch that; hidden elements stay reachable by name.
-        var all = Roots(host).SelectMany(Walk).OrderBy(e => Shown(e) ? 0 : 1).ToList();
-        return all.FirstOrDefault(e => Name(e) == name)
+        // What is shown comes first, as a user can only touch that; hidden elements stay reachable by name,
+        // except in the root page's own pane, which gives only what it shows (its closed walkthrough layers are hidden).
+        var all = Roots(host).SelectMany(r => r.Parent is FlyoutPage root && root.Flyout == r ? Walk(r).Where(Shown) : Walk(r))
+            .OrderBy(e => Shown(e) ? 0 : 1).ToList();
+        return Find(all, name) ?? throw new ArgumentException($"nothing named '{name}' on the screen");
+    }
+
+    static Element? Find(List<Element> all, string name) =>
+        all.FirstOrDefault(e => Name(e) == name)
             ?? all.FirstOrDefault(e => e.AutomationId == name)
             ?? all.FirstOrDefault(e => string.Equals(Text(e), name, StringComparison.OrdinalIgnoreCase) && e is not Page)
-            ?? all.FirstOrDefault(e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase))
-            ?? throw new ArgumentException($"nothing named '{name}' on the screen");
-    }
+            ?? all.FirstOrDefault(e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase));
 
     static bool Shown(Element e)
     {
-        for (var p = e; p is not null; p = p.Parent)
-            if (p is VisualElement { IsVisible: false })
+        for (Element? x = e; x is not null; x = x.Parent)
+            if (x is VisualElement { IsVisible: false })
                 return false;
         return true;
     }
