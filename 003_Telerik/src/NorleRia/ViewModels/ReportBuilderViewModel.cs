@@ -42,6 +42,7 @@ public sealed partial class ReportBuilderViewModel : ObservableObject
     private readonly ReportHistoryStore _history = new(Path.Combine(FileSystem.AppDataDirectory, "report-history.json"));
     private readonly string _templatesPath = Path.Combine(FileSystem.AppDataDirectory, "report-templates.json");
     private bool _previewVisible;
+    private bool _selecting;
 
     public ReportBuilderViewModel(DataTableCoordinator data)
     {
@@ -49,7 +50,7 @@ public sealed partial class ReportBuilderViewModel : ObservableObject
         _registry = ReportSectionCatalog.Build(data, _history);
         Sections = new(_registry.All.Select(s => new ReportSectionItem(s)));
         foreach (var item in Sections)
-            item.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(ReportSectionItem.IsSelected)) RefreshPlan(); };
+            item.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(ReportSectionItem.IsSelected) && !_selecting) RefreshPlan(); };
         Templates = new(ReadTemplates());
         SelectedPreset = Presets[0];
         WeakReferenceMessenger.Default.Register<TableUpdatedMessage>(this, (_, m) =>
@@ -138,21 +139,35 @@ public sealed partial class ReportBuilderViewModel : ObservableObject
         var ordered = Sections.OrderBy(s => keys.Contains(s.Key) ? keys.ToList().IndexOf(s.Key) : keys.Count).ToList();
         for (var i = 0; i < ordered.Count; i++)
             Sections.Move(Sections.IndexOf(ordered[i]), i);
-        foreach (var item in Sections)
-            item.IsSelected = keys.Contains(item.Key);
-        RefreshPlan();
+        Select(item => keys.Contains(item.Key));
     }
 
     [RelayCommand]
     private void SelectAll()
     {
-        foreach (var item in Sections) item.IsSelected = true;
+        Select(_ => true);
     }
 
     [RelayCommand]
     private void SelectNone()
     {
-        foreach (var item in Sections) item.IsSelected = false;
+        Select(_ => false);
+    }
+
+    /// <summary>Sets every section's check at once, then plans once rather than per section.</summary>
+    private void Select(Func<ReportSectionItem, bool> selected)
+    {
+        _selecting = true;
+        try
+        {
+            foreach (var item in Sections)
+                item.IsSelected = selected(item);
+        }
+        finally
+        {
+            _selecting = false;
+        }
+        RefreshPlan();
     }
 
     [RelayCommand]
