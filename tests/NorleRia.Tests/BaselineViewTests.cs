@@ -47,7 +47,6 @@ public class BaselineViewTests(AppHost app)
             Do("tap hostListTab");
             Assert.Contains("web01 | 1 | 10.0.0.5", Do("show"));
             Do("tap portsTab");
-            File.WriteAllText("/tmp/w18/show1.txt", Do("show"));
             Assert.Contains("sshd | TCP | ssh | 22", Do("show"));
 
             // A row click opens the host's drawer; an edit there is saved to the file.

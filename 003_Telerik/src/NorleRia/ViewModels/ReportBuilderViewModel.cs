@@ -292,22 +292,25 @@ public sealed partial class ReportBuilderViewModel : ObservableObject
             var ctx = NewContext();
             var pdf = SelectedFormat == "PDF";
             using var output = new MemoryStream();
-            if (pdf)
+            await Task.Run(() =>
             {
-                var writer = new PdfReportWriter(ctx.Branding);
-                writer.AddCoverPage(ctx);
-                writer.AddContents(sections.Select(s => s.Title).ToList());
-                foreach (var section in sections)
-                    section.WritePdf(writer, ctx);
-                new PdfFormatProvider().Export(writer.Document, output);
-            }
-            else
-            {
-                var writer = new ExcelReportWriter(new Workbook());
-                foreach (var section in sections)
-                    section.WriteExcel(writer, ctx);
-                new XlsxFormatProvider().Export(writer.Workbook, output);
-            }
+                if (pdf)
+                {
+                    var writer = new PdfReportWriter(ctx.Branding);
+                    writer.AddCoverPage(ctx);
+                    writer.AddContents(sections.Select(s => s.Title).ToList());
+                    foreach (var section in sections)
+                        section.WritePdf(writer, ctx);
+                    new PdfFormatProvider().Export(writer.Document, output);
+                }
+                else
+                {
+                    var writer = new ExcelReportWriter(new Workbook());
+                    foreach (var section in sections)
+                        section.WriteExcel(writer, ctx);
+                    new XlsxFormatProvider().Export(writer.Workbook, output);
+                }
+            });
             output.Position = 0;
             var name = (ctx.Branding.Title ?? "Report") + (pdf ? ".pdf" : ".xlsx");
             var saved = await FileSaver.Default.SaveAsync(name, output, CancellationToken.None);

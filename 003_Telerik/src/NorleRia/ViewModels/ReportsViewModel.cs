@@ -64,7 +64,7 @@ public sealed partial class ReportsViewModel : ObservableObject
         string.Join(Environment.NewLine, HostDrawerFields.Select(f => $"{f.Name}: {f.Value}").Prepend(HostDrawerTitle));
 
     /// <summary>Writes one DVL workbook per loaded scan into <paramref name="folder"/>; returns how many.</summary>
-    public Task<int> ExportDvlPerScanAsync(string folder)
+    public Task<int> ExportDvlPerScanAsync(string folder) => Task.Run(() =>
     {
         var vulns = _coordinator.Nessus._dtVulns;
         var count = 0;
@@ -78,6 +78,6 @@ public sealed partial class ReportsViewModel : ObservableObject
             new XlsxFormatProvider().Export(writer.Workbook, file);
             count++;
         }
-        return Task.FromResult(count);
-    }
+        return count;
+    });
 }
