@@ -69,7 +69,7 @@ public sealed class HeadlessHost : IPlatformApplication
     {
         if (element.Handler is null)
         {
-            IElementHandler handler = element is IView ? new HeadlessViewHandler() : new HeadlessElementHandler(this);
+            IElementHandler handler = element is IView ? new HeadlessViewHandler() : new HeadlessElementHandler();
             handler.SetMauiContext(Context);
             element.Handler = handler;
             if (element is VisualElement { IsLoaded: true } loaded)
@@ -103,13 +103,38 @@ public sealed class HeadlessHost : IPlatformApplication
     /// <summary>The page the root page shows now.</summary>
     public Page? ShownPage => Window.Page is FlyoutPage root ? root.Detail : Window.Page;
 
-    /// <summary>Waits until the UI thread has had nothing to do for a short while.</summary>
+    // The async work still running and the overlays and popups open when the last command settled:
+    // work that waits on a user there (an overlay left open) is not the next command's.
+    int _settledOperations;
+    HashSet<Element> _openLayers = [];
+
+    /// <summary>
+    /// Waits until the last command has settled: the UI thread has had nothing to do for a short while
+    /// and the async work the command started has ended, or waits for an answer: a dialog asks, or an
+    /// overlay or popup opened.
+    /// </summary>
     public void WaitIdle(int quietMs = 300, int timeoutMs = 60_000)
     {
         var start = Environment.TickCount64;
-        while (!Ui.IsIdle(quietMs) && Environment.TickCount64 - start < timeoutMs)
+        var looked = start;
+        var asked = false;
+        while (Environment.TickCount64 - start < timeoutMs)
+        {
             Thread.Sleep(20);
+            if (!Ui.IsIdle(quietMs))
+                continue;
+            if (Ui.Operations <= _settledOperations || (asked = Volatile.Read(ref _pending) is not null))
+                break;
+            if (Environment.TickCount64 - looked < quietMs)
+                continue;
+            looked = Environment.TickCount64;
+            if (Ui.Invoke(() => Screen.OpenLayers(this)).GetAwaiter().GetResult().Except(_openLayers).Any())
+                break;
+        }
         Ui.Invoke(() => Attach(Window)).GetAwaiter().GetResult();
+        _openLayers = Ui.Invoke(() => Screen.OpenLayers(this)).GetAwaiter().GetResult();
+        // Work that waits for a dialog's answer goes on after it, as the same command's.
+        _settledOperations = asked ? Math.Min(_settledOperations, Ui.Operations) : Ui.Operations;
     }
 
     /// <summary>Prints a question and gets its answer: queued, typed, or the default.</summary>
@@ -153,6 +178,7 @@ public sealed class HeadlessHost : IPlatformApplication
                 h._host.Out.WriteLine($"[window] opened {window.Title}");
             },
             [nameof(IApplication.CloseWindow)] = (h, app, arg) => (arg as IWindow)?.Destroying(),
+            ["Terminate"] = (h, _, _) => h._host.QuitRequested?.Invoke(),
         };
 
         readonly HeadlessHost _host;
@@ -174,8 +200,7 @@ public sealed class HeadlessHost : IPlatformApplication
     /// <summary>Raised when the program asks to end (Application.Quit); the start command then ends.</summary>
     public event Action? QuitRequested;
 
-    sealed class HeadlessElementHandler(HeadlessHost host) : ElementHandler<IElement, object>(new PropertyMapper<IElement, HeadlessElementHandler>(),
-        new CommandMapper<IElement, HeadlessElementHandler> { ["Terminate"] = (_, _, _) => host.QuitRequested?.Invoke() })
+    sealed class HeadlessElementHandler() : ElementHandler<IElement, object>(new PropertyMapper<IElement, HeadlessElementHandler>())
     {
         protected override object CreatePlatformElement() => new();
     }

@@ -25,33 +25,33 @@ public static class Screen
                 WeakReferenceMessenger.Default.Send(new NavigateToPageMessage(go[0], go.Length > 1 ? go[1].Trim('"') : null));
                 return $"page: {NorleRia.Views.RootNavPage.ShownPageKey}";
             case "tap":
-                return Tap(Find(host, arg));
+                return Tap(Beside(Find(host, arg.Trim('"'))));
             case "set":
                 var (name, value) = Split(arg);
-                return Set(Find(host, name), value);
+                return Set(Beside(Find(host, name)), value);
             case "close":
                 var window = Windows(host).FirstOrDefault(w => string.Equals(w.Title, arg, StringComparison.OrdinalIgnoreCase))
                     ?? throw new ArgumentException($"no window '{arg}'");
                 Application.Current!.CloseWindow(window);
                 return $"closed window {window.Title}";
             case "select":
-                var (list, index) = Split(arg);
-                return Select(Find(host, list), int.Parse(index));
+                var (list, indexes) = Split(arg);
+                return Select(Beside(Find(host, list)), indexes.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray());
             case "drop":
                 var (target, paths) = Split(arg);
                 return Drop(Find(host, target), paths.Split(' ', StringSplitOptions.RemoveEmptyEntries));
             default:
-                return "commands: show | go KEY [SECTION] | tap NAME | set NAME VALUE | select NAME INDEX | drop NAME PATH... | close WINDOW | quit";
+                return "commands: show | go KEY [SECTION] | tap NAME | set NAME VALUE | select NAME INDEX... | drop NAME PATH... | close WINDOW | quit";
         }
     }
 
     static (string, string) Split(string arg)
     {
-        // The name is the first word, or a quoted run of words.
-        if (arg.StartsWith('"') && arg.IndexOf('"', 1) is > 0 and var end)
-            return (arg[1..end], arg[(end + 1)..].Trim());
-        var parts = arg.Split(' ', 2);
-        return (parts[0], parts.Length > 1 ? parts[1] : "");
+        // The name is the first word, or a quoted run of words; the rest is the value, quoted or not.
+        var (name, rest) = arg.StartsWith('"') && arg.IndexOf('"', 1) is > 0 and var end
+            ? (arg[1..end], arg[(end + 1)..].Trim())
+            : (arg.Split(' ', 2)[0], arg.Contains(' ') ? arg.Split(' ', 2)[1] : "");
+        return (name, rest.Length > 1 && rest.StartsWith('"') && rest.EndsWith('"') ? rest[1..^1] : rest);
     }
 
     /// <summary>The root page's buttons, then the shown page, then the pages of the other windows.</summary>
@@ -94,10 +94,11 @@ public static class Screen
 
     public static Element Find(HeadlessHost host, string name)
     {
-        // What is shown comes first, as a user can only touch that; hidden elements stay reachable by name,
-        // except in the root page's own pane, which gives only what it shows (its closed walkthrough layers are hidden).
+        // What an open overlay, popup or drawer shows comes first, then the rest that is shown, as a user can
+        // only touch that; hidden elements stay reachable by name, except in the root page's own pane, which
+        // gives only what it shows (its closed walkthrough layers are hidden).
         var all = Roots(host).SelectMany(r => r.Parent is FlyoutPage root && root.Flyout == r ? Walk(r).Where(Shown) : Walk(r))
-            .OrderBy(e => Shown(e) ? 0 : 1).ToList();
+            .OrderBy(e => !Shown(e) ? 2 : InLayer(e) ? 0 : 1).ToList();
         return Find(all, name) ?? throw new ArgumentException($"nothing named '{name}' on the screen");
     }
 
@@ -105,15 +106,60 @@ public static class Screen
         all.FirstOrDefault(e => Name(e) == name)
             ?? all.FirstOrDefault(e => e.AutomationId == name)
             ?? all.FirstOrDefault(e => string.Equals(Text(e), name, StringComparison.OrdinalIgnoreCase) && e is not Page)
-            ?? all.FirstOrDefault(e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase));
+            ?? all.FirstOrDefault(e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase))
+            ?? all.FirstOrDefault(e => ValueProperties.Any(p => BoundPath(e, p) == name))
+            ?? all.FirstOrDefault(e => e.GetType().Name == name);
 
-    static bool Shown(Element e)
+    static IEnumerable<Element> Ancestors(Element e)
     {
         for (Element? x = e; x is not null; x = x.Parent)
-            if (x is VisualElement { IsVisible: false })
-                return false;
-        return true;
+            yield return x;
     }
+
+    /// <summary>The overlays, popups and drawers open and shown now.</summary>
+    public static HashSet<Element> OpenLayers(HeadlessHost host) =>
+        Roots(host).SelectMany(Walk).Where(e => e.GetType().GetProperty("IsOpen")?.GetValue(e) is true && Shown(e)).ToHashSet();
+
+    /// <summary>True inside an open overlay, popup or drawer: an element open by IsOpen, or one named or typed as such.</summary>
+    static bool InLayer(Element e) => Ancestors(e).Any(x => x.GetType().GetProperty("IsOpen")?.GetValue(x) is true
+        || new[] { x.GetType().Name, Name(x) ?? "" }.Any(n => n.Contains("Overlay") || n.Contains("Popup") || n.Contains("Drawer")));
+
+    /// <summary>A Label with no gesture of its own stands for the control beside it in its layout: the one after it, else the one before it.</summary>
+    static Element Beside(Element e)
+    {
+        if (e is not Label { GestureRecognizers.Count: 0 } || e.Parent is not Layout layout)
+            return e;
+        var i = layout.IndexOf((IView)e);
+        var beside = new[] { i + 1, i - 1 }.Where(j => j >= 0 && j < layout.Count).Select(j => (Element)layout[j])
+            .FirstOrDefault(x => x is not Label && Shown(x));
+        return beside is Layout inner ? Walk(inner).FirstOrDefault(x => x is not Layout and not Label) ?? e : beside ?? e;
+    }
+
+    // The properties that hold an element's value, for finding it by the path that value is bound to.
+    static readonly string[] ValueProperties = ["Text", "IsToggled", "IsChecked", "SelectedItem", "SelectedIndex", "Value", "ItemsSource"];
+
+    static readonly System.Reflection.MethodInfo GetContext =
+        typeof(BindableObject).GetMethod("GetContext", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+
+    /// <summary>The path bound to the element's property, from a Binding or a compiled binding.</summary>
+    static string? BoundPath(Element e, string property)
+    {
+        if (e.GetType().GetField(property + "Property", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static
+                | System.Reflection.BindingFlags.FlattenHierarchy)?.GetValue(null) is not BindableProperty bp
+            || GetContext.Invoke(e, [bp]) is not { } context
+            || context.GetType().GetField("Bindings")?.GetValue(context) is not { } bindings)
+            return null;
+        return bindings.GetType().GetMethod("GetValue", Type.EmptyTypes)?.Invoke(bindings, null) switch
+        {
+            Binding b => b.Path,
+            BindingBase typed when typed.GetType().GetField("_handlers", System.Reflection.BindingFlags.Instance
+                | System.Reflection.BindingFlags.NonPublic)?.GetValue(typed) is Array parts =>
+                string.Join(".", parts.Cast<object>().Select(p => p.GetType().GetProperty("PropertyName")?.GetValue(p))),
+            _ => null,
+        };
+    }
+
+    static bool Shown(Element e) => !Ancestors(e).Any(x => x is VisualElement { IsVisible: false });
 
     public static string Show(HeadlessHost host)
     {
@@ -178,13 +224,16 @@ public static class Screen
                 ((IButtonController)b).SendClicked();
                 break;
             case TabViewItem t:
-                ((RadTabView)t.Parent.Parent).SelectedItem = t;
+                Ancestors(t).OfType<RadTabView>().First().SelectedItem = t;
                 break;
             case MenuItem m:
                 ((IMenuItemController)m).Activate();
                 break;
-            case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap:
-                tap.Command?.Execute(tap.CommandParameter);
+            case View v when TapArea(v) is { } area:
+                // MAUI raises Tapped (and runs the command) from its platform code only.
+                var tap = area.GestureRecognizers.OfType<TapGestureRecognizer>().First();
+                typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+                    .Invoke(tap, [area, null]);
                 break;
             case CheckBox c:
                 c.IsChecked = !c.IsChecked;
@@ -198,6 +247,10 @@ public static class Screen
         }
         return $"tapped {e.GetType().Name}";
     }
+
+    /// <summary>The view's own tap gesture's view, or for a Label the nearest one above it.</summary>
+    static View? TapArea(View v) =>
+        (v is Label ? Ancestors(v) : [v]).OfType<View>().FirstOrDefault(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
 
     static string Set(Element e, string value)
     {
@@ -239,18 +292,24 @@ public static class Screen
         return $"dropped {paths.Length} file(s) on {area!.GetType().Name}";
     }
 
-    static string Select(Element e, int index)
+    static string Select(Element e, int[] indexes)
     {
-        var item = Items(e)?[index] ?? throw new ArgumentException($"{e.GetType().Name} has no row {index}");
+        var items = indexes.Select(index => Items(e) is { } all && index < all.Count ? all[index]! : throw new ArgumentException($"{e.GetType().Name} has no row {index}")).ToList();
+        var item = items[0];
         switch (e)
         {
+            case SelectableItemsView { SelectionMode: SelectionMode.Multiple } v: v.SelectedItems = items; break;
             case SelectableItemsView v: v.SelectedItem = item; break;
             case ListView l: l.SelectedItem = item; break;
-            case Picker p: p.SelectedIndex = index; break;
+            case Picker p: p.SelectedIndex = indexes[0]; break;
             case RadComboBox c: c.SelectedItem = item; break;
+            case RadDataGrid { SelectionMode: DataGridSelectionMode.Multiple } g:
+                g.SelectedItems.Clear();
+                items.ForEach(g.SelectedItems.Add);
+                break;
             case RadDataGrid g: g.SelectedItem = item; break;
             case RadTabView t: t.SelectedItem = (TabViewItem)item; break;
         }
-        return $"selected {item}";
+        return $"selected {string.Join(", ", items)}";
     }
 }

@@ -9,6 +9,8 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     readonly Thread _thread;
     long _lastWork = Environment.TickCount64;
     int _running;
+    // Async work started here (async void handlers, the MVVM Toolkit's async commands) that has not ended yet.
+    int _operations;
     // Set by a repeating timer's tick: a tick that keeps a view up to date is not work anyone waits for.
     bool _tick;
 
@@ -33,9 +35,16 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
         }
     }
 
+    /// <summary>The async work started here that has not ended yet.</summary>
+    public int Operations => Volatile.Read(ref _operations);
+
     /// <summary>True once nothing has been queued or run for <paramref name="quietMs"/>.</summary>
     public bool IsIdle(int quietMs) =>
         _queue.Count == 0 && Volatile.Read(ref _running) == 0 && Environment.TickCount64 - Interlocked.Read(ref _lastWork) >= quietMs;
+
+    public override void OperationStarted() => Interlocked.Increment(ref _operations);
+
+    public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
 
     public override void Post(SendOrPostCallback d, object? state) => _queue.Add(() => d(state));
 

@@ -219,15 +219,21 @@ public class TabViewItem : ContentView
     public bool IsSelected { get => (bool)GetValue(IsSelectedProperty); set => SetValue(IsSelectedProperty, value); }
 }
 
-/// <summary>The header of a tab, the binding context of a header template.</summary>
+/// <summary>The header of a tab, the templated parent of a header template; its binding context is the tab.</summary>
 public class TabViewHeaderItem : ContentView
 {
-    public string? Text => (BindingContext as TabViewItem)?.HeaderText;
+    public static readonly BindableProperty TextProperty =
+        BindableProperty.Create(nameof(Text), typeof(string), typeof(TabViewHeaderItem));
+
+    public TabViewHeaderItem() => SetBinding(TextProperty, new Binding(nameof(TabViewItem.HeaderText)));
+
+    public string? Text => (string?)GetValue(TextProperty);
 }
 
 /// <summary>
 /// Tabs: the items stack up and only the selected one is visible. Items come from XAML, or are
-/// made from <see cref="ItemsSource"/> and <see cref="ItemTemplate"/>.
+/// made from <see cref="ItemsSource"/> and <see cref="ItemTemplate"/>. With a
+/// <see cref="HeaderItemTemplate"/>, each item gets a header made from it above the items; tapping one selects its item.
 /// </summary>
 [ContentProperty(nameof(Items))]
 public class RadTabView : ContentView
@@ -245,19 +251,33 @@ public class RadTabView : ContentView
             propertyChanged: (b, _, _) => ((RadTabView)b).Generate());
 
     public static readonly BindableProperty HeaderItemTemplateProperty =
-        BindableProperty.Create(nameof(HeaderItemTemplate), typeof(ControlTemplate), typeof(RadTabView));
+        BindableProperty.Create(nameof(HeaderItemTemplate), typeof(ControlTemplate), typeof(RadTabView),
+            propertyChanged: (b, _, _) => ((RadTabView)b).MakeHeaders());
 
     readonly VerticalStackLayout _stack = new();
+    readonly HorizontalStackLayout _headers = new();
 
     public RadTabView()
     {
-        Content = _stack;
+        Content = new VerticalStackLayout { _headers, _stack };
         Items.CollectionChanged += (_, e) =>
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                _stack.Clear();
+                _headers.Clear();
+            }
             foreach (TabViewItem item in e.OldItems ?? Array.Empty<TabViewItem>())
+            {
                 _stack.Remove(item);
+                _headers.Remove(_headers.FirstOrDefault(h => ((View)h).BindingContext == item));
+            }
             foreach (TabViewItem item in e.NewItems ?? Array.Empty<TabViewItem>())
+            {
                 _stack.Add(item);
+                if (HeaderItemTemplate is not null)
+                    _headers.Insert(Math.Min(Items.IndexOf(item), _headers.Count), Header(item));
+            }
             if (SelectedItem is null || !Items.Contains(SelectedItem))
                 SelectedItem = Items.FirstOrDefault();
         };
@@ -278,6 +298,21 @@ public class RadTabView : ContentView
         if (old is not null) old.IsSelected = false;
         if (selected is not null) selected.IsSelected = true;
         SelectionChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    void MakeHeaders()
+    {
+        _headers.Clear();
+        if (HeaderItemTemplate is not null)
+            foreach (var item in Items)
+                _headers.Add(Header(item));
+    }
+
+    TabViewHeaderItem Header(TabViewItem item)
+    {
+        var header = new TabViewHeaderItem { BindingContext = item, ControlTemplate = HeaderItemTemplate };
+        header.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => SelectedItem = item) });
+        return header;
     }
 
     void Generate()

@@ -58,7 +58,7 @@ public class OptionsPageTests(AppHost app)
             // A rule value and a correction switch land in the kit's rules, and a new start applies them again.
             Do($"set \"{Esu}\" 12345");
             Do($"tap Save {Esu}");
-            Do("set UnsupportedControls False");
+            Do("set CorrectionRules.UnsupportedControls False");
             Assert.Equal(["12345"], PoamCorrectionRules.ExtendedSupportIds);
             Assert.False(UnsupportedFlagged());
             PoamCorrectionRules.ResetToDefaults();
@@ -66,7 +66,7 @@ public class OptionsPageTests(AppHost app)
             _ = new SettingsService(new UserSettings(), app.Host.Services.GetRequiredService<IPreferencesStore>(), new SettingsKitSyncService());
             Assert.Equal(["12345"], PoamCorrectionRules.ExtendedSupportIds);
             Assert.False(UnsupportedFlagged());
-            Do("set UnsupportedControls True");
+            Do("set CorrectionRules.UnsupportedControls True");
             Do($"set \"{Esu}\" ");
             Do($"tap Save {Esu}");
             Assert.True(UnsupportedFlagged());

@@ -1,8 +1,13 @@
 using CommunityToolkit.Mvvm.Messaging;
 using MauiHost;
+using Microsoft.Extensions.DependencyInjection;
+using NorleRia.DataStores;
+using NorleRia.FileLoading.Loaders;
 using NorleRia.Messages;
 using NorleRia.Services;
+using NorleRia.ViewModels;
 using NorleRia.Views;
+using Telerik.Maui.Controls;
 
 namespace NorleRia.Tests;
 
@@ -34,5 +39,56 @@ public class ProgramStartTests(AppHost app)
 
         Assert.Equal("page: Files", before);
         Assert.Equal("page: Files", after);
+    }
+
+    /// <summary>
+    /// The start command's screen reaches controls with no name of their own (by the Label beside
+    /// them, the path their value is bound to, or their type), a tab header's ✕, several grid rows,
+    /// and returns from a command only once the export it started has written its file.
+    /// </summary>
+    [Fact]
+    public void The_screen_drives_unnamed_controls_and_a_command_returns_once_its_work_is_done()
+    {
+        string Do(string line) => app.Run(() => Screen.Execute(app.Host, line));
+        var (store, loader) = (app.Host.Services.GetRequiredService<NessusDataStore>(), app.Host.Services.GetRequiredService<NessusXmlLoader>());
+        var settings = app.Host.Services.GetRequiredService<ISettingsService>();
+        var scan = LoadingTests.Write("start.nessus", LoadingTests.Scan);
+        var folder = Directory.CreateTempSubdirectory("start-").FullName;
+        LoadingTests.Ui(app, () => loader.LoadAsync(scan, store));
+        try
+        {
+            Do("go Reports");
+            Do("set \"Prepared by\" Ann Analyst");
+            Assert.Equal("Ann Analyst", ((ReportBuilderViewModel)Screen.Find(app.Host, "reportBuilder").BindingContext).PreparedBy);
+            Do("go Options");
+            Do("set ShowGuidedTours true");
+            Assert.True(settings.ShowGuidedTours);
+
+            Do("go Ports");
+            app.Host.Answers.Enqueue(Path.Combine(folder, "ports.xlsx"));
+            Do("tap ExportExcel");
+            Assert.True(File.Exists(Path.Combine(folder, "ports.xlsx")));
+
+            Do("tap \"Ports List\"");
+            app.Host.Answers.Enqueue(Path.Combine(folder, "ports-list.json"));
+            Do("tap New");
+            Do("tap Add Row");
+            Do("tap Add Row");
+            Do("select RadDataGrid 0 1");
+            Assert.Equal(2, ((RadDataGrid)Screen.Find(app.Host, "RadDataGrid")).SelectedItems.Count);
+
+            Do("go Analyze");
+            var analyze = app.Host.Services.GetRequiredService<AnalyzeViewModel>();
+            var tabs = analyze.Panes.Count;
+            Do("tap + Add view");
+            Assert.Contains("TabViewHeaderItem \"" + analyze.Panes[^1].DisplayName + "\"", Do("show"));
+            Do("tap ✕");
+            Assert.Equal(tabs, analyze.Panes.Count);
+        }
+        finally
+        {
+            settings.ShowGuidedTours = false;
+            LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
+        }
     }
 }
