@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using MauiHost;
 using NorleRia.DataStores;
@@ -6,6 +7,11 @@ using NorleRia.Helpers;
 using NorleRia.Services;
 using NorleRia.ViewModels;
 using NorleRia.Views;
+using VelriLio.Maui.Baseline.Models;
+using VelriLio.Maui.Baseline.Services;
+using VelriLio.Maui.Baseline.ViewModels;
+using VelriLio.Maui.RemediationPlan.Models;
+using VelriLio.Maui.RemediationPlan.ViewModels;
 
 namespace NorleRia.Tests;
 
@@ -106,6 +112,56 @@ public class AnalyzePageTests(AppHost app)
             settings.AnalyzeTabsJson = "";
             Screen("go " + shown);
             foreach (var path in paths) LoadingTests.Ui(app, () => loader.UnloadAsync([path], store));
+        }
+    }
+
+    [Fact]
+    public void Row_drawer_adds_the_finding_to_the_open_plan_and_records_its_exception_in_the_open_baseline()
+    {
+        var services = app.Host.Services;
+        var (store, loader) = (services.GetRequiredService<NessusDataStore>(), services.GetRequiredService<NessusXmlLoader>());
+        var (plans, baseline) = (services.GetRequiredService<RemediationPlanEditorViewModel>(), services.GetRequiredService<BaselineEditorViewModel>());
+        var scan = LoadingTests.Write("drawer.nessus", Scan("gamma", "10.9.0.3", "155999"));
+        var plan = LoadingTests.Write("drawer.json", JsonSerializer.Serialize(new RemediationPlanDocument { PlanName = "Drawer" }));
+        var tpln = LoadingTests.Write("drawer.tpln", JsonSerializer.Serialize(new BaselineDocument(), BaselineJson.Options));
+        LoadingTests.Ui(app, () => loader.LoadAsync(scan, store));
+        var shown = RootNavPage.ShownPageKey;
+        try
+        {
+            Screen("go Analyze");
+            Screen("set drawerEnabledSwitch true");
+            WaitFor(() => Screen("show").Contains("Plugin 155999"));
+            Screen("select findingsGrid 0");
+            Screen("tap Remediation");
+            // With no plan open, the tab only says where to load one.
+            Assert.Contains("Load or create a remediation plan", Screen("show"));
+            Assert.DoesNotContain("Add to Plan", Screen("show"));
+
+            // Add to Plan creates the entry in the open plan; an edited Status is saved by the kit.
+            LoadingTests.Ui(app, () => plans.LoadPathsAsync([plan]));
+            Screen("tap Add to Plan");
+            Screen("set PlanStatus In Progress");
+            LoadingTests.Ui(app, plans.FlushSavesAsync);
+            var item = JsonSerializer.Deserialize<RemediationPlanDocument>(File.ReadAllText(plan))!.Items.Single();
+            Assert.Equal(("155999", "In Progress", "Plugin 155999"), (item.VulnId, item.Status, item.Title));
+
+            // The exception starts from the row's plugin ID; its type and comment go to the open baseline.
+            LoadingTests.Ui(app, async () => Assert.True(await baseline.LoadFromPathAsync(tpln)));
+            Screen("tap Exceptions");
+            Assert.Contains("RadEntry \"155999\"", Screen("show"));
+            Screen("set ExceptionType False Positive");
+            Screen("set ExceptionComment Patched out of band");
+            LoadingTests.Ui(app, baseline.FlushPendingSaveAsync);
+            var entry = JsonSerializer.Deserialize<BaselineDocument>(File.ReadAllText(tpln), BaselineJson.Options)!.Exceptions.Single();
+            Assert.Equal(("155999", "falsepositive", "Patched out of band"), (entry.Id, entry.Type, entry.Comment));
+        }
+        finally
+        {
+            app.Host.Answers.Enqueue("Yes");
+            LoadingTests.Ui(app, () => plans.RemoveAllCommand.ExecuteAsync(null));
+            app.Run(() => { baseline.CloseCommand.Execute(null); return 0; });
+            Screen("go " + shown);
+            LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
         }
     }
 

@@ -30,6 +30,7 @@ public class BaselineViewTests(AppHost app)
         var doc = new BaselineDocument();
         doc.Hosts.Add(new BaselineHost { Name = "web01", Info = { Ip = "10.0.0.5" }, Stigs = { BaselineOperations.CreateAcasEntry() } });
         doc.PortsList.Add(new PortsListEntry { Application = "sshd", Protocol = "TCP", Service = "ssh", Ports = "22" });
+        doc.Exceptions.Add(new ExceptionEntry { Id = "V-1", Type = ExceptionTypes.Documented });
         var path = Path.Combine(_dir, "site.tpln");
         File.WriteAllText(path, JsonSerializer.Serialize(doc, BaselineJson.Options));
 
@@ -57,6 +58,13 @@ public class BaselineViewTests(AppHost app)
             app.Run(() => vm.FlushPendingSaveAsync());
             Assert.Contains("10.0.0.9", File.ReadAllText(path));
 
+            // An exception's drawer offers the exception types; the one picked is saved.
+            Do("tap exceptionsTab");
+            Do("select exceptionsGrid 0");
+            Do("set Documented False Positive");
+            app.Run(() => vm.FlushPendingSaveAsync());
+            Assert.Contains("falsepositive", File.ReadAllText(path));
+
             // Add Host with no name is refused with an alert, and the popup stays open.
             Do("tap Add Host");
             app.Host.Answers.Enqueue("OK");
@@ -71,6 +79,7 @@ public class BaselineViewTests(AppHost app)
             {
                 vm.AddHostPopup?.CancelCommand.Execute(null);
                 vm.HostDrawer = null;
+                vm.CloseExceptionEditorCommand.Execute(null);
                 vm.CloseCommand.Execute(null);
                 root.Detail = shown;
                 foreach (var e in Screen.Walk(page)) e.BindingContext = null;

@@ -137,7 +137,7 @@ public sealed partial class BaselineEditorViewModel
 
     public static string[] SoftwareTypeSeeds { get; } = ["Application", "Operating System", "Firmware", "Driver", "Utility"];
     public static string[] ApprovalStatusSeeds { get; } = ["Approved", "Pending", "Not Approved"];
-    public static string[] ExceptionTypeDisplayOptions { get; } = ["Documented", "False Positive", "Misleading", "Not Defined"];
+    public string[] ExceptionTypeDisplayOptions { get; } = ["Documented", "False Positive", "Misleading", "Not Defined"];
 
     /// <summary>The 003 tour's name for reviewing scanned hosts the baseline lacks: the ACAS sync.</summary>
     [RelayCommand(CanExecute = nameof(HasDocument))]

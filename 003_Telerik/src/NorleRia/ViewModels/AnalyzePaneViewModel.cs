@@ -6,18 +6,27 @@ using NorleRia.DataStores;
 using NorleRia.Helpers;
 using NorleRia.Messages;
 using NorleRia.Services;
+using VelriLio.Maui.Baseline.Models;
+using VelriLio.Maui.Baseline.ViewModels;
+using VelriLio.Maui.RemediationPlan.ViewModels;
 
 namespace NorleRia.ViewModels;
 
 /// <summary>
 /// One findings view of the Analyze page: the loaded scans' findings in a grid whose layout is
-/// saved under <see cref="PersistenceKey"/>, and a row's detail drawer.
+/// saved under <see cref="PersistenceKey"/>, and a row's detail drawer, whose Remediation and
+/// Exceptions tabs edit the row's finding in the plan and the baseline open on the Files page.
 /// </summary>
 public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
 {
     private readonly DataTableCoordinator _coordinator;
     private readonly ISettingsService _settings;
     private readonly ViewRefresh _refresh;
+    private readonly BaselineEditorViewModel _baseline;
+    /// <summary>The open row's plugin ID, the key of its plan entry and exception.</summary>
+    private string? _findingId;
+    private bool _openingRow;
+    private static readonly string[] ExceptionTypeValues = [ExceptionTypes.Documented, ExceptionTypes.FalsePositive, ExceptionTypes.Misleading, ExceptionTypes.NotDefined];
 
     [ObservableProperty] private string _displayName;
     [ObservableProperty] private bool _isPoppedOut;
@@ -26,6 +35,12 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
     [ObservableProperty] private DataView? _findingsView;
     [ObservableProperty] private bool _isDrawerOpen;
     [ObservableProperty] private string? _drawerTitle;
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(ShowAddToPlan), nameof(ShowPlanFields), nameof(PlanSaveHint))]
+    private RemediationItemRow? _planItem;
+    [ObservableProperty] private string? _exceptionId;
+    [ObservableProperty] private string? _exceptionType;
+    [ObservableProperty] private string? _exceptionComment;
+    [ObservableProperty] private string? _exceptionStatus;
 
     public string PersistenceKey { get; }
     public bool IsClosable { get; }
@@ -35,12 +50,22 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
     public DrawerTabViewModel RiskTab { get; }
     public DrawerTabViewModel PoamTab { get; }
 
+    /// <summary>The Remediation Plan kit's editor: the plan loaded in Files › Remediation Plan.</summary>
+    public RemediationPlanEditorViewModel PlanKit { get; }
+    public bool ShowPlanHint => !PlanKit.HasFiles;
+    public bool ShowAddToPlan => PlanKit.HasFiles && PlanItem is null;
+    public bool ShowPlanFields => PlanItem is not null;
+    public string PlanSaveHint => PlanItem is null ? "" : $"Edits save automatically to {PlanItem.FileName}.";
+    /// <summary>The baseline editor's exception types.</summary>
+    public IReadOnlyList<string> ExceptionTypeOptions => _baseline.ExceptionTypeDisplayOptions;
+
     /// <summary>Saves the grid's layout changes not yet written; set by the view when it can.</summary>
     public Func<CancellationToken, Task>? FlushLayout { get; set; }
     public Action? RequestClose { get; set; }
     public Func<Task>? RequestRename { get; set; }
 
-    public AnalyzePaneViewModel(DataTableCoordinator coordinator, ISettingsService settings, string key, string name, ViewActivity activity, bool closable, HostnameFqdnShortener fqdnShortener)
+    public AnalyzePaneViewModel(DataTableCoordinator coordinator, ISettingsService settings, string key, string name, ViewActivity activity, bool closable, HostnameFqdnShortener fqdnShortener,
+        RemediationPlanEditorViewModel planKit, BaselineEditorViewModel baseline)
     {
         _coordinator = coordinator;
         _settings = settings;
@@ -48,6 +73,10 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
         _displayName = name;
         IsClosable = closable;
         FqdnShortener = fqdnShortener;
+        PlanKit = planKit;
+        _baseline = baseline;
+        // A plan loaded, closed or added to changes the entry the Remediation tab shows.
+        planKit.PlansChanged += OnPlansChanged;
         _drawerEnabled = settings.GetOpenDetailsOnClick("analyze");
         // The drawer tabs' keys are the ones the stored field choices go by (drawer.vuln.*, ...).
         string[] Group(params string[] names) => NessusDataStore.ColumnGroups.Where(g => names.Contains(g.Name)).SelectMany(g => g.Columns).ToArray();
@@ -77,7 +106,50 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
         string? G(string c) => row.Row.Table.Columns.Contains(c) ? row[c]?.ToString() : null;
         var host = G(VulnColumns.Hostname) is { Length: > 0 } h ? h : G(VulnColumns.HostIP);
         DrawerTitle = string.IsNullOrWhiteSpace(host) ? G(VulnColumns.PluginName) : $"{host} — {G(VulnColumns.PluginName)}";
+        _findingId = G(VulnColumns.PluginIdNoUrl);
+        RefreshPlanItem();
+        // The Exceptions tab starts from the baseline's exception for the plugin, when it has one.
+        var entry = _baseline.Document?.Exceptions.FirstOrDefault(e => string.Equals(e.Id?.Trim(), _findingId, StringComparison.OrdinalIgnoreCase));
+        _openingRow = true;
+        ExceptionId = _findingId;
+        ExceptionType = entry is null ? null : ExceptionTypes.ToDisplay(entry.Type);
+        ExceptionComment = entry?.Comment ?? "";
+        _openingRow = false;
+        ExceptionStatus = !_baseline.HasDocument ? NoBaseline : entry is null ? "" : $"Recorded in {_baseline.FileName}.";
         IsDrawerOpen = true;
+    }
+
+    private const string NoBaseline = "Open a baseline in Files > Baseline to record an exception.";
+
+    private void OnPlansChanged(object? sender, PlansChangedEventArgs e)
+    {
+        if (e.Structural) RefreshPlanItem();
+    }
+
+    /// <summary>The plan's entry for the row's finding, the one in the plan marked for new items first.</summary>
+    private void RefreshPlanItem()
+    {
+        var rows = PlanKit.GetItemsForVulnId(_findingId);
+        PlanItem = rows.FirstOrDefault(r => r.File.IsSaveTarget) ?? rows.FirstOrDefault();
+        OnPropertyChanged(nameof(ShowPlanHint));
+        OnPropertyChanged(nameof(ShowAddToPlan));
+    }
+
+    /// <summary>Creates the finding's entry in the plan marked 'New items here'; the kit saves it.</summary>
+    [RelayCommand]
+    private void AddToPlan() => PlanItem = PlanKit.GetOrCreateItem(_findingId);
+
+    partial void OnExceptionTypeChanged(string? value) => SaveException();
+    partial void OnExceptionCommentChanged(string? value) => SaveException();
+
+    /// <summary>Records the exception in the open baseline, which saves itself.</summary>
+    private void SaveException()
+    {
+        if (_openingRow || string.IsNullOrWhiteSpace(ExceptionId)) return;
+        var type = ExceptionTypeValues.FirstOrDefault(t => ExceptionTypes.ToDisplay(t) == ExceptionType) ?? ExceptionTypes.NotDefined;
+        ExceptionStatus = _baseline.AddException(new ExceptionEntry { Id = ExceptionId.Trim(), Type = type, Comment = ExceptionComment ?? "" })
+            ? _baseline.StatusMessage
+            : NoBaseline;
     }
 
     [RelayCommand]
@@ -89,7 +161,11 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
     [RelayCommand]
     private Task Rename() => RequestRename?.Invoke() ?? Task.CompletedTask;
 
-    public void Cleanup() => WeakReferenceMessenger.Default.UnregisterAll(this);
+    public void Cleanup()
+    {
+        WeakReferenceMessenger.Default.UnregisterAll(this);
+        PlanKit.PlansChanged -= OnPlansChanged;
+    }
 
     partial void OnDrawerEnabledChanged(bool value)
     {

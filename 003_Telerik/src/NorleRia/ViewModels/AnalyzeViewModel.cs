@@ -9,7 +9,9 @@ using CommunityToolkit.Mvvm.Input;
 using NorleRia.Helpers;
 using NorleRia.Services;
 using NorleRia.DataStores;
+using VelriLio.Maui.Baseline.ViewModels;
 using VelriLio.Maui.DataGridKit;
+using VelriLio.Maui.RemediationPlan.ViewModels;
 
 namespace NorleRia.ViewModels;
 
@@ -18,6 +20,8 @@ public partial class AnalyzeViewModel : BaseViewModel
     private readonly DataTableCoordinator _coordinator;
     private readonly ISettingsService _settings;
     private readonly IFileService _files;
+    private readonly RemediationPlanEditorViewModel _planKit;
+    private readonly BaselineEditorViewModel _baseline;
     private bool _loading;
 
     /// <summary>The open analysis views. Holds the persistent view; the rest are closable copies.</summary>
@@ -31,7 +35,8 @@ public partial class AnalyzeViewModel : BaseViewModel
     /// <summary>Tracks whether this screen is visible, so reads only see loaded data.</summary>
     private readonly ViewActivity _activity;
 
-    public AnalyzeViewModel(DataTableCoordinator coordinator, ISettingsService settings, IFileService files, HostnameFqdnShortener fqdnShortener, ViewActivity activity)
+    public AnalyzeViewModel(DataTableCoordinator coordinator, ISettingsService settings, IFileService files, HostnameFqdnShortener fqdnShortener, ViewActivity activity,
+        RemediationPlanEditorViewModel planKit, BaselineEditorViewModel baseline)
     {
         Title = "Analyze";
         _coordinator = coordinator;
@@ -39,6 +44,8 @@ public partial class AnalyzeViewModel : BaseViewModel
         _settings = settings;
         _files = files;
         _fqdnShortener = fqdnShortener;
+        _planKit = planKit;
+        _baseline = baseline;
 
         // While this flag is set, SaveTabs does nothing. Restoring sets IsAggregated on panes that
         // already carry the property handler, and saving mid-restore would write a partial tab
@@ -57,7 +64,7 @@ public partial class AnalyzeViewModel : BaseViewModel
 
     private AnalyzePaneViewModel CreatePane(string key, string name, bool closable)
     {
-        var pane = new AnalyzePaneViewModel(_coordinator, _settings, key, name, _activity, closable, _fqdnShortener);
+        var pane = new AnalyzePaneViewModel(_coordinator, _settings, key, name, _activity, closable, _fqdnShortener, _planKit, _baseline);
         pane.RequestClose = () => CloseTab(pane);
         pane.RequestRename = () => RenameTabAsync(pane);
         pane.PropertyChanged += OnPanePropertyChanged;
