@@ -1,16 +1,24 @@
+using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using NorleRia.DataStores;
 using NorleRia.FileLoading.Loaders;
 using NorleRia.Services;
+using VelriLio.Maui.Baseline.Models;
 using VelriLio.Maui.Baseline.Services;
+using VelriLio.Maui.Baseline.ViewModels;
 using VelriLio.Maui.EmassKit;
 using VelriLio.Maui.EmassKit.Abstractions;
 using VelriLio.Maui.EmassKit.Services;
 using VelriLio.Maui.EmassKit.ViewModels;
+using VelriLio.Maui.RemediationPlan.Models;
+using VelriLio.Maui.RemediationPlan.ViewModels;
 
 namespace NorleRia.Tests;
 
-/// <summary>What the program hands its kits: the loaded findings to the eMASS kit, its settings to the kits' rules.</summary>
+/// <summary>
+/// What the program hands its kits: the loaded findings, plan and POA&amp;M to the kits' pickers and
+/// drawers, its settings to the kits' rules.
+/// </summary>
 [Collection("app")]
 public class ProgramKitsTests(AppHost app)
 {
@@ -68,6 +76,54 @@ public class ProgramKitsTests(AppHost app)
             LoadingTests.Ui(app, () => loader.UnloadAsync([path], store));
         }
         Assert.False(checklist.IsAvailable);
+    }
+
+    [Fact]
+    public void The_kits_drawers_and_exception_picker_show_the_loaded_findings_plan_and_poam()
+    {
+        var (store, loader) = (Services.GetRequiredService<NessusDataStore>(), Services.GetRequiredService<NessusXmlLoader>());
+        var (plans, poam, baseline) = (Services.GetRequiredService<RemediationPlanEditorViewModel>(),
+            Services.GetRequiredService<EmassPoamViewModel>(), Services.GetRequiredService<BaselineEditorViewModel>());
+        var scan = LoadingTests.Write("kits.nessus", LoadingTests.Scan);
+        var plan = LoadingTests.Write("kits.json", JsonSerializer.Serialize(new RemediationPlanDocument
+            { Items = [new RemediationItem { VulnId = "57608" }, new RemediationItem { VulnId = "V-1001", Status = "Risk Accepted" }] }));
+        var tpln = LoadingTests.Write("kits.tpln", JsonSerializer.Serialize(new BaselineDocument(), BaselineJson.Options));
+        LoadingTests.Ui(app, () => loader.LoadAsync(scan, store));
+        On(() => plans.LoadPathsAsync([plan]));
+        On(() => poam.LoadFromPathAsync(EmassKitTests.WritePoamExport(Path.GetDirectoryName(plan)!)));
+        On(() => baseline.LoadFromPathAsync(tpln));
+        try
+        {
+            // The plan item drawer: the scan's finding, and the POA&M item whose Security Checks name the ID.
+            Set(() => plans.OpenDrawer(plans.Rows![0]));
+            Assert.Contains(plans.Drawer!.VulnFields, f => f.Name == "Plugin Name" && f.Value == "SMB Signing not required");
+            Set(() => plans.OpenDrawer(plans.Rows![1]));
+            Assert.Contains(plans.Drawer!.PoamFields, f => f.Name == "POA&M Item ID" && f.Value == "1001");
+
+            // The POA&M drawer's Remediation Plan tab: the plan's entry.
+            Set(() => poam.PopulateDrawer(poam.Items[0]));
+            Assert.Contains(poam.RemediationTab.Fields, f => f.Name == "Status" && f.Value == "Risk Accepted");
+
+            // The baseline's Add Exception picker lists the findings; the exception drawer shows one's details.
+            Set(() => baseline.OpenAddExceptionCommand.Execute(null));
+            Assert.Equal(["155999", "57608", "42873"], baseline.ExceptionCandidates.Select(c => c.Id));
+            Set(() => baseline.OpenExceptionEditorCommand.Execute(new ExceptionEntry { Id = "155999" }));
+            Assert.Equal(("Critical", "Apache Log4j RCE"), (baseline.ExceptionEditorSeverity, baseline.ExceptionEditorPluginName));
+        }
+        finally
+        {
+            Set(() =>
+            {
+                plans.CloseDrawerCommand.Execute(null);
+                baseline.CloseAddExceptionCommand.Execute(null);
+                baseline.CloseExceptionEditorCommand.Execute(null);
+                baseline.CloseCommand.Execute(null);
+                poam.UnloadCommand.Execute(null);
+            });
+            app.Host.Answers.Enqueue("Yes");
+            On(() => plans.RemoveAllCommand.ExecuteAsync(null));
+            LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
+        }
     }
 
     [Fact]

@@ -14,7 +14,9 @@ using VelriLio.Maui.DragDrop;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.DataGridKit;
 using VelriLio.Maui.EmassKit;
+using VelriLio.Maui.EmassKit.Services;
 using VelriLio.Maui.RemediationPlan;
+using VelriLio.Maui.RemediationPlan.ViewModels;
 
 namespace NorleRia;
 
@@ -77,17 +79,24 @@ public static class MauiProgram
         // The Reports page's PowerPoint tab takes a fresh slide builder each time it is made.
         services.AddTransient<ViewModels.SlideBuilderViewModel>();
 
-        // The baseline editor's ACAS sync and software and ports lists read the loaded scans.
+        // The baseline editor's ACAS sync, software and ports lists and exceptions read the loaded scans.
         services.AddSingleton<NessusScanProvider>();
         builder.UseBaseline(o =>
         {
             o.AcasProviderFactory = sp => sp.GetRequiredService<NessusScanProvider>();
             o.InventoryScanProviderFactory = sp => sp.GetRequiredService<NessusScanProvider>();
+            o.FindingCatalog = () => Services?.GetService<NessusScanProvider>()?.FindingCatalog() ?? [];
+            o.FindingLookup = id => Services?.GetService<NessusScanProvider>()?.Finding(id);
         });
         // The Remediation Plan editor: routes remediationplan/editor to its page; its items are
-        // filled in from the loaded scans.
+        // filled in from the loaded scans, and its item drawer shows their findings and POA&M item.
+        services.AddSingleton<NessusVulnerabilityProvider>();
         builder.UseStigRemediationPlanKit(o =>
-            o.VulnerabilityProviderFactory = sp => new NessusVulnerabilityProvider(sp.GetRequiredService<NessusDataStore>()));
+        {
+            o.VulnerabilityProviderFactory = sp => sp.GetRequiredService<NessusVulnerabilityProvider>();
+            o.VulnerabilityDetailLookup = id => Services?.GetService<NessusVulnerabilityProvider>()?.Details(id);
+            o.PoamDetailLookup = PoamDetails;
+        });
 
         // eMASS kit: its findings are the loaded scans' findings, with the program's Rev 5 APs.
         builder.UseStigEmassKit(kit =>
@@ -95,6 +104,8 @@ public static class MauiProgram
             kit.UseRev5Ap = true;
             kit.ChecklistProviderFactory = provider => provider.GetRequiredService<NessusChecklistProvider>();
             kit.ScannedHostsLookup = () => Services?.GetService<NessusChecklistProvider>()?.ScannedHosts() ?? [];
+            // The POA&M drawer's Remediation Plan tab: the loaded plan's entry, or null for none.
+            kit.RemediationLookup = id => PlanEntry(id)!;
             kit.OpenBusinessRules = () => WeakReferenceMessenger.Default.Send(new NavigateToPageMessage("Options", "Business Rules"));
         });
 
@@ -109,4 +120,22 @@ public static class MauiProgram
     }
 
     static IServiceProvider? Services => IPlatformApplication.Current?.Services;
+
+    /// <summary>The fields of the loaded eMASS POA&amp;M's item whose Security Checks name <paramref name="id"/>.</summary>
+    static IReadOnlyList<KeyValuePair<string, string>>? PoamDetails(string id) =>
+        Services?.GetService<PoamDataService>()?.Items.FirstOrDefault(i => (i.SecurityChecks ?? "")
+                .Split(['\n', '\r', ';', ','], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                .Contains(id.Trim(), StringComparer.OrdinalIgnoreCase)) is { } item
+            ? PoamColumnMap.Columns.Select(c => KeyValuePair.Create(c.Headers[0], c.Get(item) ?? "")).Where(f => f.Value.Length > 0).ToList()
+            : null;
+
+    /// <summary>The loaded remediation plan's entry for <paramref name="id"/>, the one in the plan marked for new items first.</summary>
+    static RemediationPlanEntryInfo? PlanEntry(string id)
+    {
+        var rows = Services?.GetService<RemediationPlanEditorViewModel>()?.GetItemsForVulnId(id) ?? [];
+        return (rows.FirstOrDefault(r => r.File.IsSaveTarget) ?? rows.FirstOrDefault()) is { } r
+            ? new RemediationPlanEntryInfo(r.VulnId, r.Status, r.Action, r.Category, r.AssignedTo, r.Poc, r.Ecd, r.CompletedDate,
+                r.Mitigation, r.Details, r.Comments, r.FileName)
+            : null;
+    }
 }

@@ -3,13 +3,15 @@ using CommunityToolkit.Mvvm.Messaging;
 using NorleRia.DataStores;
 using NorleRia.Helpers;
 using NorleRia.Messages;
+using VelriLio.Maui.Baseline;
 using VelriLio.Maui.Baseline.Services;
 
 namespace NorleRia.Services;
 
 /// <summary>
 /// The loaded scans as the baseline kit sees them: the scanned hosts for ACAS sync, and the
-/// software (application CPEs) and open ports for the software and ports lists.
+/// software (application CPEs) and open ports for the software and ports lists, and the findings
+/// the exceptions are picked from.
 /// </summary>
 public sealed class NessusScanProvider : IAcasDataProvider, IInventoryScanProvider
 {
@@ -69,6 +71,22 @@ public sealed class NessusScanProvider : IAcasDataProvider, IInventoryScanProvid
         PortAggregator.ByPort(_store._dtVulns, false, new GroupingOptions(", ")).AsEnumerable()
             .Select(r => new ScannedPortItem(r.Field<int>("Port").ToString(), r.Field<string>("Protocol") ?? "", r.Field<string>("Service") ?? ""))
             .ToList();
+
+    /// <summary>Each plugin of the loaded findings (informational ones left out), once, for the Add Exception picker.</summary>
+    public IReadOnlyList<ExceptionFindingOption> FindingCatalog() =>
+        Live(_store._dtVulns)
+            .Where(r => r.Field<string>(VulnColumns.NessusSeverity) != "Information" && !string.IsNullOrEmpty(r.Field<string>(VulnColumns.PluginIdNoUrl)))
+            .DistinctBy(r => r.Field<string>(VulnColumns.PluginIdNoUrl))
+            .Select(r => new ExceptionFindingOption(r.Field<string>(VulnColumns.PluginIdNoUrl)!, r.Field<string>(VulnColumns.PluginName) ?? "",
+                r.Field<string>(VulnColumns.DodSeverity) ?? ""))
+            .ToList();
+
+    /// <summary>The exception drawer's severity, plugin name and output of a plugin's first finding.</summary>
+    public ExceptionFindingInfo? Finding(string id) =>
+        Live(_store._dtVulns).FirstOrDefault(r => r.Field<string>(VulnColumns.PluginIdNoUrl) == id.Trim()) is { } r
+            ? new ExceptionFindingInfo(r.Field<string>(VulnColumns.DodSeverity) ?? "", r.Field<string>(VulnColumns.PluginName) ?? "",
+                r.Field<string>(VulnColumns.PluginOutput) ?? "")
+            : null;
 
     private static IEnumerable<DataRow> Live(DataTable table) =>
         table.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted);
