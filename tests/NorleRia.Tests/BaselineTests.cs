@@ -354,6 +354,8 @@ public class BaselineTests(AppHost app)
         {
             var sheet = book.Worksheet("Software");
             Assert.Equal("Software Name", sheet.Cell(7, 4).GetString());
+            // Every column of the header row has its template name, none a table's "ColumnN".
+            Assert.DoesNotContain(sheet.Range(7, 1, 7, 34).Cells(), c => c.GetString().Length == 0 || c.GetString().StartsWith("Column"));
             Assert.Equal("7-Zip", sheet.Cell(8, 4).GetString());
             Assert.Equal("23.01", sheet.Cell(8, 5).GetString());
         }
