@@ -137,6 +137,7 @@ public class PortsSoftwarePageTests(AppHost app)
             app.Host.Answers.Enqueue("Add");
             Do("tap Add from Scan");
             Assert.Equal(["22/tcp ssh", "3389/tcp msrdp", "80/tcp www"], list.Entries.Select(e => $"{e.Ports}/{e.Protocol} {e.Service}").Order());
+            Assert.Equal("gamma", list.Entries.Single(e => e.Ports == "22").HostnamesDisplay);
             Assert.False(list.AddFlagVisible);
 
             app.Run(() => On<RadDataGrid>(g => g.StyleId != "portsGrid").SelectedItem = list.Entries[0]);
@@ -178,6 +179,15 @@ public class PortsSoftwarePageTests(AppHost app)
             Do("tap 2 new in scans");
             Assert.Equal(["7-Zip", "Openbsd OpenSSH"], vm.Entries.Select(e => e.Software).Order());
             Assert.All(vm.Entries, e => Assert.True(e.IdentifiedByScan));
+            Assert.Equal(["alpha", "gamma"], vm.Entries.OrderBy(e => e.Software).Select(e => e.HostnamesDisplay));
+            // Each row reads its software, version and vendor.
+            var row = app.Run(() =>
+            {
+                var view = (Layout)On<CollectionView>(_ => true).ItemTemplate.CreateContent();
+                view.BindingContext = vm.Entries.Single(e => e.Software == "7-Zip");
+                return view;
+            });
+            Assert.Equal(["7-Zip", "23.01", ""], row.Children.OfType<Label>().Select(l => l.Text));
 
             // A row by hand opens in the drawer; its name is typed there, then it is marked removed.
             Do("tap Add Row");

@@ -2,7 +2,8 @@ using CommunityToolkit.Maui.Storage;
 using Microsoft.Maui.Storage;
 namespace VelriLio.Maui.Baseline.Services;
 
-public sealed record ScannedPortItem(string Ports, string Protocol, string Service);
+/// <summary>One open port as a scan reports it, and the hosts that report it when the provider knows them.</summary>
+public sealed record ScannedPortItem(string Ports, string Protocol, string Service, IReadOnlyList<string>? Hostnames = null);
 
 
 /// <summary>

@@ -57,19 +57,24 @@ public sealed class NessusScanProvider : IAcasDataProvider, IInventoryScanProvid
         return Task.FromResult(hosts);
     }
 
-    /// <summary>Each application named by a host CPE (the enriched one when the scan gave it), once.</summary>
+    /// <summary>
+    /// Each application named by a host CPE (the enriched one when the scan gave it), once, with
+    /// the hosts that have it.
+    /// </summary>
     public IReadOnlyList<ScannedSoftwareItem> GetScannedSoftware() =>
         Live(_store._dtHostCpe)
-            .Select(r => CpeSoftware.Parse(r.Field<string>("Enriched CPE") is { Length: > 0 } enriched ? enriched : r.Field<string>("CPE")))
-            .Where(p => p is not null)
-            .Select(p => new ScannedSoftwareItem(p!.Value.Product, p.Value.Version))
-            .DistinctBy(s => s.Name, StringComparer.OrdinalIgnoreCase)
+            .Select(r => (Cpe: CpeSoftware.Parse(r.Field<string>("Enriched CPE") is { Length: > 0 } enriched ? enriched : r.Field<string>("CPE")),
+                Host: r.Field<string>("Hostname") is { Length: > 0 } host ? host : r.Field<string>("Host IP")))
+            .Where(p => p.Cpe is not null)
+            .GroupBy(p => p.Cpe!.Value.Product, StringComparer.OrdinalIgnoreCase)
+            .Select(g => new ScannedSoftwareItem(g.Key, g.First().Cpe!.Value.Version, StableOrder.SortedDistinct(g.Select(p => p.Host))))
             .ToList();
 
-    /// <summary>Each open port / protocol / service the port plugins report, once.</summary>
+    /// <summary>Each open port / protocol / service the port plugins report, once, with the hosts that report it.</summary>
     public IReadOnlyList<ScannedPortItem> GetScannedPorts() =>
-        PortAggregator.ByPort(_store._dtVulns, false, new GroupingOptions(", ")).AsEnumerable()
-            .Select(r => new ScannedPortItem(r.Field<int>("Port").ToString(), r.Field<string>("Protocol") ?? "", r.Field<string>("Service") ?? ""))
+        PortAggregator.ByPort(_store._dtVulns, false, new GroupingOptions("\n")).AsEnumerable()
+            .Select(r => new ScannedPortItem(r.Field<int>("Port").ToString(), r.Field<string>("Protocol") ?? "", r.Field<string>("Service") ?? "",
+                (r.Field<string>("Hostnames") ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries)))
             .ToList();
 
     /// <summary>Each plugin of the loaded findings (informational ones left out), once, for the Add Exception picker.</summary>

@@ -31,7 +31,7 @@ public sealed partial class PortsListViewModel(ISettingsService settings, IFileS
     protected override IEnumerable<PortsListEntry> Scanned(IInventoryScanProvider scans) =>
         scans.GetScannedPorts().Select(p => new PortsListEntry
         {
-            Application = "", Protocol = p.Protocol, Service = p.Service, Ports = p.Ports, Comments = "",
+            Application = "", Protocol = p.Protocol, Service = p.Service, Ports = p.Ports, Comments = "", Hostnames = [.. p.Hostnames ?? []],
         });
 
     protected override PortsListEntry NewBlank() =>

@@ -25,13 +25,13 @@ public sealed partial class SoftwareListViewModel(ISettingsService settings, IFi
     protected override string KeyOf(SoftwareListEntry entry) => (entry.Software ?? "").Trim();
 
     protected override IEnumerable<SoftwareListEntry> Scanned(IInventoryScanProvider scans) =>
-        scans.GetScannedSoftware().Select(s => Blank(s.Name, s.Name, s.Version));
+        scans.GetScannedSoftware().Select(s => Blank(s.Name, s.Name, s.Version, [.. s.Hostnames ?? []]));
 
     protected override SoftwareListEntry NewBlank() => Blank("", "", "");
 
-    private static SoftwareListEntry Blank(string software, string displayName, string version) => new()
+    private static SoftwareListEntry Blank(string software, string displayName, string version, List<string>? hostnames = null) => new()
     {
-        Software = software, DisplayName = displayName, Version = version, SoftwareType = "", SoftwareVendor = "",
+        Software = software, DisplayName = displayName, Version = version, Hostnames = hostnames, SoftwareType = "", SoftwareVendor = "",
         ApprovalStatus = "", Location = "", Purpose = "",
     };
 

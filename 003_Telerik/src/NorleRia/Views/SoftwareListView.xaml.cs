@@ -76,6 +76,17 @@ namespace NorleRia.Views
             var entriesView = new CollectionView { SelectionMode = SelectionMode.Multiple };
             entriesView.SetBinding(ItemsView.ItemsSourceProperty, nameof(SoftwareListViewModel.Entries));
             entriesView.SetBinding(SelectableItemsView.SelectedItemsProperty, nameof(SoftwareListViewModel.SelectedEntries));
+            // Each row reads the entry's software, version and vendor.
+            entriesView.ItemTemplate = new DataTemplate(() =>
+            {
+                var software = new Label { FontAttributes = FontAttributes.Bold };
+                software.SetBinding(Label.TextProperty, nameof(SoftwareListEntry.Software));
+                var version = new Label();
+                version.SetBinding(Label.TextProperty, nameof(SoftwareListEntry.Version));
+                var vendor = new Label();
+                vendor.SetBinding(Label.TextProperty, nameof(SoftwareListEntry.SoftwareVendor));
+                return new HorizontalStackLayout { Spacing = 12, Padding = 4, Children = { software, version, vendor } };
+            });
             // Picking an entry opens it in the drawer.
             entriesView.SelectionChanged += async (_, e) =>
             {
