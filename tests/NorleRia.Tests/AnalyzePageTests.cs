@@ -90,6 +90,16 @@ public class AnalyzePageTests(AppHost app)
             Assert.Contains("[0] alpha | 10.9.0.1 |", Screen("show"));
             Assert.Contains("\"coverage\"", settings.AnalyzeTabsJson);
 
+            // A picked saved check stays picked when checks are imported, so Delete removes it.
+            var checks = LoadingTests.Write("checks.json", """[{"Name":"Log4j","Items":"155999"},{"Name":"Info","Items":"19506"}]""");
+            app.Host.Answers.Enqueue(checks);
+            Screen("tap Import");
+            Screen("set SavedChecks Info");
+            app.Host.Answers.Enqueue(checks);
+            Screen("tap Import");
+            Screen("tap Delete");
+            Assert.Equal(["Log4j"], check.SavedCheckNames);
+
             // An empty item list checks nothing and says so.
             Screen("set PresenceItems  ");
             WaitFor(() => check.Rows.Count == 0 && !check.IsUpdating);
@@ -110,6 +120,7 @@ public class AnalyzePageTests(AppHost app)
                 return 0;
             });
             settings.AnalyzeTabsJson = "";
+            settings.CoverageChecksJson = "";
             Screen("go " + shown);
             foreach (var path in paths) LoadingTests.Ui(app, () => loader.UnloadAsync([path], store));
         }

@@ -21,7 +21,7 @@ namespace NorleRia.Views;
 
 public partial class CoveragePane : ContentView
 {
-    private readonly Picker SavedChecksComboControl = new();
+    private readonly Picker SavedChecksComboControl = new() { AutomationId = "SavedChecks" };
     private readonly Label ImportResultLabel = new() { IsVisible = false };
 
     // The check's definition above its rows; a row opens the drawer beside them, and the plugin
