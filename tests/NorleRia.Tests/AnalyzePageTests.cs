@@ -136,6 +136,11 @@ public class AnalyzePageTests(AppHost app)
         var plan = LoadingTests.Write("drawer.json", JsonSerializer.Serialize(new RemediationPlanDocument { PlanName = "Drawer" }));
         var tpln = LoadingTests.Write("drawer.tpln", JsonSerializer.Serialize(new BaselineDocument(), BaselineJson.Options));
         LoadingTests.Ui(app, () => loader.LoadAsync(scan, store));
+        if (plans.HasFiles)
+        {
+            app.Host.Answers.Enqueue("Yes");
+            LoadingTests.Ui(app, () => plans.RemoveAllCommand.ExecuteAsync(null));
+        }
         var shown = RootNavPage.ShownPageKey;
         try
         {
@@ -157,7 +162,11 @@ public class AnalyzePageTests(AppHost app)
             Assert.Equal(("155999", "In Progress", "Plugin 155999"), (item.VulnId, item.Status, item.Title));
 
             // The exception starts from the row's plugin ID; its type and comment go to the open baseline.
-            LoadingTests.Ui(app, async () => Assert.True(await baseline.LoadFromPathAsync(tpln)));
+            LoadingTests.Ui(app, async () =>
+            {
+                await baseline.FlushPendingSaveAsync();
+                Assert.True(await baseline.LoadFromPathAsync(tpln));
+            });
             Screen("tap Exceptions");
             Assert.Contains("RadEntry \"155999\"", Screen("show"));
             Screen("set ExceptionType False Positive");

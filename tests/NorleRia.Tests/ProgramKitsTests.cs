@@ -95,9 +95,9 @@ public class ProgramKitsTests(AppHost app)
         try
         {
             // The plan item drawer: the scan's finding, and the POA&M item whose Security Checks name the ID.
-            Set(() => plans.OpenDrawer(plans.Rows![0]));
+            Set(() => plans.OpenDrawer(plans.GetItemsForVulnId("57608")[0]));
             Assert.Contains(plans.Drawer!.VulnFields, f => f.Name == "Plugin Name" && f.Value == "SMB Signing not required");
-            Set(() => plans.OpenDrawer(plans.Rows![1]));
+            Set(() => plans.OpenDrawer(plans.GetItemsForVulnId("V-1001")[0]));
             Assert.Contains(plans.Drawer!.PoamFields, f => f.Name == "POA&M Item ID" && f.Value == "1001");
 
             // The POA&M drawer's Remediation Plan tab: the plan's entry.
