@@ -263,11 +263,12 @@ public partial class PoamUpdateViewModel : ObservableObject
         _update.Items.CollectionChanged += (_, e) =>
         {
             // NewItems is null for Reset and Remove, so only actual additions are wired; issue
-            // state, draft save and project check run on every kind of change.
+            // state, draft save, problem recheck and project check run on every kind of change.
             if (e.NewItems is not null)
                 foreach (PoamUpdateItem item in e.NewItems) WireItem(item);
             RefreshIssueState();
             SaveSoon();
+            RecheckSoon();
             ScheduleProjectCheck();
         };
         // Both the POA&M data and the checklist feed the project join, so a change to either
