@@ -1,5 +1,6 @@
 using Microsoft.Maui.Controls;
 using Telerik.Maui.Controls.DataGrid;
+using VelriLio.Maui.EmassKit.Models;
 using VelriLio.Maui.EmassKit.ViewModels;
 
 namespace VelriLio.Maui.EmassKit.Views;
@@ -35,4 +36,14 @@ public partial class PoamUpdateView : ContentView
             await vm.InitializeAsync();
         }
     }
+
+    /// <summary>The row picked in the grid (or by the view model) opens in the editor beside it.</summary>
+    private void OnItemSelected(object? sender, DataGridSelectionChangedEventArgs e)
+    {
+        if (itemsGrid.SelectedItem is PoamUpdateItem item && BindingContext is PoamUpdateViewModel vm)
+            vm.PopulateDrawer(item);
+    }
+
+    /// <summary>Clearing the grid's selection clears the view model's, which hides the editor.</summary>
+    private void OnCloseEditor(object? sender, EventArgs e) => itemsGrid.SelectedItem = null;
 }
