@@ -55,6 +55,9 @@ public partial class AiSettingsViewModel : ObservableObject
 
     public ObservableCollection<string> PromptNames { get; } = new();
 
+    /// <summary>True while the lists are rebuilt, when the pickers drop their choice as their names go.</summary>
+    private bool _refreshingFieldPrompts;
+
     // ------------------------------------------------------------------
 
     public AiSettingsViewModel(LlmService llm, AiPromptStore promptStore, AiSettings settings)
@@ -348,6 +351,19 @@ public partial class AiSettingsViewModel : ObservableObject
 
     private void RefreshFieldPrompts()
     {
+        _refreshingFieldPrompts = true;
+        try
+        {
+            RebuildFieldPrompts();
+        }
+        finally
+        {
+            _refreshingFieldPrompts = false;
+        }
+    }
+
+    private void RebuildFieldPrompts()
+    {
         // PromptNames follows the store's order and is rebuilt on every store change.
         PromptNames.Clear();
         foreach (var prompt in _promptStore.Prompts)
@@ -367,6 +383,12 @@ public partial class AiSettingsViewModel : ObservableObject
 
     private void OnFieldPromptChanged(AiFieldPromptBinding binding)
     {
+        // A picker whose names are being rebuilt clears its choice; that is not the user's pick.
+        if (_refreshingFieldPrompts)
+        {
+            return;
+        }
+
         // Matching is by name, so with duplicate names the first prompt in the store wins. No
         // match stores null, which clears the field's binding.
         var match = _promptStore.Prompts.FirstOrDefault(p => p.Name == binding.PromptName);
