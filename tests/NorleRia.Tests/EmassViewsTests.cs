@@ -1,8 +1,10 @@
+using ChatServer;
 using Microsoft.Extensions.DependencyInjection;
 using MauiHost;
 using NorleRia.DataStores;
 using NorleRia.FileLoading.Loaders;
 using VelriLio.Maui.DataGridKit.Controls;
+using VelriLio.Maui.EmassKit.Ai;
 using VelriLio.Maui.EmassKit.Models;
 using VelriLio.Maui.EmassKit.Services;
 using VelriLio.Maui.EmassKit.ViewModels;
@@ -85,6 +87,107 @@ public class EmassViewsTests(AppHost app)
         {
             update.Close();
             poam.Clear();
+            LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
+        }
+    }
+
+    [Fact]
+    public void Poam_update_view_edits_an_added_item_drafts_its_impact_fills_blanks_from_the_defaults_and_exports_the_edits()
+    {
+        using var server = ChatCompletionsServer.Start();
+        var store = Services.GetRequiredService<NessusDataStore>();
+        var loader = Services.GetRequiredService<NessusXmlLoader>();
+        var scan = LoadingTests.Write("editor.nessus", LoadingTests.Scan);
+        var dir = Directory.CreateTempSubdirectory("emassviews-").FullName;
+        var poam = Services.GetRequiredService<PoamDataService>();
+        var update = Services.GetRequiredService<PoamUpdateDataService>();
+        LoadingTests.Ui(app, () => loader.LoadAsync(scan, store));
+        LoadingTests.Ui(app, async () => Assert.True((await poam.ImportFromExcelAsync(EmassKitTests.WritePoamExport(dir))).Success));
+        var lazy = new LazyView { ViewType = typeof(PoamUpdateView) };
+        try
+        {
+            OnScreen(new AiSettingsView(), () =>
+            {
+                Do("set AiEnabled True");
+                Do("set AiProvider Ollama");
+                Do($"set AiEndpoint {server.Endpoint}");
+                Do("set AiModelId llama3");
+                Do("tap Connect & Save");
+                WaitFor(() => Do("show").Contains("\"Connected.\""));
+            });
+            OnScreen(lazy, () =>
+            {
+                var vm = Assert.IsType<PoamUpdateViewModel>(lazy.Built<PoamUpdateView>()?.BindingContext);
+                app.Host.Answers.Enqueue(Path.Combine(dir, "editor-update.json"));
+                Do("tap New…");
+                WaitFor(() => vm.IsLoaded);
+                Do("tap addFindings");
+                Do("select findingGrid 0");
+                Do("tap confirmAddFindings");
+                // The added item's blank required fields are problems, so "Fix problems…" is enabled at once.
+                WaitFor(() => vm.HasCorrections);
+                Assert.Contains("Button #fixProblems \"Fix 1 problem(s)…\"\n", Do("show").ReplaceLineEndings("\n"));
+
+                Do("select itemsGrid 0");
+                var item = vm.SelectedItem!;
+                Do("set itemOfficeOrg Cyber Ops");
+                Do("set milestoneDescription Upgrade Log4j");
+                Assert.Equal(("Cyber Ops", "Upgrade Log4j"), (item.OfficeOrg, item.Milestones[0].Description));
+
+                // No prompt is bound to the impact description yet, so Draft only says so.
+                var before = item.ImpactDescription;
+                Do("tap draftImpactDescription");
+                Assert.Equal(before, item.ImpactDescription);
+                Assert.Empty(server.Requests);
+                // The AI tab binds the field to its built-in prompt; a prompt saved after that leaves the binding be.
+                OnScreen(new AiSettingsView(), () =>
+                {
+                    Do("set fieldPrompt Impact Description");
+                    Do("tap newPrompt");
+                    Do("set promptName Short impact");
+                    Do("set promptTemplate Impact of {SecurityChecks}");
+                    Do("tap savePrompt");
+                });
+                Do("tap draftImpactDescription");
+                WaitFor(() => server.Requests.Count == 1 && item.ImpactDescription != before);
+                var sent = System.Text.Json.JsonDocument.Parse(server.Requests[0].Body).RootElement
+                    .GetProperty("messages")[0].GetProperty("content").GetString()!;
+                Assert.Contains("155999", sent);
+                Assert.Equal(ChatCompletionsServer.Draft(sent), item.ImpactDescription);
+
+                Do("tap editDefaults");
+                Do("set defaultResources Two admin hours");
+                Do("tap saveDefaults");
+                Do("tap fillBlanks");
+                Do("tap Apply");
+                Assert.Equal("Two admin hours", item.ResourcesRequired);
+
+                var saved = Path.Combine(dir, "editor-export.xlsx");
+                foreach (var answer in new[] { "Export anyway", saved, "Done" })
+                    app.Host.Answers.Enqueue(answer);
+                Do("tap exportUpdate");
+                WaitFor(() => File.Exists(saved));
+                using var book = new ClosedXML.Excel.XLWorkbook(saved);
+                var cells = book.Worksheet(1).CellsUsed().Select(c => c.GetString()).ToList();
+                Assert.Contains("Cyber Ops", cells);
+                Assert.Contains("Upgrade Log4j", cells);
+                Assert.Contains(item.ImpactDescription, cells);
+                Assert.Contains("Two admin hours", cells);
+            });
+        }
+        finally
+        {
+            update.Close();
+            poam.Clear();
+            app.Run(() =>
+            {
+                Services.GetRequiredService<LlmService>().AiEnabled = false;
+                Services.GetRequiredService<AiSettings>().SetFieldPromptId(AiFields.ImpactDescription, null);
+                var prompts = Services.GetRequiredService<AiPromptStore>();
+                foreach (var prompt in prompts.Prompts.Where(p => p.Name == "Short impact").ToList()) prompts.Delete(prompt.Id);
+                Services.GetRequiredService<IEmassKitSettings>().SavePoamUpdateDefaults(new PoamUpdateDefaults());
+                return 0;
+            });
             LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
         }
     }
