@@ -81,6 +81,37 @@ public class FilesPageTests(AppHost app)
     }
 
     [Fact]
+    public void Load_Files_loads_the_scans_in_a_zip_and_a_file_that_failed_stays_off_the_recent_list()
+    {
+        var zip = Path.Combine(Directory.CreateTempSubdirectory("files-zip-").FullName, "scans.zip");
+        using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(archive.CreateEntry("zipped.nessus").Open()))
+            writer.Write(Scan("Zipped"));
+        var broken = LoadingTests.Write("broken.nessus", "not a scan");
+        var recent = SessionRestoreService.SessionKey;
+        var root = (FlyoutPage)app.Host.Window.Page!;
+        var shown = root.Detail;
+        string[] Zipped() => Loaded().Where(p => Path.GetFileName(p) == "zipped.nessus").ToArray();
+        try
+        {
+            Screen("go Files");
+            app.Host.Answers.Enqueue(zip + ";" + broken);
+            // The broken scan is named in an alert.
+            app.Host.Answers.Enqueue("OK");
+            Screen("tap Load Files");
+            WaitFor(() => Settings.GetRecentFiles(recent).Contains(zip));
+            Assert.Equal(8, Findings(Assert.Single(Zipped())));
+            Assert.DoesNotContain(broken, Settings.GetRecentFiles(recent));
+        }
+        finally
+        {
+            Unload(Zipped());
+            Settings.RemoveRecentFile(recent, zip);
+            app.Run(() => root.Detail = shown);
+        }
+    }
+
+    [Fact]
     public void Session_restore_reloads_the_saved_scans_and_names_those_it_could_not()
     {
         var session = app.Host.Services.GetRequiredService<SessionRestoreService>();

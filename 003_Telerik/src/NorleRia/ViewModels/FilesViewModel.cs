@@ -127,8 +127,7 @@ public sealed partial class FilesViewModel : ObservableObject
     {
         var picked = await _files.PickNessusFilesAsync();
         if (picked.Count == 0) return;
-        foreach (var path in picked) _settings.AddRecentFile(RecentFilesKey, path);
-        await LoadPathsAsync(picked);
+        await LoadScansAsync(picked);
     }
 
     [RelayCommand]
@@ -150,8 +149,7 @@ public sealed partial class FilesViewModel : ObservableObject
         }
         else if (File.Exists(path))
         {
-            _settings.AddRecentFile(RecentFilesKey, path);
-            await LoadPathsAsync([path]);
+            await LoadScansAsync([path]);
         }
         else
         {
@@ -162,19 +160,23 @@ public sealed partial class FilesViewModel : ObservableObject
         }
     }
 
+    /// <summary>Loads the dropped scans the way <see cref="LoadScansAsync"/> does.</summary>
+    public Task LoadDroppedFilesAsync(IReadOnlyList<string> paths) => LoadScansAsync(paths);
+
     /// <summary>
-    /// Loads the dropped scans (.nessus, and the scans inside .zip files and folders); any other
-    /// dropped file is refused and named.
+    /// Loads the scans among <paramref name="paths"/> (.nessus, and the scans inside .zip files and
+    /// folders); any other file is refused and named. A file joins the recent list once a scan of it loaded.
     /// </summary>
-    public async Task LoadDroppedFilesAsync(IReadOnlyList<string> paths)
+    private async Task LoadScansAsync(IReadOnlyList<string> paths)
     {
-        var classified = _files.ClassifyPaths(paths);
-        var refused = classified.TestPlans.Concat(classified.Remediations).Concat(classified.Poams)
-            .Concat(classified.Unsupported).Concat(classified.Missing).ToList();
-        foreach (var path in paths.Where(p => p.EndsWith(".nessus", StringComparison.OrdinalIgnoreCase)))
+        var classified = paths.Select(p => (Path: p, Files: _files.ClassifyPaths([p]))).ToList();
+        var refused = classified.SelectMany(c => c.Files.TestPlans.Concat(c.Files.Remediations).Concat(c.Files.Poams)
+            .Concat(c.Files.Unsupported).Concat(c.Files.Missing)).ToList();
+        var scans = classified.SelectMany(c => c.Files.Nessus).ToList();
+        var loaded = scans.Count > 0 ? await LoadPathsAsync(scans) : [];
+        foreach (var (path, _) in classified.Where(c => File.Exists(c.Path) && c.Files.Nessus.Any(loaded.Contains)))
             _settings.AddRecentFile(RecentFilesKey, path);
-        if (classified.Nessus.Count > 0)
-            await LoadPathsAsync(classified.Nessus);
+        RefreshRecent();
         if (refused.Count > 0)
             await AlertAsync("Files not loaded",
                 "Only Nessus scans (.nessus, or .zip files of them) load here. Not loaded:\n" + string.Join("\n", refused.Select(Path.GetFileName)));
@@ -243,7 +245,8 @@ public sealed partial class FilesViewModel : ObservableObject
         await ReportRestoreFailuresOnceAsync();
     }
 
-    private async Task LoadPathsAsync(IReadOnlyList<string> paths)
+    /// <summary>Loads the scan files and returns those that loaded; the others are named in an alert.</summary>
+    private async Task<IReadOnlyList<string>> LoadPathsAsync(IReadOnlyList<string> paths)
     {
         IsBusy = true;
         WeakReferenceMessenger.Default.Send(new DataBulkLoadMessage(true));
@@ -264,6 +267,7 @@ public sealed partial class FilesViewModel : ObservableObject
         var failed = outcomes.Where(o => !o.Succeeded).ToList();
         if (failed.Count > 0)
             await AlertAsync("Scans not loaded", string.Join("\n", failed.Select(o => $"{Path.GetFileName(o.FilePath)}: {o.Error}")));
+        return outcomes.Where(o => o.Succeeded).Select(o => o.FilePath).ToList();
     }
 
     private void RefreshRecent()
