@@ -139,6 +139,61 @@ public class ReportsPageTests(AppHost app)
         }
     }
 
+    [Fact]
+    public void The_Report_Builder_shows_its_preview_the_first_time_the_page_opens()
+    {
+        var builder = app.Host.Services.GetRequiredService<ReportBuilderViewModel>();
+        var root = (RootNavPage)app.Host.Window.Page!;
+        var shown = RootNavPage.ShownPageKey!;
+        var selected = builder.Sections.Where(s => s.IsSelected).ToList();
+        try
+        {
+            // As at a start: the builder off screen with a choice it has not planned, and no Reports page made yet.
+            app.Run(() => { builder.SetPreviewVisible(true); builder.SelectAllCommand.Execute(null); builder.SetPreviewVisible(false); return 0; });
+            Screen("go Files");
+            app.Run(() => { builder.SelectNoneCommand.Execute(null); return 0; });
+            var pages = (Dictionary<string, Page>)typeof(RootNavPage).GetField("_pages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(root)!;
+            app.Run(() => pages.Remove("Reports"));
+
+            Screen("go Reports");
+            Assert.Contains("Label \"0 of 0 sections with data", Screen("show"));
+        }
+        finally
+        {
+            app.Run(() => { foreach (var s in builder.Sections) s.IsSelected = selected.Contains(s); return 0; });
+            Screen($"go {shown}");
+        }
+    }
+
+    [Fact]
+    public void A_cover_logo_chosen_on_the_builder_is_drawn_on_the_PDF_cover()
+    {
+        var scans = LoadTwoScans();
+        var logo = Path.Combine(_dir, "logo.png");
+        File.WriteAllBytes(logo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGM4IScHRAwQCgAfJgQRoo8irwAAAABJRU5ErkJggg=="));
+        var builder = app.Host.Services.GetRequiredService<ReportBuilderViewModel>();
+        var shown = RootNavPage.ShownPageKey!;
+        try
+        {
+            Screen("go Reports");
+            app.Host.Answers.Enqueue(logo);
+            Screen("tap Choose…");
+            WaitFor(() => builder.LogoDisplay == "logo.png");
+            app.Run(() => { builder.SelectedFormat = "PDF"; return builder.Sections.First(s => s.Key == "findings").IsSelected = true; });
+            app.Host.Answers.Enqueue(Path.Combine(_dir, "cover.pdf"));
+            Screen("tap Generate");
+            WaitFor(() => builder.Status.EndsWith("cover.pdf"));
+            // The logo is the report's only picture.
+            Assert.Contains("/Subtype /Image", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(_dir, "cover.pdf"))));
+        }
+        finally
+        {
+            app.Run(() => { builder.ClearLogoCommand.Execute(null); builder.Status = ""; return builder.SelectedFormat = "Excel"; });
+            LoadingTests.Ui(app, () => Loader.UnloadAsync(scans, Store));
+            Screen($"go {shown}");
+        }
+    }
+
     [Theory]
     [InlineData("All", true, null, 8)]
     [InlineData("All", false, null, 3)]

@@ -187,7 +187,9 @@ public sealed partial class ReportBuilderViewModel : ObservableObject
     [RelayCommand]
     private async Task PickLogoAsync()
     {
-        var picked = await FilePicker.Default.PickAsync(new PickOptions { PickerTitle = "Cover logo", FileTypes = FilePickerFileType.Images });
+        string[] images = [".png", ".jpg", ".jpeg"];
+        var picked = await FilePicker.Default.PickAsync(new PickOptions { PickerTitle = "Cover logo",
+            FileTypes = new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>> { [DevicePlatform.WinUI] = images, [DevicePlatform.Unknown] = images }) });
         if (picked is not null) LogoPath = picked.FullPath;
     }
 

@@ -19,13 +19,16 @@ public partial class ReportsPage : ContentPage
         // The header is compared with the XAML text exactly and case-sensitively, so renaming the
         // Report Builder tab there without changing this string keeps the preview off on every
         // tab.
-        reportTabs.SelectionChanged += (_, _) =>
+        void syncPreview()
         {
             // Live preview tree runs only while the Report Builder tab is
             // visible; every other tab pays nothing for the builder.
             if (reportBuilder.BindingContext is ReportBuilderViewModel vm)
                 vm.SetPreviewVisible(reportTabs.SelectedItem?.HeaderText == "Report Builder");
-        };
+        }
+        reportTabs.SelectionChanged += (_, _) => syncPreview();
+        // The builder gets its view model when it loads, so the first open's shown tab counts too.
+        reportBuilder.BindingContextChanged += (_, _) => syncPreview();
 
         RegisterWalkthroughActions();
     }
