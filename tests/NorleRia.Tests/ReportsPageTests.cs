@@ -10,6 +10,7 @@ using NorleRia.Views;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.Baseline.ViewModels;
 using VelriLio.ReportKit.Model;
+using VelriLio.ReportKit.Sections;
 
 namespace NorleRia.Tests;
 
@@ -191,6 +192,35 @@ public class ReportsPageTests(AppHost app)
             app.Run(() => { builder.ClearLogoCommand.Execute(null); builder.Status = ""; return builder.SelectedFormat = "Excel"; });
             LoadingTests.Ui(app, () => Loader.UnloadAsync(scans, Store));
             Screen($"go {shown}");
+        }
+    }
+
+    [Fact]
+    public void Inventory_sections_keep_every_scanned_host_and_the_compliance_sections_skip_the_loaders_placeholders()
+    {
+        // Findings name the first host by its FQDN, its host properties by its NetBIOS name.
+        var path = LoadingTests.Write("netbios.nessus", LoadingTests.Scan.Replace("<tag name=\"hostname\">alpha</tag>",
+            "<tag name=\"host-fqdn\">alpha.corp</tag><tag name=\"netbios-name\">ALPHA-NB</tag>"));
+        LoadingTests.Ui(app, () => Loader.LoadAsync(path, Store));
+        try
+        {
+            // The Inventory preset leaves informational findings out; the floor keeps only the Critical one.
+            var ctx = new ReportContext(new ReportScope { ScanFiles = [path], SeverityFloor = "Critical" });
+            var registry = ReportSectionCatalog.Build(app.Host.Services.GetRequiredService<DataTableCoordinator>());
+            int Rows(string key) => app.Run(() => registry.ByKey(key)!.Summarize(ctx).RowCount);
+
+            Assert.Equal(2, Rows("hardware"));
+            // The port scanners' ports: 3389 on 10.0.0.1, 80 on 10.0.0.2.
+            Assert.Equal(2, Rows("portsByHost"));
+            Assert.Equal(2, Rows("portsByPort"));
+            // Nine host properties of 10.0.0.1 and three of 10.0.0.2.
+            Assert.Equal(12, Rows("hostInfo"));
+            Assert.Equal(0, Rows("poam"));
+            Assert.Equal(0, Rows("remediation"));
+        }
+        finally
+        {
+            LoadingTests.Ui(app, () => Loader.UnloadAsync([path], Store));
         }
     }
 

@@ -19,6 +19,9 @@ public static class ReportSectionCatalog
 
     static readonly string[] Severities = ["Critical", "High", "Medium", "Low", "Information"];
 
+    /// <summary>What the loader writes in the remediation columns while no plan is loaded.</summary>
+    const string NoRemediationPlanLoaded = "No Remediation Plan Loaded";
+
     static readonly string[] FindingColumns =
     [
         VulnColumns.Hostname, VulnColumns.HostIP, VulnColumns.PluginIdNoUrl, VulnColumns.PluginName,
@@ -35,6 +38,9 @@ public static class ReportSectionCatalog
     {
         var store = data.Nessus;
         IEnumerable<DataRow> rows(ReportScope s) => Findings(store, s);
+        // The inventory comes from the port-scanner and host plugins, which are informational, so
+        // the inventory sections keep the scope's scans and hosts but not its severity floor.
+        IEnumerable<DataRow> inventory(ReportScope s) => Findings(store, s with { SeverityFloor = null, IncludeInformational = true });
         return new ReportSectionRegistry()
             .Add(new KpiSection(KeyExecutiveSummary, "Executive Summary", "Overview", s => Metrics(rows(s)),
                 s => $"{rows(s).Count()} findings across {Hosts(rows(s))} hosts.", "Hosts, findings and the severity split."))
@@ -57,23 +63,25 @@ public static class ReportSectionCatalog
                 IavmSummary.Fill(iavm, rows(s), data.Settings.Grouping.Separator);
                 return iavm;
             }))
-            .Add(new TabularSection(KeyHardware, "Hardware", "Inventory", s => Select(store._dtVulns, rows(s), HostColumns, distinct: true)))
+            .Add(new TabularSection(KeyHardware, "Hardware", "Inventory", s => Select(store._dtVulns, inventory(s), HostColumns, distinct: true)))
             .Add(new TabularSection(KeyHostInfo, "Host Information", "Inventory", s =>
             {
-                var hosts = rows(s).Select(r => Text(r, VulnColumns.Hostname)).ToHashSet(StringComparer.OrdinalIgnoreCase);
-                return Select(store._dtHostInfo, store._dtHostInfo.AsEnumerable().Where(r => hosts.Contains(Text(r, "Hostname"))));
+                // By IP: the host-info rows may name a host by its NetBIOS name, the findings by its resolved name.
+                var hosts = inventory(s).Select(r => Text(r, VulnColumns.HostIP)).ToHashSet(StringComparer.OrdinalIgnoreCase);
+                return Select(store._dtHostInfo, store._dtHostInfo.AsEnumerable().Where(r => hosts.Contains(Text(r, VulnColumns.HostIP))));
             }))
             .Add(new TabularSection(KeySoftware, "Software", "Inventory", s => Select(store._dtHostCpe, store._dtHostCpe.AsEnumerable()
                 .Where(r => s.ScanFiles.Count == 0 || s.ScanFiles.Contains(Text(r, VulnColumns.FilenamePath))))))
             .Add(new TabularSection(KeyPortsByHost, "Ports by Host", "Inventory",
-                s => PortAggregator.ByHost(Select(store._dtVulns, rows(s)), false, data.Settings.Grouping)))
+                s => PortAggregator.ByHost(Select(store._dtVulns, inventory(s)), false, data.Settings.Grouping)))
             .Add(new TabularSection(KeyPortsByPort, "Ports by Port", "Inventory",
-                s => PortAggregator.ByPort(Select(store._dtVulns, rows(s)), false, data.Settings.Grouping)))
+                s => PortAggregator.ByPort(Select(store._dtVulns, inventory(s)), false, data.Settings.Grouping)))
             .Add(new TabularSection(KeyPoam, "POA&M Status", "Compliance", s => Select(store._dtVulns,
-                rows(s).Where(r => Text(r, VulnColumns.EmassPoamStatus).Length > 0),
+                rows(s).Where(r => PoamStatusText.BaseOf(Text(r, VulnColumns.EmassPoamStatus)) is not ("" or PoamStatusText.NoPoamLoaded)),
                 [VulnColumns.Hostname, VulnColumns.PluginIdNoUrl, VulnColumns.PluginName, VulnColumns.EmassPoamStatus, VulnColumns.EmassPoamItemId])))
             .Add(new TabularSection(KeyRemediation, "Remediation Plan", "Compliance", s => Select(store._dtVulns,
-                rows(s).Where(r => Text(r, VulnColumns.RemediationAction).Length > 0 || Text(r, VulnColumns.RemediationCategory).Length > 0),
+                rows(s).Where(r => Text(r, VulnColumns.RemediationAction) is not ("" or NoRemediationPlanLoaded)
+                    || Text(r, VulnColumns.RemediationCategory) is not ("" or NoRemediationPlanLoaded)),
                 [VulnColumns.Hostname, VulnColumns.PluginIdNoUrl, VulnColumns.PluginName, VulnColumns.RemediationAction,
                  VulnColumns.RemediationCategory, VulnColumns.RemediationEcd, VulnColumns.RemediationPoc])))
             .Add(new NarrativeSection(KeyMethodology, "Methodology", "Appendix", s =>
