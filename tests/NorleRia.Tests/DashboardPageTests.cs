@@ -110,6 +110,12 @@ public class DashboardPageTests(AppHost app)
                 Assert.Contains(book.Worksheets.First().CellsUsed(), c => c.GetString() == "SSL Medium Strength Cipher Suites");
             Vm.CloseDrillDownCommand.Execute(null);
 
+            // Overall Vulnerabilities lists what its card counts, informational findings too.
+            Run("tap CardFindings");
+            WaitFor(() => Vm.DrillDownView?.Count == Vm.PrimaryFindings);
+            Assert.StartsWith("Every finding, informational ones included.", Vm.DrillDownDetail);
+            Vm.CloseDrillDownCommand.Execute(null);
+
             // The Software and Ports cards switch pages.
             Run("tap CardPortsList");
             Assert.Equal("Ports", RootNavPage.ShownPageKey);

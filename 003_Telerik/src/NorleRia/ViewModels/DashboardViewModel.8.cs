@@ -190,7 +190,7 @@ public partial class DashboardViewModel : BaseViewModel
 
     private static string CardDescription(string key, string label, bool dod) => key switch
     {
-        DashboardDrillDown.Findings => "Every finding rated Critical to Low.",
+        DashboardDrillDown.Findings => "Every finding, informational ones included.",
         DashboardDrillDown.Severity1 or DashboardDrillDown.Severity2 or DashboardDrillDown.Severity3 or DashboardDrillDown.Severity4
             => $"Findings rated {label} by {(dod ? "Calculated" : "Nessus")} severity.",
         DashboardDrillDown.Exploitable => "Findings with a known exploit.",
