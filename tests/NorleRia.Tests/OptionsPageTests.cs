@@ -4,6 +4,7 @@ using MauiHost;
 using Microsoft.Extensions.DependencyInjection;
 using NorleRia.DataStores;
 using NorleRia.FileLoading.Loaders;
+using NorleRia.Data;
 using NorleRia.Helpers;
 using NorleRia.Services;
 using NorleRia.Views;
@@ -106,6 +107,17 @@ public class OptionsPageTests(AppHost app)
             Assert.StartsWith("CCI-002605 · SI-2 c", (string)Row("155999")["CCI Details"]);
             Assert.Equal("CCI-000366 (default)", Row("57608")["CCI"]);
             Assert.Contains("Label \"DISA CCI List 2024-01 · 2024-01-02 · 1 entries\"", Do("show"));
+
+            // A wrong KEV file is refused and the imported catalog stays.
+            var kev = LoadingTests.Write("kev.json", """{"vulnerabilities":[{"cveID":"CVE-2021-44228","dueDate":"2021-12-24"}]}""");
+            var kevPath = Path.Combine(app.Host.Services.GetRequiredService<IResourceLoader>().AppDataDirectory, CisaKevData.FileName);
+            app.Host.Answers.Enqueue(kev);
+            Do("tap Update KEV");
+            WaitFor(() => File.Exists(kevPath));
+            app.Host.Answers.Enqueue(LoadingTests.Write("not-kev.json", """{"title":"not the catalog"}"""));
+            Do("tap Update KEV");
+            WaitFor(() => Do("show").Contains("not-kev.json was not imported: No KEV entries found"));
+            Assert.Equal(File.ReadAllText(kev), File.ReadAllText(kevPath));
 
             Do("tap Reset Reference Data");
             WaitFor(() => (string)Row("155999")["CCI"] == "CCI-000366 (default)");

@@ -42,6 +42,21 @@ public static class CisaKevData
         catch { /* reference data, not startup's problem */ }
     }
 
+    /// <summary>
+    /// Copies a picked catalog over the app-data copy and loads it. The file is read first, so one
+    /// with no KEV entries throws and the stored catalog stays.
+    /// </summary>
+    public static async Task ImportAsync(IResourceLoader res, string sourcePath)
+    {
+        KevFile? file;
+        await using (Stream s = File.OpenRead(sourcePath))
+            file = await JsonSerializer.DeserializeAsync<KevFile>(s);
+        if (file?.Vulnerabilities?.Any(e => e.Cve.Length > 0) != true)
+            throw new InvalidDataException("No KEV entries found — is this CISA's known_exploited_vulnerabilities.json?");
+        File.Copy(sourcePath, Path.Combine(res.AppDataDirectory, FileName), overwrite: true);
+        await LoadAsync(res);
+    }
+
     /// <summary>The first listed CVE in the catalog, or null.</summary>
     public static KevEntry? Match(List<string> cves)
     {

@@ -118,11 +118,8 @@ public sealed partial class OptionsViewModel : ObservableObject
         path => CciData.ImportCciListAsync(_resources, path), () => WeakReferenceMessenger.Default.Send(new CciChangedMessage()));
 
     [RelayCommand]
-    Task UpdateKevAsync() => ImportAsync("Select CISA's known_exploited_vulnerabilities.json", [".json"], async path =>
-    {
-        File.Copy(path, KevPath, overwrite: true);
-        await CisaKevData.LoadAsync(_resources);
-    }, null);
+    Task UpdateKevAsync() => ImportAsync("Select CISA's known_exploited_vulnerabilities.json", [".json"],
+        path => CisaKevData.ImportAsync(_resources, path), null);
 
     [RelayCommand]
     Task UpdateEpssAsync() => ImportAsync("Select FIRST's EPSS scores (.csv or .csv.gz)", [".csv", ".gz"],
