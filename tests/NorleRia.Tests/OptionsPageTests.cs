@@ -143,6 +143,33 @@ public class OptionsPageTests(AppHost app)
         }
     }
 
+    [Fact]
+    public void The_theme_picker_applies_the_theme_or_swatch_picked_and_saves_it_for_the_next_start()
+    {
+        var shown = RootNavPage.ShownPageKey;
+        var themes = app.Host.Services.GetRequiredService<IThemeService>();
+        static object? Resource(string key) => Application.Current!.Resources[key];
+        try
+        {
+            Do("go Options General");
+            Do("set themePicker Purple Dark");
+            WaitFor(() => themes.CurrentTheme == TelerikTheme.TelerikPurpleDark);
+            Assert.Equal(ThemeService.GetBuiltInSwatch(TelerikTheme.TelerikPurpleDark)["RadAppSurfaceColor"], app.Run(() => Resource("RadAppSurfaceColor")));
+            Assert.Equal((TelerikTheme.TelerikPurpleDark, null), ThemeService.LoadSavedThemeChoice());
+
+            Do("set themePicker Umbra");
+            WaitFor(() => themes.ActiveCustomSwatchId == "Umbra");
+            Assert.Equal(CustomSwatchManager.FindById("Umbra").Dictionary["RadAppSurfaceColor"], app.Run(() => Resource("RadAppSurfaceColor")));
+            Assert.Equal((null, "Umbra"), ThemeService.LoadSavedThemeChoice());
+            Assert.Contains("Picker #themePicker \"Umbra\"", Do("show"));
+        }
+        finally
+        {
+            app.Run(() => { themes.SetTheme(TelerikTheme.TelerikMain); return 0; });
+            Do($"go {shown}");
+        }
+    }
+
     [Theory]
     [InlineData(" 60 ", "60", "60")]
     [InlineData("40", "", "40")]

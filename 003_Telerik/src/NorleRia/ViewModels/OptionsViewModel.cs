@@ -23,12 +23,15 @@ public sealed partial class OptionsViewModel : ObservableObject
     readonly ISettingsService _settings;
     readonly IFileService _files;
     readonly IResourceLoader _resources;
+    readonly IThemeService _themes;
 
-    public OptionsViewModel(ISettingsService settings, IFileService files, IResourceLoader resources)
+    public OptionsViewModel(ISettingsService settings, IFileService files, IResourceLoader resources, IThemeService themes)
     {
         _settings = settings;
         _files = files;
         _resources = resources;
+        _themes = themes;
+        Themes = [.. ThemeService.AllSwatches.Select(themes.GetThemeDisplayName), .. CustomSwatchManager.All.Select(s => s.Id)];
 
         foreach (var rule in PoamValidationRules.All)
             FieldRules.Add(new PoamFieldRuleOption(rule.Key, rule.DisplayName, settings.GetPoamFieldRequired(rule.Key), settings.SetPoamFieldRequired));
@@ -85,6 +88,26 @@ public sealed partial class OptionsViewModel : ObservableObject
     public bool ShowGuidedTours { get => _settings.ShowGuidedTours; set => Set(() => _settings.ShowGuidedTours = value); }
     public bool ShowDebugInformation { get => _settings.ShowDebugInformation; set => Set(() => _settings.ShowDebugInformation = value); }
     public string EmassBaseUrl { get => _settings.EmassBaseUrl; set => Set(() => _settings.EmassBaseUrl = value); }
+
+    // --- Theme ---
+    /// <summary>The built-in themes by name, then the custom swatches by id.</summary>
+    public IReadOnlyList<string> Themes { get; }
+
+    /// <summary>The theme in force; picking one applies it, and the theme service saves the choice for the next start.</summary>
+    public string SelectedTheme
+    {
+        get => _themes.ActiveCustomSwatchId ?? _themes.GetThemeDisplayName(_themes.CurrentTheme);
+        set { if (value is not null && value != SelectedTheme) _ = ApplyThemeAsync(value); }
+    }
+
+    async Task ApplyThemeAsync(string name)
+    {
+        if (CustomSwatchManager.FindById(name) is not null)
+            await _themes.SetCustomSwatchAsync(name);
+        else
+            await _themes.SetThemeAsync(ThemeService.AllSwatches.First(t => _themes.GetThemeDisplayName(t) == name));
+        OnPropertyChanged(nameof(SelectedTheme));
+    }
 
     // --- POA&M rules ---
     public ObservableCollection<PoamFieldRuleOption> FieldRules { get; } = [];
