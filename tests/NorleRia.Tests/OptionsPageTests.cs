@@ -4,6 +4,7 @@ using MauiHost;
 using Microsoft.Extensions.DependencyInjection;
 using NorleRia.DataStores;
 using NorleRia.FileLoading.Loaders;
+using NorleRia.Data;
 using NorleRia.Helpers;
 using NorleRia.Services;
 using NorleRia.Views;
@@ -107,6 +108,17 @@ public class OptionsPageTests(AppHost app)
             Assert.Equal("CCI-000366 (default)", Row("57608")["CCI"]);
             Assert.Contains("Label \"DISA CCI List 2024-01 · 2024-01-02 · 1 entries\"", Do("show"));
 
+            // A wrong KEV file is refused and the imported catalog stays.
+            var kev = LoadingTests.Write("kev.json", """{"vulnerabilities":[{"cveID":"CVE-2021-44228","dueDate":"2021-12-24"}]}""");
+            var kevPath = Path.Combine(app.Host.Services.GetRequiredService<IResourceLoader>().AppDataDirectory, CisaKevData.FileName);
+            app.Host.Answers.Enqueue(kev);
+            Do("tap Update KEV");
+            WaitFor(() => File.Exists(kevPath));
+            app.Host.Answers.Enqueue(LoadingTests.Write("not-kev.json", """{"title":"not the catalog"}"""));
+            Do("tap Update KEV");
+            WaitFor(() => Do("show").Contains("not-kev.json was not imported: No KEV entries found"));
+            Assert.Equal(File.ReadAllText(kev), File.ReadAllText(kevPath));
+
             Do("tap Reset Reference Data");
             WaitFor(() => (string)Row("155999")["CCI"] == "CCI-000366 (default)");
             Assert.Null(CciData.ListMeta);
@@ -127,6 +139,33 @@ public class OptionsPageTests(AppHost app)
         finally
         {
             LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
+            Do($"go {shown}");
+        }
+    }
+
+    [Fact]
+    public void The_theme_picker_applies_the_theme_or_swatch_picked_and_saves_it_for_the_next_start()
+    {
+        var shown = RootNavPage.ShownPageKey;
+        var themes = app.Host.Services.GetRequiredService<IThemeService>();
+        static object? Resource(string key) => Application.Current!.Resources[key];
+        try
+        {
+            Do("go Options General");
+            Do("set themePicker Purple Dark");
+            WaitFor(() => themes.CurrentTheme == TelerikTheme.TelerikPurpleDark);
+            Assert.Equal(ThemeService.GetBuiltInSwatch(TelerikTheme.TelerikPurpleDark)["RadAppSurfaceColor"], app.Run(() => Resource("RadAppSurfaceColor")));
+            Assert.Equal((TelerikTheme.TelerikPurpleDark, null), ThemeService.LoadSavedThemeChoice());
+
+            Do("set themePicker Umbra");
+            WaitFor(() => themes.ActiveCustomSwatchId == "Umbra");
+            Assert.Equal(CustomSwatchManager.FindById("Umbra").Dictionary["RadAppSurfaceColor"], app.Run(() => Resource("RadAppSurfaceColor")));
+            Assert.Equal((null, "Umbra"), ThemeService.LoadSavedThemeChoice());
+            Assert.Contains("Picker #themePicker \"Umbra\"", Do("show"));
+        }
+        finally
+        {
+            app.Run(() => { themes.SetTheme(TelerikTheme.TelerikMain); return 0; });
             Do($"go {shown}");
         }
     }

@@ -10,6 +10,7 @@ using NorleRia.Views;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.Baseline.ViewModels;
 using VelriLio.ReportKit.Model;
+using VelriLio.ReportKit.Sections;
 
 namespace NorleRia.Tests;
 
@@ -136,6 +137,90 @@ public class ReportsPageTests(AppHost app)
             app.Run(() => { if (baseline.HasDocument) baseline.CloseCommand.Execute(null); return 0; });
             LoadingTests.Ui(app, () => Loader.UnloadAsync(scans, Store));
             Screen($"go {shown}");
+        }
+    }
+
+    [Fact]
+    public void The_Report_Builder_shows_its_preview_the_first_time_the_page_opens()
+    {
+        var builder = app.Host.Services.GetRequiredService<ReportBuilderViewModel>();
+        var root = (RootNavPage)app.Host.Window.Page!;
+        var shown = RootNavPage.ShownPageKey!;
+        var selected = builder.Sections.Where(s => s.IsSelected).ToList();
+        try
+        {
+            // As at a start: the builder off screen with a choice it has not planned, and no Reports page made yet.
+            app.Run(() => { builder.SetPreviewVisible(true); builder.SelectAllCommand.Execute(null); builder.SetPreviewVisible(false); return 0; });
+            Screen("go Files");
+            app.Run(() => { builder.SelectNoneCommand.Execute(null); return 0; });
+            var pages = (Dictionary<string, Page>)typeof(RootNavPage).GetField("_pages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(root)!;
+            app.Run(() => pages.Remove("Reports"));
+
+            Screen("go Reports");
+            Assert.Contains("Label \"0 of 0 sections with data", Screen("show"));
+        }
+        finally
+        {
+            app.Run(() => { foreach (var s in builder.Sections) s.IsSelected = selected.Contains(s); return 0; });
+            Screen($"go {shown}");
+        }
+    }
+
+    [Fact]
+    public void A_cover_logo_chosen_on_the_builder_is_drawn_on_the_PDF_cover()
+    {
+        var scans = LoadTwoScans();
+        var logo = Path.Combine(_dir, "logo.png");
+        File.WriteAllBytes(logo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGM4IScHRAwQCgAfJgQRoo8irwAAAABJRU5ErkJggg=="));
+        var builder = app.Host.Services.GetRequiredService<ReportBuilderViewModel>();
+        var shown = RootNavPage.ShownPageKey!;
+        try
+        {
+            Screen("go Reports");
+            app.Host.Answers.Enqueue(logo);
+            Screen("tap Choose…");
+            WaitFor(() => builder.LogoDisplay == "logo.png");
+            app.Run(() => { builder.SelectedFormat = "PDF"; return builder.Sections.First(s => s.Key == "findings").IsSelected = true; });
+            app.Host.Answers.Enqueue(Path.Combine(_dir, "cover.pdf"));
+            Screen("tap Generate");
+            WaitFor(() => builder.Status.EndsWith("cover.pdf"));
+            // The logo is the report's only picture.
+            Assert.Contains("/Subtype /Image", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(_dir, "cover.pdf"))));
+        }
+        finally
+        {
+            app.Run(() => { builder.ClearLogoCommand.Execute(null); builder.Status = ""; return builder.SelectedFormat = "Excel"; });
+            LoadingTests.Ui(app, () => Loader.UnloadAsync(scans, Store));
+            Screen($"go {shown}");
+        }
+    }
+
+    [Fact]
+    public void Inventory_sections_keep_every_scanned_host_and_the_compliance_sections_skip_the_loaders_placeholders()
+    {
+        // Findings name the first host by its FQDN, its host properties by its NetBIOS name.
+        var path = LoadingTests.Write("netbios.nessus", LoadingTests.Scan.Replace("<tag name=\"hostname\">alpha</tag>",
+            "<tag name=\"host-fqdn\">alpha.corp</tag><tag name=\"netbios-name\">ALPHA-NB</tag>"));
+        LoadingTests.Ui(app, () => Loader.LoadAsync(path, Store));
+        try
+        {
+            // The Inventory preset leaves informational findings out; the floor keeps only the Critical one.
+            var ctx = new ReportContext(new ReportScope { ScanFiles = [path], SeverityFloor = "Critical" });
+            var registry = ReportSectionCatalog.Build(app.Host.Services.GetRequiredService<DataTableCoordinator>());
+            int Rows(string key) => app.Run(() => registry.ByKey(key)!.Summarize(ctx).RowCount);
+
+            Assert.Equal(2, Rows("hardware"));
+            // The port scanners' ports: 3389 on 10.0.0.1, 80 on 10.0.0.2.
+            Assert.Equal(2, Rows("portsByHost"));
+            Assert.Equal(2, Rows("portsByPort"));
+            // Nine host properties of 10.0.0.1 and three of 10.0.0.2.
+            Assert.Equal(12, Rows("hostInfo"));
+            Assert.Equal(0, Rows("poam"));
+            Assert.Equal(0, Rows("remediation"));
+        }
+        finally
+        {
+            LoadingTests.Ui(app, () => Loader.UnloadAsync([path], Store));
         }
     }
 
