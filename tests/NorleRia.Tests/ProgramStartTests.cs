@@ -7,7 +7,7 @@ using NorleRia.Messages;
 using NorleRia.Services;
 using NorleRia.ViewModels;
 using NorleRia.Views;
-using Telerik.Maui.Controls;
+using System.Data;
 
 namespace NorleRia.Tests;
 
@@ -53,6 +53,7 @@ public class ProgramStartTests(AppHost app)
         var (store, loader) = (app.Host.Services.GetRequiredService<NessusDataStore>(), app.Host.Services.GetRequiredService<NessusXmlLoader>());
         var settings = app.Host.Services.GetRequiredService<ISettingsService>();
         var scan = LoadingTests.Write("start.nessus", LoadingTests.Scan);
+        var second = LoadingTests.Write("start-2.nessus", LoadingTests.Scan.Replace("Weekly", "Second"));
         var folder = Directory.CreateTempSubdirectory("start-").FullName;
         LoadingTests.Ui(app, () => loader.LoadAsync(scan, store));
         try
@@ -69,13 +70,14 @@ public class ProgramStartTests(AppHost app)
             Do("tap ExportExcel");
             Assert.True(File.Exists(Path.Combine(folder, "ports.xlsx")));
 
-            Do("tap \"Ports List\"");
-            app.Host.Answers.Enqueue(Path.Combine(folder, "ports-list.json"));
-            Do("tap New");
-            Do("tap Add Row");
-            Do("tap Add Row");
-            Do("select RadDataGrid 0 1");
-            Assert.Equal(2, ((RadDataGrid)Screen.Find(app.Host, "RadDataGrid")).SelectedItems.Count);
+            // Both scans are unloaded at once.
+            LoadingTests.Ui(app, () => loader.LoadAsync(second, store));
+            Do("go Files");
+            string[] Loaded() => app.Run(() => store._dtFilesNessus.AsEnumerable().Select(r => r.Field<string>("Filename/Path")!).ToArray());
+            Do($"select filesGrid {Array.IndexOf(Loaded(), scan)} {Array.IndexOf(Loaded(), second)}");
+            Do("tap Unload Selected");
+            Assert.DoesNotContain(scan, Loaded());
+            Assert.DoesNotContain(second, Loaded());
 
             Do("go Analyze");
             var analyze = app.Host.Services.GetRequiredService<AnalyzeViewModel>();
@@ -88,7 +90,7 @@ public class ProgramStartTests(AppHost app)
         finally
         {
             settings.ShowGuidedTours = false;
-            LoadingTests.Ui(app, () => loader.UnloadAsync([scan], store));
+            LoadingTests.Ui(app, () => loader.UnloadAsync([scan, second], store));
         }
     }
 }
