@@ -132,9 +132,11 @@ public sealed class HeadlessHost : IPlatformApplication
                 break;
         }
         Ui.Invoke(() => Attach(Window)).GetAwaiter().GetResult();
-        _openLayers = Ui.Invoke(() => Screen.OpenLayers(this)).GetAwaiter().GetResult();
+        // Read on the UI thread, less the async work of this very call.
+        var (layers, operations) = Ui.Invoke(() => (Screen.OpenLayers(this), Ui.Operations - 1)).GetAwaiter().GetResult();
+        _openLayers = layers;
         // Work that waits for a dialog's answer goes on after it, as the same command's.
-        _settledOperations = asked ? Math.Min(_settledOperations, Ui.Operations) : Ui.Operations;
+        _settledOperations = asked ? Math.Min(_settledOperations, operations) : operations;
     }
 
     /// <summary>Prints a question and gets its answer: queued, typed, or the default.</summary>
