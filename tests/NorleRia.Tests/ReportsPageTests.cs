@@ -1,14 +1,19 @@
 using System.Data;
+using System.Text.Json;
 using ClosedXML.Excel;
 using MauiHost;
 using Microsoft.Extensions.DependencyInjection;
 using NorleRia.DataStores;
 using NorleRia.FileLoading.Loaders;
+using NorleRia.Helpers;
 using NorleRia.Reporting;
 using NorleRia.ViewModels;
 using NorleRia.Views;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.Baseline.ViewModels;
+using VelriLio.Maui.EmassKit.ViewModels;
+using VelriLio.Maui.RemediationPlan.Models;
+using VelriLio.Maui.RemediationPlan.ViewModels;
 using VelriLio.ReportKit.Model;
 using VelriLio.ReportKit.Sections;
 
@@ -222,6 +227,37 @@ public class ReportsPageTests(AppHost app)
         {
             LoadingTests.Ui(app, () => Loader.UnloadAsync([path], Store));
         }
+    }
+
+    [Fact]
+    public void The_findings_POAM_and_plan_columns_follow_the_loaded_POAM_and_plan_into_the_compliance_sections()
+    {
+        var (plans, poam) = (app.Host.Services.GetRequiredService<RemediationPlanEditorViewModel>(), app.Host.Services.GetRequiredService<EmassPoamViewModel>());
+        var scan = LoadingTests.Write("tracked.nessus", LoadingTests.Scan);
+        var plan = LoadingTests.Write("tracked.json", JsonSerializer.Serialize(new RemediationPlanDocument { Items = [new RemediationItem { VulnId = "57608", Action = "Require signing" }] }));
+        LoadingTests.Ui(app, () => Loader.LoadAsync(scan, Store));
+        LoadingTests.Ui(app, () => plans.LoadPathsAsync([plan]));
+        LoadingTests.Ui(app, () => poam.LoadFromPathAsync(Path.Combine(AppContext.BaseDirectory, "Tours", "sample", "Kestrel_POAM_Export.xlsx")));
+        string Cells(string id) => app.Run(() => Store._dtVulns.AsEnumerable().Where(r => r.Field<string>(VulnColumns.PluginIdNoUrl) == id)
+            .Select(r => $"{r[VulnColumns.EmassPoamStatus]}|{r[VulnColumns.EmassPoamItemId]}|{r[VulnColumns.RemediationAction]}").Single());
+        string unloaded;
+        try
+        {
+            // The POA&M's item 2002 and the plan name 57608; nothing names 155999.
+            Assert.Equal("Ongoing - POA&M required|2002|Require signing", Cells("57608"));
+            Assert.Equal("Not on POA&M - POA&M required||", Cells("155999"));
+            var ctx = new ReportContext(new ReportScope { ScanFiles = [scan] });
+            var registry = ReportSectionCatalog.Build(app.Host.Services.GetRequiredService<DataTableCoordinator>());
+            Assert.Equal((3, 1), app.Run(() => (registry.ByKey("poam")!.Summarize(ctx).RowCount, registry.ByKey("remediation")!.Summarize(ctx).RowCount)));
+        }
+        finally
+        {
+            app.Run(() => { poam.UnloadCommand.Execute(null); return 0; });
+            LoadingTests.Ui(app, () => plans.RemoveFileCommand.ExecuteAsync(plans.Files[0]));
+            unloaded = Cells("57608");
+            LoadingTests.Ui(app, () => Loader.UnloadAsync([scan], Store));
+        }
+        Assert.Equal("No POA&M Loaded||No Remediation Plan Loaded", unloaded);
     }
 
     [Theory]

@@ -1,3 +1,4 @@
+using System.Data;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using NESSviewer.Core.Services;
@@ -14,6 +15,7 @@ using VelriLio.Maui.DragDrop;
 using VelriLio.Maui.Baseline;
 using VelriLio.Maui.DataGridKit;
 using VelriLio.Maui.EmassKit;
+using VelriLio.Maui.EmassKit.Models;
 using VelriLio.Maui.EmassKit.Services;
 using VelriLio.Maui.RemediationPlan;
 using VelriLio.Maui.RemediationPlan.ViewModels;
@@ -121,13 +123,51 @@ public static class MauiProgram
 
     static IServiceProvider? Services => IPlatformApplication.Current?.Services;
 
-    /// <summary>The fields of the loaded eMASS POA&amp;M's item whose Security Checks name <paramref name="id"/>.</summary>
-    static IReadOnlyList<KeyValuePair<string, string>>? PoamDetails(string id) =>
+    /// <summary>The loaded eMASS POA&amp;M's item whose Security Checks name <paramref name="id"/>.</summary>
+    static PoamItem? PoamItemFor(string id) =>
         Services?.GetService<PoamDataService>()?.Items.FirstOrDefault(i => (i.SecurityChecks ?? "")
                 .Split(['\n', '\r', ';', ','], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                .Contains(id.Trim(), StringComparer.OrdinalIgnoreCase)) is { } item
+                .Contains(id.Trim(), StringComparer.OrdinalIgnoreCase));
+
+    /// <summary>The fields of the loaded eMASS POA&amp;M's item whose Security Checks name <paramref name="id"/>.</summary>
+    static IReadOnlyList<KeyValuePair<string, string>>? PoamDetails(string id) =>
+        PoamItemFor(id) is { } item
             ? PoamColumnMap.Columns.Select(c => KeyValuePair.Create(c.Headers[0], c.Get(item) ?? "")).Where(f => f.Value.Length > 0).ToList()
             : null;
+
+    /// <summary>
+    /// Writes a finding's POA&amp;M and remediation columns from the POA&amp;M item and the plan entry for its
+    /// plugin, or the loader's placeholders while no POA&amp;M or plan is loaded; true when a cell changed.
+    /// </summary>
+    internal static bool FillTracking(DataRow row)
+    {
+        var id = row[VulnColumns.PluginIdNoUrl] as string ?? "";
+        var poamLoaded = Services?.GetService<PoamDataService>()?.HasData == true;
+        var item = poamLoaded ? PoamItemFor(id) : null;
+        var planOpen = Services?.GetService<RemediationPlanEditorViewModel>()?.HasFiles == true;
+        var entry = PlanEntry(id);
+        object Plan(string? value) => planOpen ? value ?? "" : "No Remediation Plan Loaded";
+        (string Column, object Value)[] cells =
+        [
+            (VulnColumns.EmassPoamStatus, poamLoaded
+                ? PoamStatusText.Compose(item?.PoamStatus ?? PoamStatusText.NotOnPoam, row[VulnColumns.PoamRequired] as string)
+                : PoamStatusText.NoPoamLoaded),
+            (VulnColumns.EmassRawSeverity, (object?)item?.RawSeverity ?? DBNull.Value),
+            (VulnColumns.EmassDevicesAffected, (object?)item?.DevicesAffected ?? DBNull.Value),
+            (VulnColumns.EmassPoamItemId, (object?)item?.PoamItemId ?? DBNull.Value),
+            (VulnColumns.EmassPoamLink, (object?)item?.Id ?? DBNull.Value),
+            (VulnColumns.RemediationAction, Plan(entry?.Action)), (VulnColumns.RemediationCategory, Plan(entry?.Category)),
+            (VulnColumns.RemediationEcd, Plan(entry?.Ecd)), (VulnColumns.RemediationPoc, Plan(entry?.Poc)),
+            (VulnColumns.RemediationDetails, Plan(entry?.Details)), (VulnColumns.Mitigation, Plan(entry?.Mitigation)),
+        ];
+        var changed = false;
+        foreach (var (column, value) in cells.Where(c => !Equals(row[c.Column], c.Value)))
+        {
+            row[column] = value;
+            changed = true;
+        }
+        return changed;
+    }
 
     /// <summary>The loaded remediation plan's entry for <paramref name="id"/>, the one in the plan marked for new items first.</summary>
     static RemediationPlanEntryInfo? PlanEntry(string id)

@@ -165,7 +165,7 @@ namespace NorleRia.DataStores
                 Notify(nameof(NessusDataStore._dtVulns));
         }
 
-        private static void FillPoamRequired(DataTable vulns, PoamAgingOptions options)
+        private void FillPoamRequired(DataTable vulns, PoamAgingOptions options)
         {
             // Read once, so every row is aged against the same day even if the pass crosses
             // midnight.
@@ -174,7 +174,38 @@ namespace NorleRia.DataStores
             {
                 row["POA&M Required"] = PoamAgingRules.Evaluate(
                     row["Calculated Severity"] as string, AgeOf(row, options, today), options);
+                // The POA&M status cell folds in the verdict just written.
+                FillTracking?.Invoke(row);
             }
+        }
+
+        /// <summary>
+        /// Writes a finding's POA&amp;M and remediation columns from the loaded POA&amp;M and the open
+        /// plans, true when a cell changed; the program's start sets it.
+        /// </summary>
+        public Func<DataRow, bool>? FillTracking { get; set; }
+
+        /// <summary>
+        /// Rewrite the POA&amp;M and remediation columns on every _dtVulns row, announcing _dtVulns
+        /// only when a cell changed: the POA&amp;M refresh that follows the announce then ends here.
+        /// </summary>
+        public void RecomputeTracking()
+        {
+            var vulns = Nessus._dtVulns;
+            var changed = false;
+            vulns.BeginLoadData();
+            try
+            {
+                foreach (DataRow row in vulns.Rows)
+                    changed |= FillTracking?.Invoke(row) == true;
+            }
+            finally
+            {
+                vulns.EndLoadData();
+            }
+
+            if (changed)
+                Notify(nameof(NessusDataStore._dtVulns));
         }
 
         private static object AgeOf(DataRow row, PoamAgingOptions options, DateTime today)

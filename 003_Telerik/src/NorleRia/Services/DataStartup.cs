@@ -4,6 +4,8 @@ using CommunityToolkit.Mvvm.Messaging;
 using NorleRia.Helpers;
 using NorleRia.Messages;
 using VelriLio.Maui.EmassKit;
+using VelriLio.Maui.EmassKit.Services;
+using VelriLio.Maui.RemediationPlan.ViewModels;
 
 namespace NorleRia.Services;
 
@@ -21,7 +23,12 @@ public sealed class DataStartup : IMauiInitializeService
         var settings = services.GetRequiredService<ISettingsService>();
         // The eMASS kit's links open the eMASS instance the program's setting names.
         services.GetRequiredService<EmassKitOptions>().EmassBaseUrl = settings.EmassBaseUrl;
-        services.GetRequiredService<DataTableCoordinator>();
+        var data = services.GetRequiredService<DataTableCoordinator>();
+        // The findings' POA&M and remediation columns follow the loaded POA&M and the open plans, written on the UI thread.
+        data.FillTracking = MauiProgram.FillTracking;
+        var ui = services.GetRequiredService<IUiDispatcher>();
+        services.GetRequiredService<PoamDataService>().DataChanged += (_, _) => ui.BeginInvoke(data.RecomputeTracking);
+        services.GetRequiredService<RemediationPlanEditorViewModel>().PlansChanged += (_, _) => ui.BeginInvoke(data.RecomputeTracking);
         // Off the UI thread, so the loads' continuations don't wait on the thread that waits for them.
         Task.Run(() => Task.WhenAll(CciData.LoadAsync(resources), EpssData.LoadAsync(resources),
             CweData.LoadAsync(resources), CisaKevData.LoadAsync(resources))).GetAwaiter().GetResult();
