@@ -68,11 +68,13 @@ public class EmassViewsTests(AppHost app)
                 app.Host.Answers.Enqueue(Path.Combine(dir, "views-update.json"));
                 Do("tap New…");
                 WaitFor(() => vm.IsLoaded);
+                Assert.Contains("This update has no items yet", Do("show"));
 
                 Do("tap addFindings");
                 Assert.Contains("[0]  | 155999 | Apache Log4j RCE", Do("show"));
                 Do("select findingGrid 0");
                 Do("tap confirmAddFindings");
+                Assert.DoesNotContain("This update has no items yet", Do("show"));
 
                 Do("tap closeItems");
                 Do("select poamGrid 0");

@@ -88,6 +88,7 @@ public class FilesPageTests(AppHost app)
         using (var writer = new StreamWriter(archive.CreateEntry("zipped.nessus").Open()))
             writer.Write(Scan("Zipped"));
         var broken = LoadingTests.Write("broken.nessus", "not a scan");
+        var notes = LoadingTests.Write("notes.txt", "not a scan");
         var recent = SessionRestoreService.SessionKey;
         var root = (FlyoutPage)app.Host.Window.Page!;
         var shown = root.Detail;
@@ -95,11 +96,12 @@ public class FilesPageTests(AppHost app)
         try
         {
             Screen("go Files");
-            app.Host.Answers.Enqueue(zip + ";" + broken);
-            // The broken scan is named in an alert.
+            app.Host.Answers.Enqueue(zip + ";" + broken + ";" + notes);
+            // The broken scan is named in an alert, and the .txt in another.
+            app.Host.Answers.Enqueue("OK");
             app.Host.Answers.Enqueue("OK");
             Screen("tap Load Files");
-            WaitFor(() => Settings.GetRecentFiles(recent).Contains(zip));
+            WaitFor(() => Settings.GetRecentFiles(recent).Contains(zip) && app.Host.Answers.Count == 0);
             Assert.Equal(8, Findings(Assert.Single(Zipped())));
             Assert.DoesNotContain(broken, Settings.GetRecentFiles(recent));
         }

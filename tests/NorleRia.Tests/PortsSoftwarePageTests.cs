@@ -169,6 +169,10 @@ public class PortsSoftwarePageTests(AppHost app)
         var file = Path.Combine(Directory.CreateTempSubdirectory("norleria-list-").FullName, "software.json");
         try
         {
+            // A file that is not a list says so.
+            app.Host.Answers.Enqueue(LoadingTests.Write("wrong.json", "not json"));
+            Do("tap Load");
+            Assert.Contains("Could not read wrong.json", Do("show"));
             app.Host.Answers.Enqueue(file);
             Do("tap New List");
             Assert.Equal(file, vm.CurrentFile);
@@ -223,8 +227,11 @@ public class PortsSoftwarePageTests(AppHost app)
     public void Use_Baseline_edits_the_open_baselines_list_and_the_baseline_saves_it()
     {
         var baseline = app.Host.Services.GetRequiredService<BaselineEditorViewModel>();
-        var doc = new BaselineDocument { SoftwareList = [new() { Software = "7-Zip", Version = "23.01" }] };
+        var doc = new BaselineDocument { SoftwareList = [new() { Software = "7-Zip", Version = "23.01" }, new() { Software = "7-Zip Extra", Version = "23.01", SoftwareVendor = "Igor Pavlov" }] };
         var path = LoadingTests.Write("list.tpln", JsonSerializer.Serialize(doc, BaselineJson.Options));
+        var shown = Root.Detail;
+        Do("go Software");
+        var vm = (SoftwareListViewModel)((ContentPage)Root.Detail).Content.BindingContext;
         LoadingTests.Ui(app, async () =>
         {
             await baseline.FlushPendingSaveAsync();
@@ -232,17 +239,20 @@ public class PortsSoftwarePageTests(AppHost app)
         });
         try
         {
-            var vm = app.Run(() => ActivatorUtilities.CreateInstance<SoftwareListViewModel>(app.Host.Services));
-            app.Run(() => vm.UseBaseline = true);
-            Assert.Equal(["7-Zip 23.01"], vm.Entries.Select(e => $"{e.Software} {e.Version}"));
+            Do("set \"Use baseline\" true");
+            Assert.Equal(["7-Zip 23.01", "7-Zip Extra 23.01"], vm.Entries.Select(e => $"{e.Software} {e.Version}"));
+            // The drawer's vendor picker offers the baseline's vendors; the one chosen is saved.
+            Do("select CollectionView 0");
+            Assert.Contains("[0] Igor Pavlov", Do("show"));
+            Do("set \"Software Vendor\" \"Igor Pavlov\"");
             app.Run(() => vm.Entries[0].Purpose = "Archiving");
             LoadingTests.Ui(app, baseline.FlushPendingSaveAsync);
             var saved = JsonSerializer.Deserialize<BaselineDocument>(File.ReadAllText(path), BaselineJson.Options)!;
-            Assert.Equal("Archiving", saved.SoftwareList.Single().Purpose);
+            Assert.Equal(("Archiving", "Igor Pavlov"), (saved.SoftwareList[0].Purpose, saved.SoftwareList[0].SoftwareVendor));
         }
         finally
         {
-            app.Run(() => { baseline.CloseCommand.Execute(null); return 0; });
+            app.Run(() => { vm.UseBaseline = false; baseline.CloseCommand.Execute(null); return Root.Detail = shown; });
         }
     }
 

@@ -215,6 +215,10 @@ public class ReportsPageTests(AppHost app)
             Assert.Equal(2, Rows("portsByPort"));
             // Nine host properties of 10.0.0.1 and three of 10.0.0.2.
             Assert.Equal(12, Rows("hostInfo"));
+            // The software (a CPE of 10.0.0.1) keeps the host filter's hosts too.
+            Assert.Equal(1, Rows("software"));
+            ctx = new ReportContext(ctx.Scope with { HostFilter = "10.0.0.2" });
+            Assert.Equal(0, Rows("software"));
             Assert.Equal(0, Rows("poam"));
             Assert.Equal(0, Rows("remediation"));
         }

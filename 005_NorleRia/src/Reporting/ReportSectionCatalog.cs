@@ -70,8 +70,12 @@ public static class ReportSectionCatalog
                 var hosts = inventory(s).Select(r => Text(r, VulnColumns.HostIP)).ToHashSet(StringComparer.OrdinalIgnoreCase);
                 return Select(store._dtHostInfo, store._dtHostInfo.AsEnumerable().Where(r => hosts.Contains(Text(r, VulnColumns.HostIP))));
             }))
-            .Add(new TabularSection(KeySoftware, "Software", "Inventory", s => Select(store._dtHostCpe, store._dtHostCpe.AsEnumerable()
-                .Where(r => s.ScanFiles.Count == 0 || s.ScanFiles.Contains(Text(r, VulnColumns.FilenamePath))))))
+            .Add(new TabularSection(KeySoftware, "Software", "Inventory", s =>
+            {
+                var hosts = inventory(s).Select(r => Text(r, VulnColumns.HostIP)).ToHashSet(StringComparer.OrdinalIgnoreCase);
+                return Select(store._dtHostCpe, store._dtHostCpe.AsEnumerable()
+                    .Where(r => (s.ScanFiles.Count == 0 || s.ScanFiles.Contains(Text(r, VulnColumns.FilenamePath))) && hosts.Contains(Text(r, VulnColumns.HostIP))));
+            }))
             .Add(new TabularSection(KeyPortsByHost, "Ports by Host", "Inventory",
                 s => PortAggregator.ByHost(Select(store._dtVulns, inventory(s)), false, data.Settings.Grouping)))
             .Add(new TabularSection(KeyPortsByPort, "Ports by Port", "Inventory",

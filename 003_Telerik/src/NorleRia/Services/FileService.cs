@@ -14,7 +14,7 @@ public sealed class FileService : IFileService
     public async Task<IReadOnlyList<string>> PickNessusFilesAsync()
     {
         var picked = await FilePicker.Default.PickMultipleAsync(new PickOptions { PickerTitle = "Open Nessus scans" });
-        return picked.Where(f => f is not null && IsScan(f.FullPath)).Select(f => f!.FullPath).ToList();
+        return picked.Where(f => f is not null).Select(f => f!.FullPath).ToList();
     }
 
     public async Task<string> PickFolderAsync()

@@ -42,6 +42,7 @@ public abstract partial class ListEditorViewModel<TEntry> : BaseViewModel where 
         _scans = scans;
         Baseline = baseline;
         Entries.CollectionChanged += OnEntriesChanged;
+        baseline.PropertyChanged += (_, _) => OnOptionsChanged();
         SelectedEntries.CollectionChanged += (_, _) => { OpenBulkUpdateCommand.NotifyCanExecuteChanged(); RemoveCheckedCommand.NotifyCanExecuteChanged(); };
         PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IsBusy)) OnPropertyChanged(nameof(FileControlsEnabled)); };
         // The scans behind the flags change with the vulnerabilities table (the messenger holds this weakly).
@@ -75,6 +76,8 @@ public abstract partial class ListEditorViewModel<TEntry> : BaseViewModel where 
     protected abstract void WriteBaseline(BaselineDocument document, IEnumerable<TEntry> entries);
     protected abstract IEnumerable<BulkFieldViewModel> BulkFields();
     protected abstract void ApplyBulkField(TEntry entry, BulkFieldViewModel field);
+    /// <summary>The drawer's choices may have changed: the entries loaded or changed, the baseline changed, or an entry opens.</summary>
+    protected virtual void OnOptionsChanged() { }
 
     public ObservableCollection<TEntry> Entries { get; } = [];
     /// <summary>The checked entries the bulk actions work on, apart from the one in the drawer.</summary>
@@ -192,6 +195,7 @@ public abstract partial class ListEditorViewModel<TEntry> : BaseViewModel where 
         foreach (var entry in entries) Entries.Add(entry);
         _quiet = false;
         RecomputeFlags();
+        OnOptionsChanged();
     }
 
     private void OnEntriesChanged(object? sender, NotifyCollectionChangedEventArgs e)
@@ -219,6 +223,7 @@ public abstract partial class ListEditorViewModel<TEntry> : BaseViewModel where 
             File.WriteAllText(path, JsonSerializer.Serialize(Entries, Json));
         }
         RecomputeFlags();
+        OnOptionsChanged();
     }
 
     /// <summary>Runs a change to many entries, then saves once.</summary>
@@ -307,6 +312,7 @@ public abstract partial class ListEditorViewModel<TEntry> : BaseViewModel where 
     /// <summary>Shows <paramref name="entry"/> in the edit drawer.</summary>
     public Task OpenItem(TEntry entry)
     {
+        OnOptionsChanged();
         SelectedEntry = entry;
         DrawerOpen = true;
         return Task.CompletedTask;

@@ -49,6 +49,14 @@ public sealed partial class SoftwareListViewModel(ISettingsService settings, IFi
             .OrderBy(v => v, StringComparer.OrdinalIgnoreCase)
             .ToList();
 
+    protected override void OnOptionsChanged()
+    {
+        OnPropertyChanged(nameof(SoftwareTypeOptions));
+        OnPropertyChanged(nameof(SoftwareVendorOptions));
+        OnPropertyChanged(nameof(ApprovalStatusOptions));
+        OnPropertyChanged(nameof(SoftwareLocationOptions));
+    }
+
     protected override IEnumerable<SoftwareListEntry> ReadBaseline(BaselineDocument document) =>
         document.SoftwareList.Select(e => new SoftwareListEntry
         {

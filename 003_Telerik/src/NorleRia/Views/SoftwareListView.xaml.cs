@@ -49,6 +49,9 @@ namespace NorleRia.Views
             busyIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(SoftwareListViewModel.IsBusy));
             busyIndicator.SetBinding(IsVisibleProperty, nameof(SoftwareListViewModel.IsBusy));
 
+            var statusLabel = new Label { VerticalOptions = LayoutOptions.Center, FontSize = 12 };
+            statusLabel.SetBinding(Label.TextProperty, nameof(SoftwareListViewModel.Status));
+
             var addFlagLabel = new Label();
             addFlagLabel.SetBinding(Label.TextProperty, nameof(SoftwareListViewModel.AddFlagText));
             addFlagLabel.SetBinding(IsVisibleProperty, nameof(SoftwareListViewModel.AddFlagVisible));
@@ -189,6 +192,7 @@ namespace NorleRia.Views
                 {
                     addBlankRowButton,
                     busyIndicator,
+                    statusLabel,
                     addFlagLabel,
                     removeFlagLabel,
                     bulkUpdateButton,
