@@ -139,6 +139,45 @@ public sealed class HeadlessHost : IPlatformApplication
         _settledOperations = asked ? Math.Min(_settledOperations, operations) : operations;
     }
 
+    /// <summary>
+    /// The start command's run: reads commands from standard input and prints what each does, until
+    /// quit, the end of input or the program's own Quit.
+    /// </summary>
+    public async Task ReadCommandsAsync()
+    {
+        QuitRequested += () => Environment.Exit(0);
+        WaitIdle();
+        Console.WriteLine($"NorleRia started. {Screen.Execute(this, "help")}");
+
+        string? line;
+        while ((line = Console.ReadLine()) is not null)
+        {
+            if (TryAnswer(line))
+            {
+                WaitIdle();
+                continue;
+            }
+            if (line.Trim() is "quit" or "exit")
+                break;
+            if (line.Trim().Length == 0)
+                continue;
+            try
+            {
+                Console.WriteLine(await Ui.Invoke(() => Screen.Execute(this, line)));
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"[error] {ex.GetBaseException().Message}");
+            }
+            WaitIdle();
+        }
+
+        // Questions still waiting take their defaults.
+        InputEnded = true;
+        TryAnswer(null);
+        WaitIdle();
+    }
+
     /// <summary>Prints a question and gets its answer: queued, typed, or the default.</summary>
     public Task<string?> AskAsync(string question, string? fallback)
     {

@@ -11,5 +11,7 @@ public static class KitAlerts
     public static Task<bool> ConfirmAsync(string title, string message, string accept, string cancel)
         => CurrentPage?.DisplayAlertAsync(title, message, accept, cancel) ?? Task.FromResult(false);
 
-    private static Page? CurrentPage => Shell.Current ?? Application.Current?.Windows.FirstOrDefault()?.Page;
+    // Shell.Current throws while a second window is open, so the Shell is looked up among the windows.
+    private static Page? CurrentPage => Application.Current?.Windows.Select(w => w.Page).OfType<Shell>().FirstOrDefault()
+        ?? Application.Current?.Windows.FirstOrDefault()?.Page;
 }
