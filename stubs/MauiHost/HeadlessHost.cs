@@ -1,6 +1,8 @@
 // Stand-in for the MAUI platform: starts the program with no screen, answers its dialogs from
-// standard input (or from queued answers in the tests) and gives its elements headless handlers.
+// standard input (or from queued answers in the tests), gives its elements headless handlers and
+// builds its lists' rows.
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Handlers;
@@ -75,6 +77,8 @@ public sealed class HeadlessHost : IPlatformApplication
             if (element is VisualElement { IsLoaded: true } loaded)
                 Reload(loaded);
         }
+        if (element is ItemsView { ItemTemplate: not null } list)
+            Realize(list);
         if (element is Window window && window.Page is { } page)
             Attach(page);
         foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
@@ -83,6 +87,30 @@ public sealed class HeadlessHost : IPlatformApplication
         {
             Attach(flyout.Flyout);
             Attach(flyout.Detail);
+        }
+    }
+
+    readonly ConditionalWeakTable<ItemsView, List<Element>> _rows = new();
+
+    /// <summary>
+    /// As a platform's list does, builds a row for each item from the list's item template (or the one its
+    /// selector picks), with the item as its binding context; the rows are built again once the items change.
+    /// </summary>
+    void Realize(ItemsView list)
+    {
+        var items = list.ItemsSource?.Cast<object>().ToList() ?? [];
+        var rows = _rows.GetOrCreateValue(list);
+        if (rows.Select(r => r.BindingContext).SequenceEqual(items))
+            return;
+        foreach (var row in rows)
+            list.RemoveLogicalChild(row);
+        rows.Clear();
+        foreach (var item in items)
+        {
+            var row = (Element)(list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate).CreateContent();
+            row.BindingContext = item;
+            rows.Add(row);
+            list.AddLogicalChild(row);
         }
     }
 

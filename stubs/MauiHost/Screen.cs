@@ -82,7 +82,7 @@ public static class Screen
         SearchBar s => s.Text,
         Switch s => s.IsToggled.ToString(),
         CheckBox c => c.IsChecked.ToString(),
-        Picker p => p.SelectedItem?.ToString(),
+        Picker p => p.Items.ElementAtOrDefault(p.SelectedIndex),
         Page p => p.Title,
         TabViewItem t => t.HeaderText,
         RadTabView t => string.Join(" | ", t.Items.Select(i => i.IsSelected ? $"[{i.HeaderText}]" : i.HeaderText)),
@@ -99,16 +99,21 @@ public static class Screen
         // gives only what it shows (its closed walkthrough layers are hidden).
         var all = Roots(host).SelectMany(r => r.Parent is FlyoutPage root && root.Flyout == r ? Walk(r).Where(Shown) : Walk(r))
             .OrderBy(e => !Shown(e) ? 2 : InLayer(e) ? 0 : 1).ToList();
-        return Find(all, name) ?? throw new ArgumentException($"nothing named '{name}' on the screen");
+        // NAME#N is the N-th match.
+        var (key, n) = name.LastIndexOf('#') is > 0 and var hash && int.TryParse(name[(hash + 1)..], out var nth) ? (name[..hash], nth) : (name, 1);
+        return Find(all, key).ElementAtOrDefault(n - 1) ?? throw new ArgumentException($"nothing named '{name}' on the screen");
     }
 
-    static Element? Find(List<Element> all, string name) =>
-        all.FirstOrDefault(e => Name(e) == name)
-            ?? all.FirstOrDefault(e => e.AutomationId == name)
-            ?? all.FirstOrDefault(e => string.Equals(Text(e), name, StringComparison.OrdinalIgnoreCase) && e is not Page)
-            ?? all.FirstOrDefault(e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase))
-            ?? all.FirstOrDefault(e => ValueProperties.Any(p => BoundPath(e, p) == name))
-            ?? all.FirstOrDefault(e => e.GetType().Name == name);
+    static IEnumerable<Element> Find(List<Element> all, string name) =>
+        new Func<Element, bool>[]
+        {
+            e => Name(e) == name,
+            e => e.AutomationId == name,
+            e => string.Equals(Text(e), name, StringComparison.OrdinalIgnoreCase) && e is not Page,
+            e => string.Equals(e.GetType().GetProperty("Placeholder")?.GetValue(e) as string, name, StringComparison.OrdinalIgnoreCase),
+            e => ValueProperties.Any(p => BoundPath(e, p) == name),
+            e => e.GetType().Name == name,
+        }.Select(match => all.Where(match).ToList()).FirstOrDefault(matches => matches.Count > 0) ?? [];
 
     static IEnumerable<Element> Ancestors(Element e)
     {
@@ -159,7 +164,8 @@ public static class Screen
         };
     }
 
-    static bool Shown(Element e) => !Ancestors(e).Any(x => x is VisualElement { IsVisible: false });
+    // A context menu shows only once it is opened.
+    static bool Shown(Element e) => !Ancestors(e).Any(x => x is VisualElement { IsVisible: false } or FlyoutBase);
 
     public static string Show(HeadlessHost host)
     {
@@ -174,7 +180,9 @@ public static class Screen
     {
         if (e is VisualElement { IsVisible: false })
             return;
-        var line = new StringBuilder(new string(' ', depth * 2)).Append(e.GetType().Name);
+        var line = new StringBuilder(new string(' ', depth * 2));
+        if (e.Parent is ItemsView list && Items(list)?.IndexOf(e.BindingContext) is >= 0 and var at) line.Append($"[{at}] ");
+        line.Append(e.GetType().Name);
         if (Name(e) is { } name) line.Append(" #").Append(name);
         if (!string.IsNullOrEmpty(e.AutomationId) && e.AutomationId != Name(e)) line.Append(" @").Append(e.AutomationId);
         if (Text(e) is { Length: > 0 } value) line.Append(" \"").Append(value.ReplaceLineEndings(" ")).Append('"');
@@ -188,10 +196,10 @@ public static class Screen
             foreach (var item in grid.GetDataView().Items)
                 text.Append(' ', depth * 2 + 2).AppendLine($"[{row++}] " + (columns.Count == 0 || item is Telerik.Maui.Data.IDataGroup
                     ? item is System.Data.DataRowView r ? string.Join(" | ", r.Row.ItemArray) : item.ToString()
-                    : string.Join(" | ", columns.Select(c => RadDataGrid.ValueOf(item, (c as DataGridTypedColumn)?.PropertyName)))));
+                    : string.Join(" | ", columns.Select(c => c is DataGridTemplateColumn ? CellText(c, item) : RadDataGrid.ValueOf(item, (c as DataGridTypedColumn)?.PropertyName)))));
             return;
         }
-        if (e is ItemsView or ListView or Picker or RadComboBox && Items(e) is { } items)
+        if (e is ItemsView { ItemTemplate: null } or ListView or Picker or RadComboBox && Items(e) is { } items)
         {
             var i = 0;
             foreach (var item in items)
@@ -205,11 +213,20 @@ public static class Screen
             Print(child, depth + 1, text);
     }
 
+    /// <summary>A template column's cell: the texts of its template, built for the row.</summary>
+    static string? CellText(DataGridColumn column, object item)
+    {
+        if (column.CellContentTemplate?.CreateContent() is not Element cell)
+            return null;
+        cell.BindingContext = item;
+        return string.Join(" ", Walk(cell).Select(Text).Where(t => !string.IsNullOrEmpty(t)));
+    }
+
     static IList? Items(Element e) => e switch
     {
         ItemsView v => v.ItemsSource?.Cast<object>().ToList(),
         ListView l => l.ItemsSource?.Cast<object>().ToList(),
-        Picker p => p.ItemsSource ?? p.Items.ToList(),
+        Picker p => p.Items.ToList(),
         RadComboBox c => c.ItemsSource?.Cast<object>().ToList(),
         RadDataGrid g => g.GetDataView().Items.ToList(),
         RadTabView t => t.Items,
@@ -260,8 +277,11 @@ public static class Screen
             case Switch s: s.IsToggled = bool.Parse(value); break;
             case CheckBox c: c.IsChecked = bool.Parse(value); break;
             case Picker p:
-                var items = Items(p)!.Cast<object>().Select(i => p.ItemDisplayBinding is null ? i.ToString() : i?.ToString()).ToList();
-                p.SelectedIndex = int.TryParse(value, out var index) ? index : items.FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));
+                // The item shown with that text, else the item at that index.
+                var index = p.Items.ToList().FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));
+                if (index < 0 && !(int.TryParse(value, out index) && index >= 0 && index < p.Items.Count))
+                    return $"{p.GetType().Name} has no item {value}";
+                p.SelectedIndex = index;
                 break;
             default:
                 var property = e.GetType().GetProperty("Text") ?? e.GetType().GetProperty("Value");
@@ -298,7 +318,10 @@ public static class Screen
         var item = items[0];
         switch (e)
         {
-            case SelectableItemsView { SelectionMode: SelectionMode.Multiple } v: v.SelectedItems = items; break;
+            case SelectableItemsView { SelectionMode: SelectionMode.Multiple } v:
+                v.SelectedItems.Clear();
+                items.ForEach(v.SelectedItems.Add);
+                break;
             case SelectableItemsView v: v.SelectedItem = item; break;
             case ListView l: l.SelectedItem = item; break;
             case Picker p: p.SelectedIndex = indexes[0]; break;

@@ -24,7 +24,7 @@ public class RadDataGrid : View
     /// <summary>The selected rows; a binding receives the grid's own list.</summary>
     public static readonly BindableProperty SelectedItemsProperty =
         BindableProperty.Create(nameof(SelectedItems), typeof(ObservableCollection<object>), typeof(RadDataGrid), null,
-            BindingMode.OneWayToSource, defaultValueCreator: _ => new ObservableCollection<object>());
+            BindingMode.OneWayToSource, defaultValueCreator: b => new Selection((RadDataGrid)b));
 
     public static readonly BindableProperty SelectionModeProperty =
         BindableProperty.Create(nameof(SelectionMode), typeof(DataGridSelectionMode), typeof(RadDataGrid), DataGridSelectionMode.Single);
@@ -99,11 +99,6 @@ public class RadDataGrid : View
         Comparer<object?>.Create((a, b) => Comparer.Default.Compare(a is DBNull ? null : a, b is DBNull ? null : b));
 
     bool _syncing;
-
-    public RadDataGrid()
-    {
-        SelectedItems.CollectionChanged += OnSelectedItemsChanged;
-    }
 
     public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
     public object? SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
@@ -217,6 +212,16 @@ public class RadDataGrid : View
                 e.NewItems?.Cast<object>().ToList() ?? [], e.OldItems?.Cast<object>().ToList() ?? []));
         }
         finally { _syncing = false; }
+    }
+
+    /// <summary>The selected rows: the grid hears of a change after every other subscriber of the list has.</summary>
+    sealed class Selection(RadDataGrid grid) : ObservableCollection<object>
+    {
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnCollectionChanged(e);
+            grid.OnSelectedItemsChanged(this, e);
+        }
     }
 
     sealed class DataGroup(object? key, IReadOnlyList<object> childItems) : IDataGroup

@@ -140,7 +140,7 @@ public class PortsSoftwarePageTests(AppHost app)
             Assert.Equal("gamma", list.Entries.Single(e => e.Ports == "22").HostnamesDisplay);
             Assert.False(list.AddFlagVisible);
 
-            app.Run(() => On<RadDataGrid>(g => g.StyleId != "portsGrid").SelectedItem = list.Entries[0]);
+            Do("select RadDataGrid 0");
             Assert.Same(list.Entries[0], list.SelectedEntry);
             Do("tap Mark Removed");
             // The toolbar's Update changes the checked entries.
@@ -181,13 +181,7 @@ public class PortsSoftwarePageTests(AppHost app)
             Assert.All(vm.Entries, e => Assert.True(e.IdentifiedByScan));
             Assert.Equal(["alpha", "gamma"], vm.Entries.OrderBy(e => e.Software).Select(e => e.HostnamesDisplay));
             // Each row reads its software, version and vendor.
-            var row = app.Run(() =>
-            {
-                var view = (Layout)On<CollectionView>(_ => true).ItemTemplate.CreateContent();
-                view.BindingContext = vm.Entries.Single(e => e.Software == "7-Zip");
-                return view;
-            });
-            Assert.Equal(["7-Zip", "23.01", ""], row.Children.OfType<Label>().Select(l => l.Text));
+            Assert.Contains("Label \"7-Zip\"\nLabel \"23.01\"\nLabel", string.Join("\n", Do("show").Split('\n').Select(l => l.Trim())));
 
             // A row by hand opens in the drawer; its name is typed there, then it is marked removed.
             Do("tap Add Row");
