@@ -136,16 +136,29 @@ public static class MauiProgram
             : null;
 
     /// <summary>
-    /// Writes a finding's POA&amp;M and remediation columns from the POA&amp;M item and the plan entry for its
-    /// plugin, or the loader's placeholders while no POA&amp;M or plan is loaded; true when a cell changed.
+    /// Writes the findings' POA&amp;M and remediation columns from the POA&amp;M item and the plan entry for each
+    /// one's plugin, or the loader's placeholders while no POA&amp;M or plan is loaded; true when a cell changed.
     /// </summary>
-    internal static bool FillTracking(DataRow row)
+    internal static bool FillTracking(DataTable vulns)
     {
-        var id = row[VulnColumns.PluginIdNoUrl] as string ?? "";
         var poamLoaded = Services?.GetService<PoamDataService>()?.HasData == true;
-        var item = poamLoaded ? PoamItemFor(id) : null;
         var planOpen = Services?.GetService<RemediationPlanEditorViewModel>()?.HasFiles == true;
-        var entry = PlanEntry(id);
+        // Looked up once a plugin: a plugin's findings on many hosts share its item and entry.
+        var tracked = new Dictionary<string, (PoamItem? Item, RemediationPlanEntryInfo? Entry)>();
+        var changed = false;
+        foreach (DataRow row in vulns.Rows)
+        {
+            var id = row[VulnColumns.PluginIdNoUrl] as string ?? "";
+            if (!tracked.TryGetValue(id, out var found))
+                tracked[id] = found = (poamLoaded ? PoamItemFor(id) : null, PlanEntry(id));
+            changed |= FillTracking(row, poamLoaded, found.Item, planOpen, found.Entry);
+        }
+        return changed;
+    }
+
+    /// <summary>Writes one finding's POA&amp;M and remediation columns; true when a cell changed.</summary>
+    static bool FillTracking(DataRow row, bool poamLoaded, PoamItem? item, bool planOpen, RemediationPlanEntryInfo? entry)
+    {
         object Plan(string? value) => planOpen ? value ?? "" : "No Remediation Plan Loaded";
         (string Column, object Value)[] cells =
         [

@@ -174,16 +174,16 @@ namespace NorleRia.DataStores
             {
                 row["POA&M Required"] = PoamAgingRules.Evaluate(
                     row["Calculated Severity"] as string, AgeOf(row, options, today), options);
-                // The POA&M status cell folds in the verdict just written.
-                FillTracking?.Invoke(row);
             }
+            // The POA&M status cells fold in the verdicts just written.
+            FillTracking?.Invoke(vulns);
         }
 
         /// <summary>
-        /// Writes a finding's POA&amp;M and remediation columns from the loaded POA&amp;M and the open
+        /// Writes the findings' POA&amp;M and remediation columns from the loaded POA&amp;M and the open
         /// plans, true when a cell changed; the program's start sets it.
         /// </summary>
-        public Func<DataRow, bool>? FillTracking { get; set; }
+        public Func<DataTable, bool>? FillTracking { get; set; }
 
         /// <summary>
         /// Rewrite the POA&amp;M and remediation columns on every _dtVulns row, announcing _dtVulns
@@ -192,12 +192,11 @@ namespace NorleRia.DataStores
         public void RecomputeTracking()
         {
             var vulns = Nessus._dtVulns;
-            var changed = false;
+            bool changed;
             vulns.BeginLoadData();
             try
             {
-                foreach (DataRow row in vulns.Rows)
-                    changed |= FillTracking?.Invoke(row) == true;
+                changed = FillTracking?.Invoke(vulns) == true;
             }
             finally
             {
