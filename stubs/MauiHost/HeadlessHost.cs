@@ -1,11 +1,13 @@
 // Stand-in for the MAUI platform: starts the program with no screen, answers its dialogs from
 // standard input (or from queued answers in the tests), gives its elements headless handlers and
-// builds its lists' rows.
+// builds its lists' rows and its grids' template cells.
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Handlers;
+using Telerik.Maui.Controls;
+using Telerik.Maui.Data;
 
 namespace MauiHost;
 
@@ -78,7 +80,12 @@ public sealed class HeadlessHost : IPlatformApplication
                 Reload(loaded);
         }
         if (element is ItemsView { ItemTemplate: not null } list)
-            Realize(list);
+            Realize(list, list.ItemsSource?.Cast<object>() ?? [],
+                item => [list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate]);
+        // A grid's template columns: a cell for each row it shows and each such column, as the grid's child.
+        if (element is RadDataGrid grid)
+            Realize(grid, grid.GetDataView().Items.Where(item => item is not IDataGroup),
+                _ => grid.Columns.Where(c => c.IsVisible && c.CellContentTemplate is not null).Select(c => c.CellContentTemplate!));
         if (element is Window window && window.Page is { } page)
             Attach(page);
         foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
@@ -90,24 +97,25 @@ public sealed class HeadlessHost : IPlatformApplication
         }
     }
 
-    readonly ConditionalWeakTable<ItemsView, List<Element>> _rows = new();
+    readonly ConditionalWeakTable<Element, List<Element>> _rows = new();
 
     /// <summary>
-    /// As a platform's list does, builds a row for each item from the list's item template (or the one its
-    /// selector picks), with the item as its binding context; the rows are built again once the items change.
+    /// As a platform's list or grid does, builds a row for each item from each of its templates (the list's
+    /// item template or the one its selector picks, a grid's template columns), with the item as its binding
+    /// context; the rows are built again once the items change.
     /// </summary>
-    void Realize(ItemsView list)
+    void Realize(Element list, IEnumerable<object> items, Func<object, IEnumerable<DataTemplate>> templates)
     {
-        var items = list.ItemsSource?.Cast<object>().ToList() ?? [];
+        var cells = items.SelectMany(item => templates(item).Select(template => (item, template))).ToList();
         var rows = _rows.GetOrCreateValue(list);
-        if (rows.Select(r => r.BindingContext).SequenceEqual(items))
+        if (rows.Select(r => r.BindingContext).SequenceEqual(cells.Select(c => c.item)))
             return;
         foreach (var row in rows)
             list.RemoveLogicalChild(row);
         rows.Clear();
-        foreach (var item in items)
+        foreach (var (item, template) in cells)
         {
-            var row = (Element)(list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate).CreateContent();
+            var row = (Element)template.CreateContent();
             row.BindingContext = item;
             rows.Add(row);
             list.AddLogicalChild(row);
@@ -159,7 +167,8 @@ public sealed class HeadlessHost : IPlatformApplication
             if (Ui.Invoke(() => Screen.OpenLayers(this)).GetAwaiter().GetResult().Except(_openLayers).Any())
                 break;
         }
-        Ui.Invoke(() => Attach(Window)).GetAwaiter().GetResult();
+        // Every window the program opened, as its lists and grids may have changed.
+        Ui.Invoke(() => Application.Windows.OfType<Window>().ToList().ForEach(Attach)).GetAwaiter().GetResult();
         // Read on the UI thread, less the async work of this very call.
         var (layers, operations) = Ui.Invoke(() => (Screen.OpenLayers(this), Ui.Operations - 1)).GetAwaiter().GetResult();
         _openLayers = layers;

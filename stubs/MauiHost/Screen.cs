@@ -15,7 +15,8 @@ public static class Screen
     public static string Execute(HeadlessHost host, string line)
     {
         var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-        var arg = parts.Length > 1 ? parts[1] : "";
+        // A quoted name's #N may follow its closing quote: "NAME"#N is "NAME#N".
+        var arg = System.Text.RegularExpressions.Regex.Replace(parts.Length > 1 ? parts[1] : "", "^\"([^\"]*)\"(#\\d+)", "\"$1$2\"");
         switch (parts.FirstOrDefault()?.ToLowerInvariant())
         {
             case "show":
@@ -276,6 +277,7 @@ public static class Screen
             case InputView input: input.Text = value; break;
             case Switch s: s.IsToggled = bool.Parse(value); break;
             case CheckBox c: c.IsChecked = bool.Parse(value); break;
+            case Label: return $"cannot set {e.GetType().Name}";
             case Picker p:
                 // The item shown with that text, else the item at that index.
                 var index = p.Items.ToList().FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));
