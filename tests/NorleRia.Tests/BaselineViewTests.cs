@@ -28,7 +28,7 @@ public class BaselineViewTests(AppHost app)
     {
         var vm = app.Host.Services.GetRequiredService<BaselineEditorViewModel>();
         var doc = new BaselineDocument();
-        doc.Hosts.Add(new BaselineHost { Name = "web01", Info = { Ip = "10.0.0.5" }, Stigs = { BaselineOperations.CreateAcasEntry() } });
+        doc.Hosts.Add(new BaselineHost { Name = "web01", Info = { Ip = "10.0.0.5", AssetType = "Computing", IaEnabled = "Yes", Nsa = "No", Virtual = "Yes" }, Stigs = { BaselineOperations.CreateAcasEntry() } });
         doc.PortsList.Add(new PortsListEntry { Application = "sshd", Protocol = "TCP", Service = "ssh", Ports = "22" });
         doc.Exceptions.Add(new ExceptionEntry { Id = "V-1", Type = ExceptionTypes.Documented });
         var path = Path.Combine(_dir, "site.tpln");
@@ -57,6 +57,11 @@ public class BaselineViewTests(AppHost app)
             Do("set drawerIp 10.0.0.9");
             app.Run(() => vm.FlushPendingSaveAsync());
             Assert.Contains("10.0.0.9", File.ReadAllText(path));
+            // Closing the drawer leaves the host's picked values as they were.
+            Do("tap ✕");
+            Assert.Null(vm.HostDrawer);
+            var info = vm.Document!.Hosts[0].Info;
+            Assert.Equal(("Computing", "Yes", "No", "Yes"), (info.AssetType, info.IaEnabled, info.Nsa, info.Virtual));
 
             // An exception's drawer offers the exception types; the one picked is saved.
             Do("tap exceptionsTab");

@@ -57,7 +57,15 @@ public class EmassViewsTests(AppHost app)
         var poam = Services.GetRequiredService<PoamDataService>();
         var update = Services.GetRequiredService<PoamUpdateDataService>();
         LoadingTests.Ui(app, () => loader.LoadAsync(scan, store));
-        LoadingTests.Ui(app, async () => Assert.True((await poam.ImportFromExcelAsync(EmassKitTests.WritePoamExport(dir))).Success));
+        // The export's milestones have a status that is not among the view's choices.
+        var export = EmassKitTests.WritePoamExport(dir);
+        using (var book = new ClosedXML.Excel.XLWorkbook(export))
+        {
+            book.Worksheet(1).Cell(7, 14).Value = "Milestone Status";
+            book.Worksheet(1).Range(8, 14, 10, 14).Value = "Pending";
+            book.Save();
+        }
+        LoadingTests.Ui(app, async () => Assert.True((await poam.ImportFromExcelAsync(export)).Success));
         // The Reports page's tab holds it as a LazyView, which builds it once it is on screen.
         var lazy = new LazyView { ViewType = typeof(PoamUpdateView) };
         try
@@ -83,6 +91,14 @@ public class EmassViewsTests(AppHost app)
 
                 Assert.Equal([(PoamUpdateAction.Add, "155999"), (PoamUpdateAction.Close, "V-1001")], vm.Items.Select(i => (i.Action, i.SecurityChecks)));
                 Assert.Contains("Completed", Do("show"));
+
+                // An item taken in for update keeps that status once it is selected.
+                Do("tap updateItems");
+                Do("select poamGrid 0");
+                Do("tap confirmPoamPicker");
+                Do("select itemsGrid 2");
+                Assert.Equal("V-1002", vm.SelectedItem!.SecurityChecks);
+                Assert.Equal("Pending", vm.SelectedItem.Milestones[0].Status);
             });
         }
         finally

@@ -64,8 +64,9 @@ public sealed partial class BulkFieldViewModel : ObservableObject
     /// </summary>
     private bool _armed;
 
-    // An edit to the value ticks Set once the field is armed.
-    partial void OnTextValueChanged(string value) { if (_armed) Apply = true; }
+    // An edit to the value ticks Set once the field is armed. A Picker writes null when the value
+    // is not among its items (the blank start, or a row that is not a combo), which is no edit.
+    partial void OnTextValueChanged(string value) { if (_armed && value is not null) Apply = true; }
     /// <summary>
     /// The generated setters skip this callback when the new value equals the old one, so
     /// reassigning the current value never ticks Set.

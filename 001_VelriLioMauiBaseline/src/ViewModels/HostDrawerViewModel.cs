@@ -127,15 +127,16 @@ public sealed partial class HostDrawerViewModel : ObservableObject
     partial void OnMacChanged(string value) => SetInfo(i => i.Mac = value);
     partial void OnFqdnChanged(string value) => SetInfo(i => i.Fqdn = value);
     partial void OnTargetCommentChanged(string value) => SetInfo(i => i.TargetComment = value);
-    partial void OnAssetTypeChanged(string value) => SetInfo(i => i.AssetType = value);
+    // The pickers write null when the host's value is not among their items, which is no edit.
+    partial void OnAssetTypeChanged(string value) { if (value is not null) SetInfo(i => i.AssetType = value); }
     partial void OnOsChanged(string value) => SetInfo(i => i.Os = value);
     partial void OnManufacturerChanged(string value) => SetInfo(i => i.Manufacturer = value);
     partial void OnModelChanged(string value) => SetInfo(i => i.Model = value);
     partial void OnFirmwareChanged(string value) => SetInfo(i => i.Firmware = value);
     partial void OnLocationChanged(string value) => SetInfo(i => i.Location = value);
-    partial void OnIaEnabledChanged(string value) => SetInfo(i => i.IaEnabled = value);
-    partial void OnNsaChanged(string value) => SetInfo(i => i.Nsa = value);
-    partial void OnVirtualChanged(string value) => SetInfo(i => i.Virtual = value);
+    partial void OnIaEnabledChanged(string value) { if (value is not null) SetInfo(i => i.IaEnabled = value); }
+    partial void OnNsaChanged(string value) { if (value is not null) SetInfo(i => i.Nsa = value); }
+    partial void OnVirtualChanged(string value) { if (value is not null) SetInfo(i => i.Virtual = value); }
 
     [RelayCommand]
     private async Task RemoveBatteryAsync(DrawerBatteryViewModel battery)

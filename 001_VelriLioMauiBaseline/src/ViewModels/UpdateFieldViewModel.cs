@@ -54,6 +54,9 @@ public sealed partial class UpdateFieldViewModel : ObservableObject
     /// <summary>Choices for a <see cref="UpdateFieldKind.Picker"/> row.</summary>
     public IReadOnlyList<string> Options { get; }
 
+    /// <summary>The Picker's list, none on other rows: its hidden Picker would write null over a value not in it.</summary>
+    public IReadOnlyList<string> PickerOptions => IsPicker ? Options : null;
+
     public bool IsText => Kind == UpdateFieldKind.Text;
     public bool IsPicker => Kind == UpdateFieldKind.Picker;
     public bool IsBool => Kind == UpdateFieldKind.Bool;
@@ -78,8 +81,9 @@ public sealed partial class UpdateFieldViewModel : ObservableObject
 
     /// <summary>Editing the value means you want to apply the change —
     /// auto-check so the user needn't tick both. Skipped while the form is
-    /// pre-populating (see <see cref="_armed"/>).</summary>
-    partial void OnTextValueChanged(string value) { if (_armed) Apply = true; }
+    /// pre-populating (see <see cref="_armed"/>). A Picker writes null when the value is not
+    /// among its items, which is no edit.</summary>
+    partial void OnTextValueChanged(string value) { if (_armed && value is not null) Apply = true; }
     /// <summary>
     /// The value hooks only set Apply to true and never clear it, so reverting an edit leaves the
     /// row checked.

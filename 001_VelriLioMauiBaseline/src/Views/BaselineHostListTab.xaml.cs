@@ -68,14 +68,21 @@ public partial class BaselineHostListTab : ContentView
 
         // Reflect a drawer opened before this tab's handler existed.
         if (_viewModel.HostDrawer is not null)
+        {
+            hostDrawerView.BindingContext = _viewModel.HostDrawer;
             _drawer.SetOpen(true);
+        }
     }
 
     private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
         // The drawer is open exactly while HostDrawer is non-null; the close callback above clears
-        // it to keep both sides in step.
+        // it to keep both sides in step. The drawer keeps its last host while closed: a context of
+        // null would reset its pickers, which write the reset back into that host.
         if (e.PropertyName == nameof(BaselineEditorViewModel.HostDrawer))
+        {
+            if (_viewModel?.HostDrawer is { } hostDrawer) hostDrawerView.BindingContext = hostDrawer;
             _drawer.SetOpen(_viewModel?.HostDrawer != null);
+        }
     }
 }
