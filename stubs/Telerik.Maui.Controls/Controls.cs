@@ -137,8 +137,14 @@ public class RadComboBox : View
 
     public static readonly BindableProperty SelectedItemProperty =
         BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(RadComboBox), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((RadComboBox)b).SelectionChanged?.Invoke(b,
-                new ComboBoxSelectionChangedEventArgs(n is null ? Array.Empty<object>() : new[] { n }, o is null ? Array.Empty<object>() : new[] { o })));
+            propertyChanged: (b, o, n) =>
+            {
+                // An editable box shows the picked item's text, as its own text.
+                if (b is RadComboBox { IsEditable: true } box && n is not null)
+                    box.Text = (box.DisplayMemberPath is { } path ? n.GetType().GetProperty(path)?.GetValue(n) : n)?.ToString() ?? "";
+                ((RadComboBox)b).SelectionChanged?.Invoke(b,
+                    new ComboBoxSelectionChangedEventArgs(n is null ? Array.Empty<object>() : new[] { n }, o is null ? Array.Empty<object>() : new[] { o }));
+            });
 
     public static readonly BindableProperty TextProperty =
         BindableProperty.Create(nameof(Text), typeof(string), typeof(RadComboBox), null, BindingMode.TwoWay);
