@@ -159,7 +159,7 @@ public static class MauiProgram
     /// <summary>Writes one finding's POA&amp;M and remediation columns; true when a cell changed.</summary>
     static bool FillTracking(DataRow row, bool poamLoaded, PoamItem? item, bool planOpen, RemediationPlanEntryInfo? entry)
     {
-        object Plan(string? value) => planOpen ? value ?? "" : "No Remediation Plan Loaded";
+        object Plan(string? value) => planOpen ? value ?? "" : Reporting.ReportSectionCatalog.NoRemediationPlanLoaded;
         (string Column, object Value)[] cells =
         [
             (VulnColumns.EmassPoamStatus, poamLoaded
@@ -183,12 +183,9 @@ public static class MauiProgram
     }
 
     /// <summary>The loaded remediation plan's entry for <paramref name="id"/>, the one in the plan marked for new items first.</summary>
-    static RemediationPlanEntryInfo? PlanEntry(string id)
-    {
-        var rows = Services?.GetService<RemediationPlanEditorViewModel>()?.GetItemsForVulnId(id) ?? [];
-        return (rows.FirstOrDefault(r => r.File.IsSaveTarget) ?? rows.FirstOrDefault()) is { } r
+    static RemediationPlanEntryInfo? PlanEntry(string id) =>
+        Services?.GetService<RemediationPlanEditorViewModel>() is { } planKit && AnalyzePaneViewModel.PlanItemFor(planKit, id) is { } r
             ? new RemediationPlanEntryInfo(r.VulnId, r.Status, r.Action, r.Category, r.AssignedTo, r.Poc, r.Ecd, r.CompletedDate,
                 r.Mitigation, r.Details, r.Comments, r.FileName)
             : null;
-    }
 }

@@ -20,7 +20,7 @@ public static class ReportSectionCatalog
     static readonly string[] Severities = ["Critical", "High", "Medium", "Low", "Information"];
 
     /// <summary>What the loader writes in the remediation columns while no plan is loaded.</summary>
-    const string NoRemediationPlanLoaded = "No Remediation Plan Loaded";
+    internal const string NoRemediationPlanLoaded = "No Remediation Plan Loaded";
 
     static readonly string[] FindingColumns =
     [
@@ -41,6 +41,8 @@ public static class ReportSectionCatalog
         // The inventory comes from the port-scanner and host plugins, which are informational, so
         // the inventory sections keep the scope's scans and hosts but not its severity floor.
         IEnumerable<DataRow> inventory(ReportScope s) => Findings(store, s with { SeverityFloor = null, IncludeInformational = true });
+        // By IP: the host-info rows may name a host by its NetBIOS name, the findings by its resolved name.
+        HashSet<string> inventoryHosts(ReportScope s) => inventory(s).Select(r => Text(r, VulnColumns.HostIP)).ToHashSet(StringComparer.OrdinalIgnoreCase);
         return new ReportSectionRegistry()
             .Add(new KpiSection(KeyExecutiveSummary, "Executive Summary", "Overview", s => Metrics(rows(s)),
                 s => $"{rows(s).Count()} findings across {Hosts(rows(s))} hosts.", "Hosts, findings and the severity split."))
@@ -66,13 +68,12 @@ public static class ReportSectionCatalog
             .Add(new TabularSection(KeyHardware, "Hardware", "Inventory", s => Select(store._dtVulns, inventory(s), HostColumns, distinct: true)))
             .Add(new TabularSection(KeyHostInfo, "Host Information", "Inventory", s =>
             {
-                // By IP: the host-info rows may name a host by its NetBIOS name, the findings by its resolved name.
-                var hosts = inventory(s).Select(r => Text(r, VulnColumns.HostIP)).ToHashSet(StringComparer.OrdinalIgnoreCase);
+                var hosts = inventoryHosts(s);
                 return Select(store._dtHostInfo, store._dtHostInfo.AsEnumerable().Where(r => hosts.Contains(Text(r, VulnColumns.HostIP))));
             }))
             .Add(new TabularSection(KeySoftware, "Software", "Inventory", s =>
             {
-                var hosts = inventory(s).Select(r => Text(r, VulnColumns.HostIP)).ToHashSet(StringComparer.OrdinalIgnoreCase);
+                var hosts = inventoryHosts(s);
                 return Select(store._dtHostCpe, store._dtHostCpe.AsEnumerable()
                     .Where(r => (s.ScanFiles.Count == 0 || s.ScanFiles.Contains(Text(r, VulnColumns.FilenamePath))) && hosts.Contains(Text(r, VulnColumns.HostIP))));
             }))

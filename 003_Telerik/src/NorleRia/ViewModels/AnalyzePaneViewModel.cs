@@ -126,11 +126,17 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
         if (e.Structural) RefreshPlanItem();
     }
 
-    /// <summary>The plan's entry for the row's finding, the one in the plan marked for new items first.</summary>
+    /// <summary>The plan's entry for <paramref name="id"/>, the one in the plan marked for new items first.</summary>
+    internal static RemediationItemRow? PlanItemFor(RemediationPlanEditorViewModel planKit, string? id)
+    {
+        var rows = planKit.GetItemsForVulnId(id);
+        return rows.FirstOrDefault(r => r.File.IsSaveTarget) ?? rows.FirstOrDefault();
+    }
+
+    /// <summary>The plan's entry for the row's finding.</summary>
     private void RefreshPlanItem()
     {
-        var rows = PlanKit.GetItemsForVulnId(_findingId);
-        PlanItem = rows.FirstOrDefault(r => r.File.IsSaveTarget) ?? rows.FirstOrDefault();
+        PlanItem = PlanItemFor(PlanKit, _findingId);
         OnPropertyChanged(nameof(ShowPlanHint));
         OnPropertyChanged(nameof(ShowAddToPlan));
     }
