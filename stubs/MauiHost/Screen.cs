@@ -83,11 +83,12 @@ public static class Screen
         SearchBar s => s.Text,
         Switch s => s.IsToggled.ToString(),
         CheckBox c => c.IsChecked.ToString(),
+        RadioButton r => r.IsChecked.ToString(),
         Picker p => p.Items.ElementAtOrDefault(p.SelectedIndex),
         Page p => p.Title,
         TabViewItem t => t.HeaderText,
         RadTabView t => string.Join(" | ", t.Items.Select(i => i.IsSelected ? $"[{i.HeaderText}]" : i.HeaderText)),
-        RadComboBox c => c.SelectedItem?.ToString() ?? c.Text,
+        RadComboBox c => c.IsEditable ? c.Text : c.SelectedItem?.ToString() ?? c.Text,
         _ => e.GetType().GetProperty("Text")?.GetValue(e) as string,
     };
 
@@ -256,6 +257,9 @@ public static class Screen
             case CheckBox c:
                 c.IsChecked = !c.IsChecked;
                 break;
+            case RadioButton r:
+                r.IsChecked = true;
+                break;
             default:
                 var command = e.GetType().GetProperty("Command")?.GetValue(e) as System.Windows.Input.ICommand;
                 if (command is null)
@@ -277,7 +281,8 @@ public static class Screen
             case InputView input: input.Text = value; break;
             case Switch s: s.IsToggled = bool.Parse(value); break;
             case CheckBox c: c.IsChecked = bool.Parse(value); break;
-            case Label: return $"cannot set {e.GetType().Name}";
+            case RadioButton r: r.IsChecked = bool.Parse(value); break;
+            case Label or Button: return $"cannot set {e.GetType().Name}";
             case Picker p:
                 // The item shown with that text, else the item at that index.
                 var index = p.Items.ToList().FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));

@@ -161,6 +161,16 @@ public class AnalyzePageTests(AppHost app)
             var item = JsonSerializer.Deserialize<RemediationPlanDocument>(File.ReadAllText(plan))!.Items.Single();
             Assert.Equal(("155999", "In Progress", "Plugin 155999"), (item.VulnId, item.Status, item.Title));
 
+            // A second plan marked for new items gives its entry; a POC saved from the drawer reaches its POA&M tab.
+            var second = LoadingTests.Write("drawer2.json", JsonSerializer.Serialize(new RemediationPlanDocument { Items = [new() { VulnId = "155999", Poc = "M. Chen" }] }));
+            LoadingTests.Ui(app, () => plans.LoadPathsAsync([second]));
+            app.Run(() => { plans.SetSaveTargetCommand.Execute(plans.Files[1]); return 0; });
+            Assert.Contains("Entry \"M. Chen\"", Screen("show"));
+            Screen("set POC Q. Hart");
+            LoadingTests.Ui(app, plans.FlushSavesAsync);
+            var pane = (AnalyzePaneViewModel)services.GetRequiredService<AnalyzeViewModel>().SelectedPane!;
+            WaitFor(() => app.Run(() => pane.PoamTab.Fields.Single(f => f.Name == VulnColumns.RemediationPoc).Value) == "Q. Hart");
+
             // The exception starts from the row's plugin ID; its type and comment go to the open baseline.
             LoadingTests.Ui(app, async () =>
             {

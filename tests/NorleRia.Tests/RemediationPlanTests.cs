@@ -280,7 +280,7 @@ public class RemediationPlanTests(AppHost app)
         var created = app.Run(() => vm.GetOrCreateItem(" V-77 "));
         Assert.Equal(("V-77", "api-b.json"), (created!.VulnId, created.FileName));
         WaitFor(() => Read(b).FindItem("V-77") is not null);
-        WaitFor(() => changes.SequenceEqual([true, false]));
+        WaitFor(() => changes.SequenceEqual([true, true, false]));
         Assert.Null(vm.GetOrCreateItem(" "));
     }
 

@@ -281,6 +281,7 @@ public sealed partial class RemediationPlanEditorViewModel : ObservableObject
 	private void SetSaveTarget(PlanFileViewModel? file)
 	{
 		foreach (var f in Files) f.IsSaveTarget = ReferenceEquals(f, file);
+		PlansChanged?.Invoke(this, new PlansChangedEventArgs(structural: true));
 	}
 
 	/// <summary>Startup: auto-load the files a previous session left open; absent ones are skipped.</summary>

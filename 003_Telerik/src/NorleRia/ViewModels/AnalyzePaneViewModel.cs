@@ -92,7 +92,19 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
     private Task RefreshAsync()
     {
         FindingsView = new DataView(_coordinator.Nessus._dtVulns);
+        // The open drawer's tabs show the row's values as they now stand; a row a reload dropped keeps its last ones.
+        if (IsDrawerOpen && _openRow is { Row.RowState: not DataRowState.Detached } row) SetTabRows(row);
         return Task.CompletedTask;
+    }
+
+    private DataRowView? _openRow;
+
+    private void SetTabRows(DataRowView row)
+    {
+        _openRow = row;
+        VulnerabilityTab.SetRow(row);
+        RiskTab.SetRow(row);
+        PoamTab.SetRow(row);
     }
 
     /// <summary>Opens the drawer on <paramref name="row"/> when opening details on click is on.</summary>
@@ -100,9 +112,7 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
     {
         if (!DrawerEnabled)
             return;
-        VulnerabilityTab.SetRow(row);
-        RiskTab.SetRow(row);
-        PoamTab.SetRow(row);
+        SetTabRows(row);
         string? G(string c) => row.Row.Table.Columns.Contains(c) ? row[c]?.ToString() : null;
         var host = G(VulnColumns.Hostname) is { Length: > 0 } h ? h : G(VulnColumns.HostIP);
         DrawerTitle = string.IsNullOrWhiteSpace(host) ? G(VulnColumns.PluginName) : $"{host} — {G(VulnColumns.PluginName)}";
