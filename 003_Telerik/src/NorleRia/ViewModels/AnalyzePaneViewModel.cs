@@ -25,6 +25,8 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
     private readonly BaselineEditorViewModel _baseline;
     /// <summary>The open row's plugin ID, the key of its plan entry and exception.</summary>
     private string? _findingId;
+    /// <summary>The open row, which the drawer's tabs show.</summary>
+    private DataRowView? _openRow;
     private bool _openingRow;
     private static readonly string[] ExceptionTypeValues = [ExceptionTypes.Documented, ExceptionTypes.FalsePositive, ExceptionTypes.Misleading, ExceptionTypes.NotDefined];
 
@@ -96,8 +98,6 @@ public partial class AnalyzePaneViewModel : ObservableObject, IAnalyzeTab
         if (IsDrawerOpen && _openRow is { Row.RowState: not DataRowState.Detached } row) SetTabRows(row);
         return Task.CompletedTask;
     }
-
-    private DataRowView? _openRow;
 
     private void SetTabRows(DataRowView row)
     {
