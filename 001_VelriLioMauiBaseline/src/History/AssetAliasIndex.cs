@@ -219,7 +219,12 @@ public sealed class AssetAliasIndex
 
         _merged[loser] = winner;
         // The loser is no longer a live key, so it must not be listed as provisional.
-        _provisional.Remove(loser);
+        bool loserWasProvisional = _provisional.Remove(loser);
+        // A loser backed by strong evidence passes that evidence to the winner.
+        if (!loserWasProvisional)
+        {
+            _provisional.Remove(winner);
+        }
         return winner;
     }
 
