@@ -126,9 +126,11 @@ public class BaselineTests(AppHost app)
         Assert.Empty(vm.Document!.Hosts);
         Assert.True(File.Exists(created));
 
-        Ui(() => { vm.CloseCommand.Execute(null); return Task.CompletedTask; });
+        // An edit closed before the autosave's delay is written, not lost.
+        Ui(() => { vm.AddException(new ExceptionEntry { Id = "V-3", Type = "documented" }); vm.CloseCommand.Execute(null); return Task.CompletedTask; });
         Assert.False(vm.HasDocument);
         Assert.Null(vm.Document);
+        Assert.Contains("V-3", File.ReadAllText(created));
     }
 
     [Fact]

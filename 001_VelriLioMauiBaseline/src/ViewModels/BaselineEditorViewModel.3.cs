@@ -102,6 +102,25 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
     [RelayCommand]
     private void Close()
     {
+        _ = CloseAfterSaveAsync();
+    }
+
+    private async Task CloseAfterSaveAsync()
+    {
+        try
+        {
+            await FlushPendingSaveAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Save failed: " + ex.Message;
+        }
+
+        if (!await ConfirmDiscardAsync())
+        {
+            return;
+        }
+
         CloseDocument();
     }
 
