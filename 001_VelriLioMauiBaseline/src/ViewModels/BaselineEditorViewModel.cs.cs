@@ -271,6 +271,9 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
             FilePath = member.GetFullName();
             IsLegacyFile = legacy;
             HasDocument = true;
+            OnPropertyChanged(nameof(IsConnectivitySet));
+            OnPropertyChanged(nameof(IsConnectivityNotSet));
+            OnPropertyChanged(nameof(CanConvertToCurrentSchema));
             // The title shows only the file name, never the full path.
             Title = $"STIG Node Baseline Editor — {Path.GetFileName(member.GetFileName())}";
             await RebuildDocumentRowsAsync();
@@ -753,8 +756,17 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
             return;
         }
 
-        // Exceptions from loading the workbook are not caught here. They propagate to the command.
-        CsvDocument source = AcasSyncService.LoadFromXlsx(member.GetFullName());
+        // Exceptions from loading the workbook are shown as an error toast.
+        CsvDocument source;
+        try
+        {
+            source = AcasSyncService.LoadFromXlsx(member.GetFullName());
+        }
+        catch (Exception ex)
+        {
+            Toast.Show(ToastPlacement.Top, ToastKind.Error, $"Could not load ACAS workbook: {ex.Message}");
+            return;
+        }
 
         await ApplyAcasSyncAsync(source);
     }
