@@ -6,9 +6,9 @@ namespace VelriLio.Maui.Baseline.Views;
 
 public partial class BaselineEditorView : ContentView
 {
-    private sealed class EditorScope
+    private sealed partial class EditorScope
     {
-        internal sealed class ScopeEntry
+        internal sealed partial class ScopeEntry
         {
         }
     }
