@@ -111,7 +111,7 @@ namespace NorleRia
             if (VulnerabilityManager.Instance == null)
             {
                 var vulnDbService = new VulnerabilityManagementService();
-                vulnDbService.InitializeAsync().ConfigureAwait(false);
+                Task.Run(() => vulnDbService.InitializeAsync()).GetAwaiter().GetResult();
                 VulnerabilityManager.InitializeOnce(new VulnerabilityManager(vulnDbService));
             }
 
