@@ -8,7 +8,7 @@ namespace Telerik.Theming.Platform.Styles {
     /// </summary>
     [XamlCompilation(Compile)]
     [XamlFilePath("TelerikTheming\\Styles\\Platform\\AIPrompt.xaml")]
-    public class AIPrompt : ResourceDictionary {
+    public partial class AIPrompt : ResourceDictionary {
 
     }
 }
