@@ -6,5 +6,5 @@ namespace Telerik.Theming.Platform.Styles
     /// Contains the platform styling definitions for the AutoComplete control in the XAML format.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public class AutoComplete : ResourceDictionary { }
+    public partial class AutoComplete : ResourceDictionary { }
 }
