@@ -9,7 +9,7 @@ namespace Telerik.Theming.Platform.Styles
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("TelerikTheming\\Styles\\Platform\\Chat.xaml")]
 
-    public class Chat : ResourceDictionary
+    public partial class Chat : ResourceDictionary
     {
     }
 }
