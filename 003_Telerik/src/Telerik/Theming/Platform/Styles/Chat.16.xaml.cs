@@ -8,7 +8,7 @@ namespace Telerik.Theming.Platform.Styles
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("TelerikTheming\\Styles\\Platform\\Chat.xaml")]
-    public class Chat : ResourceDictionary
+    public partial class Chat : ResourceDictionary
     {
     }
 }
