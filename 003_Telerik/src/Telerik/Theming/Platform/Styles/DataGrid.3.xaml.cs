@@ -12,7 +12,7 @@ namespace Telerik.Theming.Platform.Styles
 	/// </summary>
 	[global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\DataGrid.xaml")]
 	[global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-	public class DataGrid : global::Microsoft.Maui.Controls.ResourceDictionary
+	public partial class DataGrid : global::Microsoft.Maui.Controls.ResourceDictionary
 	{
 	}
 } // Telerik.Theming.Platform.Styles
