@@ -7,6 +7,6 @@ namespace Telerik.Theming.Platform.Styles;
 /// Compiled XAML rather than runtime parsing, so these grid styles load faster.
 /// </summary>
 [XamlCompilation(XamlCompilationOptions.Compile)]
-public class DataGrid : ResourceDictionary
+public partial class DataGrid : ResourceDictionary
 {
 }
