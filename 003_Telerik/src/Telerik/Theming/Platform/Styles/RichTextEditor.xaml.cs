@@ -5,6 +5,6 @@ namespace Telerik.Theming.Platform.Styles;
 /// </summary>
 [Microsoft.Maui.Controls.Xaml.XamlFilePath("TelerikTheming\\Styles\\Platform\\RichTextEditor.xaml")]
 [Microsoft.Maui.Controls.Xaml.XamlCompilation(Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-public class RichTextEditor : Microsoft.Maui.Controls.ResourceDictionary
+public partial class RichTextEditor : Microsoft.Maui.Controls.ResourceDictionary
 {
 }
