@@ -10,7 +10,7 @@ namespace Telerik.Theming.Platform.Styles
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("TelerikTheming\\Styles\\Platform\\Scheduler.xaml")]
-    public class Scheduler : ResourceDictionary
+    public partial class Scheduler : ResourceDictionary
     {
     }
 }
