@@ -7,7 +7,7 @@ namespace Telerik.Theming.Platform.Styles
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("TelerikTheming\\Styles\\Platform\\Scheduler.xaml")]
-    public class Scheduler : Microsoft.Maui.Controls.ResourceDictionary
+    public partial class Scheduler : Microsoft.Maui.Controls.ResourceDictionary
     {
 
     }
