@@ -7,7 +7,7 @@ namespace Telerik.Theming.Platform.Styles;
 /// Compiles the paired markup ahead of time, so markup errors surface at build.
 /// </summary>
 [XamlCompilation(XamlCompilationOptions.Compile)]
-public class Toolbar : ResourceDictionary
+public partial class Toolbar : ResourceDictionary
 {
     private sealed class ToolbarScope
     {
