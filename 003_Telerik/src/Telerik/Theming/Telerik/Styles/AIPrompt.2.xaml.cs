@@ -7,6 +7,6 @@ namespace Telerik.Theming.Telerik.Styles;
 /// Defines styles for the AIPrompt view.
 /// </summary>
 [XamlCompilation(XamlCompilationOptions.Compile)]
-public class AIPrompt : ResourceDictionary
+public partial class AIPrompt : ResourceDictionary
 {
 }
