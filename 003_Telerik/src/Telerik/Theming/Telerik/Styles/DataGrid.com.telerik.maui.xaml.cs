@@ -9,7 +9,7 @@ namespace Telerik.Theming.Telerik.Styles
     /// </summary>
     [XamlFilePath("TelerikTheming\\Styles\\Telerik\\DataGrid.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public class DataGrid : ResourceDictionary
+    public partial class DataGrid : ResourceDictionary
     {
     }
 }
