@@ -8,7 +8,7 @@ namespace Telerik.Theming.Telerik.Styles
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("TelerikTheming\\Styles\\Telerik\\DataGrid.xaml")]
-    public class DataGrid : ResourceDictionary
+    public partial class DataGrid : ResourceDictionary
     {
     }
 }
