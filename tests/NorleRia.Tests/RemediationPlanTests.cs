@@ -130,6 +130,11 @@ public class RemediationPlanTests(AppHost app)
         Assert.NotNull(saved.LastUpdatedUtc);
         WaitFor(() => vm.SaveStatus == "✓ All changes saved automatically");
 
+        // Reloading the plan at once, as from the recent list, first writes the edit.
+        Ui(() => vm.Rows![0].Comments = "vendor patch due");
+        Await(() => vm.LoadPathsAsync([plan]));
+        Assert.Equal("vendor patch due", vm.Rows![0].Comments);
+
         // The plan's folder goes away: the save fails, the file stays dirty, and a retry writes it.
         var moved = _dir + "-away";
         Directory.Move(_dir, moved);

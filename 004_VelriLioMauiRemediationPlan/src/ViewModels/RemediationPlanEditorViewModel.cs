@@ -182,6 +182,9 @@ public sealed partial class RemediationPlanEditorViewModel : ObservableObject
 				// Recorded as recent before loading, so a path that fails to load still appears in
 				// the list.
 				_settings.AddRecentFile(path);
+				// Unsaved edits of an already-loaded copy are written first, so the reload reads them back.
+				if (Files.Any(f => f.IsDirty && string.Equals(f.FilePath, path, StringComparison.OrdinalIgnoreCase)))
+					await FlushSavesAsync();
 
 				RemediationPlanLoadResult result;
 				try
@@ -749,7 +752,7 @@ public sealed partial class RemediationPlanEditorViewModel : ObservableObject
 			try
 			{
 				await Task.Delay(700, cts.Token);
-				await SaveDirtyAsync();
+				await MainThread.InvokeOnMainThreadAsync(SaveDirtyAsync);
 			}
 			catch (OperationCanceledException) { /* superseded by a newer edit */ }
 			catch (Exception ex)
@@ -786,14 +789,21 @@ public sealed partial class RemediationPlanEditorViewModel : ObservableObject
 					// Stamped before the write, so a failed write still leaves the new modified
 					// time in memory.
 					file.Document.ModifiedUtc = DateTimeOffset.UtcNow;
-					await _fileService.SaveAsync(file.Document, file.SavePath);
-					// The dirty flag is cleared only after a successful write. A file that failed
-					// stays dirty, and the next save or retry writes it again.
+					// The dirty flag is cleared before the write, so an edit made during the write
+					// marks it dirty again. A file that failed is marked dirty again, and the next
+					// save or retry writes it again.
 					await MainThread.InvokeOnMainThreadAsync(() => file.IsDirty = false);
+					await _fileService.SaveAsync(file.Document, file.SavePath);
 				}
 				catch (RemediationPlanFileException ex)
 				{
+					await MainThread.InvokeOnMainThreadAsync(() => file.IsDirty = true);
 					failures.Add(ex.Message);
+				}
+				catch
+				{
+					await MainThread.InvokeOnMainThreadAsync(() => file.IsDirty = true);
+					throw;
 				}
 			}
 
