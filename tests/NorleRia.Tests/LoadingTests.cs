@@ -151,11 +151,14 @@ public class LoadingTests(AppHost app)
     {
         var zip = Path.Combine(Directory.CreateTempSubdirectory("norleria-zip-").FullName, "scans.zip");
         using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-        using (var writer = new StreamWriter(archive.CreateEntry("inner/weekly.nessus").Open()))
-            writer.Write(Scan);
+            foreach (var name in new[] { "inner/weekly.nessus", "other/weekly.nessus" })
+                using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
+                    writer.Write(Scan);
 
         var classified = app.Host.Services.GetRequiredService<IFileService>().ClassifyPaths([zip]);
-        var path = Assert.Single(classified.Nessus);
+        // Two scans of one name in different folders are both kept, each in its own file.
+        Assert.Equal(2, classified.Nessus.Distinct().Count());
+        var path = classified.Nessus[0];
         Ui(app, () => Loader.LoadAsync(path, Store));
         try
         {

@@ -127,10 +127,15 @@ namespace NorleRia.Helpers
                         // Extract only recognized .nessus files or nested .zip files
                         if (entry.FullName.EndsWith(".nessus", StringComparison.OrdinalIgnoreCase))
                         {
-                            // Entry paths are flattened to the bare file name. Two scans with the
-                            // same name in one archive therefore overwrite each other, yet both
-                            // paths are listed.
+                            // Entry paths are flattened to the bare file name. A scan whose name is
+                            // already taken in this archive goes into a random folder of its own.
                             string destPath = Path.Combine(extractPath, Path.GetFileName(entry.FullName));
+                            if (File.Exists(destPath))
+                            {
+                                string subPath = Path.Combine(extractPath, Path.GetFileNameWithoutExtension(Path.GetRandomFileName()));
+                                Directory.CreateDirectory(subPath);
+                                destPath = Path.Combine(subPath, Path.GetFileName(entry.FullName));
+                            }
                             entry.ExtractToFile(destPath, overwrite: true);
                             extractedFiles.Add(destPath);
                         }
