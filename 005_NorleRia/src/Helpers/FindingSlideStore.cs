@@ -29,6 +29,18 @@ public sealed class FindingSlideStore
 		catch (Exception) { return new(); }
 	}
 
+	/// <summary>Reads the file for a rewrite: missing or corrupt gives an empty list, I/O errors propagate.</summary>
+	private List<FindingSlideDefinition> LoadForWrite()
+	{
+		try
+		{
+			return File.Exists(_path)
+				? JsonSerializer.Deserialize<List<FindingSlideDefinition>>(File.ReadAllText(_path), Json) ?? new()
+				: new();
+		}
+		catch (JsonException) { return new(); }
+	}
+
 	/// <summary>Adds or replaces (by name) a saved slide and writes the file.</summary>
 	/// <param name="definition">Slide to store.</param>
 	/// <returns>The complete, updated list.</returns>
@@ -36,7 +48,7 @@ public sealed class FindingSlideStore
 	{
 		// Each write starts from the file as it is on disk, so a corrupt or missing file turns
 		// into an empty list and the next write replaces it with only this slide.
-		var all = Load();
+		var all = LoadForWrite();
 		// Names are matched case-insensitively, so "Summary" replaces "summary" rather than
 		// sitting beside it.
 		all.RemoveAll(d => string.Equals(d.Name, definition.Name, StringComparison.OrdinalIgnoreCase));
@@ -51,7 +63,7 @@ public sealed class FindingSlideStore
 	/// <returns>The complete, updated list.</returns>
 	public List<FindingSlideDefinition> Delete(string name)
 	{
-		var all = Load();
+		var all = LoadForWrite();
 		// A name with no match still rewrites the file, in sorted order.
 		all.RemoveAll(d => string.Equals(d.Name, name, StringComparison.OrdinalIgnoreCase));
 		Write(all);
