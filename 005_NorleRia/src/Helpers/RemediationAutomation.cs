@@ -90,7 +90,7 @@ public static class RemediationAnalytics
             if (!months.TryGetValue(key, out var m)) months[key] = m = new MonthFlow { Month = key };
             return m;
         }
-        int regressed = 0;
+        int regressed = 0, flagged = 0;
 
         foreach (var f in history.Findings.Values)
         {
@@ -104,6 +104,7 @@ public static class RemediationAnalytics
             // Denominator for RegressionPercent: findings that recurred, were intermittent, or are
             // closed.
             if (f.Recurred || f.Intermittent || !f.IsOpen) regressed++;
+            if (f.Recurred || f.Intermittent) flagged++;
             foreach (var o in f.Occurrences)
             {
                 // New per month = occurrence start month; a fix is credited to its fix month.
@@ -161,7 +162,7 @@ public static class RemediationAnalytics
         s.Overdue = overdueBySev.Values.Sum();
         s.FixedLast90 = fixDays90.Count;
         s.MedianFixDays90 = fixDays90.Count <= 0 ? null : Percentile(fixDays90, 0.5);
-        s.RegressionPercent = regressed <= 0 ? null : Percent(s.Recurred + s.Intermittent, regressed);
+        s.RegressionPercent = regressed <= 0 ? null : Percent(flagged, regressed);
         s.BySeverity.Add(new RemediationSeverityRow
         {
             Severity = "Total",
