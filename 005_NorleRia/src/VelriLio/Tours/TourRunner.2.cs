@@ -172,9 +172,13 @@ public sealed class TourRunner
                 await EndAsync(chaining: false);
                 return;
             }
-            // EndAsync bumps the generation, so a stop during the save leaves this call with
-            // nothing to do.
-            if (gen != _generation) return; // the visitor stopped while the session was saved
+            // EndAsync bumps the generation. A stop during the save found no session to end, so
+            // the session saved here is ended now.
+            if (gen != _generation)
+            {
+                if (Active is null) await EndAsync(chaining: false);
+                return;
+            }
         }
 
         if (!string.IsNullOrWhiteSpace(tour.Sample))
