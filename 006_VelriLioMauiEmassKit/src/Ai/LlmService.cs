@@ -59,10 +59,11 @@ public class LlmService : IDisposable
     public void Connect(LlmConnectionSettings settings)
     {
         ArgumentNullException.ThrowIfNull(settings);
-        // The old client is disposed before the new one is built; if building throws, the slot
-        // still holds the disposed client and IsConnected stays true.
+        // The new client is built before the old one is disposed; if building throws, the slot
+        // keeps the old, still-live client.
+        var client = CreateChatClient(settings);
         _chatClient?.Dispose();
-        _chatClient = CreateChatClient(settings);
+        _chatClient = client;
         RaiseStateChanged();
     }
 
