@@ -1,5 +1,6 @@
 using VelriLio.Maui.EmassKit.Abstractions;
 using VelriLio.Maui.EmassKit.Models;
+using System.Text.RegularExpressions;
 
 namespace VelriLio.Maui.EmassKit.Services;
 
@@ -360,7 +361,7 @@ public static class PoamCorrections
 
         // Duplicates are removed ignoring case, but "pc-1" and "pc-1.lan" both survive as separate
         // entries here.
-        return devicesAffected
+        return Regex.Replace(devicesAffected, @"[ \t]*\([^)]*\)", string.Empty)
             .Split(new[] { ',', ';', ' ', '|', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries)
             .Select(h => h.Trim())
             .Where(h => h.Length > 0)
