@@ -177,13 +177,13 @@ public static class PoamExcelWriter
     /// </summary>
     private static void SetText(Worksheet sheet, int row, int column, string value)
     {
+        value = value.ReplaceLineEndings("\r\n");
         // A longer value keeps at most 32,675 characters, trimmed, plus the 76-character marker.
         // That comes to at most 32,751 characters at this point.
         if (value.Length > 32_764)
         {
             value = value[..Math.Min(32_675, value.Length)].Trim() + "***OUTPUT EXCEEDED 32,767 CHARACTER LIMIT OF EXCEL AND HAD BEEN TRUNCATED***";
         }
-        value = value.ReplaceLineEndings("\r\n");
         // Stored as text, so values that look like numbers, dates or formulas are not
         // reinterpreted.
         sheet.Cells[row, column].SetValueAsText(value);
