@@ -62,8 +62,8 @@ public static class PoamReportBuilder
         IReadOnlyList<ChecklistRuleRow> rows, bool useRev5Ap)
     {
         // A separator is added only when both neighbouring parts are enabled. With comments on and
-        // details off, mitigation and comments are joined with no break.
-        var mitigationSeparator = config.UseRemediationPlanMitigation && config.AddFindingDetails ? "\r\n" : string.Empty;
+        // details off, mitigation and comments are still separated by a break.
+        var mitigationSeparator = config.UseRemediationPlanMitigation && (config.AddFindingDetails || config.AddFindingComments) ? "\r\n" : string.Empty;
         var detailsSeparator = config.AddFindingComments && config.AddFindingDetails ? "\r\n" : string.Empty;
 
         string? IdOf(ChecklistRuleRow row) => config.SecurityCheckIdType.Equals("RuleID", StringComparison.OrdinalIgnoreCase)
