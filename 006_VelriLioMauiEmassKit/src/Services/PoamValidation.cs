@@ -182,7 +182,7 @@ public static class PoamValidation
                         // Only a '(' after the first character splits the name; a leading '('
                         // keeps the host whole. For example, "db1(db1.local)" yields both
                         // "db1(db1.local)" and "db1".
-                        return paren > 0 ? new[] { host, host[..paren] } : new[] { host };
+                        return paren > 0 ? new[] { host, host[..paren].TrimEnd() } : new[] { host };
                     })
                     .Where(h => !string.IsNullOrWhiteSpace(h));
 
@@ -198,7 +198,9 @@ public static class PoamValidation
                 .Select(h => h.Trim()).ToList();
             // notInPoam holds open hosts missing from the POA&M, notOpen holds listed hosts that
             // are only closed, and resultNotLoaded holds listed hosts found in neither set.
-            List<string> notInPoam = openHosts.Except(deviceTokens, StringComparer.OrdinalIgnoreCase).ToList();
+            List<string> notInPoam = matched.Where(r => r.Status == "Open")
+                .Where(r => !ExpandHostnames(new[] { r }).Any(h => deviceTokens.Contains(h, StringComparer.OrdinalIgnoreCase)))
+                .SelectMany(r => ExpandHostnames(new[] { r })).Distinct().ToList();
             List<string> notOpen = deviceTokens.Intersect(closedHosts, StringComparer.OrdinalIgnoreCase).ToList();
             List<string> resultNotLoaded = deviceTokens.Except(openHosts.Concat(closedHosts), StringComparer.OrdinalIgnoreCase).ToList();
 
