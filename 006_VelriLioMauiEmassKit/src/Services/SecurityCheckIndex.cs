@@ -79,9 +79,9 @@ public sealed class SecurityCheckIndex
         // This is reached only when the whole cell matched nothing; TrimEntries means "A; B"
         // yields "A" and "B" without stray spaces.
         var tokens = trimmed.Split(TokenSeparators, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-        // A single token is the same text as the whole cell, which already failed, so it is not
+        // A single token that is the same text as the whole cell already failed, so it is not
         // looked up again.
-        if (tokens.Length <= 1)
+        if (tokens.Length == 0 || (tokens.Length == 1 && tokens[0] == trimmed))
         {
             return [];
         }
