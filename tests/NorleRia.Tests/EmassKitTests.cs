@@ -254,9 +254,15 @@ public class EmassKitTests(AppHost app)
         Assert.DoesNotContain(vm.Corrections, c => c.Item.PoamItemId == "1001" && c.Kind == CorrectionKind.NotOpenInTestResults);
 
         app.Run(() => { foreach (var item in vm.Items) vm.SelectedRows.Add(item); vm.OpenBulkUpdateCommand.Execute(null); return 0; });
-        app.Run(() => { vm.BulkGroups.SelectMany(g => g.Fields).Single(f => f.Key == nameof(PoamUpdateItem.OfficeOrg)).TextValue = "Cyber Ops"; return 0; });
+        app.Run(() =>
+        {
+            var fields = vm.BulkGroups.SelectMany(g => g.Fields).ToList();
+            fields.Single(f => f.Key == nameof(PoamUpdateItem.OfficeOrg)).TextValue = "Cyber Ops";
+            fields.Single(f => f.Key == nameof(PoamUpdateItem.Summary)).TextValue = "Weak TLS ciphers";
+            return 0;
+        });
         On(() => vm.ApplyBulkUpdateCommand.ExecuteAsync(null));
-        Assert.All(vm.Items, i => Assert.Equal("Cyber Ops", i.OfficeOrg));
+        Assert.All(vm.Items, i => Assert.Equal(("Cyber Ops", "Weak TLS ciphers"), (i.OfficeOrg, i.Summary)));
     }
 
     [Fact]

@@ -80,8 +80,7 @@ public static class PoamBulkFieldSet
 			var value = field.TextValue.Length == 0 ? null : field.TextValue;
 			
 			// Keys are compared by nameof, so renaming a property on PoamUpdateItem keeps the menu
-			// and this switch in step. A key with no matching case, such as Summary,
-			// DateIdentified or ActualCost, is skipped without any error.
+			// and this switch in step. A key with no matching case is skipped without any error.
 			switch (field.Key)
 			{
 				case nameof(PoamUpdateItem.SecurityChecks): item.SecurityChecks = value; break;
@@ -100,7 +99,10 @@ public static class PoamBulkFieldSet
 				case nameof(PoamUpdateItem.Impact): item.Impact = value; break;
 				case nameof(PoamUpdateItem.ResidualRiskLevel): item.ResidualRiskLevel = value; break;
 				case nameof(PoamUpdateItem.ResultingResidualRisk): item.ResultingResidualRisk = value; break;
+				case nameof(PoamUpdateItem.Summary): item.Summary = value; break;
 				case nameof(PoamUpdateItem.ControlVulnerabilityDescription): item.ControlVulnerabilityDescription = value; break;
+				case nameof(PoamUpdateItem.DateIdentified): item.DateIdentified = value; break;
+				case nameof(PoamUpdateItem.ActualCost): item.ActualCost = value; break;
 				case nameof(PoamUpdateItem.ThreatDescription): item.ThreatDescription = value; break;
 				case nameof(PoamUpdateItem.ImpactDescription): item.ImpactDescription = value; break;
 				case nameof(PoamUpdateItem.PredisposingConditions): item.PredisposingConditions = value; break;
