@@ -70,8 +70,8 @@ public partial class PoamUpdateViewModel : ObservableObject
         // _projectCheckCts later does not change which token this check reads.
         CancellationTokenSource cts = new();
         _projectCheckCts = cts;
-        // Off the UI thread, and only once the requests have settled: a later request cancels this one.
-        _ = System.Threading.Tasks.Task.Run(async () => { await System.Threading.Tasks.Task.Delay(400); if (!cts.IsCancellationRequested) { await RefreshProjectCheckAsync(); } });
+        // On the UI thread, and only once the requests have settled: a later request cancels this one.
+        Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(async () => { await System.Threading.Tasks.Task.Delay(400); if (!cts.IsCancellationRequested) { await RefreshProjectCheckAsync(); } });
     }
 
     /// <summary>
