@@ -94,8 +94,11 @@ public partial class PoamUpdateViewModel
     public bool IsAiNotFilling => !IsAiFilling;
 
     [RelayCommand]
-    private Task FillImpactDescriptionAsync() =>
-        FillAsync("ImpactDescription", "Impact Description", text => SelectedItem.ImpactDescription = text);
+    private Task FillImpactDescriptionAsync()
+    {
+        var item = SelectedItem;
+        return FillAsync("ImpactDescription", "Impact Description", text => item!.ImpactDescription = text);
+    }
 
     [RelayCommand]
     private Task FillMilestoneDescriptionAsync(PoamUpdateMilestone? milestone)
@@ -117,8 +120,7 @@ public partial class PoamUpdateViewModel
         }
 
         // The item is captured before the await, so a change of selection during drafting still
-        // hands the prompt the item that was selected when drafting began. The write delegate,
-        // however, may target SelectedItem as it is when the text arrives.
+        // hands the prompt the item that was selected when drafting began.
         var item = SelectedItem;
         if (item is null)
         {
