@@ -50,9 +50,10 @@ namespace VelriLio.Maui.DataGridKit.Commands
             var result = await MainThread.InvokeOnMainThreadAsync(() =>
                 saver.SaveAsync(string.Empty, suggestedFileName, csvStream, ct))
                 .ConfigureAwait(false);
-            // The save result is read but not acted on, so a cancelled or failed save returns
-            // normally.
-            _ = result.IsSuccessful;
+            // A failed save is surfaced to the caller through its exception; a cancelled one
+            // returns normally.
+            if (!result.IsSuccessful && result.Exception is not OperationCanceledException)
+                throw result.Exception ?? new IOException("The CSV file could not be saved.");
         }
 
         /// <remarks>
