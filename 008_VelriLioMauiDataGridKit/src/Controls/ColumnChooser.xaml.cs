@@ -67,6 +67,23 @@ public partial class ColumnChooser : ContentView
 
     private void OnColumnsCollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
     {
+        if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+        {
+            _entries.Clear();
+            if (sender is System.Collections.IEnumerable columns)
+            {
+                foreach (var item in columns)
+                {
+                    if (item is DataGridColumn column && !GridRowSelection.IsSelectionColumn(column))
+                    {
+                        _entries.Add(new ColumnEntry(column));
+                    }
+                }
+            }
+
+            return;
+        }
+
         if (e.OldItems is not null)
         {
             foreach (var oldItem in e.OldItems)
