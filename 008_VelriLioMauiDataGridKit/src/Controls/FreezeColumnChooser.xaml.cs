@@ -64,6 +64,23 @@ public partial class FreezeColumnChooser : ContentView
 
     private void OnColumnsCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
+        if (e.Action == NotifyCollectionChangedAction.Reset)
+        {
+            _entries.Clear();
+            if (sender is System.Collections.IEnumerable columns)
+            {
+                foreach (var item in columns)
+                {
+                    if (item is DataGridColumn column)
+                    {
+                        _entries.Add(new FreezeEntry(column));
+                    }
+                }
+            }
+
+            return;
+        }
+
         if (e.OldItems is not null)
         {
             foreach (var item in e.OldItems)
