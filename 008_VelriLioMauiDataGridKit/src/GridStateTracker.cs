@@ -35,6 +35,7 @@ internal sealed class GridStateTracker : IDisposable
     private System.Threading.CancellationTokenSource? _debounceCts;
     private bool _suspendCapture;
     private bool _initialLoadDone;
+    private bool _initialLoadStarted;
     private bool _disposed;
 
     /// <summary>
@@ -245,8 +246,9 @@ internal sealed class GridStateTracker : IDisposable
 
     private async Task TryInitialLoadAsync()
     {
-        if (_initialLoadDone)
+        if (_initialLoadDone || _initialLoadStarted)
             return;
+        _initialLoadStarted = true;
 
         // Columns may register after the Loaded event, so wait for the first column
         // (up to ~500ms) before capturing the factory default.
