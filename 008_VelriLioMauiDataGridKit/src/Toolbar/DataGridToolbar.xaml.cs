@@ -409,7 +409,7 @@ public partial class DataGridToolbar : ContentView
     private void OnGridSelectionChanged(object sender, SelectionChangeEventArgs e)
     {
         // Update the selection label when the choice is made
-        PART_SelectedLabel.Text = e.Index <= 0
+        PART_SelectedLabel.Text = e.Index < 0
             ? "Selected: None"
             : $"Selected: {RadGridView.View.SelectedItems.Count}";
     }
