@@ -33,6 +33,11 @@ public class WalkthroughTests(AppHost app)
         LoadingTests.Ui(app, () => coordinator.LoadFilesAsync([mine]));
         try
         {
+            // A tour stopped while its session is still being begun gives the user's scan back.
+            LoadingTests.Ui(app, () => { _ = Runner.StartAsync("files", autoPlay: false); return Runner.StopAsync(); });
+            Settle();
+            Assert.Equal([mine], Loaded());
+
             // The launcher's entry follows the guided tours setting.
             var settings = app.Host.Services.GetRequiredService<ISettingsService>();
             app.Run(() => settings.ShowGuidedTours = false);

@@ -150,6 +150,9 @@ public sealed class TourRunner
             }
             if (gen != _generation)
             {
+                // A stop during the begin found no session to end, so the session begun here is
+                // ended now.
+                if (Active is null) await EndAsync(chaining: false);
                 return;
             }
         }
