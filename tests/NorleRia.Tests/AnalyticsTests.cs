@@ -212,6 +212,18 @@ public class AnalyticsTests(AppHost app)
                 new PoamAgingOptions(true, 15, 30, 90, 180, true), today);
             Assert.NotEmpty(overdue.Rows);
         }, Scan, LaterScan);
+
+        // A finding that came back within the grace days and later recurred counts once in the
+        // regression rate.
+        var start = new DateTimeOffset(2024, 1, 1, 0, 0, 0, TimeSpan.Zero);
+        HistoryScan At(int day, params string[] plugins) => new("s" + day, day + ".nessus",
+            [new HostObservation("10.0.0.1", "alpha", start.AddDays(day), ScanStatusRules.LocalChecks, true, true,
+                ["mac:00:50:56:aa:bb:01"], plugins)]);
+        var both = FindingHistoryEngine.Derive([At(0, "1", "2"), At(30, "2"), At(40, "1", "2"), At(70, "2"), At(130, "1", "2")],
+            new FindingHistoryOptions(30));
+        Assert.True(both.For("s0", "10.0.0.1", "1") is { Recurred: true, Intermittent: true });
+        Assert.Equal(100, RemediationAnalytics.Build(both, _ => "Medium",
+            new PoamAgingOptions(true, 15, 30, 90, 180, true), DateTime.Today).RegressionPercent);
     }
 
     [Theory]

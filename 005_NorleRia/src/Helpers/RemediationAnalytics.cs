@@ -66,7 +66,7 @@ namespace NorleRia.Helpers
                 return m;
             }
 
-            int eligibleForRegression = 0;
+            int eligibleForRegression = 0, regressed = 0;
             foreach (var finding in history.Findings.Values)
             {
                 string s = severityOf(finding.PluginId) ?? string.Empty;
@@ -81,6 +81,8 @@ namespace NorleRia.Helpers
                 // The regression denominator counts findings that recurred, flickered, or are no
                 // longer open. A finding open since its first sighting with no repeat is left out.
                 if (finding.Recurred || finding.Intermittent || !finding.IsOpen) eligibleForRegression++;
+                // A finding that both recurred and flickered counts once here too.
+                if (finding.Recurred || finding.Intermittent) regressed++;
 
                 foreach (var occ in finding.Occurrences)
                 {
@@ -144,7 +146,7 @@ namespace NorleRia.Helpers
             summary.FixedLast90 = fixed90.Count;
             summary.MedianFixDays90 = fixed90.Count > 0 ? Percentile(fixed90, 0.5) : null;
             summary.RegressionPercent = eligibleForRegression > 0
-                ? Percent(summary.Recurred + summary.Intermittent, eligibleForRegression)
+                ? Percent(regressed, eligibleForRegression)
                 : null;
             summary.BySeverity.Add(new RemediationSeverityRow
             {
