@@ -183,6 +183,8 @@ public sealed class GridExcelService
         new XlsxFormatProvider().Export(workbook, stream, null);
         stream.Position = 0;
         var name = fileName.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase) ? fileName : fileName + ".xlsx";
-        await FileSaver.Default.SaveAsync(name, stream);
+        var result = await FileSaver.Default.SaveAsync(name, stream);
+        if (!result.IsSuccessful && result.Exception is not OperationCanceledException)
+            throw result.Exception ?? new IOException("The file could not be saved.");
     }
 }
