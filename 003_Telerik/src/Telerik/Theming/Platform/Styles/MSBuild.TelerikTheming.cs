@@ -7,7 +7,7 @@ namespace Telerik.Theming.Platform.Styles
   /// </summary>
   [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("TelerikTheming\\Styles\\Platform\\Chat.xaml")]
   [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-  public class Chat : global::Microsoft.Maui.Controls.ResourceDictionary
+  public partial class Chat : global::Microsoft.Maui.Controls.ResourceDictionary
   {
   }
 }

@@ -5,7 +5,7 @@ namespace Telerik.Theming.Platform.Styles
     /// Compiled XAML makes markup errors fail at build time, not at runtime.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public class SpeechToTextButton : Microsoft.Maui.Controls.ResourceDictionary 
+    public partial class SpeechToTextButton : Microsoft.Maui.Controls.ResourceDictionary 
     { 
     }
 }
