@@ -272,14 +272,14 @@ public sealed class AssetAliasIndex
 
         foreach (string provisional in other._provisional)
         {
-            string characteristic = Canonical(provisional);
+            string canonical = Canonical(provisional);
             // A provisional key that now owns a strong token in this index has been claimed, so it
             // is not marked provisional again.
-            if (_aliases.Any(kv => Canonical(kv.Value) == characteristic && TokenStrength(kv.Key) == IdentifierStrength.Strong))
+            if (_aliases.Any(kv => Canonical(kv.Value) == canonical && TokenStrength(kv.Key) == IdentifierStrength.Strong))
             {
                 continue;
             }
-            _provisional.Add(characteristic);
+            _provisional.Add(canonical);
         }
     }
 
