@@ -52,12 +52,12 @@ public sealed class AssetAliasIndex
         for (int hops = 0; hops <= 64; hops++)
         {
             // A key with no redirect, or one redirecting to itself, is already canonical.
-            if (!_merged.TryGetValue(current, out string until) || string.Equals(until, current, System.StringComparison.Ordinal))
+            if (!_merged.TryGetValue(current, out string next) || string.Equals(next, current, System.StringComparison.Ordinal))
             {
                 break;
             }
 
-            current = until;
+            current = next;
         }
 
         return current;
