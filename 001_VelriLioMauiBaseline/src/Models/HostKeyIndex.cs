@@ -59,14 +59,14 @@ public sealed class HostKeyIndex<T> where T : class
         bool useName,
         Func<T, bool> accept)
     {
-        var q = (Mac: AcasScanIndex.NormalizeMac(mac), Ip: (ip ?? "").Trim(), Name: (name ?? "").Trim());
+        var observed = (Mac: AcasScanIndex.NormalizeMac(mac), Ip: (ip ?? "").Trim(), Name: (name ?? "").Trim());
         HostKeyMatch<T>? weakest = null;
 
         (string Label, bool Enabled, Dictionary<string, List<T>> Map, string Value)[] keys =
         {
-            ("MAC", useMac, _byMac, q.Mac),
-            ("IP", useIp, _byIp, q.Ip),
-            ("hostname", useName, _byName, q.Name),
+            ("MAC", useMac, _byMac, observed.Mac),
+            ("IP", useIp, _byIp, observed.Ip),
+            ("hostname", useName, _byName, observed.Name),
         };
 
         foreach (var (label, enabled, map, value) in keys)
@@ -80,15 +80,15 @@ public sealed class HostKeyIndex<T> where T : class
                 var c = keysOf(candidate);
                 // True when another enabled key of the candidate also agrees
                 // with the observation.
-                if (useMac && label != "MAC" && q.Mac.Length > 0 &&
-                    AcasScanIndex.NormalizeMac(c.Mac) == q.Mac) return true;
-                if (useIp && label != "IP" && q.Ip.Length > 0 &&
-                    string.Equals((c.Ip ?? "").Trim(), q.Ip, StringComparison.OrdinalIgnoreCase))
+                if (useMac && label != "MAC" && observed.Mac.Length > 0 &&
+                    AcasScanIndex.NormalizeMac(c.Mac) == observed.Mac) return true;
+                if (useIp && label != "IP" && observed.Ip.Length > 0 &&
+                    string.Equals((c.Ip ?? "").Trim(), observed.Ip, StringComparison.OrdinalIgnoreCase))
                     return true;
                 // The hostname check is last, so its result stands as the final answer of this
                 // check.
-                if (useName && label != "hostname" && q.Name.Length > 0)
-                    return string.Equals((c.Name ?? "").Trim(), q.Name, StringComparison.OrdinalIgnoreCase);
+                if (useName && label != "hostname" && observed.Name.Length > 0)
+                    return string.Equals((c.Name ?? "").Trim(), observed.Name, StringComparison.OrdinalIgnoreCase);
                 return false;
             }
 
