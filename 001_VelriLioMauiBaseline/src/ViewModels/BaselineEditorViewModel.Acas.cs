@@ -56,8 +56,7 @@ public partial class BaselineEditorViewModel
     {
         try
         {
-            var scans = await _acas.GetScannedHostsAsync();
-            _acasScans = scans;
+            _acasScans = await _acas.GetScannedHostsAsync();
         }
         catch
         {
