@@ -206,7 +206,7 @@ public static class BaselineExportBuilder
     /// </summary>
     private static List<StigGroup> StigGroups(BaselineDocument document)
     {
-        var groups = HostStigPairs(document)
+        return HostStigPairs(document)
             .GroupBy(p => (p.Stig.Id, p.Stig.Version, p.Stig.Release))
             .Select(g => new StigGroup(
                 g.Key.Id,
@@ -216,6 +216,5 @@ public static class BaselineExportBuilder
                 string.Join(", ", g.Select(p => p.Host.Name).Distinct().OrderBy(n => n, StringComparer.Ordinal))))
             .OrderBy(g => g.Title, StringComparer.Ordinal)
             .ToList();
-        return groups;
     }
 }
