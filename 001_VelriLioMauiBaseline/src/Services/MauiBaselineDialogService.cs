@@ -119,5 +119,5 @@ public sealed class MauiBaselineDialogService : IBaselineDialogService
     /// </summary>
     private static Microsoft.Maui.Controls.Page? CurrentPage
         => Microsoft.Maui.Controls.Shell.Current
-           ?? (Microsoft.Maui.Controls.Application.Current as Microsoft.Maui.Controls.Application)?.Windows.FirstOrDefault()?.Page;
+           ?? Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page;
 }
