@@ -88,7 +88,7 @@ public sealed partial class AcasSyncViewModel : ObservableObject
     [RelayCommand]
     private void Apply()
     {
-        int addedHosts = 0, updatedHosts = 0;
+        int addedHosts = 0, updatedFields = 0;
         // Adds are applied before updates, and only checked items are applied and counted.
         foreach (var item in Adds.Where(a => a.Include))
         {
@@ -98,10 +98,10 @@ public sealed partial class AcasSyncViewModel : ObservableObject
         foreach (var item in Updates.Where(u => u.Include))
         {
             AcasSyncOps.ApplyUpdate(item.Candidate);
-            updatedHosts++;
+            updatedFields++;
         }
         // Counts reach the caller before the sheet closes. Cancel closes without calling this.
-        _onApplied(addedHosts, updatedHosts);
+        _onApplied(addedHosts, updatedFields);
         _onClosed();
     }
 
