@@ -91,8 +91,8 @@ public sealed class RemediationItemRow : ObservableObject
         get
         {
             // A row never edited has no timestamp and shows an empty cell.
-            var u = Item.LastUpdatedUtc;
-            return u == null ? "" : u.Value.ToLocalTime().ToString("yyyy-MM-dd HH:mm");
+            var lastUpdated = Item.LastUpdatedUtc;
+            return lastUpdated == null ? "" : lastUpdated.Value.ToLocalTime().ToString("yyyy-MM-dd HH:mm");
         }
     }
 
