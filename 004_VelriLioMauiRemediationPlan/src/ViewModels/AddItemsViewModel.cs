@@ -86,7 +86,7 @@ namespace VelriLio.Maui.RemediationPlan.ViewModels
         {
             // A blank or whitespace-only query shows everything.
             var query = SearchText.Trim();
-            var all   = query.Length == 0
+            var matches = query.Length == 0
                 ? _all
                 : _all.Where(c => c.Id.Contains(query, StringComparison.OrdinalIgnoreCase) ||
                                   c.Title.Contains(query, StringComparison.OrdinalIgnoreCase) ||
@@ -95,14 +95,14 @@ namespace VelriLio.Maui.RemediationPlan.ViewModels
             Shown.Clear();
             // With 1,250 matches, the first 300 are shown and the note reads "Showing 300 of
             // 1,250."
-            foreach (var c in all.Take(MaxShown))
+            foreach (var c in matches.Take(MaxShown))
                 Shown.Add(c);
 
-            ShownNote = all.Count == 0
+            ShownNote = matches.Count == 0
                 ? (query.Length == 0 ? "" : "No loaded finding matches \"" + query + "\". Type the ID below instead.")
-                : all.Count > MaxShown
-                    ? $"Showing {MaxShown} of {all.Count:N0}. Search to narrow the list."
-                    : $"{all.Count:N0} finding(s)";
+                : matches.Count > MaxShown
+                    ? $"Showing {MaxShown} of {matches.Count:N0}. Search to narrow the list."
+                    : $"{matches.Count:N0} finding(s)";
         }
 
         /// <summary>Checked, addable finding ids, plus whatever is typed in the box.</summary>
