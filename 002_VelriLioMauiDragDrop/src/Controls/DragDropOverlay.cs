@@ -30,9 +30,9 @@ public class DragDropOverlay : ContentView
 
     public void HandleDragOver(DragEventArgs e)
     {
-        bool files = Helper.IsFileDrag(e);
-        e.AcceptedOperation = files ? DataPackageOperation.Copy : DataPackageOperation.None;
-        IsVisible = files;
+        bool isFileDrag = Helper.IsFileDrag(e);
+        e.AcceptedOperation = isFileDrag ? DataPackageOperation.Copy : DataPackageOperation.None;
+        IsVisible = isFileDrag;
     }
 
     public void HandleDragLeave(DragEventArgs e) => IsVisible = false;
