@@ -263,11 +263,11 @@ public static class PoamValidation
         HashSet<string> apFromStigs = SplitSet(item.ApFromStigs);
         // SetEquals ignores order and repeats. "AC-2;AC-2(1)" equals "AC-2(1); AC-2", but the
         // comparison is case-sensitive.
-        var poamAmplified = item.ControlsAps.Split(';').Select(c => c.Trim()).ToList();
+        var poamControlsAps = item.ControlsAps.Split(';').Select(c => c.Trim()).ToList();
 
         // The POA&M value is a semicolon-separated set. Wrong only when NEITHER the Control
         // nor the AP set equals the POA&M set.
-        return !fromStigs.SetEquals(poamAmplified) && !apFromStigs.SetEquals(poamAmplified);
+        return !fromStigs.SetEquals(poamControlsAps) && !apFromStigs.SetEquals(poamControlsAps);
     }
 
     public static List<PoamItem> ItemsWrongControl(IEnumerable<PoamItem> items) =>
