@@ -241,12 +241,12 @@ public partial class TrExportViewModel : ObservableObject {
             var entries = await _offlineFiles.LoadAsync(_settings.ApOfflinePath);
             // This maps each AP acronym to its first TR item, using case-sensitive keys. Later
             // items with the same acronym are ignored for linking.
-            var ctaByAp = _trData.Items.Where(i => i.ApAcronym is not null)
+            var itemByAp = _trData.Items.Where(i => i.ApAcronym is not null)
                 .GroupBy(i => i.ApAcronym!, StringComparer.Ordinal).ToDictionary(g => g.Key, g => g.First(), StringComparer.Ordinal);
             foreach (var entry in entries) {
                 // A null Ap is looked up as an empty key. When nothing matches, linked stays null
                 // and the row is created without a TR item.
-                ctaByAp.TryGetValue(entry.Ap ?? string.Empty, out var linked);
+                itemByAp.TryGetValue(entry.Ap ?? string.Empty, out var linked);
                 var row = new ApOfflineEditorRow(entry, linked);
                 row.PropertyChanged += OfflineRowChanged;
                 OfflineRows.Add(row);
