@@ -8,9 +8,9 @@ namespace VelriLio.Maui.EmassKit.Views;
 public partial class CreateTrImportView
 {
   /// <summary>The entries grid's last cell: the row's Remove button.</summary>
-  private static object CreateEntryCell() => new cn().LoadDataTemplate();
+  private static object CreateEntryCell() => new RemoveEntryCell().LoadDataTemplate();
 
-  private sealed partial class cn
+  private sealed partial class RemoveEntryCell
   {
     internal object LoadDataTemplate()
     {
