@@ -541,18 +541,18 @@ public sealed class PdfReportWriter : IDocumentWriter
         var rowCount = maxRows > 0 && totalRows > maxRows ? maxRows : totalRows;
 
         // The extra row is the header.
-        var document = NewTable(rowCount + 1, table.Columns.Count);
-        document.Borders = new TableBorders(new Border(0.5, BorderStyle.Single, GridLine));
-        document.PreferredWidth = new TableWidthUnit(TableWidthUnitType.Percent, 100);
+        var pdfTable = NewTable(rowCount + 1, table.Columns.Count);
+        pdfTable.Borders = new TableBorders(new Border(0.5, BorderStyle.Single, GridLine));
+        pdfTable.PreferredWidth = new TableWidthUnit(TableWidthUnitType.Percent, 100);
         // Auto layout would recompute every cell's width from its own content, which would push the
         // narrow columns back to nothing even after an explicit proportion had been set.
-        document.LayoutType = TableLayoutType.FixedWidth;
+        pdfTable.LayoutType = TableLayoutType.FixedWidth;
 
         // Proportional widths, so a long evidence comment does not force an unreadable sliver for the
         // short scalar columns beside it.
         var weights = ColumnWeights(table);
 
-        var headerRow = document.Rows[0];
+        var headerRow = pdfTable.Rows[0];
         // Repeat the header row on every page the table spans.
         headerRow.RepeatOnEveryPage = true;
 
@@ -570,7 +570,7 @@ public sealed class PdfReportWriter : IDocumentWriter
             var source = table.Rows[r];
             for (var c = 0; c < table.Columns.Count; c++)
             {
-                var cell = document.Rows[r + 1].Cells[c];
+                var cell = pdfTable.Rows[r + 1].Cells[c];
                 cell.Padding = new Padding(5, 3, 5, 3);
 
                 // DBNull and null both render as an empty cell.
