@@ -78,10 +78,10 @@ internal static class SummarySlide
 
         // With both a chart and notes, the chart takes 58% of the width and notes start at 62%,
         // leaving a 4% gutter; with only one, it spans the full content width.
-        var halfGap = hasBars && hasNotes;
-        var width = halfGap ? contentWidth * 0.58 : contentWidth;
-        var right = halfGap ? left + contentWidth * 0.62 : left;
-        var notesWidth = halfGap ? contentWidth * 0.38 : contentWidth;
+        var sideBySide = hasBars && hasNotes;
+        var width = sideBySide ? contentWidth * 0.58 : contentWidth;
+        var right = sideBySide ? left + contentWidth * 0.62 : left;
+        var notesWidth = sideBySide ? contentWidth * 0.38 : contentWidth;
 
         // Height of the chart and key-points headings in points, 16 pt text with 1.7 line spacing
         // (16 × 1.7 = 27.2).
