@@ -166,7 +166,7 @@ public static partial class PptxTableWriter
             // same font size and row height.
             paragraph.Append(RunProps<EndParagraphRunProperties>(size, font, textBold, textColor));
             TableCellProperties cellProperties = new()
-            { LeftMargin = (int)Emu(7.2), RightMargin = (int)Emu(7.2), TopMargin = (int)Emu(3.6), BottomMargin = (int)Emu(3.6) };
+            { LeftMargin = (int)Emu(SlideTableLayout.PadX), RightMargin = (int)Emu(SlideTableLayout.PadX), TopMargin = (int)Emu(SlideTableLayout.PadY), BottomMargin = (int)Emu(SlideTableLayout.PadY) };
             if (cell is not null) cellProperties.Append(Solid(cell.Fill));
             row.Append(new TableCell(new DocumentFormat.OpenXml.Drawing.TextBody(new BodyProperties(), new ListStyle(), paragraph), cellProperties));
         }
