@@ -296,7 +296,7 @@ public static class TelerikSpreadProcessingExporter
                 {
                     // Outline the child rows under this group so the band is
                     // collapsible; never fail the export over it.
-                    try { ((RowColumnSelectionBase)sheet.Rows[leafStart, leafEnd]).Group(); }
+                    try { sheet.Rows[leafStart, leafEnd].Group(); }
                     catch { }
                 }
             }
