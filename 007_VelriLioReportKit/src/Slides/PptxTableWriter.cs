@@ -117,8 +117,8 @@ public static partial class PptxTableWriter
             string title = options.Title.Trim() + (index > 0 ? " (continued)" : "");
             // The title box reaches from 0.15 inch down to 18 pt above the table area, with text
             // anchored to the bottom so it sits close to the table.
-            tree.Append(TextBox(id++, "Title", areaX, .15 * 72, areaWidth,
-                options.MarginTop * 72 - 18, title, options.TitleFontSize, options.FontName, TextAnchoringTypeValues.Bottom, TextAlignmentTypeValues.Left));
+            tree.Append(TextBox(id++, "Title", areaX, .15 * SlideTableOptions.PointsPerInch, areaWidth,
+                options.MarginTop * SlideTableOptions.PointsPerInch - 18, title, options.TitleFontSize, options.FontName, TextAnchoringTypeValues.Bottom, TextAlignmentTypeValues.Left));
         }
         tree.Append(Table(id++, plan, page, areaX, areaY, areaWidth, options.FontName, cellStyle));
         AppendPageNumber(tree, ref id, slide, count, options);
@@ -139,8 +139,8 @@ public static partial class PptxTableWriter
         var (x, _, width, _) = options.TableArea;
         // The footer starts 3.6 pt below the top of the bottom margin, and its height is the
         // margin less 7.2 pt.
-        double y = options.SlideHeightPt - options.MarginBottom * 72 + 3.6;
-        tree.Append(TextBox(shapeId++, "Page number", x, y, width, options.MarginBottom * 72 - 7.2, $"Page {slide + 1} of {count}",
+        double y = options.SlideHeightPt - options.MarginBottom * SlideTableOptions.PointsPerInch + 3.6;
+        tree.Append(TextBox(shapeId++, "Page number", x, y, width, options.MarginBottom * SlideTableOptions.PointsPerInch - 7.2, $"Page {slide + 1} of {count}",
             10, options.FontName, TextAnchoringTypeValues.Top, TextAlignmentTypeValues.Right));
     }
 
