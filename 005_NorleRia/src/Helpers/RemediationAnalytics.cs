@@ -44,10 +44,10 @@ namespace NorleRia.Helpers
             var summary = new RemediationSummary { HasHistory = true };
             var last90 = today.AddDays(-90);
 
-            var flixDaysOf = Severities.ToDictionary(s => s, _ => new List<int>(), StringComparer.Ordinal);
-            var meetings = Severities.ToDictionary(s => s, _ => 0, StringComparer.Ordinal);
+            var fixDaysOf = Severities.ToDictionary(s => s, _ => new List<int>(), StringComparer.Ordinal);
+            var metDeadline = Severities.ToDictionary(s => s, _ => 0, StringComparer.Ordinal);
             var openBy = Severities.ToDictionary(s => s, _ => 0, StringComparer.Ordinal);
-            var breachBy = Severities.ToDictionary(s => s, _ => 0, StringComparer.Ordinal);
+            var overdueBy = Severities.ToDictionary(s => s, _ => 0, StringComparer.Ordinal);
             var bucketsBy = Severities.ToDictionary(s => s, _ => new int[8], StringComparer.Ordinal);
             var fixed90 = new List<int>();
 
@@ -73,7 +73,7 @@ namespace NorleRia.Helpers
                 // Membership gate: an unmapped or misspelled severity (" Critical", "crit",
                 // an "Info" stray) is skipped outright, so it can't leak into the regression
                 // rates either.
-                if (!flixDaysOf.ContainsKey(s)) continue;
+                if (!fixDaysOf.ContainsKey(s)) continue;
                 var deadline = PoamAgingRules.ThresholdDays(s, deadlines);
 
                 if (finding.Recurred) summary.Recurred++;
@@ -93,10 +93,10 @@ namespace NorleRia.Helpers
                         // Observed days-to-fix in local calendar days.
                         // Math.Max guards a same-day or odd (clock-skew) inversion into 0.
                         int days = Math.Max(0, (remediated.LocalDateTime.Date - occ.Start.LocalDateTime.Date).Days);
-                        flixDaysOf[s].Add(days);
+                        fixDaysOf[s].Add(days);
                         // A severity with no deadline never counts as on time. Its row shows "—",
                         // yet its fixes still enter the overall on-time denominator.
-                        if (deadline is { } d && days <= d) meetings[s]++;
+                        if (deadline is { } d && days <= d) metDeadline[s]++;
                         // The 90-day window is tested on the local fix date against today - 90.
                         // The bound is inclusive, and it assumes today carries no time-of-day.
                         if (remediated.LocalDateTime.Date >= last90) fixed90.Add(days);
@@ -112,37 +112,37 @@ namespace NorleRia.Helpers
                     // An open finding is overdue once its age reaches the deadline. A resolved
                     // finding is on time when its days are at or under it, so day N counts as
                     // overdue when open but on time when fixed.
-                    if (deadline is { } d2 && age >= d2) breachBy[s]++;
+                    if (deadline is { } d2 && age >= d2) overdueBy[s]++;
                     bucketsBy[s][DashboardAnalytics.BucketIndex(age)]++;
                 }
             }
 
             foreach (string s in Severities)
             {
-                var flix = flixDaysOf[s];
+                var fixDays = fixDaysOf[s];
                 int? deadline = PoamAgingRules.ThresholdDays(s, deadlines);
                 var row = new RemediationSeverityRow
                 {
                     Severity = s,
                     DeadlineDays = deadline,
-                    Fixed = flix.Count,
-                    OnTime = flix.Count > 0 && deadline != null ? $"{Percent(meetings[s], flix.Count)}%" : "—",
-                    MedianDays = flix.Count > 0 ? $"{Percentile(flix, 0.5)}" : "—",
-                    P90Days = flix.Count > 0 ? $"{Percentile(flix, 0.9)}" : "—",
+                    Fixed = fixDays.Count,
+                    OnTime = fixDays.Count > 0 && deadline != null ? $"{Percent(metDeadline[s], fixDays.Count)}%" : "—",
+                    MedianDays = fixDays.Count > 0 ? $"{Percentile(fixDays, 0.5)}" : "—",
+                    P90Days = fixDays.Count > 0 ? $"{Percentile(fixDays, 0.9)}" : "—",
                     Open = openBy[s],
-                    Overdue = breachBy[s],
+                    Overdue = overdueBy[s],
                 };
                 summary.BySeverity.Add(row);
             }
 
             // The Total percentiles come from the pooled samples of all severities, not from the
             // per-row figures.
-            var allFlix = flixDaysOf.Values.SelectMany(d => d).ToList();
-            int meetingsTotal = meetings.Values.Sum();
-            summary.FixedTotal = allFlix.Count;
-            summary.OnTimePercent = allFlix.Count > 0 ? Percent(meetingsTotal, allFlix.Count) : null;
+            var allFixDays = fixDaysOf.Values.SelectMany(d => d).ToList();
+            int metDeadlineTotal = metDeadline.Values.Sum();
+            summary.FixedTotal = allFixDays.Count;
+            summary.OnTimePercent = allFixDays.Count > 0 ? Percent(metDeadlineTotal, allFixDays.Count) : null;
             summary.Open = openBy.Values.Sum();
-            summary.Overdue = breachBy.Values.Sum();
+            summary.Overdue = overdueBy.Values.Sum();
             summary.FixedLast90 = fixed90.Count;
             summary.MedianFixDays90 = fixed90.Count > 0 ? Percentile(fixed90, 0.5) : null;
             summary.RegressionPercent = eligibleForRegression > 0
@@ -152,10 +152,10 @@ namespace NorleRia.Helpers
             {
                 Severity = "Total",
                 IsTotalRow = true,
-                Fixed = allFlix.Count,
+                Fixed = allFixDays.Count,
                 OnTime = summary.OnTimePercent is { } p ? $"{p}%" : "—",
-                MedianDays = allFlix.Count > 0 ? $"{Percentile(allFlix, 0.5)}" : "—",
-                P90Days = allFlix.Count > 0 ? $"{Percentile(allFlix, 0.9)}" : "—",
+                MedianDays = allFixDays.Count > 0 ? $"{Percentile(allFixDays, 0.5)}" : "—",
+                P90Days = allFixDays.Count > 0 ? $"{Percentile(allFixDays, 0.9)}" : "—",
                 Open = summary.Open,
                 Overdue = summary.Overdue,
             });
