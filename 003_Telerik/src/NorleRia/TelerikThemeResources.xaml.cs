@@ -204,7 +204,7 @@ namespace NorleRia
         /// application's resources. The returned task completes only after that work has run on the
         /// dispatcher.
         /// </summary>
-        async static Task PrefetchResourceDictionaryAsync(Lazy<ResourceDictionary> lazyResoruceDictionary)
+        async static Task PrefetchResourceDictionaryAsync(Lazy<ResourceDictionary> lazyResourceDictionary)
         {
             var tcs = new TaskCompletionSource();
 
@@ -217,7 +217,7 @@ namespace NorleRia
                     // Lazy.Value runs the factory here, on the dispatcher thread, so the
                     // XAML-based ResourceDictionary is constructed on the UI thread. Later reads
                     // return this same instance.
-                    var resources = lazyResoruceDictionary.Value;
+                    var resources = lazyResourceDictionary.Value;
                     // Merging into the live application resources makes the dictionary take part
                     // in resource resolution once. It is removed straight afterwards so the
                     // prefetch leaves the application's merged set as it found it. The same
