@@ -125,35 +125,35 @@ internal static class ScanStatusLoader
 
             // Fall back to the newest resolved name across the asset's
             // instances when the representative's name is unresolved.
-            var hostName = rh(first, "Hostname");
-            if (HostIdentityRules.IsUnresolvedName(hostName, rh(first, "Host IP")))
+            var hostName = Text(first, "Hostname");
+            if (HostIdentityRules.IsUnresolvedName(hostName, Text(first, "Host IP")))
             {
                 // Newest first, so the most recent resolved name wins; if none resolves, the
                 // representative's name stays.
                 hostName = group
                     .OrderByDescending(i => i.ScanDate)
                     .Where(i => !HostIdentityRules.IsUnresolvedName(
-                        rh(i.Row, "Hostname"), rh(i.Row, "Host IP")))
-                    .Select(i => rh(i.Row, "Hostname"))
+                        Text(i.Row, "Hostname"), Text(i.Row, "Host IP")))
+                    .Select(i => Text(i.Row, "Hostname"))
                     .FirstOrDefault() ?? hostName;
             }
 
             var row = target.NewRow();
             row["Host"] = hostName;
-            row["HostIP"] = rh(first, "Host IP");
-            row["MAC Address"] = rh(first, "MAC Address");
-            row["OS"] = rh(first, "OS");
-            row["Host Description"] = rh(first, "Host Description");
-            row["Credentialed Scan"] = rh(first, "Credentialed");
+            row["HostIP"] = Text(first, "Host IP");
+            row["MAC Address"] = Text(first, "MAC Address");
+            row["OS"] = Text(first, "OS");
+            row["Host Description"] = Text(first, "Host Description");
+            row["Credentialed Scan"] = Text(first, "Credentialed");
             row["Scan Status"] = best.Status;
-            row["Report Name"] = rh(first, "Report Name");
+            row["Report Name"] = Text(first, "Report Name");
             // Stored as text in the current culture's format, not as a DateTime.
             row["Scan Date"] = best.ScanDate.ToString();
-            row["Scan Info"] = rh(first, "Scan Info");
+            row["Scan Info"] = Text(first, "Scan Info");
             row["Asset ID"] = group.Key;
             // Number of scan instances merged into this asset row.
             row["Scans"] = group.Count();
-            row["Filename/Path"] = rh(first, "Filename/Path");
+            row["Filename/Path"] = Text(first, "Filename/Path");
             target.Rows.Add(row);
         }
     }
@@ -162,5 +162,5 @@ internal static class ScanStatusLoader
     /// Null-safe string read off the vuln row:
     /// `row.Field&lt;string&gt;(col) ?? ""`, raw value preserved.
     /// </summary>
-    internal static string rh(DataRow row, string col) => row.Field<string>(col) ?? "";
+    internal static string Text(DataRow row, string col) => row.Field<string>(col) ?? "";
 }
