@@ -48,11 +48,11 @@ public partial class PortsViewModel : BaseViewModel
         var host = G("Hostname");
         // Host IP stands in when Hostname is empty or blank.
         if (string.IsNullOrWhiteSpace(host)) host = G("Host IP");
-        var portStyled = string.IsNullOrWhiteSpace(proto) ? string.Empty : "/" + proto;
+        var protocolSuffix = string.IsNullOrWhiteSpace(proto) ? string.Empty : "/" + proto;
         // A port of "0" counts as no port. With port 443, protocol tcp and host web01 the title is
         // "web01 — 443/tcp"; with no port it falls back to the host, then "Row details".
         DrawerTitle = !string.IsNullOrWhiteSpace(port) && port != "0"
-            ? string.IsNullOrWhiteSpace(host) ? $"Port {port}{portStyled}" : $"{host} — {port}{portStyled}"
+            ? string.IsNullOrWhiteSpace(host) ? $"Port {port}{protocolSuffix}" : $"{host} — {port}{protocolSuffix}"
             : string.IsNullOrWhiteSpace(host) ? "Row details" : host;
     }
 
