@@ -183,18 +183,18 @@ public partial class CoveragePane : ContentView
         };
     }
 
-    private void RefreshSavedChecksCodeBehind2()
+    private void RefreshSavedChecks()
     {
         this.SavedChecksComboControl.ItemsSource = ((System.Collections.ObjectModel.ObservableCollection<string>?)((CoveragePaneViewModel?)this.BindingContext)?.SavedCheckNames);
         this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
     }
 
-    private void ApplySelectedSavedCheckCodeBehind2()
+    private void ApplySelectedSavedCheck()
     {
         this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
     }
 
-    private async void OnDeleteSavedCheckClickedCodeBehind2(object? sender, EventArgs e)
+    private async void OnDeleteSavedCheckClicked(object? sender, EventArgs e)
     {
         try
         {
@@ -213,7 +213,7 @@ public partial class CoveragePane : ContentView
         }
     }
 
-    private async void OnSaveCheckClickedCodeBehind2(object? sender, EventArgs e)
+    private async void OnSaveCheckClicked(object? sender, EventArgs e)
     {
         try
         {
@@ -232,7 +232,7 @@ public partial class CoveragePane : ContentView
         }
     }
 
-    private async void OnExportChecksClickedCodeBehind3(object? sender, EventArgs e)
+    private async void OnExportChecksClicked(object? sender, EventArgs e)
     {
         try
         {
@@ -246,7 +246,7 @@ public partial class CoveragePane : ContentView
         }
     }
 
-    private async void OnImportChecksClickedCodeBehind3(object? sender, EventArgs e)
+    private async void OnImportChecksClicked(object? sender, EventArgs e)
     {
         try
         {
