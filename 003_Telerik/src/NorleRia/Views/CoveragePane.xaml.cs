@@ -185,13 +185,13 @@ public partial class CoveragePane : ContentView
 
     private void RefreshSavedChecks()
     {
-        this.SavedChecksComboControl.ItemsSource = ((System.Collections.ObjectModel.ObservableCollection<string>?)((CoveragePaneViewModel?)this.BindingContext)?.SavedCheckNames);
-        this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
+        this.SavedChecksComboControl.ItemsSource = ((CoveragePaneViewModel?)this.BindingContext)?.SavedCheckNames;
+        this.SavedChecksComboControl.SelectedItem = ((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
     }
 
     private void ApplySelectedSavedCheck()
     {
-        this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
+        this.SavedChecksComboControl.SelectedItem = ((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
     }
 
     private async void OnDeleteSavedCheckClicked(object? sender, EventArgs e)
@@ -201,14 +201,14 @@ public partial class CoveragePane : ContentView
             if (((CoveragePaneViewModel?)this.BindingContext)?.DeleteCheckCommand != null)
             {
                 await ((CoveragePaneViewModel?)this.BindingContext)!.DeleteCheckCommand.ExecuteAsync(null);
-                this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
+                this.SavedChecksComboControl.SelectedItem = ((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
                 this.SavedChecksComboControl.ItemsSource = null;
                 this.SavedChecksComboControl.ItemsSource = ((CoveragePaneViewModel?)this.BindingContext)!.SavedCheckNames;
             }
         }
         catch (Exception ex)
         {
-            if ((object?)this.Window != null)
+            if (this.Window != null)
                 await this.Window.Page.DisplayAlertAsync("Delete Failed", ex.Message, "OK");
         }
     }
@@ -222,12 +222,12 @@ public partial class CoveragePane : ContentView
                 await ((CoveragePaneViewModel)this.BindingContext)!.SaveCheckCommand.ExecuteAsync(null);
                 this.SavedChecksComboControl.ItemsSource = null;
                 this.SavedChecksComboControl.ItemsSource = ((CoveragePaneViewModel?)this.BindingContext)?.SavedCheckNames;
-                this.SavedChecksComboControl.SelectedItem = (object?)((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
+                this.SavedChecksComboControl.SelectedItem = ((CoveragePaneViewModel?)this.BindingContext)?.SelectedSavedCheck;
             }
         }
         catch (Exception ex)
         {
-            if ((object?)this.Window != null)
+            if (this.Window != null)
                 await this.Window.Page.DisplayAlertAsync("Save Failed", ex.Message, "OK");
         }
     }
@@ -241,7 +241,7 @@ public partial class CoveragePane : ContentView
         }
         catch (Exception ex)
         {
-            if ((object?)this.Window != null)
+            if (this.Window != null)
                 await this.Window.Page.DisplayAlertAsync("Export Failed", ex.Message, "OK");
         }
     }
@@ -260,7 +260,7 @@ public partial class CoveragePane : ContentView
         }
         catch (Exception ex)
         {
-            if ((object?)this.Window != null)
+            if (this.Window != null)
                 await this.Window.Page.DisplayAlertAsync("Import Failed", ex.Message, "OK");
         }
     }
