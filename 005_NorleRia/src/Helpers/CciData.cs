@@ -195,11 +195,10 @@ public static class CciData
     /// </summary>
     public static CciListFile DistillCciList(string sourcePath)
     {
-        var raw = sourcePath;
         // A file carrying a DTD makes XmlReader throw instead of being parsed.
         var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit };
         System.Xml.Linq.XDocument doc;
-        using (var reader = XmlReader.Create(raw, settings))
+        using (var reader = XmlReader.Create(sourcePath, settings))
             doc = System.Xml.Linq.XDocument.Load(reader);
 
         var root = doc.Root ?? throw new InvalidDataException("The file is empty.");
@@ -253,8 +252,7 @@ public static class CciData
                 ? v.GetString() ?? ""
                 : "";
 
-        var raw = sourcePath;
-        using var stream = File.OpenRead(raw);
+        using var stream = File.OpenRead(sourcePath);
         using var doc = JsonDocument.Parse(stream);
         var root = doc.RootElement;
 
