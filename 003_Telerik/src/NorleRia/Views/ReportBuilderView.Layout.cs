@@ -289,7 +289,7 @@ public partial class ReportBuilderView : ContentView
         Grid.SetColumn(borderSections, 0);
         borderSections.SetDynamicResource(RadBorder.BorderColorProperty, "RadBaseSubtleColor");
 
-        var box3 = new Grid
+        var gridSections = new Grid
         {
             RowDefinitions = new RowDefinitionCollection(
                 new RowDefinition(GridLength.Auto),
@@ -325,7 +325,7 @@ public partial class ReportBuilderView : ContentView
         var buttonSelectNone = new RadButton { Text = "None", Padding = new Thickness(10, 2) };
         buttonSelectNone.SetBinding(Button.CommandProperty, "SelectNoneCommand");
         horizontalStackLayout5.Children.Add(buttonSelectNone);
-        box3.Children.Add(horizontalStackLayout5);
+        gridSections.Children.Add(horizontalStackLayout5);
 
         var collectionViewSections = new CollectionView();
         Grid.SetRow(collectionViewSections, 1);
@@ -405,8 +405,8 @@ public partial class ReportBuilderView : ContentView
             borderRow.Content = grid6;
             return borderRow;
         });
-        box3.Children.Add(collectionViewSections);
-        borderSections.Content = box3;
+        gridSections.Children.Add(collectionViewSections);
+        borderSections.Content = gridSections;
         grid2.Children.Add(borderSections);
 
         var boxView1 = new BoxView { WidthRequest = 1 };
