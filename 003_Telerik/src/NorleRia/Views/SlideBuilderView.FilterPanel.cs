@@ -86,10 +86,10 @@ public partial class SlideBuilderView : ContentView
         };
 
         // Row 0: column picker + operator picker + remove button
-        var picker0 = new Picker { Title = "Column", ItemsSource = filter.Columns, SelectedIndex = filter.ColumnIndex };
+        var columnPicker = new Picker { Title = "Column", ItemsSource = filter.Columns, SelectedIndex = filter.ColumnIndex };
         // Writes back to the filter; a ColumnIndex change triggers a full redraw, which replaces
         // this picker.
-        picker0.SelectedIndexChanged += (s, _) => filter.ColumnIndex = picker0.SelectedIndex;
+        columnPicker.SelectedIndexChanged += (s, _) => filter.ColumnIndex = columnPicker.SelectedIndex;
 
         var opPicker = new Picker
         {
@@ -106,10 +106,10 @@ public partial class SlideBuilderView : ContentView
             ColumnDefinitions = new ColumnDefinitionCollection(new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto)),
             ColumnSpacing = 8
         };
-        row0.Add(picker0);
+        row0.Add(columnPicker);
         row0.Add(opPicker);
         row0.Add(removeBtn);
-        // picker0 stays in the default column 0.
+        // columnPicker stays in the default column 0.
         Grid.SetColumn(opPicker, 1); Grid.SetColumn(removeBtn, 2);
         grid.Add(row0);
 
