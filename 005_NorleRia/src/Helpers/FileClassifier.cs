@@ -53,8 +53,8 @@ namespace NorleRia.Helpers
                     // Recursive, a FILE at a time with each file classified on its OWN extension and XML
                     // signature. Never selected BY extension (*.xml would grab every UDF/manifest
                     // in the set).
-                    foreach (string path2 in Directory.EnumerateFiles(path, "*.*", SearchOption.AllDirectories))
-                        ClassifyFile(path2, result);
+                    foreach (string file in Directory.EnumerateFiles(path, "*.*", SearchOption.AllDirectories))
+                        ClassifyFile(file, result);
                 }
                 else if (File.Exists(path))
                 {
