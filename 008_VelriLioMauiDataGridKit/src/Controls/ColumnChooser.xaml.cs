@@ -69,18 +69,8 @@ public partial class ColumnChooser : ContentView
     {
         if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
         {
-            _entries.Clear();
-            if (sender is System.Collections.IEnumerable columns)
-            {
-                foreach (var item in columns)
-                {
-                    if (item is DataGridColumn column && !GridRowSelection.IsSelectionColumn(column))
-                    {
-                        _entries.Add(new ColumnEntry(column));
-                    }
-                }
-            }
-
+            // A cleared column list carries no old items, so the list is rebuilt as for a new grid.
+            OnAssociatedDataGridChanged(this, AssociatedDataGrid, AssociatedDataGrid);
             return;
         }
 

@@ -66,18 +66,8 @@ public partial class FreezeColumnChooser : ContentView
     {
         if (e.Action == NotifyCollectionChangedAction.Reset)
         {
-            _entries.Clear();
-            if (sender is System.Collections.IEnumerable columns)
-            {
-                foreach (var item in columns)
-                {
-                    if (item is DataGridColumn column)
-                    {
-                        _entries.Add(new FreezeEntry(column));
-                    }
-                }
-            }
-
+            // A cleared column list carries no old items, so the list is rebuilt as for a new grid.
+            OnAssociatedDataGridChanged(this, AssociatedDataGrid, AssociatedDataGrid);
             return;
         }
 
