@@ -52,8 +52,8 @@ namespace VelriLio.Maui.DataGridKit.Commands
                 .ConfigureAwait(false);
             // A failed save is surfaced to the caller through its exception; a cancelled one
             // returns normally.
-            if (!result.IsSuccessful && result.Exception is not OperationCanceledException)
-                throw result.Exception ?? new IOException("The CSV file could not be saved.");
+            if (result.Exception is { } error and not OperationCanceledException)
+                throw error;
         }
 
         /// <remarks>

@@ -109,8 +109,8 @@ public static class TelerikSpreadProcessingExporter
         // The save call is started on the main thread, where the OS save sheet has to be shown.
         var result = await MainThread.InvokeOnMainThreadAsync(
             () => saver.SaveAsync(suggestedFileName, xlsxStream, ct)).ConfigureAwait(false);
-        if (!result.IsSuccessful && result.Exception is not OperationCanceledException)
-            throw result.Exception ?? new IOException("The file could not be saved.");
+        if (result.Exception is { } error and not OperationCanceledException)
+            throw error;
     }
 
     private static Workbook BuildWorkbook(RadDataGrid grid, CancellationToken ct)

@@ -184,7 +184,7 @@ public sealed class GridExcelService
         stream.Position = 0;
         var name = fileName.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase) ? fileName : fileName + ".xlsx";
         var result = await FileSaver.Default.SaveAsync(name, stream);
-        if (!result.IsSuccessful && result.Exception is not OperationCanceledException)
-            throw result.Exception ?? new IOException("The file could not be saved.");
+        if (result.Exception is { } error and not OperationCanceledException)
+            throw error;
     }
 }
