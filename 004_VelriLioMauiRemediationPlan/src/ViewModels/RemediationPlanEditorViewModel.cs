@@ -795,15 +795,11 @@ public sealed partial class RemediationPlanEditorViewModel : ObservableObject
 					await MainThread.InvokeOnMainThreadAsync(() => file.IsDirty = false);
 					await _fileService.SaveAsync(file.Document, file.SavePath);
 				}
-				catch (RemediationPlanFileException ex)
+				catch (Exception ex)
 				{
 					await MainThread.InvokeOnMainThreadAsync(() => file.IsDirty = true);
+					if (ex is not RemediationPlanFileException) throw;
 					failures.Add(ex.Message);
-				}
-				catch
-				{
-					await MainThread.InvokeOnMainThreadAsync(() => file.IsDirty = true);
-					throw;
 				}
 			}
 
