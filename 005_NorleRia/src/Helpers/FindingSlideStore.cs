@@ -20,12 +20,7 @@ public sealed class FindingSlideStore
 	/// <returns>All saved slides (empty when the file is missing or corrupt).</returns>
 	public List<FindingSlideDefinition> Load()
 	{
-		try
-		{
-			return File.Exists(_path)
-				? JsonSerializer.Deserialize<List<FindingSlideDefinition>>(File.ReadAllText(_path), Json) ?? new()
-				: new();
-		}
+		try { return LoadForWrite(); }
 		catch (Exception) { return new(); }
 	}
 
