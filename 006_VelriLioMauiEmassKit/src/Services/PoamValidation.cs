@@ -199,8 +199,9 @@ public static class PoamValidation
             // notInPoam holds open hosts missing from the POA&M, notOpen holds listed hosts that
             // are only closed, and resultNotLoaded holds listed hosts found in neither set.
             List<string> notInPoam = matched.Where(r => r.Status == "Open")
-                .Where(r => !ExpandHostnames(new[] { r }).Any(h => deviceTokens.Contains(h, StringComparer.OrdinalIgnoreCase)))
-                .SelectMany(r => ExpandHostnames(new[] { r })).Distinct().ToList();
+                .Select(r => ExpandHostnames(new[] { r }).ToList())
+                .Where(forms => !forms.Any(h => deviceTokens.Contains(h, StringComparer.OrdinalIgnoreCase)))
+                .SelectMany(forms => forms).Distinct().ToList();
             List<string> notOpen = deviceTokens.Intersect(closedHosts, StringComparer.OrdinalIgnoreCase).ToList();
             List<string> resultNotLoaded = deviceTokens.Except(openHosts.Concat(closedHosts), StringComparer.OrdinalIgnoreCase).ToList();
 
