@@ -100,12 +100,7 @@ public sealed partial class BaselineEditorViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void Close()
-    {
-        _ = CloseAfterSaveAsync();
-    }
-
-    private async Task CloseAfterSaveAsync()
+    private async Task CloseAsync()
     {
         try
         {
