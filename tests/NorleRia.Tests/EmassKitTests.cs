@@ -242,6 +242,9 @@ public class EmassKitTests(AppHost app)
         Assert.True(vm.FillChoices.Single(c => c.Key == nameof(PoamUpdateItem.ResourcesRequired)).FillBlanks);
         On(() => vm.ApplyFillBlanksCommand.ExecuteAsync(null));
         Assert.All(vm.Items, i => Assert.Equal("Two admin hours", i.ResourcesRequired));
+        On(() => vm.PickDefaultCommand.ExecuteAsync("ControlsAps"));
+        On(() => vm.ValuePickerSelectCommand.ExecuteAsync("SC-08a"));
+        Assert.Equal("SC-08a", vm.Defaults!.ControlsAps);
 
         var first = vm.Items[0];
         var milestones = first.Milestones.Count;

@@ -140,7 +140,7 @@ public sealed class SecurityCheckIndex
         return [];
     }
 
-    /// <summary>The "ID Is Correct" column text for the first match.</summary>
+    /// <summary>The "Security Check ID Incorrect?" column text for the first match.</summary>
     public static string DescribeIdCorrectness(SecurityCheckMatchKind kind, ChecklistRuleRow firstMatch) => kind switch
     {
         SecurityCheckMatchKind.VulnId => "",

@@ -619,10 +619,12 @@ public partial class PoamUpdateViewModel : ObservableObject
             return;
         }
 
-        // A target without a case here, such as "ControlsAps", changes no field, but the defaults
-        // are still saved.
+        // A target without a case here changes no field, but the defaults are still saved.
         switch (_valuePickerTarget)
         {
+            case "ControlsAps":
+                Defaults.ControlsAps = value;
+                break;
             case "OfficeOrg":
                 Defaults.OfficeOrg = value;
                 break;

@@ -16,9 +16,7 @@ public partial class SlideBuilderView : ContentView
         var name = new Label { VerticalOptions = LayoutOptions.Center };
         name.SetBinding(Label.TextProperty, nameof(SlideColumnItem.Name));
 
-        // The picker is given no items here, so SelectedIndex has nothing to select until a source
-        // is supplied.
-        var aggregate = new Picker { WidthRequest = 140 };
+        var aggregate = new Picker { WidthRequest = 140, ItemsSource = SlideColumnItem.AggregateLabels };
         aggregate.SetBinding(Picker.SelectedIndexProperty, nameof(SlideColumnItem.AggregateIndex), BindingMode.TwoWay);
 
         var showAggregate = new CheckBox { VerticalOptions = LayoutOptions.Center };
